@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ActivateButton : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

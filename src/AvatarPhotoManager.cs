@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class AvatarPhotoManager : MonoBehaviour
+{
+    // Start is called before the first frame update
+    void Start()
+    {
+        
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+
+    public void CreateAvatarPhoto(string id)
+    {
+
+    }
+}

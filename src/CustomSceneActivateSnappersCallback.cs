@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CustomSceneActivateSnappersCallback : MonoBehaviour
+{
+    public void OnActivateSnappers(bool isActive)
+    {
+        CustomSceneActivateSnappers.instance.SetState(isActive);
+    }
+}

@@ -1,0 +1,50 @@
+using Microsoft.MixedReality.Toolkit.UI;
+using UnityEngine;
+
+/// <summary>
+/// Moves a target up and down from slider changes, then refits its collider.
+/// </summary>
+public class ObjectMover : MonoBehaviour
+{
+    public Transform targetTransform; // Object parent that will be moved
+    public ObjectScaler objectScaler;
+    public float positionMult = .1f;
+
+    private float lastSliderValue;
+
+    void Start()
+    {
+        if (targetTransform == null && transform.parent != null && transform.parent.parent != null)
+        {
+            // With no target set, the grandparent is moved.
+            targetTransform = transform.parent.parent;
+        }
+
+        if (objectScaler == null && targetTransform != null)
+        {
+            objectScaler = targetTransform.GetComponentInChildren<ObjectScaler>();
+        }
+    }
+
+    public void OnSliderMove(SliderEventData data)
+    {
+        // Moves by the change since the last value; for example 0.2 to 0.5 with mult 0.1 raises it
+        // by 0.03.
+        float delta = data.NewValue - lastSliderValue;
+        Vector3 pos = targetTransform.position;
+        pos.y += delta * positionMult;
+        targetTransform.position = pos;
+        lastSliderValue = data.NewValue;
+    }
+
+    public void OnManipulationDone()
+    {
+        if (objectScaler != null)
+        {
+            objectScaler.FitCollider();
+        }
+
+        // Reset after each drag.
+        lastSliderValue = 0f;
+    }
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class PasswordUpdateRequest
+{
+    public string password;
+    public string courseId;
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class QuizWebRequest : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+
+}

@@ -1,0 +1,272 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using Microsoft.MixedReality.Toolkit.Utilities;
+using Photon.Pun;
+/// <summary>
+/// Uses the same matching as yenigesture, and also drives the avatar Animator and sends the result
+/// to other players through Photon.
+/// </summary>
+public class YeniGestureDetection : MonoBehaviour
+{
+
+    /// <summary>
+    /// This is the largest allowed difference per value between the current hand and a saved
+    /// gesture.
+    /// </summary>
+    public float threshold = 0.1f;
+    public List<GestureData> gestures;
+    public bool debugCurlRates;
+    public KeyCode saveKey = KeyCode.K;
+    public bool saveGestureOnClick;
+    public Handedness selectedHand = Handedness.Left;
+
+    private GestureData leftPreviousGestureData;
+    private GestureData rightPreviousGestureData;
+
+    private Coroutine leftGestureCoroutineCounter;
+    private Coroutine rightGestureCoroutineCounter;
+
+    public Animator animator;
+
+    [SerializeField] private PhotonView view;
+    
+
+    private void Start()
+    {
+        // Starting from the default value makes the first real gesture on each hand count as a
+        // change.
+        leftPreviousGestureData = new GestureData();
+        rightPreviousGestureData = new GestureData();
+    }
+
+    private void Update()
+    {
+        if (debugCurlRates)
+        {
+            Debug.Log("CalculateIndexPinch " + HandPoseUtils.CalculateIndexPinch(selectedHand).ToString());
+
+            Debug.Log("ThumbFingerCurl " + HandPoseUtils.ThumbFingerCurl(selectedHand).ToString());
+            Debug.Log("IndexFingerCurl " + HandPoseUtils.IndexFingerCurl(selectedHand).ToString());
+            Debug.Log("MiddleFingerCurl " + HandPoseUtils.MiddleFingerCurl(selectedHand).ToString());
+            Debug.Log("RingFingerCurl " + HandPoseUtils.RingFingerCurl(selectedHand).ToString());
+            Debug.Log("PinkyFingerCurl " + HandPoseUtils.PinkyFingerCurl(selectedHand).ToString());
+        }
+
+        // Recording reads selectedHand only, and the new entry can match from the next frame.
+        if (saveGestureOnClick && Input.GetKeyDown(saveKey))
+        {
+            SaveGestureData(selectedHand);
+        }
+
+        // Check for gestures on both hands
+        
+        HandleGestureChange(Handedness.Left);
+        // Left is handled before Right within one frame.
+        HandleGestureChange(Handedness.Right);
+
+        
+    }
+
+    private void SaveGestureData(Handedness hand)
+    {
+        GestureData gestureData = new GestureData();
+
+        gestureData.name = "New Gesture";
+        // Gesture just recorded
+        gestureData.indexPinch = HandPoseUtils.CalculateIndexPinch(hand);
+
+        gestureData.thumbFingerCurl = HandPoseUtils.ThumbFingerCurl(hand);
+
+        gestureData.indexFingerCurl = HandPoseUtils.IndexFingerCurl(hand);
+
+        gestureData.middleFingerCurl = HandPoseUtils.MiddleFingerCurl(hand);
+
+        gestureData.ringFingerCurl = HandPoseUtils.RingFingerCurl(hand);
+
+        gestureData.pinkyFingerCurl = HandPoseUtils.PinkyFingerCurl(hand);
+
+        gestures.Add(gestureData);
+    }
+
+    /// <summary>
+    /// Returns the default GestureData when the list is empty or every entry is discarded.
+    /// </summary>
+    public GestureData RecognizeGestureData(Handedness hand)
+    {
+        GestureData currentGesture = new GestureData();
+
+        // Set to infinity so that we can catch the minimum gesture
+        float currentMin = Mathf.Infinity;
+
+        foreach (GestureData gesture in gestures)
+        {
+            float sumDistance = 0f;
+            bool isDiscarded = false;
+
+            // Check for Index Finger Pinch
+            float distanceIndexPinch = HandPoseUtils.CalculateIndexPinch(hand) - gesture.indexPinch;
+
+            float distanceThumb = HandPoseUtils.ThumbFingerCurl(hand) - gesture.thumbFingerCurl;
+
+            float distanceIndex = HandPoseUtils.IndexFingerCurl(hand) - gesture.indexFingerCurl;
+
+            float distanceMiddle = HandPoseUtils.MiddleFingerCurl(hand) - gesture.middleFingerCurl;
+
+            float distanceRing = HandPoseUtils.RingFingerCurl(hand) - gesture.ringFingerCurl;
+
+            float distancePinky = HandPoseUtils.PinkyFingerCurl(hand) - gesture.pinkyFingerCurl;
+
+            // If any of the distances are higher than the threshold then those gesture can never be the one so we can safely discard it
+            if (distanceIndexPinch > threshold || distanceThumb > threshold || distanceIndex > threshold || distanceMiddle > threshold || distanceRing > threshold || distancePinky > threshold)
+            {
+                isDiscarded = true;
+            }
+            else
+            {
+                // Sum of absolute differences, e.g. 0.05, -0.02, 0, 0.03, 0, -0.01 give 0.11; the
+                // smallest sum wins.
+                sumDistance += Mathf.Abs(distanceIndexPinch);
+                sumDistance += Mathf.Abs(distanceThumb);
+                sumDistance += Mathf.Abs(distanceIndex);
+                sumDistance += Mathf.Abs(distanceMiddle);
+                sumDistance += Mathf.Abs(distanceRing);
+                sumDistance += Mathf.Abs(distancePinky);
+
+                // Find the gesture with smallest distance
+                if (!isDiscarded && sumDistance < currentMin)
+                {
+                    currentMin = sumDistance;
+                    // If new gesture is closer then the current being found then assign it
+                    currentGesture = gesture;
+                }
+            }
+        }
+
+        return currentGesture;
+    }
+
+    private void HandleGestureChange(Handedness hand)
+    {
+        // Only the owning client reads its own hands. Other copies of this avatar change only
+        // through UpdateAnimations.
+        if (!view.IsMine)
+            return;
+        // If hand has been lost previously then return
+        MixedRealityPose mixedRealityPose = new MixedRealityPose();
+        bool isHandTracked = HandJointUtils.TryGetJointPose(TrackedHandJoint.Wrist, hand, out mixedRealityPose);
+
+        if (!isHandTracked)
+        {
+            return;
+        }
+
+
+        GestureData recognizedGesture = RecognizeGestureData(hand);
+        // A default result is the no-match value, since a list entry always has fields set.
+        bool isGestureFound = !recognizedGesture.Equals(new GestureData());
+
+
+        GestureData previousGesture;
+
+        if (hand == Handedness.Left)
+        {
+            previousGesture = leftPreviousGestureData;
+        }
+        else if (hand == Handedness.Right)
+        {
+            previousGesture = rightPreviousGestureData;
+        }
+        else
+        {
+            return;
+        }
+
+        // If there is no gesture at all, then return
+        if (!isGestureFound)
+        {
+            return;
+        }
+
+
+        // Check if previous same as the new one then return
+        if (recognizedGesture.Equals(previousGesture))
+        {
+            // Animation, RPC and events run only on a change, not on every frame a gesture is
+            // held.
+            return;
+        }
+
+        Debug.Log("New Gesture Found " + hand.ToString() + " " + recognizedGesture.name);
+
+        // Update the new gesture data
+        if (hand == Handedness.Left)
+        {
+            if (leftGestureCoroutineCounter != null)
+            {
+                // Cancels a still-pending event, so switching gestures within 0.1 s fires only the
+                // latest one.
+                StopCoroutine(leftGestureCoroutineCounter);
+            }
+            leftGestureCoroutineCounter = StartCoroutine(InvokeGestureSpecialEvent(hand, recognizedGesture, previousGesture));
+            leftPreviousGestureData = recognizedGesture;
+            
+            // The string must match an Animator float parameter; blendTreeValue is 0 unless set on
+            // the gesture.
+            animator.SetFloat("Left Hand Value", recognizedGesture.blendTreeValue);
+            // RpcTarget.All also runs UpdateAnimations on this client, so the local value is set
+            // twice to the same number.
+            view.RPC("UpdateAnimations", RpcTarget.All, "Left Hand Value", recognizedGesture.blendTreeValue);
+        }
+        else if (hand == Handedness.Right)
+        {
+            if (rightGestureCoroutineCounter != null)
+            {
+                StopCoroutine(rightGestureCoroutineCounter);
+            }
+            rightGestureCoroutineCounter = StartCoroutine(InvokeGestureSpecialEvent(hand, recognizedGesture, previousGesture));
+            rightPreviousGestureData = recognizedGesture;
+            
+            animator.SetFloat("Right Hand Value", recognizedGesture.blendTreeValue);
+            view.RPC("UpdateAnimations", RpcTarget.All, "Right Hand Value", recognizedGesture.blendTreeValue);
+        }
+    }
+
+    /// <summary>
+    /// Photon finds this method by name, so renaming it breaks the "UpdateAnimations" call strings
+    /// above.
+    /// </summary>
+    [PunRPC]
+    private void UpdateAnimations(string side, float value) {
+        animator.SetFloat(side,value);
+    }
+
+    private IEnumerator InvokeGestureSpecialEvent(Handedness hand, GestureData currentGestureData, GestureData previousGesture)
+    {
+        // Wait for a one tenth of second before invoking event
+        yield return new WaitForSeconds(.1f);
+
+        if (hand == Handedness.Left)
+        {
+ 
+        }
+        else if (hand == Handedness.Right)
+        {
+            // This is an exact, case-sensitive match on the saved name. Any other right-hand
+            // gesture removes the brush.
+            if (currentGestureData.name == "Pinch")
+            {
+                if (PaintBrushController.paintMode && !PaintBrushController.instance.isChalkboardMode)
+                {
+                    PaintBrushController.instance.BrushFactory();
+                }
+            }
+            else
+            {
+                PaintBrushController.instance.BrushDestroyer();
+            }
+        }
+    }
+}
