@@ -16,7 +16,7 @@ public partial class MainPageController2 : MonoBehaviour
 
     private bool eventsAssigned = false;
 
-    public GameMode SelectedGameMode { get; private set; }
+    public PlayerSetting.GameMode SelectedGameMode { get; private set; }
 
 
     private void Awake()

@@ -1,0 +1,9 @@
+/// <summary>
+/// The axis a volume is turned about.
+/// </summary>
+public enum RotationAxis
+{
+    X,
+    Y,
+    Z
+}

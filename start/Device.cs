@@ -1,0 +1,178 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.MixedReality.Toolkit;
+using Microsoft.MixedReality.Toolkit.Input;
+using Microsoft.MixedReality.Toolkit.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityStandIn;
+
+namespace Start
+{
+    // The device stand-in: typed commands in place of the headset.
+    //   press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit
+    public class Device
+    {
+        readonly TextWriter output;
+        float waiting;
+
+        public Device(TextWriter output)
+        {
+            this.output = output;
+        }
+
+        public bool Quit { get; private set; }
+
+        public bool Busy
+        {
+            get { return waiting > 0f; }
+        }
+
+        public void FrameDone(float dt)
+        {
+            waiting -= dt;
+        }
+
+        public void Run(string line)
+        {
+            string[] parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+                return;
+            string arg = parts.Length > 1 ? parts[1] : null;
+            string rest = parts.Length > 2 ? parts[2] : "";
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "press":
+                    Say(Press(arg));
+                    break;
+                case "type":
+                    Say(Type(arg, rest));
+                    break;
+                case "key":
+                    if (Enum.TryParse(arg, true, out KeyCode key))
+                    {
+                        Engine.PressKey(key);
+                        Say("key " + key);
+                    }
+                    else
+                    {
+                        Say("no such key: " + arg);
+                    }
+                    break;
+                case "say":
+                    string word = line.Trim().Substring(3).Trim();
+                    int heard = ((MixedRealityInputSystem)CoreServices.InputSystem).RaiseSpeechKeyword(word);
+                    Say($"said \"{word}\" ({heard} listening)");
+                    break;
+                case "wait":
+                    float seconds = float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float s) ? s : 1f;
+                    waiting = seconds;
+                    Say($"waiting {seconds} s");
+                    break;
+                case "ls":
+                    Say(List());
+                    break;
+                case "quit":
+                    Quit = true;
+                    Say("quit");
+                    break;
+                default:
+                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit");
+                    break;
+            }
+        }
+
+        void Say(string text)
+        {
+            output.WriteLine("> " + text);
+        }
+
+        public static GameObject Find(string name)
+        {
+            return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        }
+
+        // Presses what a finger would: a button, an MRTK interactable or pressable button, a toggle.
+        public static string Press(string name)
+        {
+            GameObject go = name == null ? null : Find(name);
+            if (go == null)
+                return "nothing active named " + name;
+            if (go.GetComponent<Interactable>() is Interactable interactable)
+            {
+                if (!interactable.IsEnabled)
+                    return name + " is disabled";
+                interactable.TriggerOnClick();
+            }
+            else if (go.GetComponent<PressableButton>() is PressableButton pressable)
+            {
+                pressable.Press();
+            }
+            else if (go.GetComponent<Button>() is Button button)
+            {
+                if (!button.IsInteractable())
+                    return name + " is not interactable";
+                button.onClick.Invoke();
+            }
+            else if (go.GetComponent<Toggle>() is Toggle toggle)
+            {
+                toggle.isOn = !toggle.isOn;
+                return $"{name} is {(toggle.isOn ? "on" : "off")}";
+            }
+            else
+            {
+                return name + " cannot be pressed";
+            }
+            return "pressed " + name;
+        }
+
+        public static string Type(string name, string text)
+        {
+            GameObject go = name == null ? null : Find(name);
+            if (go == null)
+                return "nothing active named " + name;
+            if (go.GetComponent<TMP_InputField>() is TMP_InputField tmp)
+            {
+                tmp.Select();
+                tmp.text = text;
+                tmp.onEndEdit.Invoke(text);
+            }
+            else if (go.GetComponent<InputField>() is InputField field)
+            {
+                field.text = text;
+                field.onEndEdit.Invoke(text);
+            }
+            else
+            {
+                return name + " takes no text";
+            }
+            return $"typed into {name}";
+        }
+
+        public static string List()
+        {
+            var lines = new System.Text.StringBuilder("scene " + SceneManager.GetActiveScene().name);
+            foreach (GameObject root in Engine.SceneObjects().Where(g => g.transform.parent == null && g.activeInHierarchy))
+                Describe(root.transform, 1, lines);
+            return lines.ToString();
+        }
+
+        static void Describe(Transform t, int depth, System.Text.StringBuilder lines)
+        {
+            if (!t.gameObject.activeInHierarchy)
+                return;
+            string kinds = string.Join(", ", t.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name));
+            string text = t.GetComponent<TMP_Text>()?.text ?? t.GetComponent<Text>()?.text ?? t.GetComponent<TMP_InputField>()?.text;
+            lines.Append('\n').Append(new string(' ', depth * 2)).Append(t.name);
+            if (kinds.Length > 0)
+                lines.Append(" [").Append(kinds).Append(']');
+            if (!string.IsNullOrEmpty(text))
+                lines.Append(" \"").Append(text).Append('"');
+            foreach (Transform child in t)
+                Describe(child, depth + 1, lines);
+        }
+    }
+}

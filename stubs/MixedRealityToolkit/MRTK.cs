@@ -1,0 +1,453 @@
+// Stand-in for the Mixed Reality Toolkit (MRTK 2): buttons that raise their events when the
+// device stand-in presses them, the choice dialog, grid layout, solvers, hand joints and the
+// input system's handler registry.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.MixedReality.Toolkit.Input;
+using Microsoft.MixedReality.Toolkit.Utilities;
+using UnityEngine;
+using UnityEngine.Events;
+using Object = UnityEngine.Object;
+
+namespace Microsoft.MixedReality.Toolkit
+{
+    public interface IMixedRealityService
+    {
+    }
+
+    public interface IMixedRealityDataProvider : IMixedRealityService
+    {
+    }
+
+    // The rig's root; the main camera sits under it on a headset.
+    public static class MixedRealityPlayspace
+    {
+        static GameObject playspace;
+
+        public static Transform Transform
+        {
+            get
+            {
+                if (playspace == null)
+                {
+                    playspace = new GameObject("MixedRealityPlayspace");
+                    Object.DontDestroyOnLoad(playspace);
+                }
+                return playspace.transform;
+            }
+        }
+    }
+
+    public static class CoreServices
+    {
+        static readonly MixedRealityInputSystem inputSystem = new MixedRealityInputSystem();
+
+        public static IMixedRealityInputSystem InputSystem { get { return inputSystem; } }
+
+        public static T GetInputSystemDataProvider<T>() where T : IMixedRealityDataProvider
+        {
+            return typeof(T) == typeof(IMixedRealityHandJointService) ? (T)(object)HandJointUtils.service : default(T);
+        }
+    }
+}
+
+namespace Microsoft.MixedReality.Toolkit.Utilities
+{
+    public enum Handedness { None = 0, Left = 1, Right = 2, Both = 3, Other = 4, Any = 7 }
+
+    public enum TrackedHandJoint { None, Wrist, Palm, ThumbTip, IndexKnuckle, IndexTip, MiddleTip, RingTip, PinkyTip }
+
+    public enum TrackedObjectType { Head, ControllerRay, HandJoint, CustomOverride }
+
+    public struct MixedRealityPose
+    {
+        public MixedRealityPose(Vector3 position, Quaternion rotation)
+        {
+            Position = position;
+            Rotation = rotation;
+        }
+
+        public Vector3 Position { get; set; }
+        public Quaternion Rotation { get; set; }
+        public Vector3 Forward { get { return Rotation * Vector3.forward; } }
+    }
+
+    public enum LayoutOrder { ColumnThenRow, RowThenColumn, Horizontal, Vertical }
+
+    // Lays its active children out in a grid of cells when UpdateCollection is called.
+    public class GridObjectCollection : MonoBehaviour
+    {
+        public int Rows { get; set; } = 3;
+        public int Columns { get; set; } = 3;
+        public float CellWidth { get; set; } = 0.2f;
+        public float CellHeight { get; set; } = 0.2f;
+        public LayoutOrder Layout { get; set; } = LayoutOrder.ColumnThenRow;
+        public bool IgnoreInactiveTransforms { get; set; } = true;
+
+        public void UpdateCollection()
+        {
+            int i = 0;
+            foreach (Transform child in transform)
+            {
+                if (IgnoreInactiveTransforms && !child.gameObject.activeSelf)
+                    continue;
+                int col = Layout == LayoutOrder.RowThenColumn ? i / Math.Max(1, Rows) : i % Math.Max(1, Columns);
+                int row = Layout == LayoutOrder.RowThenColumn ? i % Math.Max(1, Rows) : i / Math.Max(1, Columns);
+                child.localPosition = new Vector3(col * CellWidth, -row * CellHeight, 0f);
+                i++;
+            }
+        }
+
+        public bool ContainsNode(Transform node, out int index)
+        {
+            index = 0;
+            foreach (Transform child in transform)
+            {
+                if (child == node)
+                    return true;
+                index++;
+            }
+            index = -1;
+            return false;
+        }
+    }
+}
+
+namespace Microsoft.MixedReality.Toolkit.Utilities.Solvers
+{
+    // Keeps the object at its tracked target (the main camera or the override transform).
+    public class SolverHandler : MonoBehaviour
+    {
+        public TrackedObjectType TrackedTargetType { get; set; } = TrackedObjectType.Head;
+        public Transform TransformOverride { get; set; }
+        public Vector3 AdditionalOffset { get; set; }
+        public bool UpdateSolvers { get; set; } = true;
+
+        public Transform TransformTarget
+        {
+            get { return TrackedTargetType == TrackedObjectType.CustomOverride ? TransformOverride : Camera.main?.transform; }
+        }
+
+        void LateUpdate()
+        {
+            Transform target = TransformTarget;
+            if (UpdateSolvers && target != null)
+                transform.position = target.position + target.rotation * AdditionalOffset;
+        }
+    }
+
+    public class Solver : MonoBehaviour
+    {
+        public SolverHandler SolverHandler { get { return GetComponent<SolverHandler>(); } }
+    }
+
+    public class Follow : Solver
+    {
+    }
+
+    public class RadialView : Solver
+    {
+    }
+}
+
+namespace Microsoft.MixedReality.Toolkit.Input
+{
+    public interface IMixedRealityEventSystem
+    {
+    }
+
+    public interface IMixedRealityInputSystem : IMixedRealityEventSystem
+    {
+        void RegisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler);
+        void UnregisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler);
+    }
+
+    // Keeps the registered handlers; the device stand-in's input reaches them through it.
+    public class MixedRealityInputSystem : IMixedRealityInputSystem
+    {
+        internal readonly List<object> handlers = new List<object>();
+
+        public void RegisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler)
+        {
+            if (!handlers.Contains(handler))
+                handlers.Add(handler);
+        }
+
+        public void UnregisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler)
+        {
+            handlers.Remove(handler);
+        }
+
+        // Stand-in only: a keyword said to the device stand-in; returns how many handlers heard it.
+        public int RaiseSpeechKeyword(string keyword)
+        {
+            IMixedRealitySpeechHandler[] heard = handlers.OfType<IMixedRealitySpeechHandler>().ToArray();
+            foreach (IMixedRealitySpeechHandler h in heard)
+                h.OnSpeechKeywordRecognized(new SpeechEventData { Command = new SpeechCommands(keyword) });
+            return heard.Length;
+        }
+
+        // Stand-in only: a pointer click from the device stand-in.
+        public void RaisePointerClicked()
+        {
+            foreach (IMixedRealityPointerHandler h in handlers.OfType<IMixedRealityPointerHandler>().ToArray())
+            {
+                var e = new MixedRealityPointerEventData();
+                h.OnPointerDown(e);
+                h.OnPointerUp(e);
+                h.OnPointerClicked(e);
+            }
+        }
+    }
+
+    public struct SpeechCommands
+    {
+        public SpeechCommands(string keyword)
+        {
+            Keyword = keyword;
+        }
+
+        public string Keyword { get; private set; }
+    }
+
+    public class SpeechEventData : BaseInputEventData
+    {
+        public SpeechCommands Command { get; set; }
+    }
+
+    public interface IMixedRealitySpeechHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnSpeechKeywordRecognized(SpeechEventData eventData);
+    }
+
+    public class BaseInputEventData : UnityEngine.EventSystems.BaseEventData
+    {
+        public Handedness Handedness { get; set; }
+        public bool used { get; private set; }
+        public void Use() { used = true; }
+    }
+
+    public class InputEventData : BaseInputEventData
+    {
+    }
+
+    public class MixedRealityPointerEventData : InputEventData
+    {
+        public int Count { get; set; }
+    }
+
+    public interface IMixedRealityPointerHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnPointerDown(MixedRealityPointerEventData eventData);
+        void OnPointerDragged(MixedRealityPointerEventData eventData);
+        void OnPointerUp(MixedRealityPointerEventData eventData);
+        void OnPointerClicked(MixedRealityPointerEventData eventData);
+    }
+
+    public interface IMixedRealityInputHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnInputUp(InputEventData eventData);
+        void OnInputDown(InputEventData eventData);
+    }
+
+    public interface IMixedRealityHandJointService : IMixedRealityDataProvider
+    {
+        Transform RequestJointTransform(TrackedHandJoint joint, Handedness handedness);
+        bool IsHandTracked(Handedness handedness);
+    }
+
+    // Hand joints fed by the device stand-in; no hand is tracked until it sets one.
+    public class HandJointService : IMixedRealityHandJointService
+    {
+        internal readonly Dictionary<(TrackedHandJoint, Handedness), MixedRealityPose> poses = new Dictionary<(TrackedHandJoint, Handedness), MixedRealityPose>();
+        readonly Dictionary<(TrackedHandJoint, Handedness), Transform> transforms = new Dictionary<(TrackedHandJoint, Handedness), Transform>();
+
+        public void SetJoint(TrackedHandJoint joint, Handedness hand, MixedRealityPose pose)
+        {
+            poses[(joint, hand)] = pose;
+        }
+
+        public void ClearHands()
+        {
+            poses.Clear();
+        }
+
+        public bool IsHandTracked(Handedness handedness)
+        {
+            return poses.Keys.Any(k => (k.Item2 & handedness) != 0);
+        }
+
+        public Transform RequestJointTransform(TrackedHandJoint joint, Handedness handedness)
+        {
+            if (!transforms.TryGetValue((joint, handedness), out Transform t) || t == null)
+            {
+                var go = new GameObject($"{handedness} {joint}");
+                Object.DontDestroyOnLoad(go);
+                transforms[(joint, handedness)] = t = go.transform;
+            }
+            if (HandJointUtils.TryGetJointPose(joint, handedness, out MixedRealityPose pose))
+                t.SetPositionAndRotation(pose.Position, pose.Rotation);
+            return t;
+        }
+    }
+
+    public static class HandJointUtils
+    {
+        public static readonly HandJointService service = new HandJointService();
+
+        public static bool TryGetJointPose(TrackedHandJoint joint, Handedness handedness, out MixedRealityPose pose)
+        {
+            foreach (var p in service.poses)
+                if (p.Key.Item1 == joint && (p.Key.Item2 & handedness) != 0)
+                {
+                    pose = p.Value;
+                    return true;
+                }
+            pose = new MixedRealityPose(Vector3.zero, Quaternion.identity);
+            return false;
+        }
+    }
+}
+
+namespace Microsoft.MixedReality.Toolkit.UI
+{
+    // A clickable: the device stand-in's `press` invokes OnClick when it is enabled.
+    public class Interactable : MonoBehaviour
+    {
+        public UnityEvent OnClick { get; set; } = new UnityEvent();
+        public bool IsEnabled { get; set; } = true;
+        public bool IsToggled { get; set; }
+        public int CurrentDimension { get; set; }
+
+        public void TriggerOnClick()
+        {
+            if (IsEnabled)
+                OnClick.Invoke();
+        }
+    }
+
+    public class ButtonConfigHelper : MonoBehaviour
+    {
+        public string MainLabelText { get; set; }
+        public string IconName { get; private set; }
+        public UnityEvent OnClick { get { return GetComponent<Interactable>()?.OnClick; } }
+
+        public void SetCharIconByName(string iconName)
+        {
+            IconName = iconName;
+        }
+
+        public void SetQuadIconByName(string iconName)
+        {
+            IconName = iconName;
+        }
+    }
+
+    public class PressableButton : MonoBehaviour
+    {
+        public UnityEvent ButtonPressed { get; set; } = new UnityEvent();
+        public UnityEvent ButtonReleased { get; set; } = new UnityEvent();
+        public UnityEvent TouchBegin { get; set; } = new UnityEvent();
+        public UnityEvent TouchEnd { get; set; } = new UnityEvent();
+
+        public void Press()
+        {
+            ButtonPressed.Invoke();
+            ButtonReleased.Invoke();
+        }
+    }
+
+    public class PressableButtonHoloLens2 : PressableButton
+    {
+    }
+
+    [Flags]
+    public enum DialogButtonType { None = 0, Close = 1, Confirm = 2, Cancel = 4, Accept = 8, Yes = 16, No = 32, OK = 64 }
+
+    public enum DialogState { Uninitialized, Opening, WaitingForInput, InputReceived, Closing, Closed }
+
+    public class DialogResult
+    {
+        public DialogButtonType Buttons { get; set; }
+        public string Title { get; set; }
+        public string Message { get; set; }
+        public DialogButtonType Result { get; set; }
+    }
+
+    // The dialog: one child button per button type (named "Yes", "No", ...); pressing one
+    // closes the dialog with that result.
+    public class Dialog : MonoBehaviour
+    {
+        public DialogResult Result { get; private set; }
+        public DialogState State { get; private set; } = DialogState.Uninitialized;
+        public event Action<DialogResult> OnClosed;
+
+        public static Dialog Open(GameObject dialogPrefab, DialogButtonType buttons, string title, string message, bool placeForNearInteraction, Action<DialogResult> onClosed = null)
+        {
+            GameObject go = dialogPrefab != null ? Instantiate(dialogPrefab) : new GameObject("Dialog");
+            Dialog dialog = go.GetComponent<Dialog>() ?? go.AddComponent<Dialog>();
+            dialog.Result = new DialogResult { Buttons = buttons, Title = title, Message = message };
+            foreach (DialogButtonType type in Enum.GetValues(typeof(DialogButtonType)))
+            {
+                if (type == DialogButtonType.None || (buttons & type) == 0)
+                    continue;
+                var button = new GameObject(type.ToString());
+                button.transform.SetParent(go.transform, false);
+                button.AddComponent<Interactable>().OnClick.AddListener(() => dialog.Dismiss(type));
+            }
+            if (onClosed != null)
+                dialog.OnClosed += onClosed;
+            dialog.State = DialogState.WaitingForInput;
+            Debug.Log($"Dialog: {title} - {message} [{buttons}]");
+            return dialog;
+        }
+
+        void Dismiss(DialogButtonType type)
+        {
+            if (State != DialogState.WaitingForInput)
+                return;
+            Result.Result = type;
+            State = DialogState.Closed;
+            OnClosed?.Invoke(Result);
+            Destroy(gameObject);
+        }
+
+        public void DismissDialog()
+        {
+            Dismiss(DialogButtonType.None);
+        }
+    }
+
+    public class ObjectManipulator : MonoBehaviour
+    {
+    }
+}
+
+namespace Microsoft.MixedReality.Toolkit.UI.BoundsControl
+{
+    public class BoundsControl : MonoBehaviour
+    {
+    }
+}
+
+namespace Microsoft.MixedReality.Toolkit.Experimental.UI
+{
+    public class NonNativeKeyboard : MonoBehaviour
+    {
+        public static NonNativeKeyboard Instance { get; private set; }
+
+        void Awake()
+        {
+            Instance = this;
+        }
+    }
+}
+
+namespace Microsoft.MixedReality.Toolkit.Examples.Experimental.DialogTest
+{
+    // The namespace of MRTK's dialog example, which PlayerSetting and Session import.
+    internal static class DialogTestNamespace
+    {
+    }
+}

@@ -1,0 +1,51 @@
+// Stand-in for UnityEngine.Input: keys pressed by the device stand-in (`key KEYCODE`) are down
+// for one frame; no mouse, axes or touches.
+using UnityStandIn;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None, Backspace, Tab, Return, Escape, Space, Delete,
+        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        UpArrow, DownArrow, RightArrow, LeftArrow,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt,
+        Slash, Semicolon, Quote, Period, Comma, LeftBracket, RightBracket, Minus, Equals, BackQuote, Backslash,
+        Mouse0, Mouse1, Mouse2, JoystickButton0, JoystickButton1, JoystickButton2, JoystickButton3
+    }
+
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public Vector2 position;
+        public Vector2 deltaPosition;
+        public TouchPhase phase;
+        public int fingerId;
+    }
+
+    public static class Input
+    {
+        public static bool GetKeyDown(KeyCode key) { return Engine.keysDown.Contains(key); }
+        public static bool GetKey(KeyCode key) { return Engine.keysHeld.Contains(key); }
+        public static bool GetKeyUp(KeyCode key) { return Engine.keysUp.Contains(key) && !Engine.keysHeld.Contains(key); }
+        public static bool GetKeyDown(string key) { return System.Enum.TryParse(key, true, out KeyCode k) && GetKeyDown(k); }
+        public static bool GetKey(string key) { return System.Enum.TryParse(key, true, out KeyCode k) && GetKey(k); }
+        public static bool GetMouseButtonDown(int button) { return false; }
+        public static bool GetMouseButton(int button) { return false; }
+        public static bool GetMouseButtonUp(int button) { return false; }
+        public static bool GetButtonDown(string name) { return false; }
+        public static bool GetButton(string name) { return false; }
+        public static float GetAxis(string name) { return 0f; }
+        public static float GetAxisRaw(string name) { return 0f; }
+        public static bool anyKey { get { return Engine.keysHeld.Count > 0; } }
+        public static bool anyKeyDown { get { return Engine.keysDown.Count > 0; } }
+        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+        public static int touchCount { get { return 0; } }
+        public static Touch GetTouch(int index) { return new Touch(); }
+        public static string inputString { get { return ""; } }
+    }
+}
