@@ -28,7 +28,13 @@ public class GlobalVariables : MonoBehaviourPunCallbacks
     public bool IsDemo
     {
         get { return isDemo; }
-        set { isDemo = value; }
+        set
+        {
+            isDemo = value;
+            // ModuleManager keeps the demo flag and runs the demo countdown.
+            if (ModuleManager.instance != null)
+                ModuleManager.instance.isDemo = ModuleManager.instance.isCountdown = value;
+        }
     }
 
     public static string serverURL = "https://server.example/";

@@ -329,7 +329,7 @@ public class LoginRegisterNormalManager : MonoBehaviour
                 if (response.success)
                 {
                     PlayerPrefs.SetString("name", usernameRegister);
-                    PlayerPrefs.SetString("email", passwordRegister);
+                    PlayerPrefs.SetString("email", usernameRegister);
                     Debug.LogError("Loading Hand Menu Layout Examples Scene");
                     SceneManager.LoadScene(2);
                 }

@@ -5,12 +5,13 @@ using Mono.Data.Sqlite;
 public class SQLiteManager : MonoBehaviour
 {
     private string connectionString;
+    public string databasePath;
 
     void Start()
     {
 
         // Construct the database connection string
-        connectionString = "URI=file:" + "C:/Users/jdoe/Desktop/SELBENIX - Kopya/Assets/Databases/SelbenixDB.db";
+        connectionString = "URI=file:" + databasePath;
 
         string query = "SELECT * FROM users";
         Debug.Log("Connecting to database...");

@@ -69,8 +69,8 @@ public class UserNotification : MonoBehaviour
     {
         Debug.LogError("Logged out or left room: " + username.text);
 
-        // If not on LoginScene, send logout request
-        if (SceneManager.GetActiveScene().name != "LoginScene")
+        // On LoginScene, send logout request, then retry the login
+        if (SceneManager.GetActiveScene().name == "LoginScene")
         {
             StartCoroutine(SendStateChangeRequestCoroutine(username.text, false));
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
+using StandIn.Server;
 using UnityStandIn;
 
 namespace Start
@@ -12,17 +13,30 @@ namespace Start
     {
         public const float FrameTime = 1f / 30f;
 
-        // What a start and a test share: the scene list and prefabs, then scene 0.
-        public static void Boot()
+        // What a start and a test share: the scene list and prefabs, then the first scene.
+        public static void Boot(string firstScene = "LoginScene")
         {
             Engine.Reset();
             Scenes.Register();
-            Engine.LoadNow(0);
+            Engine.LoadNow(Engine.Scenes.FindIndex(s => s.Key == firstScene));
         }
 
+        // Without STANDIN_SERVER, the server stand-in starts in process on a free loopback port.
+        public static void StartServer()
+        {
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("STANDIN_SERVER")))
+                return;
+            string url = ServerStandIn.Start(UnityEngine.Application.persistentDataPath);
+            Environment.SetEnvironmentVariable("STANDIN_SERVER", url);
+            Console.WriteLine("server stand-in at " + url);
+        }
+
+        // The first argument names the first scene (LoginScene by default, ServerlessLoginScene
+        // for a serverless build).
         public static int Main(string[] args)
         {
-            Boot();
+            StartServer();
+            Boot(args.Length > 0 ? args[0] : "LoginScene");
             var device = new Device(Console.Out);
             var commands = new BlockingCollection<string>();
             var reader = new Thread(() =>

@@ -21,8 +21,11 @@ namespace Start
             Engine.Scenes.Clear();
             Engine.Prefabs.Clear();
             Add("LoginScene", LoginScene);
-            Add("GameManager", () => { });
-            Add("HandMenuLayoutExamples", () => { });
+            Add("GameManager", GameManager);
+            Add("HandMenuLayoutExamples", Camera);
+            Add("ServerlessLoginScene", ServerlessLoginScene);
+            Add("AvatarCreatorWizard", Camera);
+            Add("Plan Upgrade", Camera);
         }
 
         static void Add(string name, Action build)
@@ -80,13 +83,18 @@ namespace Start
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>();
             cam.AddComponent<AudioListener>();
+            ActivateRoots();
         }
 
         // The session's persistent singletons; each keeps itself with DontDestroyOnLoad.
-        static void Persistent()
+        static UserNotification Persistent(bool serverless)
         {
             GlobalVariables globals = Root("GlobalVariables").AddComponent<GlobalVariables>();
+            globals.isServerless = serverless;
             globals.loadingGUI = Child(globals.transform, "LoadingGUI", false);
+            globals.gameObject.AddComponent<AccountLogout>();
+            Root("AccountLoginStateTracker").AddComponent<AccountLoginStateTracker>();
+            Root("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 
             UserNotification notification = Root("UserNotification").AddComponent<UserNotification>();
             Transform panel = (notification.infoPanel = Child(notification.transform, "InfoPanel", false)).transform;
@@ -107,6 +115,7 @@ namespace Start
             Root("LoadLoginSceneManager").AddComponent<LoadLoginSceneManager>();
             ModuleManager modules = Root("ModuleManager").AddComponent<ModuleManager>();
             modules.singlePlayerPanel = Child(modules.transform, "SinglePlayerPanel", false);
+            modules.freeTimeInMinutes = 5;
             Root("UserPackageInfo").AddComponent<UserPackageInfo>();
             Root("UserRoleManager").AddComponent<UserRoleManager>();
             Root("UsersInRoomServerSync").AddComponent<UsersInRoomServerSync>();
@@ -117,13 +126,14 @@ namespace Start
             Button(rejoin.rejoinGUIAndroidButtons.transform, "RejoinButton", rejoin.OnRejoinButton);
             rejoin.rejoinGUIAndroidWaiting = Child(rejoin.rejoinGUIAndroid.transform, "RejoinWaiting");
             Root("ActivityLimitManager").AddComponent<ActivityLimitManager>();
-            Root("InactivityTimeout").AddComponent<InactivityTimeout>();
+            Root("InactivityTimeout").AddComponent<InactivityTimeout>().timeoutDuration = 600f;
+            return notification;
         }
 
         static void LoginScene()
         {
             Camera();
-            Persistent();
+            UserNotification notification = Persistent(false);
 
             GameObject screen = Root("LoginScreen");
             LoginRegisterNormalManager login = screen.AddComponent<LoginRegisterNormalManager>();
@@ -152,7 +162,63 @@ namespace Start
             login.usernameRegisterInputSQ = Field(sqlite, "UsernameRegisterInputSQ");
             login.passwordRegisterInputSQ = Field(sqlite, "PasswordRegisterInputSQ");
             Button(sqlite, "RegisterSQButton", login.RegisterSQ);
+            sqlite.gameObject.AddComponent<SQLiteManager>().databasePath = System.IO.Path.Combine(Application.persistentDataPath, "SelbenixDB.db");
 
+            notification.username = login.usernameInput;
+            TabNavigation tabs = screen.AddComponent<TabNavigation>();
+            tabs.usernameField = login.usernameInput;
+            tabs.passwordField = login.passwordInput;
+
+            ObjectActivator activator = screen.AddComponent<ObjectActivator>();
+            Child<Toggle>(screen.transform, "DemoToggle").onValueChanged.AddListener(activator.SetIsDemo);
+            DemoReset demo = screen.AddComponent<DemoReset>();
+            Child(screen.transform, "DemoButton").AddComponent<Interactable>().OnClick.AddListener(demo.SelectDemo);
+            Child(screen.transform, "ExitDemoButton").AddComponent<Interactable>().OnClick.AddListener(demo.ExitDemo);
+
+            // The older login and register forms.
+            GameObject forms = Root("OldForms");
+            AuthManager auth = forms.AddComponent<AuthManager>();
+            LoginSceneManager oldLogin = Child<LoginSceneManager>(forms.transform, "OldLoginForm");
+            oldLogin.authManager = auth;
+            oldLogin.Input = Field(oldLogin.transform, "OldUsernameInput");
+            oldLogin.KeyboardInput = Field(oldLogin.transform, "OldPasswordInput");
+            Button(oldLogin.transform, "OldUsernameNextButton", oldLogin.SaveUsername);
+            Button(oldLogin.transform, "OldLoginButton", oldLogin.Login);
+            RegisterSceneManager oldRegister = Child<RegisterSceneManager>(forms.transform, "OldRegisterForm");
+            oldRegister.authManager = auth;
+            oldRegister.username = Field(oldRegister.transform, "OldRegisterUsername");
+            oldRegister.email = Field(oldRegister.transform, "OldRegisterEmail");
+            oldRegister.password = Field(oldRegister.transform, "OldRegisterPassword");
+            oldRegister.repassword = Field(oldRegister.transform, "OldRegisterRepassword");
+            Button(oldRegister.transform, "SaveUsernameButton", oldRegister.SaveUsername);
+            Button(oldRegister.transform, "SaveEmailButton", oldRegister.SaveEmail);
+            Button(oldRegister.transform, "SavePasswordButton", oldRegister.SavePassword);
+            Button(oldRegister.transform, "SaveRepasswordButton", oldRegister.SaveRepassword);
+            Button(oldRegister.transform, "SaveRegisterButton", oldRegister.SaveRegister);
+
+            ActivateRoots();
+        }
+
+        static void ServerlessLoginScene()
+        {
+            Camera();
+            Persistent(true);
+            GameObject screen = Root("ServerlessLoginScreen");
+            ServerlessLogin login = screen.AddComponent<ServerlessLogin>();
+            login.Company = screen.AddComponent<CompanyGet>();
+            login.nicknameText = (TextMeshProUGUI)Field(screen.transform, "NicknameInput").textComponent;
+            login.nicknameTextAndroid = (TextMeshProUGUI)Field(screen.transform, "NicknameInputAndroid").textComponent;
+            Button(screen.transform, "ServerlessLoginButton", login.OnLogin);
+            ActivateRoots();
+        }
+
+        static void GameManager()
+        {
+            Camera();
+            GameObject menu = Root("HandMenu");
+            menu.AddComponent<GetAvatar>();
+            Child(menu.transform, "LogoutButton").AddComponent<Interactable>().OnClick.AddListener(() => GlobalVariables.instance.GetComponent<AccountLogout>().OnLoggedOut());
+            Child(menu.transform, "QuitButton").AddComponent<Interactable>().OnClick.AddListener(() => GlobalVariables.instance.GetComponent<AccountLogout>().Quit());
             ActivateRoots();
         }
     }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using StandIn.Server;
 using Start;
+using UnityEngine.SceneManagement;
 using UnityStandIn;
 using Xunit;
 
@@ -11,13 +13,53 @@ namespace Program.Tests
     // Starts the player as the start does, with a fresh data folder, and steps its frames.
     public static class Player
     {
-        public static void Boot()
+        // A fresh data folder and, unless serverless, a fresh server stand-in; then the first scene.
+        public static void Boot(string firstScene = "LoginScene", bool server = true)
         {
             string data = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("STANDIN_DATA", data);
-            Host.Boot();
+            ServerStandIn.Stop();
+            Environment.SetEnvironmentVariable("STANDIN_SERVER", server ? ServerStandIn.Start(data) : "http://127.0.0.1:9/");
+            Host.Boot(firstScene);
             Frames(2);
+        }
+
+        public static string Scene
+        {
+            get { return SceneManager.GetActiveScene().name; }
+        }
+
+        public static void Type(string field, string text)
+        {
+            string result = Device.Type(field, text);
+            Assert.True(result.StartsWith("typed"), result);
+        }
+
+        public static void Press(string name)
+        {
+            string result = Device.Press(name);
+            Assert.True(result.StartsWith("pressed") || result.Contains(" is o"), result);
+        }
+
+        public static void Login(string email, string password)
+        {
+            Type("UsernameInput", email);
+            Type("PasswordInput", password);
+            Press("LoginButton");
+        }
+
+        // Waits for the scene, then lets its Start calls run.
+        public static bool InScene(string name)
+        {
+            bool reached = Until(() => Scene == name);
+            Frames(2);
+            return reached;
+        }
+
+        public static string Notice
+        {
+            get { return UserNotification.instance.infoPanel.activeSelf ? UserNotification.instance.infoText.text : null; }
         }
 
         public static void Frames(int count)

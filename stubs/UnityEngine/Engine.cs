@@ -437,25 +437,83 @@ namespace UnityStandIn
             }
         }
 
-        static object Remap(object value, Dictionary<Object, Object> map)
+        // Unity copies serialized data deeply: lists, arrays and [Serializable] classes are new
+        // copies, references into the copied hierarchy point at the copies.
+        static object Remap(object value, Dictionary<Object, Object> map, int depth = 0)
         {
-            if (value is Object o && map.TryGetValue(o, out Object mapped))
-                return mapped;
-            if (value is Array a && (typeof(Object).IsAssignableFrom(a.GetType().GetElementType())))
+            if (value == null || depth > 10)
+                return value;
+            if (value is Object o)
+                return map.TryGetValue(o, out Object mapped) ? mapped : value;
+            Type type = value.GetType();
+            if (value is UnityEngine.Events.UnityEventBase)
+            {
+                object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+                for (Type t = type; t != typeof(object); t = t.BaseType)
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (f.GetValue(value) is IList listeners)
+                            f.SetValue(copy, Activator.CreateInstance(f.FieldType, listeners));
+                return copy;
+            }
+            if (value is Array a)
             {
                 var copy = (Array)a.Clone();
                 for (int i = 0; i < copy.Length; i++)
-                    copy.SetValue(Remap(copy.GetValue(i), map), i);
+                    copy.SetValue(Remap(copy.GetValue(i), map, depth + 1), i);
                 return copy;
             }
-            if (value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
+            if (value is IList list && type.IsGenericType)
             {
-                var copy = (IList)Activator.CreateInstance(value.GetType());
+                var copy = (IList)Activator.CreateInstance(type);
                 foreach (object item in list)
-                    copy.Add(Remap(item, map));
+                    copy.Add(Remap(item, map, depth + 1));
+                return copy;
+            }
+            if (type.IsClass && type.IsSerializable && type != typeof(string) && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                object copy = Activator.CreateInstance(type);
+                foreach (FieldInfo f in SerializedFields(type))
+                    f.SetValue(copy, Remap(f.GetValue(value), map, depth + 1));
                 return copy;
             }
             return value;
+        }
+
+        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (Type t = type; t != null && t != typeof(object) && t != typeof(Component); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+                        yield return f;
+        }
+
+        // As Unity's serializer does for a new component: serialized strings, lists, arrays and
+        // [Serializable] classes are never null.
+        internal static void FillSerializedDefaults(object target, int depth = 0)
+        {
+            if (depth > 7)
+                return;
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                if (f.GetValue(target) != null || f.DeclaringType.Namespace != null && f.DeclaringType.Namespace.StartsWith("UnityEngine"))
+                    continue;
+                Type type = f.FieldType;
+                object value = null;
+                if (type == typeof(string))
+                    value = "";
+                else if (type.IsArray && type.GetArrayRank() == 1)
+                    value = Array.CreateInstance(type.GetElementType(), 0);
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    value = Activator.CreateInstance(type);
+                else if (type.IsClass && type.IsSerializable && !type.IsAbstract && !type.IsGenericType && !typeof(Object).IsAssignableFrom(type)
+                    && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    value = Activator.CreateInstance(type);
+                    FillSerializedDefaults(value, depth + 1);
+                }
+                if (value != null)
+                    f.SetValue(target, value);
+            }
         }
 
         // Resources.Load for GameObjects: the prefab builders registered by the host.

@@ -117,6 +117,8 @@ namespace UnityEngine
             {
                 components.Add(c);
             }
+            if (c is MonoBehaviour)
+                Engine.FillSerializedDefaults(c);
             return c;
         }
 

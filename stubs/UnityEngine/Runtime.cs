@@ -93,10 +93,13 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
+        public static event Action quitting;
+
         public static void Quit()
         {
             Engine.Log("Application.Quit");
             Engine.QuitRequested = true;
+            quitting?.Invoke();
         }
 
         public static void Quit(int exitCode)

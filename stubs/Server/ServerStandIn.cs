@@ -1,0 +1,58 @@
+// Stand-in for the backend server and the outside hosts the code names. Requests arrive through
+// the engine stand-in's STANDIN_SERVER redirect, which passes the original host on in
+// X-Original-Host; routes for hosts other than the backend check it.
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+
+namespace StandIn.Server
+{
+    public static class ServerStandIn
+    {
+        public const string PortalHost = "www.portal.example";
+
+        public static Store Store { get; private set; }
+        static WebApplication app;
+
+        // Starts on a free loopback port and returns its base URL, for example http://127.0.0.1:5123/.
+        public static string Start(string dataFolder)
+        {
+            Stop();
+            Store = new Store(dataFolder);
+            WebApplicationBuilder builder = WebApplication.CreateBuilder();
+            builder.Logging.ClearProviders();
+            builder.WebHost.UseUrls("http://127.0.0.1:0");
+            app = builder.Build();
+            app.Use((context, next) =>
+            {
+                if (context.Request.Headers.TryGetValue("X-Original-Host", out var host))
+                    context.Request.Host = new HostString(host.ToString());
+                return next(context);
+            });
+            Accounts.Map(app, Store);
+            app.StartAsync().GetAwaiter().GetResult();
+            string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+            return address.TrimEnd('/') + "/";
+        }
+
+        public static void Stop()
+        {
+            if (app == null)
+                return;
+            app.StopAsync().GetAwaiter().GetResult();
+            app = null;
+        }
+
+        public static async Task<IFormCollection> Form(HttpRequest request)
+        {
+            return request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
+        }
+    }
+}

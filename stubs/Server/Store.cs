@@ -1,0 +1,118 @@
+// Stand-in for the backend's database: companies and users in memory, loaded from seed.json;
+// the SQLite side's users in a real SQLite file in the data folder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Microsoft.Data.Sqlite;
+
+namespace StandIn.Server
+{
+    public class Company
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+        public string gptKey { get; set; }
+        public string photonToken { get; set; }
+        public string ip { get; set; }
+        public string port { get; set; }
+    }
+
+    public class Account
+    {
+        public string userid { get; set; }
+        public string username { get; set; }
+        public string email { get; set; }
+        public string password { get; set; }
+        public string company { get; set; }
+        public string avatar { get; set; } = "";
+        public string[] roles { get; set; } = new string[0];
+        public int numberOfPeople { get; set; }
+        public bool isPaid { get; set; }
+        public bool hasActivePackage { get; set; }
+        public bool isClassModuleActive { get; set; }
+        public bool isMrModuleActive { get; set; }
+        public bool isQuizModuleActive { get; set; }
+        public bool isMinigameModuleActive { get; set; }
+        public bool isLogin { get; set; }
+    }
+
+    public class Store
+    {
+        class Seed
+        {
+            public List<Company> companies { get; set; }
+            public List<Account> users { get; set; }
+            public List<Account> sqliteUsers { get; set; }
+        }
+
+        public readonly List<Company> Companies;
+        public readonly List<Account> Users;
+        public readonly string SqlitePath;
+        readonly object gate = new object();
+
+        public Store(string dataFolder)
+        {
+            using (Stream s = typeof(Store).Assembly.GetManifestResourceStream("StandIn.Server.seed.json"))
+            {
+                Seed seed = JsonSerializer.Deserialize<Seed>(s);
+                Companies = seed.companies;
+                Users = seed.users;
+                Directory.CreateDirectory(dataFolder);
+                SqlitePath = Path.Combine(dataFolder, "SelbenixDB.db");
+                using (SqliteConnection db = Open())
+                {
+                    Run(db, "CREATE TABLE IF NOT EXISTS users (id INTEGER PRIMARY KEY AUTOINCREMENT, username TEXT UNIQUE NOT NULL, password TEXT NOT NULL)");
+                    foreach (Account a in seed.sqliteUsers)
+                        Run(db, "INSERT OR IGNORE INTO users (username, password) VALUES ($u, $p)", ("$u", a.username), ("$p", a.password));
+                }
+            }
+        }
+
+        public T Locked<T>(Func<T> action)
+        {
+            lock (gate)
+                return action();
+        }
+
+        public Account FindUser(string nameOrEmail)
+        {
+            return Users.FirstOrDefault(u => string.Equals(u.email, nameOrEmail, StringComparison.OrdinalIgnoreCase) || u.username == nameOrEmail);
+        }
+
+        public Company FindCompany(string id)
+        {
+            return Companies.FirstOrDefault(c => c.id == id);
+        }
+
+        public SqliteConnection Open()
+        {
+            var db = new SqliteConnection("Data Source=" + SqlitePath);
+            db.Open();
+            return db;
+        }
+
+        public static int Run(SqliteConnection db, string sql, params (string name, object value)[] args)
+        {
+            using (SqliteCommand command = db.CreateCommand())
+            {
+                command.CommandText = sql;
+                foreach (var a in args)
+                    command.Parameters.AddWithValue(a.name, a.value);
+                return command.ExecuteNonQuery();
+            }
+        }
+
+        public static object Scalar(SqliteConnection db, string sql, params (string name, object value)[] args)
+        {
+            using (SqliteCommand command = db.CreateCommand())
+            {
+                command.CommandText = sql;
+                foreach (var a in args)
+                    command.Parameters.AddWithValue(a.name, a.value);
+                return command.ExecuteScalar();
+            }
+        }
+    }
+}
