@@ -20,7 +20,7 @@ public class ClassModuleActivator : MonoBehaviour
         bool isQuizModuleActive = ModuleManager.instance.isQuizModuleActive;
         bool isMinigameModuleActive = ModuleManager.instance.isMinigameModuleActive;
         
-        handMenuMrButton.SetActive(isClassModuleActive);
+        handMenuMrButton.SetActive(ModuleManager.instance.isMrModuleActive);
         handMenuQuizButton.SetActive(isQuizModuleActive);
         handMenuMinigameButton.SetActive(isMinigameModuleActive);
         

@@ -68,11 +68,12 @@ public class Session : MonoBehaviour
         Debug.Log($"LogoutButton is assigned: {LogoutButton != null}");
 
         Debug.Log("1");
-        // Listeners are wired only when all three references are found, but eventsAssigned still
-        // blocks any rewiring after the first time.
+        // Listeners are wired only when all three references are found; the found objects are new,
+        // so they are wired again.
         if (LoginButton != null && LogoutButton != null && dialogExampleController!= null)
         {
             Debug.Log("References found and assigned successfully");
+            eventsAssigned = false;
             AssignButtonEvents();
         }
         Debug.Log($"DialogExampleController is assigned: {dialogExampleController != null}");    

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.MixedReality.Toolkit.UI;
+using Photon.Pun;
 using Microsoft.MixedReality.Toolkit.Utilities;
 using TMPro;
 using UnityEngine;
@@ -24,8 +25,12 @@ namespace Start
             Add("GameManager", GameManager);
             Add("HandMenuLayoutExamples", Camera);
             Add("ServerlessLoginScene", ServerlessLoginScene);
-            Add("AvatarCreatorWizard", Camera);
-            Add("Plan Upgrade", Camera);
+            Add("MainPage", MainPage);
+            Add("Class 1", Class1);
+            // Scenes whose own parts come with their areas; for now each holds its camera.
+            foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
+                "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab" })
+                Add(name, Camera);
         }
 
         static void Add(string name, Action build)
@@ -68,6 +73,23 @@ namespace Start
             var field = Child<TMP_InputField>(parent, name);
             field.textComponent = Child<TextMeshProUGUI>(field.transform, "Text");
             return field;
+        }
+
+        static Interactable Clickable(Transform parent, string name, UnityAction onClick = null, string tag = "Untagged")
+        {
+            var button = Child<Interactable>(parent, name);
+            button.gameObject.tag = tag;
+            button.gameObject.AddComponent<ButtonConfigHelper>().MainLabelText = name;
+            if (onClick != null)
+                button.OnClick.AddListener(onClick);
+            return button;
+        }
+
+        static DialogExampleController Dialogs(string name, string tag)
+        {
+            GameObject go = Root(name);
+            go.tag = tag;
+            return go.AddComponent<DialogExampleController>();
         }
 
         static Button Button(Transform parent, string name, UnityAction onClick)
@@ -217,9 +239,164 @@ namespace Start
             Camera();
             GameObject menu = Root("HandMenu");
             menu.AddComponent<GetAvatar>();
-            Child(menu.transform, "LogoutButton").AddComponent<Interactable>().OnClick.AddListener(() => GlobalVariables.instance.GetComponent<AccountLogout>().OnLoggedOut());
-            Child(menu.transform, "QuitButton").AddComponent<Interactable>().OnClick.AddListener(() => GlobalVariables.instance.GetComponent<AccountLogout>().Quit());
+            Clickable(menu.transform, "LogoutButton", () => GlobalVariables.instance.GetComponent<AccountLogout>().OnLoggedOut());
+            Clickable(menu.transform, "QuitButton", () => GlobalVariables.instance.GetComponent<AccountLogout>().Quit());
+            menu.AddComponent<MainSceneManager>().userText = Child<TextMeshPro>(menu.transform, "UserNameText");
+
+            // Persistent hub parts: the scene loader with the MRTK3 components it shows and hides.
+            GameObject mrtk3 = Root("MRTK3Components");
+            mrtk3.AddComponent<MRTK3ComponentManager>();
+            mrtk3.AddComponent<SceneLoader>();
+            Child(mrtk3.transform, "NonNativeKeyboard", false).AddComponent<Microsoft.MixedReality.Toolkit.Experimental.UI.NonNativeKeyboard>();
+
+            DialogExampleController dialogs = Dialogs("DialogExampleController", "DialogExampleControllerTag");
+            DialogExampleController sessionDialogs = Dialogs("DialogExampleController2", "DialogExampleControllerTag2");
+
+            // Host or client, then the task menu.
+            RoleManager roles = Root("RoleManager").AddComponent<RoleManager>();
+            roles.dialogExampleController = Root("RoleDialogController").AddComponent<DialogExampleController>();
+            roles.roleMenu = Child(roles.transform, "RoleMenu", false);
+            roles.HostButton = Clickable(roles.roleMenu.transform, "HostButton", null, "HostTag");
+            roles.ClientButton = Clickable(roles.roleMenu.transform, "ClientButton", null, "ClientTag");
+            roles.taskMenu = Child(roles.transform, "TaskMenu", false);
+            roles.taskMenu.tag = "TaskMenuTag";
+
+            // Single or multi player through the dialog and the payment gate.
+            PlayerSetting play = Root("PlayerSetting").AddComponent<PlayerSetting>();
+            play.dialogExampleController = dialogs;
+            GameObject playButtons = Root("PlayModeButtons");
+            playButtons.tag = "RoleMenu2Tag";
+            play.buttonContainer = playButtons;
+            play.singlePlayerButton = Clickable(playButtons.transform, "SinglePlayerButton", null, "SinglePlayerButtonTag");
+            play.multiPlayerButton = Clickable(playButtons.transform, "MultiPlayerButton", null, "MultiPlayerButtonTag");
+
+            // Session's login and logout, each through its own dialog.
+            Session session = Root("Session").AddComponent<Session>();
+            session.dialogExampleController = sessionDialogs;
+            GameObject logMenu = Root("LogMenu");
+            logMenu.tag = "LogMenuTag";
+            session.LoginButton = Clickable(logMenu.transform, "SessionLoginButton", null, "LoginTag");
+            session.LogoutButton = Clickable(logMenu.transform, "SessionLogoutButton", null, "LogoutTag");
+
+            // The mode menu: each mode asks through the accept/deny dialog.
+            GameObject modes = Root("ModeMenu");
+            DialogController modeDialog = modes.AddComponent<DialogController>();
+            modeDialog.dialogObject.prefab = Child(modes.transform, "ModeDialog", false);
+            modeDialog.dialogObject.acceptButton = Clickable(modeDialog.dialogObject.prefab.transform, "AcceptButton");
+            modeDialog.dialogObject.denyButton = Clickable(modeDialog.dialogObject.prefab.transform, "DenyButton");
+            GridObjectCollection modeGrid = Child<GridObjectCollection>(modes.transform, "ModeButtons");
+            Clickable(modeGrid.transform, "MultiplayerModeButton", () => modeDialog.ShowDialog(0));
+            GameObject minigame = Clickable(modeGrid.transform, "MinigameModeButton", () => modeDialog.ShowDialog(1)).gameObject;
+            Clickable(modeGrid.transform, "SceneDesignerModeButton", () => modeDialog.ShowDialog(2));
+            Clickable(modeGrid.transform, "DemoModeButton", () => modeDialog.ShowDialog(3));
+            GameManagerModuleActivator modeGate = modes.AddComponent<GameManagerModuleActivator>();
+            modeGate.minigameButton = minigame;
+            modeGate.objectCollection = modeGrid;
+
+            // Module buttons: hidden or locked when the account lacks the module.
+            GameObject modules = Root("ModulePanel");
+            ModuleAccessButtonStateManager states = modules.AddComponent<ModuleAccessButtonStateManager>();
+            states.mrButtons.Add(Clickable(modules.transform, "MrModuleButton").gameObject);
+            states.classButtons.Add(Clickable(modules.transform, "ClassModuleButton").gameObject);
+            states.quizButtons.Add(Clickable(modules.transform, "QuizModuleButton").gameObject);
+            states.minigameButtons.Add(Clickable(modules.transform, "MinigameModuleButton").gameObject);
+            foreach (ModuleType type in Enum.GetValues(typeof(ModuleType)))
+            {
+                ModuleAccessManager access = Clickable(modules.transform, type + "AccessButton").gameObject.AddComponent<ModuleAccessManager>();
+                typeof(ModuleAccessManager).GetField("moduleType", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(access, type);
+            }
+
+            // The persistent scene-change bar of the WebGL build.
+            WebGLChangeSceneUI bar = Root("WebGLChangeSceneUI").AddComponent<WebGLChangeSceneUI>();
+            bar.mrButton = Clickable(bar.transform, "BarMrButton").gameObject;
+            bar.classButton = Clickable(bar.transform, "BarClassButton").gameObject;
+            bar.quizButton = Clickable(bar.transform, "BarQuizButton").gameObject;
+            bar.minigameButton = Clickable(bar.transform, "BarMinigameButton").gameObject;
+            bar.patientRoomButton = Clickable(bar.transform, "BarPatientRoomButton").gameObject;
+            bar.multiplayerButton = Clickable(bar.transform, "BarMultiplayerButton").gameObject;
+            bar.demoButtons.Add(Clickable(bar.transform, "BarDemoButton").gameObject);
+
+            // Role and platform activators.
+            GameObject roleObjects = Root("RoleObjects");
+            roleObjects.AddComponent<PhotonView>();
+            StudentTeacherObjectActivator teacherTools = roleObjects.AddComponent<StudentTeacherObjectActivator>();
+            teacherTools.teacherOnlyObjects.Add(Child(roleObjects.transform, "TeacherTools"));
+            teacherTools.windowsOnlyObjects.Add(Child(roleObjects.transform, "WindowsTools"));
+            teacherTools.androidOnlyObjects.Add(Child(roleObjects.transform, "AndroidTools"));
+            UserRoleObjectActivator byRole = roleObjects.AddComponent<UserRoleObjectActivator>();
+            byRole.studentOnlyObjects.Add(Child(roleObjects.transform, "StudentPanel"));
+            byRole.teacherOnlyObjects.Add(Child(roleObjects.transform, "TeacherPanel"));
+            byRole.adminOnlyObjects.Add(Child(roleObjects.transform, "AdminPanel"));
+            for (int i = 0; i < 3; i++)
+            {
+                int role = i;
+                Clickable(roleObjects.transform, (UserRoleManager.Roles)role + "Button", () => byRole.OnRoleSelected(role));
+            }
+            ObjectScaleToZeroSetter platform = roleObjects.AddComponent<ObjectScaleToZeroSetter>();
+            platform.multiplayerOnly.Add(Child(roleObjects.transform, "MultiplayerOnlyPanel"));
+            platform.questOnly.Add(Child(roleObjects.transform, "QuestOnlyPanel"));
+            platform.webGLActive.Add(Child(roleObjects.transform, "WebGLOnlyPanel").transform);
+
+            // The language switch and the texts it translates.
+            GameObject language = Root("Language");
+            LocalizedTextManager texts = language.AddComponent<LocalizedTextManager>();
+            Set(texts, "languageIcon", Child<SpriteRenderer>(language.transform, "LanguageIcon"));
+            Set(texts, "languageText", Child<TextMeshPro>(language.transform, "LanguageText"));
+            TextMeshPro title = Child<TextMeshPro>(language.transform, "TitleText");
+            title.text = "Welcome";
+            var entry = new LocalizedTextManager.LocalizedText { textComponent = title, originalText = "Welcome" };
+            entry.translationEntries.Add(new LocalizedTextManager.LanguageEntry { languageCode = "en", translation = "Welcome" });
+            entry.translationEntries.Add(new LocalizedTextManager.LanguageEntry { languageCode = "de", translation = "Willkommen" });
+            entry.translationEntries.Add(new LocalizedTextManager.LanguageEntry { languageCode = "tr", translation = "Hoş geldiniz" });
+            texts.localizedTexts.Add(entry);
+            Clickable(language.transform, "LanguageButton", texts.ToggleLanguage);
+
             ActivateRoots();
+        }
+
+        static void MainPage()
+        {
+            Camera();
+            GameObject page = Root("MainPage");
+            MainPage main = page.AddComponent<MainPage>();
+            Clickable(page.transform, "StartButton", main.OnPressableButtonClicked);
+            Clickable(page.transform, "HeartAnatomyButton", null, "HeartAnatomyTag");
+            Clickable(page.transform, "SkeletalSystemButton", null, "SkeletalSystemTag");
+            Clickable(page.transform, "RadiologicalImagingButton", null, "RadiologicalImagingTag");
+            Clickable(page.transform, "HomeButton", null, "HomeTag");
+            Root("MainPageController2").AddComponent<MainPageController2>();
+
+            LoadSceneSinglePlayer single = page.AddComponent<LoadSceneSinglePlayer>();
+            Clickable(page.transform, "ShowroomButton", single.LoadShowroom);
+            Clickable(page.transform, "MrTestButton", single.LoadMrTestScene);
+            Clickable(page.transform, "Class1SinglePlayerButton", single.LoadClass1Scene);
+            Clickable(page.transform, "GameButton", single.LoadGame);
+            Clickable(page.transform, "PatientRoomButton", single.LoadPatientRoom);
+            Clickable(page.transform, "AnatomiLabButton", single.LoadAnatomiLabRoom);
+            Clickable(page.transform, "BackToLoginButton", single.LoadLogin);
+            Clickable(page.transform, "ExitAppButton", single.LogoutApp);
+            SceneLoaderGeneral general = page.AddComponent<SceneLoaderGeneral>();
+            Clickable(page.transform, "PatientRoomGeneralButton", () => general.LoadScene("PatientRoom"));
+            ActivateRoots();
+        }
+
+        // The class scene's hand menu, gated by modules and by the master client.
+        static void Class1()
+        {
+            Camera();
+            GameObject menu = Root("ClassHandMenu");
+            ClassModuleActivator gate = menu.AddComponent<ClassModuleActivator>();
+            gate.objectCollection = Child<GridObjectCollection>(menu.transform, "HandMenuButtons");
+            gate.handMenuMrButton = Clickable(gate.objectCollection.transform, "HandMenuMrButton").gameObject;
+            gate.handMenuQuizButton = Clickable(gate.objectCollection.transform, "HandMenuQuizButton").gameObject;
+            gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
+            menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
+            ActivateRoots();
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
         }
     }
 }

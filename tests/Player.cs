@@ -40,6 +40,7 @@ namespace Program.Tests
         {
             string result = Device.Press(name);
             Assert.True(result.StartsWith("pressed") || result.Contains(" is o"), result);
+            Frames(1);
         }
 
         public static void Login(string email, string password)
@@ -50,6 +51,25 @@ namespace Program.Tests
         }
 
         // Waits for the scene, then lets its Start calls run.
+        public static void ServerlessLogin()
+        {
+            Boot("ServerlessLoginScene", server: false);
+            Type("NicknameInput", "Ada");
+            Press("ServerlessLoginButton");
+            Assert.True(InScene("GameManager"));
+        }
+
+        public static void TeacherLogin()
+        {
+            Login("teacher@school.example", "teacher123");
+            Assert.True(InScene("GameManager"));
+        }
+
+        public static bool Active(string name)
+        {
+            return Device.Find(name) != null;
+        }
+
         public static bool InScene(string name)
         {
             bool reached = Until(() => Scene == name);

@@ -221,6 +221,10 @@ namespace Microsoft.MixedReality.Toolkit.Input
         void OnSpeechKeywordRecognized(SpeechEventData eventData);
     }
 
+    public class NearInteractionTouchableUnityUI : MonoBehaviour
+    {
+    }
+
     public class BaseInputEventData : UnityEngine.EventSystems.BaseEventData
     {
         public Handedness Handedness { get; set; }
@@ -310,6 +314,13 @@ namespace Microsoft.MixedReality.Toolkit.Input
     }
 }
 
+namespace Microsoft.MixedReality.Toolkit.Input.Utilities
+{
+    public class CanvasUtility : MonoBehaviour
+    {
+    }
+}
+
 namespace Microsoft.MixedReality.Toolkit.UI
 {
     // A clickable: the device stand-in's `press` invokes OnClick when it is enabled.
@@ -319,6 +330,8 @@ namespace Microsoft.MixedReality.Toolkit.UI
         public bool IsEnabled { get; set; } = true;
         public bool IsToggled { get; set; }
         public int CurrentDimension { get; set; }
+        public bool HasPhysicalTouch { get; set; }
+        public bool HasPress { get; set; }
 
         public void TriggerOnClick()
         {
@@ -341,6 +354,13 @@ namespace Microsoft.MixedReality.Toolkit.UI
         public void SetQuadIconByName(string iconName)
         {
             IconName = iconName;
+        }
+
+        public Texture QuadIcon { get; private set; }
+
+        public void SetQuadIcon(Texture icon)
+        {
+            QuadIcon = icon;
         }
     }
 

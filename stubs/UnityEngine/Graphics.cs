@@ -169,6 +169,12 @@ namespace UnityEngine
     {
     }
 
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
+
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
