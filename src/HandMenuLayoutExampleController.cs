@@ -1,4 +1,5 @@
 using Photon.Pun;
+using ReadyPlayerMe;
 using UnityEngine;
 
 public class HandMenuLayoutExampleController : MonoBehaviour

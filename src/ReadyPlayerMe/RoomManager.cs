@@ -70,6 +70,7 @@ namespace ReadyPlayerMe
         
         private void Start()
         {
+            Instance = this;
             var photonPunSettings = PhotonNetwork.PhotonServerSettings;
             PhotonNetwork.NickName = PlayerPrefs.GetString("name");
             Debug.LogError(gameObject.name + " objesi calisti. NickName: " + PhotonNetwork.NickName);

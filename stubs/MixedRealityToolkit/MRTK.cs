@@ -20,6 +20,31 @@ namespace Microsoft.MixedReality.Toolkit
     {
     }
 
+    public class MixedRealityToolkitConfigurationProfile : ScriptableObject
+    {
+    }
+
+    public class MixedRealityToolkit : MonoBehaviour
+    {
+        static MixedRealityToolkit instance;
+
+        public static MixedRealityToolkit Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    var go = new GameObject("MixedRealityToolkit");
+                    Object.DontDestroyOnLoad(go);
+                    instance = go.AddComponent<MixedRealityToolkit>();
+                }
+                return instance;
+            }
+        }
+
+        public MixedRealityToolkitConfigurationProfile ActiveProfile { get; set; }
+    }
+
     // The rig's root; the main camera sits under it on a headset.
     public static class MixedRealityPlayspace
     {
@@ -114,6 +139,49 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
     }
 }
 
+namespace Microsoft.MixedReality.Toolkit.Utilities
+{
+    using Microsoft.MixedReality.Toolkit.Input;
+
+    // Finger curls in 0 (open) to 1 (closed); no hand is tracked unless the device stand-in sets one.
+    public static class HandPoseUtils
+    {
+        internal static readonly Dictionary<(string, Handedness), float> curls = new Dictionary<(string, Handedness), float>();
+
+        static float Curl(string finger, Handedness hand)
+        {
+            foreach (var c in curls)
+                if (c.Key.Item1 == finger && (c.Key.Item2 & hand) != 0)
+                    return c.Value;
+            return 0f;
+        }
+
+        public static float ThumbFingerCurl(Handedness hand) { return Curl("thumb", hand); }
+        public static float IndexFingerCurl(Handedness hand) { return Curl("index", hand); }
+        public static float MiddleFingerCurl(Handedness hand) { return Curl("middle", hand); }
+        public static float RingFingerCurl(Handedness hand) { return Curl("ring", hand); }
+        public static float PinkyFingerCurl(Handedness hand) { return Curl("pinky", hand); }
+        public static float CalculateIndexPinch(Handedness hand) { return Curl("pinch", hand); }
+    }
+
+    public static class HandJointUtils
+    {
+        public static readonly HandJointService service = new HandJointService();
+
+        public static bool TryGetJointPose(TrackedHandJoint joint, Handedness handedness, out MixedRealityPose pose)
+        {
+            foreach (var p in service.poses)
+                if (p.Key.Item1 == joint && (p.Key.Item2 & handedness) != 0)
+                {
+                    pose = p.Value;
+                    return true;
+                }
+            pose = new MixedRealityPose(Vector3.zero, Quaternion.identity);
+            return false;
+        }
+    }
+}
+
 namespace Microsoft.MixedReality.Toolkit.Utilities.Solvers
 {
     // Keeps the object at its tracked target (the main camera or the override transform).
@@ -149,6 +217,10 @@ namespace Microsoft.MixedReality.Toolkit.Utilities.Solvers
     public class RadialView : Solver
     {
     }
+
+    public class Orbital : Solver
+    {
+    }
 }
 
 namespace Microsoft.MixedReality.Toolkit.Input
@@ -159,6 +231,8 @@ namespace Microsoft.MixedReality.Toolkit.Input
 
     public interface IMixedRealityInputSystem : IMixedRealityEventSystem
     {
+        void Enable();
+        void Disable();
         void RegisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler);
         void UnregisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler);
     }
@@ -167,6 +241,18 @@ namespace Microsoft.MixedReality.Toolkit.Input
     public class MixedRealityInputSystem : IMixedRealityInputSystem
     {
         internal readonly List<object> handlers = new List<object>();
+
+        public bool IsEnabled { get; private set; } = true;
+
+        public void Enable()
+        {
+            IsEnabled = true;
+        }
+
+        public void Disable()
+        {
+            IsEnabled = false;
+        }
 
         public void RegisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler)
         {
@@ -296,22 +382,6 @@ namespace Microsoft.MixedReality.Toolkit.Input
         }
     }
 
-    public static class HandJointUtils
-    {
-        public static readonly HandJointService service = new HandJointService();
-
-        public static bool TryGetJointPose(TrackedHandJoint joint, Handedness handedness, out MixedRealityPose pose)
-        {
-            foreach (var p in service.poses)
-                if (p.Key.Item1 == joint && (p.Key.Item2 & handedness) != 0)
-                {
-                    pose = p.Value;
-                    return true;
-                }
-            pose = new MixedRealityPose(Vector3.zero, Quaternion.identity);
-            return false;
-        }
-    }
 }
 
 namespace Microsoft.MixedReality.Toolkit.Input.Utilities
@@ -439,8 +509,26 @@ namespace Microsoft.MixedReality.Toolkit.UI
         }
     }
 
+    public class ManipulationEventData
+    {
+        public GameObject ManipulationSource { get; set; }
+    }
+
+    public class ManipulationEvent : UnityEvent<ManipulationEventData>
+    {
+    }
+
+    // Grabbing, fed by the device stand-in: Started, then Ended.
     public class ObjectManipulator : MonoBehaviour
     {
+        public ManipulationEvent OnManipulationStarted { get; set; } = new ManipulationEvent();
+        public ManipulationEvent OnManipulationEnded { get; set; } = new ManipulationEvent();
+    }
+
+    public class ManipulationHandler : MonoBehaviour
+    {
+        public ManipulationEvent OnManipulationStarted { get; set; } = new ManipulationEvent();
+        public ManipulationEvent OnManipulationEnded { get; set; } = new ManipulationEvent();
     }
 }
 

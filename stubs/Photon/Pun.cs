@@ -68,6 +68,29 @@ namespace Photon.Pun
         void OnOwnershipTransferFailed(PhotonView targetView, Player senderOfFailedRequest);
     }
 
+    public class PhotonTransformViewPositionModel
+    {
+        public bool SynchronizeEnabled;
+    }
+
+    public class PhotonTransformViewRotationModel
+    {
+        public bool SynchronizeEnabled;
+    }
+
+    public class PhotonTransformViewScaleModel
+    {
+        public bool SynchronizeEnabled;
+    }
+
+    // Sends its transform each serialization to the other clients; here there are none.
+    public class PhotonTransformViewClassic : MonoBehaviour
+    {
+        public PhotonTransformViewPositionModel m_PositionModel = new PhotonTransformViewPositionModel();
+        public PhotonTransformViewRotationModel m_RotationModel = new PhotonTransformViewRotationModel();
+        public PhotonTransformViewScaleModel m_ScaleModel = new PhotonTransformViewScaleModel();
+    }
+
     public class ServerSettings
     {
         public AppSettings AppSettings = new AppSettings();
@@ -650,7 +673,7 @@ namespace Photon.Pun
                 Destroy(targetView.gameObject);
         }
 
-        public static void DestroyAll()
+        public static void DestroyAll(bool localOnly = false)
         {
             foreach (GameObject go in instantiated.ToArray())
                 Destroy(go);
@@ -787,5 +810,13 @@ namespace Photon.Pun
             }
             return true;
         }
+    }
+}
+
+namespace Photon.Pun.UtilityScripts
+{
+    // The namespace of PUN's utility scripts, which some files import.
+    internal static class UtilityScriptsNamespace
+    {
     }
 }

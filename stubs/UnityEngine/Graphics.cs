@@ -201,9 +201,19 @@ namespace UnityEngine
 
     public class TrailRenderer : Renderer
     {
+        readonly List<Vector3> points = new List<Vector3>();
+
+        public int positionCount { get { return points.Count; } }
+        public void AddPosition(Vector3 position) { points.Add(position); }
+        public void SetPosition(int index, Vector3 position) { points[index] = position; }
+        public Vector3 GetPosition(int index) { return points[index]; }
         public float time { get; set; }
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
         public bool emitting { get; set; }
-        public void Clear() { }
+        public void Clear() { points.Clear(); }
     }
 
     public class MeshFilter : Component

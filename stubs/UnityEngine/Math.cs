@@ -594,6 +594,11 @@ namespace UnityEngine
             get { return new Vector2(Range(-1f, 1f), Range(-1f, 1f)).normalized * value; }
         }
 
+        public static Color ColorHSV()
+        {
+            return new Color(value, value, value);
+        }
+
         public static Quaternion rotation
         {
             get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); }

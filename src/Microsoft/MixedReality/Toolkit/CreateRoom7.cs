@@ -7,6 +7,7 @@ using UnityEngine.Networking;
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;
+using ReadyPlayerMe;
 using Microsoft.MixedReality.Toolkit.UI;
 using System.Text.RegularExpressions;
 using Hashtable = ExitGames.Client.Photon.Hashtable;

@@ -1,0 +1,9 @@
+// Stand-in for the OpenAI Unity package: the types the code names.
+namespace OpenAI
+{
+    public enum TTSModel
+    {
+        TTS_1,
+        TTS_1_HD
+    }
+}
