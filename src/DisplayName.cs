@@ -83,6 +83,7 @@ public class DisplayName : MonoBehaviour
                 return;
             }
             // Records "MrTestScene" as the current scene on every client's PhotonRejoinManager.
+            PhotonNetwork.LoadLevel("MrTestScene");
             photonView.RPC("RPC_ChangeCurrentSceneNameRejoinManager", RpcTarget.All, "MrTestScene");
         }
         else

@@ -223,7 +223,7 @@ public class PlayerListManager : MonoBehaviourPunCallbacks
         if (otherPlayer.IsLocal)
         {
             PhotonNetwork.Disconnect();
-            SceneManager.LoadScene("Login");
+            SceneManager.LoadScene("LoginScene");
         }
         else
         {

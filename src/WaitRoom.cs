@@ -303,7 +303,7 @@ public class WaitRoom : MonoBehaviourPunCallbacks
             gameObject.GetComponent<PhotonView>().RPC("ResetList", RpcTarget.OthersBuffered, PhotonNetwork.LocalPlayer, userList.ToArray());
 
             // Register as joined and then start.
-            gameObject.GetComponent<PhotonView>().RPC("StartClass", RpcTarget.OthersBuffered, PhotonNetwork.LocalPlayer);
+            gameObject.GetComponent<PhotonView>().RPC("StartClass", RpcTarget.OthersBuffered, PhotonNetwork.LocalPlayer, SceneManager.GetActiveScene().buildIndex);
 
             PhotonNetwork.IsMessageQueueRunning = false;
             UsersInRoomServerSync.instance.SendUserListToServer();

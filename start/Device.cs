@@ -9,11 +9,14 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandIn;
+using Photon.Pun;
 
 namespace Start
 {
     // The device stand-in: typed commands in place of the headset.
     //   press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit
+    //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE
+    //   remote rpc NICK OBJECT METHOD ARGS... | remote sent
     public class Device
     {
         readonly TextWriter output;
@@ -46,7 +49,7 @@ namespace Start
             switch (parts[0].ToLowerInvariant())
             {
                 case "press":
-                    Say(Press(arg));
+                    Say(Press(line.Trim().Substring(5).Trim()));
                     break;
                 case "type":
                     Say(Type(arg, rest));
@@ -75,12 +78,22 @@ namespace Start
                 case "ls":
                     Say(List());
                     break;
+                case "remote":
+                    try
+                    {
+                        Say(Remote(arg, rest));
+                    }
+                    catch (Exception e)
+                    {
+                        Say(e.Message);
+                    }
+                    break;
                 case "quit":
                     Quit = true;
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit");
+                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit | remote ...");
                     break;
             }
         }
@@ -90,9 +103,55 @@ namespace Start
             output.WriteLine("> " + text);
         }
 
+        // The other players of the room, played by the host: they join, leave, open a room and send RPCs.
+        public static string Remote(string command, string rest)
+        {
+            string[] words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            switch (command)
+            {
+                case "join":
+                    return "joined " + PhotonStandIn.Join(words[0]);
+                case "leave":
+                    PhotonStandIn.Leave(words[0]);
+                    return words[0] + " left";
+                case "room":
+                    PhotonStandIn.CreateRemoteRoom(words[0], words[1], words.Length > 2 ? string.Join(" ", words.Skip(2)) : "Lobby");
+                    return $"room {words[0]} opened by {words[1]}";
+                case "rpc":
+                    GameObject target = Find(words[1]);
+                    PhotonView view = target?.GetComponent<PhotonView>();
+                    if (view == null)
+                        return "no photon view on " + words[1];
+                    PhotonStandIn.Rpc(words[0], view, words[2], words.Skip(3).Select(Argument).ToArray());
+                    return $"{words[0]} sent {words[2]} to {words[1]}";
+                case "sent":
+                    return string.Join("\n", PhotonStandIn.Sent);
+                default:
+                    return "remote join NICK | remote leave NICK | remote room NAME MASTER SCENE | remote rpc NICK OBJECT METHOD ARGS... | remote sent";
+            }
+        }
+
+        // An RPC argument as typed: a number, true/false, @NICK for a player, [a,b] for a string array, else text.
+        static object Argument(string word)
+        {
+            if (int.TryParse(word, out int i))
+                return i;
+            if (float.TryParse(word, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f))
+                return f;
+            if (bool.TryParse(word, out bool b))
+                return b;
+            if (word.StartsWith("@"))
+                return PhotonNetwork.CurrentRoom.Players.Values.First(p => p.NickName == word.Substring(1));
+            if (word.StartsWith("[") && word.EndsWith("]"))
+                return word.Trim('[', ']').Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            return word;
+        }
+
+        // The active object of that name, or else the button labelled so.
         public static GameObject Find(string name)
         {
-            return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy)
+                ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<ButtonConfigHelper>()?.MainLabelText == name);
         }
 
         // Presses what a finger would: a button, an MRTK interactable or pressable button, a toggle.

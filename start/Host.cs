@@ -17,6 +17,7 @@ namespace Start
         public static void Boot(string firstScene = "LoginScene")
         {
             Engine.Reset();
+            PhotonStandIn.Reset();
             Scenes.Register();
             Engine.LoadNow(Engine.Scenes.FindIndex(s => s.Key == firstScene));
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.MixedReality.Toolkit.UI;
 using Photon.Pun;
+using ReadyPlayerMe;
 using Microsoft.MixedReality.Toolkit.Utilities;
 using TMPro;
 using UnityEngine;
@@ -23,13 +24,15 @@ namespace Start
             Engine.Prefabs.Clear();
             Add("LoginScene", LoginScene);
             Add("GameManager", GameManager);
-            Add("HandMenuLayoutExamples", Camera);
-            Add("ServerlessLoginScene", ServerlessLoginScene);
+            Add("HandMenuLayoutExamples", HandMenuLayoutExamples);
             Add("MainPage", MainPage);
+            Add("ServerlessLoginScene", ServerlessLoginScene);
+            Add("Lobby", Lobby);
             Add("Class 1", Class1);
+            Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
             foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
-                "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab" })
+                "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Meeting", "Lansman", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }
 
@@ -391,6 +394,152 @@ namespace Start
             gate.handMenuQuizButton = Clickable(gate.objectCollection.transform, "HandMenuQuizButton").gameObject;
             gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
+            ClassRoomParts();
+            ActivateRoots();
+        }
+
+        // What the class scenes share: the player list, the host transfer, the scene switches.
+        static void ClassRoomParts()
+        {
+            GameObject players = Root("PlayerList");
+            players.AddComponent<PhotonView>();
+            PlayerListManager list = players.AddComponent<PlayerListManager>();
+            list.playerListItemPrefab = Resources.Load<GameObject>("PlayerListItem");
+            list.playerListContainer = Child<GridObjectCollection>(players.transform, "PlayerListContainer").gameObject;
+            foreach (string all in new[] { "MuteAll", "UnmuteAll" })
+                Child<PressableButtonHoloLens2>(Child(list.playerListContainer.transform, all).transform, "MuteButton");
+            Child(list.playerListContainer.transform, "CloseButton");
+
+            GameObject names = Root("PlayerNames");
+            PlayerNameDisplayManager display = names.AddComponent<PlayerNameDisplayManager>();
+            display.grid = Child<GridObjectCollection>(names.transform, "PlayerNameGrid");
+            Set(display, "nameDisplayParent", display.grid.transform);
+            Set(display, "nameDisplayPrefab", Resources.Load<GameObject>("PlayerNameDisplayItem").GetComponent<PlayerNameDisplayItem>());
+            names.AddComponent<PhotonView>();
+            MasterClientTransferManager transfer = names.AddComponent<MasterClientTransferManager>();
+            transfer.container = names;
+
+            GameObject scenes = Root("SceneMenu");
+            DisplayName switcher = scenes.AddComponent<DisplayName>();
+            switcher.photonView = scenes.AddComponent<PhotonView>();
+            switcher.playerNameText = Child<TextMeshPro>(scenes.transform, "PlayerNameText");
+            Clickable(scenes.transform, "MrSceneButton", switcher.ChangeMRScene);
+            Clickable(scenes.transform, "QuizSceneButton", switcher.ChangeToQuizScene);
+            Clickable(scenes.transform, "ClassSceneButton", switcher.ChangeToNormalScene);
+            Clickable(scenes.transform, "ShowroomSceneButton", switcher.ChangeToGameScene);
+            Clickable(scenes.transform, "CourseSelectionButton", switcher.ChangeToGameManagerScene);
+            scenes.AddComponent<SceneSyncManager>();
+            Clickable(scenes.transform, "SyncSceneButton", () => SceneSyncManager.instance.LoadLevelOfMasterClient());
+        }
+
+        static void Prefabs()
+        {
+            Engine.Prefabs["LessonButton"] = () =>
+            {
+                GameObject button = Clickable(null, "LessonButton").gameObject;
+                button.AddComponent<PressableButtonHoloLens2>();
+                Child<MeshRenderer>(Child(button.transform, "BackPlate").transform, "Quad");
+                return button;
+            };
+            Engine.Prefabs["JoinRequest"] = () =>
+            {
+                var item = new GameObject("JoinRequest");
+                Child<TextMeshPro>(item.transform, "VisitorName");
+                Clickable(item.transform, "Accept").gameObject.AddComponent<PressableButtonHoloLens2>();
+                Clickable(item.transform, "Reject").gameObject.AddComponent<PressableButtonHoloLens2>();
+                return item;
+            };
+            Engine.Prefabs["UserListItem"] = () =>
+            {
+                var item = new GameObject("UserListItem");
+                Child<TextMeshPro>(item.transform, "UserName");
+                Child<PressableButtonHoloLens2>(item.transform, "Kick");
+                return item;
+            };
+            Engine.Prefabs["RejectListItem"] = () =>
+            {
+                var item = new GameObject("RejectListItem");
+                Child<TextMeshPro>(item.transform, "UserName");
+                return item;
+            };
+            Engine.Prefabs["PlayerListItem"] = () =>
+            {
+                var item = new GameObject("PlayerListItem");
+                Child<TextMeshPro>(item.transform, "PlayerName");
+                GameObject mute = Child(item.transform, "MuteButton");
+                mute.AddComponent<PressableButtonHoloLens2>();
+                mute.AddComponent<ButtonConfigHelper>();
+                Child<TextMeshPro>(Child(mute.transform, "IconAndText").transform, "TextMeshPro");
+                Child<PressableButtonHoloLens2>(item.transform, "KickButton");
+                return item;
+            };
+            Engine.Prefabs["PlayerNameDisplayItem"] = () =>
+            {
+                var item = new GameObject("PlayerNameDisplayItem");
+                PlayerNameDisplayItem display = item.AddComponent<PlayerNameDisplayItem>();
+                display.playerNameText = Child<TextMeshPro>(item.transform, "PlayerNameText");
+                item.AddComponent<Interactable>().OnClick.AddListener(display.TransferMasterClient);
+                return item;
+            };
+        }
+
+        // The lesson list: lesson buttons from the server, the password bar and create/join.
+        static void HandMenuLayoutExamples()
+        {
+            Camera();
+            Root("LessonBucket").AddComponent<LessonBucket>().gameObject.tag = "LessonBucket";
+            GameObject accepted = Root("UserAcceptedStateManager");
+            Set(accepted.AddComponent<UserAcceptedStateManager>(), "pw", accepted.AddComponent<PhotonView>());
+            Root("LateJoiningManager").AddComponent<LateJoiningManager>().isLateJoiner = true;
+            Root("TaskMenu").tag = "TaskMenuTag";
+
+            GameObject lessons = Root("LessonMenu");
+            RoomManager rooms = lessons.AddComponent<RoomManager>();
+            rooms.roomListPanelObjectParent = Child(lessons.transform, "RoomListPanel");
+            rooms.roomCountText = Child<TextMeshPro>(rooms.roomListPanelObjectParent.transform, "RoomCountText");
+            rooms.ButtonsGrid = Child<GridObjectCollection>(rooms.roomListPanelObjectParent.transform, "LessonButtons");
+            rooms.ButtonsContainer = rooms.ButtonsGrid.gameObject;
+            rooms.ButtonsContainerGrid = rooms.ButtonsGrid;
+            rooms.ButtonPrefab = Resources.Load<GameObject>("LessonButton");
+            rooms.ButtonsContainerAndroid = Child(lessons.transform, "LessonButtonsAndroid");
+            rooms.passwordContainer = Child(lessons.transform, "PasswordBar", false);
+            rooms.roomNameText = Child<TextMeshPro>(rooms.passwordContainer.transform, "RoomNameText");
+            rooms.passwordInput = Field(rooms.passwordContainer.transform, "RoomPasswordInput");
+            rooms.createButton = Clickable(rooms.passwordContainer.transform, "CreateButton").gameObject;
+            rooms.createButton.AddComponent<PressableButtonHoloLens2>();
+            Child<TextMeshPro>(rooms.createButton.transform, "CreateButtonText");
+            Clickable(lessons.transform, "CloseAllRoomsButton", lessons.AddComponent<CloseAllRooms>().OnCalled);
+            ActivateRoots();
+        }
+
+        // The waiting room: join requests for the teacher, the waiting screen for a student.
+        static void Lobby()
+        {
+            Camera();
+            GameObject master = Root("MasterClientManager");
+            master.AddComponent<MasterClientManager>().photonViewOnObject = master.AddComponent<PhotonView>();
+            GameObject wait = Root("WaitRoom");
+            wait.AddComponent<PhotonView>();
+            WaitRoom room = wait.AddComponent<WaitRoom>();
+            room.requestGrid = Child<GridObjectCollection>(wait.transform, "JoinRequests");
+            room.container = room.requestGrid.gameObject;
+            room.joinRequestPrefab = Resources.Load<GameObject>("JoinRequest");
+            room.userListContainer = Child<GridObjectCollection>(wait.transform, "UserList").gameObject;
+            room.userListPrefab = Resources.Load<GameObject>("UserListItem");
+            room.rejectGrid = Child<GridObjectCollection>(wait.transform, "RejectList");
+            room.rejectListContainer = room.rejectGrid.gameObject;
+            room.rejectListPrefab = Resources.Load<GameObject>("RejectListItem");
+            room.userListText = Child<TextMeshPro>(wait.transform, "UserListText");
+            room.waitingUI = Child(wait.transform, "WaitingUI", false);
+            room.acceptedUI = Child(wait.transform, "AcceptedUI", false);
+            room.acceptList = Child(wait.transform, "AcceptList", false);
+            Clickable(room.acceptList.transform, "GoClassButton", () => room.AdminGoClass(0));
+            Clickable(room.acceptList.transform, "NextRequestsButton", room.NextPage);
+            Clickable(room.acceptList.transform, "PreviousRequestsButton", room.PreviousPage);
+            room.acceptedUIAndroid = Child(wait.transform, "AcceptedUIAndroid", false);
+            room.waitingUIAndroid = Child(wait.transform, "WaitingUIAndroid", false);
+            room.startButtonAndroid = Child(wait.transform, "StartButtonAndroid", false);
+            Clickable(wait.transform, "LeaveRoomButton", room.LeaveRoom);
             ActivateRoots();
         }
 

@@ -591,7 +591,7 @@ namespace ReadyPlayerMe
             else
             {
                 UserAcceptedStateManager.instance.RequestIsUserAccepted(
-                    PhotonNetwork.LocalPlayer.NickName, SceneManager.GetSceneByName(levelToLoad).buildIndex);
+                    PhotonNetwork.LocalPlayer.NickName, SceneUtility.GetBuildIndexByScenePath(levelToLoad));
             }
         }
 

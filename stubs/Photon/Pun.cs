@@ -532,6 +532,15 @@ namespace Photon.Pun
                 if (created)
                     Callback<IMatchmakingCallbacks>(c => c.OnCreatedRoom());
                 Callback<IMatchmakingCallbacks>(c => c.OnJoinedRoom());
+                // A client joining a room follows the scene the master client loaded.
+                object scene = room.CustomProperties["curScn"];
+                if (AutomaticallySyncScene && !created && scene != null && !Equals(scene, SceneManager.GetActiveScene().name) && !Equals(scene, SceneManager.GetActiveScene().buildIndex))
+                {
+                    if (scene is int index)
+                        SceneManager.LoadScene(index);
+                    else
+                        SceneManager.LoadScene((string)scene);
+                }
             });
         }
 
@@ -584,9 +593,37 @@ namespace Photon.Pun
                 LeaveRoom();
                 return true;
             }
-            CurrentRoom.players.Remove(kickPlayer.ActorNumber);
-            Callback<IInRoomCallbacks>(c => c.OnPlayerLeftRoom(kickPlayer));
+            PlayerLeft(CurrentRoom, kickPlayer);
             return true;
+        }
+
+        internal static void ResetAll()
+        {
+            rooms.Clear();
+            targets.Clear();
+            instantiated.Clear();
+            CurrentRoom = null;
+            InLobby = false;
+            OfflineMode = false;
+            NetworkClientState = ClientState.PeerCreated;
+            localPlayer = new Player("", -1, true);
+        }
+
+        internal static void PlayerEntered(Player player)
+        {
+            Callback<IInRoomCallbacks>(c => c.OnPlayerEnteredRoom(player));
+        }
+
+        internal static void PlayerLeft(Room room, Player player)
+        {
+            room.players.Remove(player.ActorNumber);
+            Callback<IInRoomCallbacks>(c => c.OnPlayerLeftRoom(player));
+            if (room.MasterClientId == player.ActorNumber && room.players.Count > 0)
+            {
+                room.MasterClientId = room.players.Keys.Min();
+                Player master = room.GetPlayer(room.MasterClientId);
+                Callback<IInRoomCallbacks>(c => c.OnMasterClientSwitched(master));
+            }
         }
 
         internal static void RoomPropertiesChanged(Room room, Hashtable changed)
@@ -729,6 +766,8 @@ namespace Photon.Pun
                 local = raiseEventOptions.TargetActors.Contains(localPlayer.ActorNumber);
             if (local)
                 DeliverEvent(new EventData { Code = eventCode, CustomData = eventContent, Sender = localPlayer.ActorNumber });
+            if (receivers != ReceiverGroup.MasterClient || !IsMasterClient)
+                UnityStandIn.PhotonStandIn.Record(null, "event " + eventCode, receivers.ToString(), new[] { eventContent });
             return true;
         }
 
@@ -754,6 +793,10 @@ namespace Photon.Pun
                 local = target == RpcTarget.All || target == RpcTarget.AllBuffered || target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer
                     || (target == RpcTarget.MasterClient && IsMasterClient);
             }
+            bool remote = targetPlayer != null ? !targetPlayer.IsLocal : InRoom && (target != RpcTarget.MasterClient || !IsMasterClient)
+                && CurrentRoom.players.Values.Any(p => !p.IsLocal);
+            if (remote)
+                UnityStandIn.PhotonStandIn.Record(view, methodName, targetPlayer?.NickName ?? target.ToString(), parameters);
             if (local)
                 ExecuteRpc(view, methodName, parameters, localPlayer);
         }
@@ -818,5 +861,81 @@ namespace Photon.Pun.UtilityScripts
     // The namespace of PUN's utility scripts, which some files import.
     internal static class UtilityScriptsNamespace
     {
+    }
+}
+
+namespace UnityStandIn
+{
+    using Photon.Pun;
+
+    // Stand-in only: the other players of a room. They run no code here; the host adds them,
+    // delivers what they send, and reads what was sent to them.
+    public static class PhotonStandIn
+    {
+        public static readonly List<string> Sent = new List<string>();
+
+        internal static void Record(PhotonView view, string method, string target, object[] args)
+        {
+            string line = $"{method}({string.Join(", ", args.Select(Show))}) to {target}";
+            Sent.Add(line);
+            Engine.Log("[photon] sent " + line);
+        }
+
+        static string Show(object o)
+        {
+            if (o is Array a)
+                return "[" + string.Join(", ", a.Cast<object>().Select(Show)) + "]";
+            return o is Player p ? "@" + p.NickName : Convert.ToString(o, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        // A room on the Photon server that another player created and is master of.
+        public static Room CreateRemoteRoom(string roomName, string masterNick, string scene)
+        {
+            var room = new Room(roomName, new RoomOptions { MaxPlayers = 20 });
+            var master = new Player(masterNick, room.nextActor++, false) { UserId = Guid.NewGuid().ToString(), room = room };
+            room.players[master.ActorNumber] = master;
+            room.MasterClientId = master.ActorNumber;
+            room.CustomProperties["curScn"] = scene;
+            PhotonNetwork.rooms[roomName] = room;
+            PhotonNetwork.SendRoomList();
+            return room;
+        }
+
+        public static Player Join(string nick)
+        {
+            Room room = PhotonNetwork.CurrentRoom ?? throw new InvalidOperationException("not in a room");
+            var player = new Player(nick, room.nextActor++, false) { UserId = Guid.NewGuid().ToString(), room = room };
+            room.players[player.ActorNumber] = player;
+            PhotonNetwork.PlayerEntered(player);
+            return player;
+        }
+
+        public static void Leave(string nick)
+        {
+            PhotonNetwork.PlayerLeft(PhotonNetwork.CurrentRoom, Find(nick));
+        }
+
+        public static Player Find(string nick)
+        {
+            return PhotonNetwork.CurrentRoom?.players.Values.FirstOrDefault(p => p.NickName == nick && !p.IsLocal)
+                ?? throw new InvalidOperationException("no remote player " + nick);
+        }
+
+        // That player's RPC reaching the local copy of the view.
+        public static void Rpc(string senderNick, PhotonView view, string method, params object[] args)
+        {
+            PhotonNetwork.ExecuteRpc(view, method, args, Find(senderNick));
+        }
+
+        public static void RaiseEvent(string senderNick, byte code, object content)
+        {
+            PhotonNetwork.DeliverEvent(new EventData { Code = code, CustomData = content, Sender = Find(senderNick).ActorNumber });
+        }
+
+        public static void Reset()
+        {
+            PhotonNetwork.ResetAll();
+            Sent.Clear();
+        }
     }
 }

@@ -37,6 +37,7 @@ namespace StandIn.Server
                 return next(context);
             });
             Accounts.Map(app, Store);
+            Rooms.Map(app, Store);
             app.StartAsync().GetAwaiter().GetResult();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return address.TrimEnd('/') + "/";

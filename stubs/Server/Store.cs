@@ -38,6 +38,24 @@ namespace StandIn.Server
         public bool isLogin { get; set; }
     }
 
+    public class Lesson
+    {
+        public string _id { get; set; }
+        public string name { get; set; }
+        public string status { get; set; }
+        public string canvas_id { get; set; }
+        public string company { get; set; }
+        public string type { get; set; }
+        public string roomStatus { get; set; } = "false";
+        public string roomPassword { get; set; } = "";
+        public string photon_id { get; set; } = "";
+        public bool isClassModuleActive { get; set; }
+        public bool isQuizModuleActive { get; set; }
+        public bool isMinigameModuleActive { get; set; }
+        public bool isMrModuleActive { get; set; }
+        public List<string> users { get; set; } = new List<string>();
+    }
+
     public class Store
     {
         class Seed
@@ -45,10 +63,12 @@ namespace StandIn.Server
             public List<Company> companies { get; set; }
             public List<Account> users { get; set; }
             public List<Account> sqliteUsers { get; set; }
+            public List<Lesson> lessons { get; set; }
         }
 
         public readonly List<Company> Companies;
         public readonly List<Account> Users;
+        public readonly List<Lesson> Lessons;
         public readonly string SqlitePath;
         readonly object gate = new object();
 
@@ -59,6 +79,7 @@ namespace StandIn.Server
                 Seed seed = JsonSerializer.Deserialize<Seed>(s);
                 Companies = seed.companies;
                 Users = seed.users;
+                Lessons = seed.lessons;
                 Directory.CreateDirectory(dataFolder);
                 SqlitePath = Path.Combine(dataFolder, "SelbenixDB.db");
                 using (SqliteConnection db = Open())
@@ -79,6 +100,11 @@ namespace StandIn.Server
         public Account FindUser(string nameOrEmail)
         {
             return Users.FirstOrDefault(u => string.Equals(u.email, nameOrEmail, StringComparison.OrdinalIgnoreCase) || u.username == nameOrEmail);
+        }
+
+        public Lesson FindLesson(string canvasId)
+        {
+            return Lessons.FirstOrDefault(l => l.canvas_id == canvasId);
         }
 
         public Company FindCompany(string id)

@@ -96,6 +96,9 @@ namespace UnityStandIn
             timers.Clear();
             pendingLoads.Clear();
             prefabCache.Clear();
+            while (posted.TryDequeue(out Action _))
+            {
+            }
             sceneNames.Clear();
             QuitRequested = false;
             TimeNow = 0f;
@@ -452,7 +455,14 @@ namespace UnityStandIn
                 for (Type t = type; t != typeof(object); t = t.BaseType)
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (f.GetValue(value) is IList listeners)
-                            f.SetValue(copy, Activator.CreateInstance(f.FieldType, listeners));
+                        {
+                            // A listener that is a method of an object in the copied hierarchy
+                            // calls that object's copy, as a persistent listener does.
+                            var copied = (IList)Activator.CreateInstance(f.FieldType);
+                            foreach (Delegate d in listeners)
+                                copied.Add(d.Target is Object target && map.TryGetValue(target, out Object mapped) ? Delegate.CreateDelegate(d.GetType(), mapped, d.Method) : d);
+                            f.SetValue(copy, copied);
+                        }
                 return copy;
             }
             if (value is Array a)

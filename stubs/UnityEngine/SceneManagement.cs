@@ -40,6 +40,16 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode() { return handleValue; }
     }
 
+    public static class SceneUtility
+    {
+        // The build index of a scene in the build settings, by path or name; -1 if absent.
+        public static int GetBuildIndexByScenePath(string scenePath)
+        {
+            string name = System.IO.Path.GetFileNameWithoutExtension(scenePath);
+            return Engine.Scenes.FindIndex(s => s.Key == name);
+        }
+    }
+
     public static class SceneManager
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
