@@ -176,6 +176,13 @@ namespace Start
                     return name + " is not interactable";
                 button.onClick.Invoke();
             }
+            else if (go.GetComponent<ManipulationHandler>() is ManipulationHandler handler)
+            {
+                var grab = new ManipulationEventData { ManipulationSource = go };
+                handler.OnManipulationStarted.Invoke(grab);
+                handler.OnManipulationEnded.Invoke(grab);
+                return "grabbed and let go " + name;
+            }
             else if (go.GetComponent<Toggle>() is Toggle toggle)
             {
                 toggle.isOn = !toggle.isOn;

@@ -430,6 +430,18 @@ namespace Start
             Clickable(scenes.transform, "CourseSelectionButton", switcher.ChangeToGameManagerScene);
             scenes.AddComponent<SceneSyncManager>();
             Clickable(scenes.transform, "SyncSceneButton", () => SceneSyncManager.instance.LoadLevelOfMasterClient());
+
+            GameObject teacherOnly = Root("TeacherOnlyTools");
+            teacherOnly.AddComponent<PhotonView>();
+            teacherOnly.AddComponent<StudentTeacherObjectActivator>().teacherOnlyObjects.Add(Child(teacherOnly.transform, "ClassTeacherPanel"));
+
+            // A shared model: grabbing it takes ownership; only the master moves it.
+            GameObject model = Root("SharedModel");
+            model.AddComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Request;
+            model.AddComponent<ManipulationHandler>();
+            model.AddComponent<ObjectManipulator>();
+            model.AddComponent<OwnershipTransfer>();
+            model.AddComponent<MasterOnlyManipulator>();
         }
 
         static void Prefabs()

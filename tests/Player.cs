@@ -39,7 +39,7 @@ namespace Program.Tests
         public static void Press(string name)
         {
             string result = Device.Press(name);
-            Assert.True(result.StartsWith("pressed") || result.Contains(" is o"), result);
+            Assert.True(result.StartsWith("pressed") || result.StartsWith("grabbed") || result.Contains(" is o"), result);
             Frames(1);
         }
 
@@ -63,6 +63,38 @@ namespace Program.Tests
         {
             Login("teacher@school.example", "teacher123");
             Assert.True(InScene("GameManager"));
+        }
+
+        // Logs in and opens the lesson list through the mode menu.
+        public static void ToLessons(string email, string password)
+        {
+            Login(email, password);
+            Assert.True(InScene("GameManager"));
+            Press("MultiplayerModeButton");
+            Press("AcceptButton");
+            Assert.True(InScene("HandMenuLayoutExamples"));
+            Assert.True(Until(() => Active("Anatomy 101")));
+        }
+
+        // A teacher's lesson room, created with a password; the teacher waits in Lobby.
+        public static void TeacherOpensRoom()
+        {
+            Boot();
+            ToLessons("teacher@school.example", "teacher123");
+            Press("Anatomy 101");
+            Type("RoomPasswordInput", "secret");
+            Press("CreateButton");
+            Assert.True(InScene("Lobby"));
+        }
+
+        // The teacher's class with one accepted student in it.
+        public static void TeacherInClass()
+        {
+            TeacherOpensRoom();
+            UnityStandIn.PhotonStandIn.Join("ada");
+            Press("GoClassButton");
+            Assert.True(InScene("Class 1"));
+            UnityStandIn.Engine.Run(2.1f);
         }
 
         public static bool Active(string name)

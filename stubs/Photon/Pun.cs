@@ -162,9 +162,17 @@ namespace Photon.Pun
             }
         }
 
-        public Player Owner { get; internal set; }
+        Player owner;
+
+        // A room (scene) object belongs to the master client.
+        public Player Owner
+        {
+            get { return owner ?? (IsRoomView ? PhotonNetwork.MasterClient : null); }
+            internal set { owner = value; }
+        }
+
         public Player Controller { get { return Owner ?? PhotonNetwork.MasterClient; } }
-        public int OwnerActorNr { get { return Owner?.ActorNumber ?? 0; } }
+        public int OwnerActorNr { get { return owner?.ActorNumber ?? 0; } }
         public int CreatorActorNr { get; internal set; }
         public bool IsRoomView { get { return CreatorActorNr == 0; } }
         public bool IsSceneView { get { return IsRoomView; } }
@@ -176,7 +184,7 @@ namespace Photon.Pun
             {
                 if (!PhotonNetwork.InRoom || PhotonNetwork.OfflineMode)
                     return true;
-                return Owner == null ? PhotonNetwork.IsMasterClient : Owner.IsLocal;
+                return owner == null ? PhotonNetwork.IsMasterClient : owner.IsLocal;
             }
         }
 
@@ -318,7 +326,11 @@ namespace Photon.Pun
 
         static void Callback<T>(Action<T> call)
         {
-            Engine.Post(() =>
+            Engine.Post(() => Dispatch(call));
+        }
+
+        static void Dispatch<T>(Action<T> call)
+        {
             {
                 foreach (object t in targets.ToArray())
                     if (t is T target && targets.Contains(t) && !(t is Object o && o == null))
@@ -332,7 +344,7 @@ namespace Photon.Pun
                             Debug.LogException(e);
                         }
                     }
-            });
+            }
         }
 
         static void SetState(ClientState state)
@@ -352,8 +364,8 @@ namespace Photon.Pun
                 if (NetworkClientState != ClientState.ConnectingToMasterServer)
                     return;
                 SetState(ClientState.ConnectedToMasterServer);
-                Callback<IConnectionCallbacks>(c => c.OnConnected());
-                Callback<IConnectionCallbacks>(c => c.OnConnectedToMaster());
+                Dispatch<IConnectionCallbacks>(c => c.OnConnected());
+                Dispatch<IConnectionCallbacks>(c => c.OnConnectedToMaster());
             });
             return true;
         }
@@ -372,6 +384,15 @@ namespace Photon.Pun
         public static bool ReconnectAndRejoin()
         {
             return ConnectUsingSettings();
+        }
+
+        internal static void Drop()
+        {
+            if (CurrentRoom != null)
+                LeaveCurrentRoom();
+            InLobby = false;
+            SetState(ClientState.Disconnected);
+            Callback<IConnectionCallbacks>(c => c.OnDisconnected(DisconnectCause.ClientTimeout));
         }
 
         public static void Disconnect()
@@ -404,7 +425,7 @@ namespace Photon.Pun
                     return;
                 InLobby = true;
                 SetState(ClientState.JoinedLobby);
-                Callback<ILobbyCallbacks>(c => c.OnJoinedLobby());
+                Dispatch<ILobbyCallbacks>(c => c.OnJoinedLobby());
                 SendRoomList();
             });
             return true;
@@ -530,8 +551,8 @@ namespace Photon.Pun
             {
                 SetState(ClientState.Joined);
                 if (created)
-                    Callback<IMatchmakingCallbacks>(c => c.OnCreatedRoom());
-                Callback<IMatchmakingCallbacks>(c => c.OnJoinedRoom());
+                    Dispatch<IMatchmakingCallbacks>(c => c.OnCreatedRoom());
+                Dispatch<IMatchmakingCallbacks>(c => c.OnJoinedRoom());
                 // A client joining a room follows the scene the master client loaded.
                 object scene = room.CustomProperties["curScn"];
                 if (AutomaticallySyncScene && !created && scene != null && !Equals(scene, SceneManager.GetActiveScene().name) && !Equals(scene, SceneManager.GetActiveScene().buildIndex))
@@ -554,7 +575,7 @@ namespace Photon.Pun
             Engine.Post(() =>
             {
                 SetState(ClientState.ConnectedToMasterServer);
-                Callback<IConnectionCallbacks>(c => c.OnConnectedToMaster());
+                Dispatch<IConnectionCallbacks>(c => c.OnConnectedToMaster());
             });
             return true;
         }
@@ -579,6 +600,8 @@ namespace Photon.Pun
         {
             if (CurrentRoom == null || masterClientPlayer == null || !CurrentRoom.players.ContainsKey(masterClientPlayer.ActorNumber))
                 return false;
+            if (CurrentRoom.MasterClientId == masterClientPlayer.ActorNumber)
+                return true;
             CurrentRoom.MasterClientId = masterClientPlayer.ActorNumber;
             Callback<IInRoomCallbacks>(c => c.OnMasterClientSwitched(masterClientPlayer));
             return true;
@@ -749,8 +772,10 @@ namespace Photon.Pun
         {
             if (view.OwnershipTransfer == OwnershipOption.Takeover)
                 ChangeOwner(view, localPlayer);
-            else if (view.OwnershipTransfer == OwnershipOption.Request)
+            else if (view.OwnershipTransfer == OwnershipOption.Request && (view.Owner == null || view.Owner.IsLocal))
                 Callback<IPunOwnershipCallbacks>(c => c.OnOwnershipRequest(view, localPlayer));
+            else if (view.OwnershipTransfer == OwnershipOption.Request)
+                UnityStandIn.PhotonStandIn.Record(view, "OwnershipRequest", view.Owner.NickName, new object[] { view.ViewID });
         }
 
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
@@ -925,6 +950,18 @@ namespace UnityStandIn
         public static void Rpc(string senderNick, PhotonView view, string method, params object[] args)
         {
             PhotonNetwork.ExecuteRpc(view, method, args, Find(senderNick));
+        }
+
+        // That player takes a view over, as its grab would.
+        public static void TakeOwnership(string nick, PhotonView view)
+        {
+            PhotonNetwork.ChangeOwner(view, Find(nick));
+        }
+
+        // The connection drops: the local player leaves the room and is disconnected.
+        public static void Drop()
+        {
+            PhotonNetwork.Drop();
         }
 
         public static void RaiseEvent(string senderNick, byte code, object content)

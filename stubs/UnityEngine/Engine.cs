@@ -120,7 +120,7 @@ namespace UnityStandIn
             keysHeld.Clear();
             keysHeld.UnionWith(pressQueue);
             pressQueue.Clear();
-            while (posted.TryDequeue(out Action action))
+            for (int n = posted.Count; n > 0 && posted.TryDequeue(out Action action); n--)
                 action();
 
             foreach (MonoBehaviour mb in Live())

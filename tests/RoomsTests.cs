@@ -1,0 +1,239 @@
+using System.Linq;
+using Photon.Pun;
+using StandIn.Server;
+using Start;
+using TMPro;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class RoomsTests
+    {
+        static StandIn.Server.Lesson Anatomy
+        {
+            get { return ServerStandIn.Store.FindLesson("course-1"); }
+        }
+
+        static PhotonView View(string name)
+        {
+            return Device.Find(name).GetComponent<PhotonView>();
+        }
+
+        static bool WasSent(string prefix)
+        {
+            return PhotonStandIn.Sent.Any(s => s.StartsWith(prefix));
+        }
+
+        // A student logged in with the lesson list open, the teacher's room already running.
+        static void StudentAtLessons()
+        {
+            Player.Boot();
+            Anatomy.roomStatus = "active";
+            Anatomy.roomPassword = "secret";
+            Anatomy.photon_id = "room-1";
+            PhotonStandIn.CreateRemoteRoom("room-1", "teacher", "Lobby").CustomProperties["OriginalMasterNickname"] = "teacher";
+            Player.ToLessons("student@school.example", "student123");
+        }
+
+        [Fact]
+        public void TheLessonListComesFromTheServer()
+        {
+            Player.Boot();
+            Player.ToLessons("teacher@school.example", "teacher123");
+
+            Assert.True(Player.Active("Conference"));
+            Assert.Equal(2, LessonBucket.instance.lessons.Count);
+            Assert.Equal("2", Device.Find("RoomCountText").GetComponent<TMP_Text>().text);
+            Assert.Equal("photon-app-c1", UsersInRoomServerSync.instance.photonToken);
+        }
+
+        [Fact]
+        public void TeacherCreatesTheRoomWithAPasswordAndBecomesMaster()
+        {
+            Player.TeacherOpensRoom();
+
+            Assert.True(PhotonNetwork.IsMasterClient);
+            Assert.Equal(PhotonNetwork.CurrentRoom.Name, Anatomy.photon_id);
+            Assert.Equal("secret", Anatomy.roomPassword);
+            Assert.True(Player.Active("AcceptList"));
+            Engine.Run(6f);
+            Assert.True(Player.Until(() => Anatomy.roomStatus == "active" && Anatomy.users.Contains("teacher")));
+        }
+
+        [Fact]
+        public void AStudentNeedsTheRightPasswordThenWaitsAndIsAcceptedIntoClass()
+        {
+            StudentAtLessons();
+            Player.Press("Anatomy 101");
+            Player.Type("RoomPasswordInput", "guess");
+            Player.Press("CreateButton");
+            Assert.Equal("Wrong password", Player.Notice);
+            Assert.False(PhotonNetwork.InRoom);
+
+            Player.Type("RoomPasswordInput", "secret");
+            Player.Press("CreateButton");
+            Assert.True(Player.InScene("Lobby"));
+            Assert.True(Player.Active("WaitingUI"));
+            Assert.True(WasSent("RPC_RequestIsUserAccepted("));
+
+            PhotonStandIn.Rpc("teacher", View("WaitRoom"), "Accept", PhotonNetwork.MasterClient, "student", new[] { "teacher" });
+            Assert.True(Player.Active("AcceptedUI"));
+            Assert.True(LateJoiningManager.instance.isLateJoiner);
+            Assert.True(WasSent("StartClass(@student, " + UnityEngine.SceneManagement.SceneUtility.GetBuildIndexByScenePath("Lobby") + ")"));
+
+            PhotonStandIn.Rpc("teacher", View("UserAcceptedStateManager"), "RPC_ReceiveIsUserAcceptedResult", "student", true,
+                UnityEngine.SceneManagement.SceneUtility.GetBuildIndexByScenePath("Class 1"));
+            Assert.True(Player.InScene("Class 1"));
+        }
+
+        [Fact]
+        public void ARejectedStudentGoesBackToGameManager()
+        {
+            StudentAtLessons();
+            Player.Press("Anatomy 101");
+            Player.Type("RoomPasswordInput", "secret");
+            Player.Press("CreateButton");
+            Assert.True(Player.InScene("Lobby"));
+
+            PhotonStandIn.Rpc("teacher", View("WaitRoom"), "Reject", PhotonNetwork.MasterClient, "student");
+
+            Assert.True(Player.InScene("GameManager"));
+            Assert.False(PhotonNetwork.InRoom);
+            Assert.False(LateJoiningManager.instance.isLateJoiner);
+        }
+
+        [Fact]
+        public void TeacherAcceptsRejectsAndKicksThenSendsEveryoneToClass()
+        {
+            Player.TeacherOpensRoom();
+            PhotonStandIn.Join("ada");
+            PhotonStandIn.Join("bob");
+            PhotonStandIn.Rpc("ada", View("WaitRoom"), "RequestJoin", "ada");
+            PhotonStandIn.Rpc("bob", View("WaitRoom"), "RequestJoin", "bob");
+            Player.Frames(2);
+            Player.Press("GoClassButton");
+            Assert.Equal("There are users waiting for approval or denial", Player.Notice);
+
+            Player.Press("Accept");
+            Assert.True(WasSent("Accept(@teacher, ada, "));
+            Player.Press("Reject");
+            Assert.True(WasSent("Reject(@teacher, bob)"));
+            Assert.Equal("bob", Device.Find("RejectList").GetComponentInChildren<TMP_Text>().text);
+
+            PhotonStandIn.Rpc("ada", View("WaitRoom"), "ResetList", PhotonStandIn.Find("ada"), new[] { "teacher", "ada" });
+            Player.Frames(2);
+            Player.Press("Kick");
+            Assert.True(WasSent("Kick(@teacher, teacher)"));
+
+            Player.Press("GoClassButton");
+            Assert.True(Player.InScene("Class 1"));
+        }
+
+        [Fact]
+        public void ALateJoinerIsAnsweredFromTheAcceptedList()
+        {
+            Player.TeacherOpensRoom();
+            PhotonStandIn.Join("ada");
+            PhotonStandIn.Join("carl");
+            PhotonStandIn.Rpc("ada", View("WaitRoom"), "RequestJoin", "ada");
+            Player.Frames(2);
+            Player.Press("Accept");
+
+            PhotonStandIn.Rpc("ada", View("UserAcceptedStateManager"), "RPC_RequestIsUserAccepted", PhotonStandIn.Find("ada").ActorNumber, "ada", 6);
+            PhotonStandIn.Rpc("carl", View("UserAcceptedStateManager"), "RPC_RequestIsUserAccepted", PhotonStandIn.Find("carl").ActorNumber, "carl", 6);
+
+            Assert.True(WasSent("RPC_ReceiveIsUserAcceptedResult(ada, True, 6) to ada"));
+            Assert.True(WasSent("RPC_ReceiveIsUserAcceptedResult(carl, False, 6) to carl"));
+        }
+    
+        [Fact]
+        public void ThePlayerListMutesKicksAndMutesAll()
+        {
+            Player.TeacherInClass();
+            Assert.Equal(new[] { "teacher", "ada" }, Device.Find("PlayerListContainer").GetComponentsInChildren<TextMeshPro>()
+                .Where(t => t.name == "PlayerName").Select(t => t.text));
+
+            Player.Press("MuteButton");
+            Assert.True(WasSent("UpdateMuteStatus(" + PhotonStandIn.Find("ada").ActorNumber + ", True) to AllBuffered"));
+            GameObject adaItem = Device.Find("PlayerListContainer").GetComponentsInChildren<TextMeshPro>().First(t => t.text == "ada").transform.parent.gameObject;
+            adaItem.transform.Find("KickButton").GetComponent<Microsoft.MixedReality.Toolkit.UI.PressableButton>().Press();
+
+            Assert.True(WasSent("KickPlayerRPC() to ada"));
+            Assert.Single(PhotonNetwork.PlayerList);
+        }
+
+        [Fact]
+        public void TheHostIsTransferredAndTheOriginalMasterGetsItBackOnReturn()
+        {
+            Player.TeacherInClass();
+            Player.Press("PlayerNameDisplayItem(Clone)");
+            Assert.True(Player.Until(() => PhotonNetwork.MasterClient.NickName == "ada"));
+            Assert.Equal("ada is now the host", Player.Notice);
+            Assert.Equal("ada", PhotonNetwork.CurrentRoom.CustomProperties["MasterClientNickname"]);
+
+            StudentAtLessons();
+            Player.Press("Anatomy 101");
+            Player.Type("RoomPasswordInput", "secret");
+            Player.Press("CreateButton");
+            Assert.True(Player.InScene("Lobby"));
+            PhotonStandIn.Leave("teacher");
+            Assert.True(Player.Until(() => PhotonNetwork.IsMasterClient));
+            PhotonStandIn.Join("teacher");
+            Assert.True(Player.Until(() => PhotonNetwork.MasterClient.NickName == "teacher"));
+        }
+
+        [Fact]
+        public void TheClassUsersReachTheServerEveryFiveSeconds()
+        {
+            Player.TeacherInClass();
+            Engine.Run(5.5f);
+            Assert.True(Player.Until(() => Anatomy.users.SequenceEqual(new[] { "teacher", "ada" })));
+        }
+
+        [Fact]
+        public void CloseAllRoomsEmptiesEveryLessonOnTheServer()
+        {
+            Player.Boot();
+            Anatomy.users.Add("teacher");
+            Anatomy.roomStatus = "active";
+            Player.ToLessons("teacher@school.example", "teacher123");
+            Player.Press("CloseAllRoomsButton");
+            Assert.True(Player.Until(() => Anatomy.users.Count == 0 && Anatomy.roomStatus == "false"));
+        }
+
+        [Fact]
+        public void TheTeacherSwitchesScenesForEveryone()
+        {
+            Player.TeacherInClass();
+            Player.Press("QuizSceneButton");
+            Assert.True(Player.InScene("Quiz"));
+            Assert.Equal("Quiz", PhotonNetwork.CurrentRoom.CustomProperties["curScn"]);
+            Assert.Equal("Quiz", PhotonRejoinManager.instance.currentScene);
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Class 1");
+            Assert.True(Player.InScene("Class 1"));
+            Player.Press("MrSceneButton");
+            Assert.True(Player.InScene("MrTestScene"));
+            Assert.Equal("MrTestScene", PhotonRejoinManager.instance.currentScene);
+        }
+
+        [Fact]
+        public void ALateJoinerAsksTheMasterForItsScene()
+        {
+            StudentAtLessons();
+            Player.Press("Anatomy 101");
+            Player.Type("RoomPasswordInput", "secret");
+            Player.Press("CreateButton");
+            Assert.True(Player.InScene("Lobby"));
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Class 1");
+            Assert.True(Player.InScene("Class 1"));
+
+            Player.Press("SyncSceneButton");
+            Assert.True(WasSent("RPC_RequestSceneNameFromMaster(" + PhotonNetwork.LocalPlayer.ActorNumber + ") to MasterClient"));
+            PhotonStandIn.Rpc("teacher", View("SceneMenu"), "RPC_LoadLevel", "Quiz");
+            Assert.True(Player.InScene("Quiz"));
+        }
+    }
+}
