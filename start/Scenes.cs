@@ -31,6 +31,7 @@ namespace Start
             Add("Class 1", Class1);
             Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
+            Add("DisconnectedScene", DisconnectedScene);
             foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
                 "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Meeting", "Lansman", "Quiz", "Rontgen" })
                 Add(name, Camera);
@@ -143,8 +144,8 @@ namespace Start
             modules.freeTimeInMinutes = 5;
             Root("UserPackageInfo").AddComponent<UserPackageInfo>();
             Root("UserRoleManager").AddComponent<UserRoleManager>();
-            Root("UsersInRoomServerSync").AddComponent<UsersInRoomServerSync>();
-            Root("RoomSessionTracker").AddComponent<RoomSessionTracker>();
+            Root("UsersInRoomServerSync").AddComponent<UsersInRoomServerSync>().gameObject.AddComponent<PhotonView>();
+            Root("RoomSessionTracker").AddComponent<RoomSessionTracker>().gameObject.AddComponent<PhotonView>();
             PhotonRejoinManager rejoin = Root("PhotonRejoinManager").AddComponent<PhotonRejoinManager>();
             rejoin.rejoinGUIAndroid = Child(rejoin.transform, "RejoinGUI", false);
             rejoin.rejoinGUIAndroidButtons = Child(rejoin.rejoinGUIAndroid.transform, "RejoinButtons");
@@ -442,6 +443,18 @@ namespace Start
             model.AddComponent<ObjectManipulator>();
             model.AddComponent<OwnershipTransfer>();
             model.AddComponent<MasterOnlyManipulator>();
+            model.AddComponent<OwnerMovementHandler>();
+            GameObject board = Root("SharedBoard");
+            board.AddComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Request;
+            board.AddComponent<PhotonView_TransferOwnership>();
+        }
+
+        // Shown after a connection drop: it leaves any room and reconnects to the master server.
+        static void DisconnectedScene()
+        {
+            Camera();
+            Root("ForceLeaveRoom").AddComponent<PhotonForceLeaveRoom>();
+            ActivateRoots();
         }
 
         static void Prefabs()

@@ -235,5 +235,48 @@ namespace Program.Tests
             PhotonStandIn.Rpc("teacher", View("SceneMenu"), "RPC_LoadLevel", "Quiz");
             Assert.True(Player.InScene("Quiz"));
         }
+    
+        [Fact]
+        public void AfterADropTheRejoinButtonJoinsTheLastRoomAndAsksForTheHostBack()
+        {
+            Player.TeacherInClass();
+            string room = PhotonNetwork.CurrentRoom.Name;
+            PhotonStandIn.Drop();
+            PhotonRejoinManager.instance.isJoinRoom = true;
+            Engine.Run(10f);
+
+            Player.Press("RejoinButton");
+            Assert.True(Player.Until(() => PhotonNetwork.InRoom));
+            Assert.Equal(room, PhotonNetwork.CurrentRoom.Name);
+            Assert.True(Player.Until(() => WasSent("RequestMasterAuthority(")));
+        }
+
+        [Fact]
+        public void TheDisconnectedSceneLeavesTheRoomAndReconnects()
+        {
+            Player.TeacherInClass();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("DisconnectedScene");
+            Assert.True(Player.Until(() => !PhotonNetwork.InRoom));
+            Assert.True(Player.Until(() => PhotonNetwork.NetworkClientState == Photon.Realtime.ClientState.ConnectedToMasterServer));
+        }
+
+        [Fact]
+        public void GrabbingTakesOwnershipAndLosingItRejoinsARoom()
+        {
+            Player.TeacherInClass();
+            PhotonView model = View("SharedModel");
+            Player.Press("SharedModel");
+            Assert.True(Player.Until(() => model.OwnerActorNr == PhotonNetwork.LocalPlayer.ActorNumber));
+            Assert.True(model.GetComponent<PhotonTransformViewClassic>().enabled);
+            Assert.True(model.GetComponent<Microsoft.MixedReality.Toolkit.UI.ObjectManipulator>().enabled);
+            Engine.PressKey(KeyCode.Space);
+            Player.Frames(1);
+            Assert.True(WasSent("event 1() to Others") || WasSent("event 1"));
+
+            PhotonStandIn.TakeOwnership("ada", model);
+            Assert.True(Player.Until(() => !PhotonNetwork.InRoom));
+            Engine.Run(5.5f);
+            Assert.True(Player.Until(() => PhotonNetwork.InRoom));
+        }
     }
 }

@@ -162,7 +162,7 @@ namespace Photon.Pun
             }
         }
 
-        Player owner;
+        internal Player owner;
 
         // A room (scene) object belongs to the master client.
         public Player Owner
@@ -763,7 +763,7 @@ namespace Photon.Pun
 
         internal static void ChangeOwner(PhotonView view, Player newOwner)
         {
-            Player previous = view.Owner;
+            Player previous = view.owner;
             view.Owner = newOwner;
             Callback<IPunOwnershipCallbacks>(c => c.OnOwnershipTransfered(view, previous));
         }
