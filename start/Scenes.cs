@@ -32,6 +32,9 @@ namespace Start
             Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
             Add("DisconnectedScene", DisconnectedScene);
+            Add("LegacyRooms", LegacyRooms);
+            Add("LegacySingleRoom", LegacySingleRoom);
+            Add("LegacyCreateRoom", LegacyCreateRoom);
             foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
                 "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Meeting", "Lansman", "Quiz", "Rontgen" })
                 Add(name, Camera);
@@ -454,6 +457,45 @@ namespace Start
         {
             Camera();
             Root("ForceLeaveRoom").AddComponent<PhotonForceLeaveRoom>();
+            ActivateRoots();
+        }
+
+        // The older room flows, which the lesson list replaced: join or create a named room, a
+        // coloured networked cube, and the switch of its views by the single/multi player choice.
+        static void LegacyRooms()
+        {
+            Camera();
+            GameObject menu = Root("LegacyRoomMenu");
+            RoomMan rooms = menu.AddComponent<RoomMan>();
+            menu.AddComponent<RoomList>();
+            TMP_InputField roomName = Field(menu.transform, "LegacyRoomNameInput");
+            Clickable(menu.transform, "CreateOrJoinRoomButton", () => rooms.CreateOrJoinRoom(roomName.text));
+            GameObject cube = Root("ColorCube");
+            cube.AddComponent<MeshRenderer>();
+            cube.AddComponent<PhotonView>();
+            cube.AddComponent<ChangeColor>();
+            cube.AddComponent<ChangeName>();
+            Set(menu.AddComponent<PhotonManager>(), "photonObjects", new List<GameObject> { cube });
+            ActivateRoots();
+        }
+
+        static void LegacySingleRoom()
+        {
+            Camera();
+            Root("SpawnPoint").tag = "SpawnPoint";
+            Root("RoomSingleManager").AddComponent<RoomSingleManager>();
+            ActivateRoots();
+        }
+
+        static void LegacyCreateRoom()
+        {
+            Camera();
+            GameObject menu = Root("CreateRoom7");
+            var create = menu.AddComponent<Microsoft.MixedReality.Toolkit.CreateRoom7>();
+            menu.AddComponent<PhotonView>();
+            create.InputFieldGameObject = Field(menu.transform, "LegacyPasswordInput").textComponent.gameObject;
+            create.routingTarget = Clickable(menu.transform, "LegacyRoomButton");
+            Child<PressableButton>(menu.transform, "LegacyPressButton").ButtonPressed.AddListener(create.OnHandPressCompleted);
             ActivateRoots();
         }
 

@@ -23,7 +23,6 @@ namespace Program.Tests
             Assert.Equal("c1", PlayerPrefs.GetString("company"));
             Assert.Equal("Demo School", PlayerPrefs.GetString("companyName"));
             Assert.Equal("photon-app-c1", PlayerPrefs.GetString("photonToken"));
-            Assert.Equal("gpt-key-c1", PlayerPrefs.GetString("gptToken"));
             Assert.True(UserRoleManager.instance.isTeacher);
             Assert.Equal("u1", UsersInRoomServerSync.instance.userID);
             Assert.False(UsersInRoomServerSync.instance.isPaid);

@@ -55,8 +55,7 @@ namespace Program.Tests
             Player.TeacherOpensRoom();
 
             Assert.True(PhotonNetwork.IsMasterClient);
-            Assert.Equal(PhotonNetwork.CurrentRoom.Name, Anatomy.photon_id);
-            Assert.Equal("secret", Anatomy.roomPassword);
+            Assert.True(Player.Until(() => Anatomy.photon_id == PhotonNetwork.CurrentRoom.Name && Anatomy.roomPassword == "secret"));
             Assert.True(Player.Active("AcceptList"));
             Engine.Run(6f);
             Assert.True(Player.Until(() => Anatomy.roomStatus == "active" && Anatomy.users.Contains("teacher")));
@@ -277,6 +276,34 @@ namespace Program.Tests
             Assert.True(Player.Until(() => !PhotonNetwork.InRoom));
             Engine.Run(5.5f);
             Assert.True(Player.Until(() => PhotonNetwork.InRoom));
+        }
+    
+        static void LoggedInTo(string scene)
+        {
+            Player.Boot();
+            Player.TeacherLogin();
+            UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+            Assert.True(Player.InScene(scene));
+        }
+
+        [Fact]
+        public void TheOlderFlowsJoinTheirRooms()
+        {
+            LoggedInTo("LegacyRooms");
+            GameObject cube = GameObject.Find("ActorNumber 0");
+            Assert.NotEqual(Color.white, cube.GetComponent<Renderer>().material.GetColor("_Color"));
+            Assert.False(cube.GetComponent<PhotonView>().enabled);
+            Assert.True(Player.Until(() => PhotonNetwork.InLobby));
+            Player.Type("LegacyRoomNameInput", "OldRoom");
+            Player.Press("CreateOrJoinRoomButton");
+            Assert.True(Player.Until(() => PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.Name == "OldRoom"));
+
+            LoggedInTo("LegacySingleRoom");
+            Assert.True(Player.Until(() => PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.Name == "LobbyForTest"));
+            Assert.Equal("YOUR_AVATAR_ID", PhotonNetwork.NickName);
+
+            LoggedInTo("LegacyCreateRoom");
+            Assert.True(Player.Until(() => PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.Name == "BosOda"));
         }
     }
 }
