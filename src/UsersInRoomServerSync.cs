@@ -84,6 +84,7 @@ public class UsersInRoomServerSync : MonoBehaviourPunCallbacks
         StartCoroutine(UserListSendWebRequest(maxPlayers, userList));
     }
 
+    [PunRPC]
     public void RPC_SendUserListToServer()
     {
         string currentScene = SceneManager.GetActiveScene().name;

@@ -67,6 +67,7 @@ namespace Start
                 if (wait > 0)
                     Thread.Sleep(TimeSpan.FromSeconds(wait));
             }
+            Engine.Shutdown();
             return 0;
         }
     }

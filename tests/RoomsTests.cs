@@ -184,11 +184,15 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheClassUsersReachTheServerEveryFiveSeconds()
+        public void TheClassUsersReachTheServerEveryFiveSecondsAndWhenAsked()
         {
             Player.TeacherInClass();
             Engine.Run(5.5f);
             Assert.True(Player.Until(() => Anatomy.users.SequenceEqual(new[] { "teacher", "ada" })));
+
+            Anatomy.users.Clear();
+            PhotonStandIn.Rpc("ada", View("UsersInRoomServerSync"), "RPC_SendUserListToServer");
+            Assert.True(Player.Until(() => Anatomy.users.Count == 2));
         }
 
         [Fact]

@@ -82,6 +82,14 @@ namespace UnityStandIn
             Logged?.Invoke(message);
         }
 
+        // The player quits: OnApplicationQuit on every live script, then Application.quitting.
+        public static void Shutdown()
+        {
+            foreach (MonoBehaviour mb in Live())
+                Call(mb, "OnApplicationQuit");
+            Application.RaiseQuitting();
+        }
+
         // Clears everything: objects, scenes' state, timers. Tests call it between runs.
         public static void Reset()
         {

@@ -99,6 +99,10 @@ namespace UnityEngine
         {
             Engine.Log("Application.Quit");
             Engine.QuitRequested = true;
+        }
+
+        internal static void RaiseQuitting()
+        {
             quitting?.Invoke();
         }
 
