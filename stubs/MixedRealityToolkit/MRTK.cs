@@ -214,10 +214,6 @@ namespace Microsoft.MixedReality.Toolkit.Utilities.Solvers
     {
     }
 
-    public class RadialView : Solver
-    {
-    }
-
     public class Orbital : Solver
     {
     }
@@ -353,16 +349,6 @@ namespace Microsoft.MixedReality.Toolkit.Input
         internal readonly Dictionary<(TrackedHandJoint, Handedness), MixedRealityPose> poses = new Dictionary<(TrackedHandJoint, Handedness), MixedRealityPose>();
         readonly Dictionary<(TrackedHandJoint, Handedness), Transform> transforms = new Dictionary<(TrackedHandJoint, Handedness), Transform>();
 
-        public void SetJoint(TrackedHandJoint joint, Handedness hand, MixedRealityPose pose)
-        {
-            poses[(joint, hand)] = pose;
-        }
-
-        public void ClearHands()
-        {
-            poses.Clear();
-        }
-
         public bool IsHandTracked(Handedness handedness)
         {
             return poses.Keys.Any(k => (k.Item2 & handedness) != 0);
@@ -399,7 +385,6 @@ namespace Microsoft.MixedReality.Toolkit.UI
         public UnityEvent OnClick { get; set; } = new UnityEvent();
         public bool IsEnabled { get; set; } = true;
         public bool IsToggled { get; set; }
-        public int CurrentDimension { get; set; }
         public bool HasPhysicalTouch { get; set; }
         public bool HasPress { get; set; }
 
@@ -438,8 +423,6 @@ namespace Microsoft.MixedReality.Toolkit.UI
     {
         public UnityEvent ButtonPressed { get; set; } = new UnityEvent();
         public UnityEvent ButtonReleased { get; set; } = new UnityEvent();
-        public UnityEvent TouchBegin { get; set; } = new UnityEvent();
-        public UnityEvent TouchEnd { get; set; } = new UnityEvent();
 
         public void Press()
         {
@@ -503,10 +486,6 @@ namespace Microsoft.MixedReality.Toolkit.UI
             Destroy(gameObject);
         }
 
-        public void DismissDialog()
-        {
-            Dismiss(DialogButtonType.None);
-        }
     }
 
     public class ManipulationEventData

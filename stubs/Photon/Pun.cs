@@ -29,9 +29,7 @@ namespace Photon.Pun
     {
         public Player Sender;
         public PhotonView photonView;
-        public int SentServerTimestamp;
         public double SentServerTime;
-        public double timestamp { get { return SentServerTime; } }
     }
 
     public class PhotonStream
@@ -44,11 +42,7 @@ namespace Photon.Pun
         }
 
         public bool IsWriting { get; private set; }
-        public bool IsReading { get { return !IsWriting; } }
         public int Count { get { return data.Count; } }
-        public void SendNext(object obj) { data.Enqueue(obj); }
-        public object ReceiveNext() { return data.Dequeue(); }
-        public object PeekNext() { return data.Peek(); }
     }
 
     public interface IPunObservable
@@ -175,7 +169,6 @@ namespace Photon.Pun
         public int OwnerActorNr { get { return owner?.ActorNumber ?? 0; } }
         public int CreatorActorNr { get; internal set; }
         public bool IsRoomView { get { return CreatorActorNr == 0; } }
-        public bool IsSceneView { get { return IsRoomView; } }
         public object[] InstantiationData { get; internal set; }
 
         public bool IsMine
@@ -187,8 +180,6 @@ namespace Photon.Pun
                 return owner == null ? PhotonNetwork.IsMasterClient : owner.IsLocal;
             }
         }
-
-        public bool AmOwner { get { return IsMine; } }
 
         void Awake()
         {
@@ -244,10 +235,6 @@ namespace Photon.Pun
             PhotonNetwork.RequestOwner(this);
         }
 
-        public void SetOwnerInternal(Player newOwner, int newOwnerId)
-        {
-            Owner = newOwner;
-        }
     }
 
     public static class PhotonNetwork
@@ -271,13 +258,7 @@ namespace Photon.Pun
         public static bool IsMessageQueueRunning { get; set; } = true;
         public static string GameVersion { get; set; }
         public static AuthenticationValues AuthValues { get; set; }
-        public static int SendRate { get; set; } = 30;
-        public static int SerializationRate { get; set; } = 10;
-        public static bool EnableCloseConnection { get; set; }
         public static double Time { get { return UnityEngine.Time.time; } }
-        public static int ServerTimestamp { get { return (int)(UnityEngine.Time.time * 1000); } }
-        public static int CountOfPlayers { get { return rooms.Values.Sum(r => r.PlayerCount); } }
-        public static int CountOfRooms { get { return rooms.Count; } }
 
         public static Player LocalPlayer { get { return localPlayer; } }
 
@@ -381,11 +362,6 @@ namespace Photon.Pun
             return ConnectUsingSettings();
         }
 
-        public static bool ReconnectAndRejoin()
-        {
-            return ConnectUsingSettings();
-        }
-
         internal static void Drop()
         {
             if (CurrentRoom != null)
@@ -428,16 +404,6 @@ namespace Photon.Pun
                 Dispatch<ILobbyCallbacks>(c => c.OnJoinedLobby());
                 SendRoomList();
             });
-            return true;
-        }
-
-        public static bool LeaveLobby()
-        {
-            if (!InLobby)
-                return false;
-            InLobby = false;
-            SetState(ClientState.ConnectedToMasterServer);
-            Callback<ILobbyCallbacks>(c => c.OnLeftLobby());
             return true;
         }
 
@@ -704,21 +670,6 @@ namespace Photon.Pun
             return go;
         }
 
-        public static GameObject InstantiateRoomObject(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
-        {
-            GameObject go = Instantiate(prefabName, position, rotation, group, data);
-            if (go != null)
-            {
-                instantiated.Remove(go);
-                foreach (PhotonView v in go.GetComponentsInChildren<PhotonView>(true))
-                {
-                    v.Owner = null;
-                    v.CreatorActorNr = 0;
-                }
-            }
-            return go;
-        }
-
         public static void Destroy(GameObject targetGo)
         {
             if (targetGo == null)
@@ -737,13 +688,6 @@ namespace Photon.Pun
         {
             foreach (GameObject go in instantiated.ToArray())
                 Destroy(go);
-        }
-
-        public static void DestroyPlayerObjects(Player targetPlayer)
-        {
-            foreach (PhotonView v in PhotonView.views.Values.ToArray())
-                if (v != null && v.Owner == targetPlayer)
-                    Destroy(v.gameObject);
         }
 
         public static void RemoveRPCs(PhotonView targetPhotonView)

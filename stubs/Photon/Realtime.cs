@@ -20,8 +20,6 @@ namespace ExitGames.Client.Photon
     {
         public bool Reliability;
 
-        public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-        public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
     }
 
     public class EventData
@@ -52,11 +50,7 @@ namespace Photon.Realtime
 
     public enum ReceiverGroup { Others, All, MasterClient }
 
-    public enum EventCaching { DoNotCache, AddToRoomCache, AddToRoomCacheGlobal, RemoveFromRoomCache }
-
     public enum LobbyType { Default, SqlLobby, AsyncRandomLobby }
-
-    public enum CustomAuthenticationType : byte { Custom = 0, None = 255 }
 
     public class TypedLobby
     {
@@ -89,17 +83,12 @@ namespace Photon.Realtime
 
         public string UserId { get; set; }
         public string Token { get; set; }
-        public CustomAuthenticationType AuthType { get; set; } = CustomAuthenticationType.None;
 
-        public void AddAuthParameter(string key, string value)
-        {
-        }
     }
 
     public class RaiseEventOptions
     {
         public ReceiverGroup Receivers;
-        public EventCaching CachingOption;
         public int[] TargetActors;
 
         public static readonly RaiseEventOptions Default = new RaiseEventOptions();
@@ -113,7 +102,6 @@ namespace Photon.Realtime
         public int PlayerTtl { get; set; }
         public int EmptyRoomTtl { get; set; }
         public bool CleanupCacheOnLeave { get; set; } = true;
-        public bool PublishUserId { get; set; }
         public Hashtable CustomRoomProperties { get; set; }
         public string[] CustomRoomPropertiesForLobby { get; set; }
     }
@@ -135,7 +123,6 @@ namespace Photon.Realtime
         public bool IsLocal { get; private set; }
         public bool IsInactive { get; internal set; }
         public Hashtable CustomProperties { get; internal set; } = new Hashtable();
-        public object TagObject { get; set; }
 
         public bool IsMasterClient
         {
@@ -168,7 +155,6 @@ namespace Photon.Realtime
         public int MaxPlayers { get; set; }
         public bool IsOpen { get; set; } = true;
         public bool IsVisible { get; set; } = true;
-        public bool RemovedFromList { get; internal set; }
         public Hashtable CustomProperties { get; internal set; } = new Hashtable();
 
         public override string ToString()
@@ -227,13 +213,9 @@ namespace Photon.Realtime
     public class AppSettings
     {
         public string AppIdRealtime { get; set; }
-        public string AppIdVoice { get; set; }
-        public string AppIdChat { get; set; }
-        public string AppVersion { get; set; }
         public string FixedRegion { get; set; }
         public string Server { get; set; }
         public int Port { get; set; }
-        public bool UseNameServer { get; set; } = true;
     }
 
     public class LoadBalancingClient
@@ -307,6 +289,5 @@ namespace Photon.Realtime
         public const short GameClosed = 32764;
         public const short GameDoesNotExist = 32758;
         public const short GameIdAlreadyExists = 32766;
-        public const short JoinFailedFoundActiveJoiner = 32746;
     }
 }

@@ -7,15 +7,8 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight, Midline, Justified }
 
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
-
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
-
-    public class TMP_FontAsset : Object
-    {
-    }
 
     public class TMP_Text : MaskableGraphic
     {
@@ -28,14 +21,7 @@ namespace TMPro
         }
 
         public float fontSize { get; set; } = 36f;
-        public TMP_FontAsset font { get; set; }
         public FontStyles fontStyle { get; set; }
-        public TextAlignmentOptions alignment { get; set; }
-        public bool enableAutoSizing { get; set; }
-        public bool richText { get; set; } = true;
-        public bool enableWordWrapping { get; set; } = true;
-        public TextOverflowModes overflowMode { get; set; }
-        public Color faceColor { get; set; } = Color.white;
         public float alpha { get { return color.a; } set { color = new Color(color.r, color.g, color.b, value); } }
 
         public void SetText(string sourceText)
@@ -43,7 +29,6 @@ namespace TMPro
             text = sourceText;
         }
 
-        public void ForceMeshUpdate() { }
     }
 
     public class TextMeshProUGUI : TMP_Text
@@ -78,21 +63,12 @@ namespace TMPro
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-        public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public ContentType contentType { get; set; }
-        public InputType inputType { get; set; }
-        public LineType lineType { get; set; }
         public int characterLimit { get; set; }
         public TMP_Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
-        public bool isFocused { get; private set; }
         public int caretPosition { get; set; }
-        public int stringPosition { get; set; }
-        public bool readOnly { get; set; }
-        public bool shouldHideMobileInput { get; set; }
-        public bool shouldHideSoftKeyboard { get; set; }
 
         public string text
         {
@@ -116,22 +92,18 @@ namespace TMPro
 
         public void ActivateInputField()
         {
-            isFocused = true;
         }
 
         public void DeactivateInputField(bool clearSelection = false)
         {
-            isFocused = false;
         }
 
         public override void Select()
         {
             base.Select();
-            isFocused = true;
             onSelect.Invoke(value);
         }
 
-        public void ForceLabelUpdate() { }
     }
 
     public class TMP_Dropdown : Selectable
@@ -159,7 +131,6 @@ namespace TMPro
 
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
-        public TMP_Text captionText { get; set; }
 
         public int value
         {

@@ -242,14 +242,6 @@ namespace UnityStandIn
             }
         }
 
-        internal static void CallMessage(MonoBehaviour mb, string name, object value)
-        {
-            MethodInfo m = FindMethod(mb.GetType(), name);
-            if (m == null)
-                return;
-            Call(mb, name, m.GetParameters().Length == 0 ? new object[0] : new[] { value });
-        }
-
         internal static void Awaken(Component c)
         {
             if (awoken.Contains(c) || c.destroyed)

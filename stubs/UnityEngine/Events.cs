@@ -12,7 +12,6 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        public int GetPersistentEventCount() { return 0; }
     }
 
     [Serializable]

@@ -64,8 +64,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isStatic { get; set; }
-
         public Scene scene
         {
             get { return new Scene(transform.root.gameObject.persistent ? Engine.PersistentHandle : sceneHandle); }
@@ -191,19 +189,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (Component c in components.ToArray())
-                if (c is MonoBehaviour mb)
-                    Engine.CallMessage(mb, methodName, value);
-        }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>())
-                Engine.CallMessage(mb, methodName, value);
-        }
-
         public static GameObject Find(string name)
         {
             if (name.Contains("/"))
@@ -237,18 +222,7 @@ namespace UnityEngine
             return Engine.SceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
         }
 
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            return go;
-        }
     }
-
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public class Component : Object
     {
@@ -321,10 +295,6 @@ namespace UnityEngine
             return gameObjectValue.GetComponentsInParent<T>(includeInactive);
         }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            gameObjectValue.SendMessage(methodName, value, options);
-        }
     }
 
     public class Behaviour : Component
@@ -352,7 +322,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

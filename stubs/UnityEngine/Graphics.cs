@@ -7,16 +7,10 @@ namespace UnityEngine
 {
     public enum TextureFormat { Alpha8, RGB24, RGBA32, ARGB32, R8, RFloat, RGBAFloat, R16 }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public class Texture2D : Texture
@@ -34,12 +28,6 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-
-        public bool Reinitialize(int width, int height)
-        {
-            Resize(width, height);
-            return true;
-        }
 
         void Resize(int w, int h)
         {
@@ -60,14 +48,11 @@ namespace UnityEngine
             return true;
         }
 
-        public void SetPixel(int x, int y, Color c) { pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) { return pixels[y * width + x]; }
         public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public byte[] EncodeToPNG() { return new byte[0]; }
-        public byte[] EncodeToJPG() { return new byte[0]; }
     }
 
     public class RenderTexture : Texture
@@ -104,10 +89,6 @@ namespace UnityEngine
             return new Shader { name = name };
         }
 
-        public static int PropertyToID(string name)
-        {
-            return name.GetHashCode();
-        }
     }
 
     public class Material : Object
@@ -134,22 +115,14 @@ namespace UnityEngine
         public Color GetColor(string name) { return props.TryGetValue(name, out object v) ? (Color)v : Color.white; }
         public void SetFloat(string name, float value) { props[name] = value; }
         public float GetFloat(string name) { return props.TryGetValue(name, out object v) ? (float)v : 0f; }
-        public void SetInt(string name, int value) { props[name] = value; }
         public void SetTexture(string name, Texture value) { props[name] = value; }
         public Texture GetTexture(string name) { return props.TryGetValue(name, out object v) ? (Texture)v : null; }
-        public void SetVector(string name, Vector4 value) { props[name] = value; }
         public bool HasProperty(string name) { return true; }
-        public void EnableKeyword(string keyword) { }
-        public void DisableKeyword(string keyword) { }
     }
 
     public class Mesh : Object
     {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
-        public void RecalculateNormals() { }
-        public void RecalculateBounds() { }
     }
 
     public class Renderer : Component
@@ -162,7 +135,6 @@ namespace UnityEngine
         public Material[] materials { get { return materialsValue; } set { materialsValue = value; } }
         public Material[] sharedMaterials { get { return materialsValue; } set { materialsValue = value; } }
         public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MeshRenderer : Renderer
@@ -178,10 +150,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public void SetBlendShapeWeight(int index, float value) { }
-        public float GetBlendShapeWeight(int index) { return 0f; }
     }
 
     public class LineRenderer : Renderer
@@ -193,7 +161,6 @@ namespace UnityEngine
         public float endWidth { get; set; }
         public Color startColor { get; set; }
         public Color endColor { get; set; }
-        public bool useWorldSpace { get; set; } = true;
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
         public Vector3 GetPosition(int index) { return points[index]; }
         public void SetPositions(Vector3[] positions) { points.Clear(); points.AddRange(positions); }
@@ -204,7 +171,6 @@ namespace UnityEngine
         readonly List<Vector3> points = new List<Vector3>();
 
         public int positionCount { get { return points.Count; } }
-        public void AddPosition(Vector3 position) { points.Add(position); }
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
         public Vector3 GetPosition(int index) { return points[index]; }
         public float time { get; set; }
@@ -212,7 +178,6 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public bool emitting { get; set; }
         public void Clear() { points.Clear(); }
     }
 
@@ -221,14 +186,6 @@ namespace UnityEngine
         public Mesh mesh { get; set; } = new Mesh();
         public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
-
-    public class Light : Behaviour
-    {
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
-    }
-
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
@@ -247,21 +204,11 @@ namespace UnityEngine
         }
 
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.1f;
-        public float farClipPlane { get; set; } = 1000f;
-        public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; }
         public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public void Render() { }
-        public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(Screen.width / 2f, Screen.height / 2f, Vector3.Distance(p, transform.position)); }
-        public Vector3 WorldToViewportPoint(Vector3 p) { return new Vector3(0.5f, 0.5f, Vector3.Distance(p, transform.position)); }
-        public Vector3 ScreenToWorldPoint(Vector3 p) { return transform.position + transform.forward * p.z; }
         public Ray ScreenPointToRay(Vector3 p) { return new Ray(transform.position, transform.forward); }
-        public Ray ViewportPointToRay(Vector3 p) { return new Ray(transform.position, transform.forward); }
     }
 
     public struct Ray
@@ -294,14 +241,10 @@ namespace UnityEngine
 
         public static implicit operator int(LayerMask m) { return m.value; }
         public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
-        public static int GetMask(params string[] names) { return -1; }
         public static int NameToLayer(string name) { return 0; }
-        public static string LayerToName(int layer) { return "Default"; }
     }
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
     public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
 
@@ -326,13 +269,6 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-    }
-
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
@@ -352,35 +288,18 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
         public float drag { get; set; }
         public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
-        public void MovePosition(Vector3 p) { transform.position = p; }
-        public void MoveRotation(Quaternion r) { transform.rotation = r; }
     }
-
-    public class CharacterController : Collider
-    {
-        public bool isGrounded { get { return true; } }
-        public float height { get; set; } = 2f;
-        public Vector3 center { get; set; }
-        public CollisionFlags Move(Vector3 motion) { transform.position += motion; return CollisionFlags.None; }
-    }
-
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
     public static class Physics
     {
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hit = new RaycastHit(); return false; }
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hit = new RaycastHit(); return false; }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -1) { return false; }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -1) { return new RaycastHit[0]; }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) { return new Collider[0]; }
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
     }
 
     public class AudioClip : Object
@@ -395,7 +314,6 @@ namespace UnityEngine
             return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
         }
 
-        public bool SetData(float[] data, int offsetSamples) { return true; }
         public bool GetData(float[] data, int offsetSamples) { return true; }
     }
 
@@ -407,7 +325,6 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool mute { get; set; }
         public bool playOnAwake { get; set; }
-        public float spatialBlend { get; set; }
         public bool isPlaying { get; private set; }
         public float time { get; set; }
         public void Play() { isPlaying = clip != null; }
@@ -425,20 +342,12 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
         public void SetBool(string name, bool value) { parameters[name] = value; }
-        public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && (bool)v; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
         public float GetFloat(string name) { return parameters.TryGetValue(name, out object v) ? (float)v : 0f; }
-        public void SetInteger(string name, int value) { parameters[name] = value; }
-        public int GetInteger(string name) { return parameters.TryGetValue(name, out object v) ? (int)v : 0; }
-        public void SetTrigger(string name) { parameters[name] = true; }
-        public void ResetTrigger(string name) { parameters.Remove(name); }
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { }
-        public void Rebind() { }
         public Transform GetBoneTransform(HumanBodyBones bone) { return null; }
 
         // IK goals are kept, as the IK pass of a real animator would read them.
@@ -458,10 +367,6 @@ namespace UnityEngine
 
     public enum HumanBodyBones { Hips, Spine, Chest, Neck, Head, LeftHand, RightHand, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm }
 
-    public class RuntimeAnimatorController : Object
-    {
-    }
-
     public class Avatar : Object
     {
     }
@@ -471,12 +376,5 @@ namespace UnityEngine
         public bool Play() { return true; }
         public bool Play(string name) { return true; }
         public bool isPlaying { get { return false; } }
-    }
-
-    public class ParticleSystem : Component
-    {
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
     }
 }

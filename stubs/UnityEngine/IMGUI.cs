@@ -12,17 +12,13 @@ namespace UnityEngine
         public static void EndArea() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
-        public static void BeginVertical(params GUILayoutOption[] options) { }
-        public static void EndVertical() { }
         public static void Label(string text, params GUILayoutOption[] options) { }
         public static bool Button(string text, params GUILayoutOption[] options) { return false; }
         public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return text; }
         public static string TextField(string text, params GUILayoutOption[] options) { return text; }
         public static void Space(float pixels) { }
         public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
-        public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
         public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption(); }
-        public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(); }
     }
 
     public static class GUI
@@ -30,7 +26,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static void Label(Rect position, string text) { }
         public static bool Button(Rect position, string text) { return false; }
-        public static void Box(Rect position, string text) { }
     }
 
     public static class Gizmos
@@ -38,8 +33,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
     }
 }

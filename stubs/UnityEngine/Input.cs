@@ -21,9 +21,7 @@ namespace UnityEngine
     public struct Touch
     {
         public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
-        public int fingerId;
     }
 
     public static class Input
@@ -36,16 +34,9 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButton(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
-        public static bool GetButtonDown(string name) { return false; }
-        public static bool GetButton(string name) { return false; }
         public static float GetAxis(string name) { return 0f; }
-        public static float GetAxisRaw(string name) { return 0f; }
-        public static bool anyKey { get { return Engine.keysHeld.Count > 0; } }
-        public static bool anyKeyDown { get { return Engine.keysDown.Count > 0; } }
         public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
         public static int touchCount { get { return 0; } }
         public static Touch GetTouch(int index) { return new Touch(); }
-        public static string inputString { get { return ""; } }
     }
 }

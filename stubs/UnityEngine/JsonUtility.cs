@@ -37,11 +37,6 @@ namespace UnityEngine
             return target;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            Fill(objectToOverwrite, JObject.Parse(json));
-        }
-
         static IEnumerable<FieldInfo> Fields(Type type)
         {
             var chain = new List<Type>();

@@ -13,8 +13,6 @@ namespace UnityEngine.Video
 {
     public enum VideoSource { VideoClip, Url }
 
-    public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
-
     public class VideoClip : Object
     {
         public double length { get; set; }
@@ -31,11 +29,9 @@ namespace UnityEngine.Video
         public bool isPlaying { get; private set; }
         public bool isPaused { get; private set; }
         public bool isPrepared { get { return prepared && (source == VideoSource.Url ? !string.IsNullOrEmpty(url) : clip != null); } }
-        public bool isLooping { get; set; }
         public bool playOnAwake { get; set; }
         public double time { get; set; }
         public double length { get { return clip?.length ?? 0; } }
-        public VideoRenderMode renderMode { get; set; }
         public RenderTexture targetTexture { get; set; }
 
         public void Prepare()

@@ -173,10 +173,6 @@ namespace UnityEngine.Networking
         public bool isDone { get { return result != Result.InProgress; } }
         public bool isNetworkError { get { return result == Result.ConnectionError; } }
         public bool isHttpError { get { return result == Result.ProtocolError; } }
-        public float downloadProgress { get { return isDone ? 1f : 0f; } }
-        public float uploadProgress { get { return isDone ? 1f : 0f; } }
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
         public static UnityWebRequest Get(string uri)
         {
@@ -225,21 +221,6 @@ namespace UnityEngine.Networking
         public void SetRequestHeader(string name, string value)
         {
             headers[name] = value;
-        }
-
-        public string GetRequestHeader(string name)
-        {
-            return headers.TryGetValue(name, out string v) ? v : null;
-        }
-
-        public string GetResponseHeader(string name)
-        {
-            return responseHeaders.TryGetValue(name, out string v) ? v : null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            return new Dictionary<string, string>(responseHeaders);
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -347,12 +328,6 @@ namespace UnityEngine.Networking
             error = message;
             result = r;
             operation.CompleteFromThread();
-        }
-
-        public void Abort()
-        {
-            if (!isDone)
-                Fail(Result.ConnectionError, "Request aborted");
         }
 
         public void Dispose()

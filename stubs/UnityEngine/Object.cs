@@ -22,7 +22,6 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID()
         {
@@ -172,7 +171,4 @@ namespace UnityEngine
     public enum FindObjectsSortMode { None, InstanceID }
 
     public enum FindObjectsInactive { Exclude, Include }
-
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSave = 52, HideAndDontSave = 61 }
 }

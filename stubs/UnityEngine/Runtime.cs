@@ -16,18 +16,14 @@ namespace UnityEngine
 
         public static float timeScale { get; set; } = 1f;
         public static float time { get { return Engine.TimeNow; } }
-        public static float unscaledTime { get { return Engine.TimeNow; } }
-        public static float timeSinceLevelLoad { get { return Engine.TimeNow; } }
         public static float deltaTime { get { return Engine.DeltaTime * timeScale; } }
         public static float unscaledDeltaTime { get { return Engine.DeltaTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup { get { return Engine.TimeNow; } }
-        public static int frameCount { get { return Engine.FrameCount; } }
     }
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { Engine.Log(Convert.ToString(message)); }
         public static void Log(object message, Object context) { Log(message); }
@@ -37,18 +33,11 @@ namespace UnityEngine
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Engine.Log("Exception: " + exception); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
     }
 
     public enum RuntimePlatform { WindowsPlayer, WindowsEditor, OSXPlayer, LinuxPlayer, Android, IPhonePlayer, WebGLPlayer, WSAPlayerX64, WSAPlayerARM }
-
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-
-    public enum SystemLanguage { English, German, Turkish, Unknown }
 
     public static class Application
     {
@@ -82,16 +71,10 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static bool isFocused { get { return true; } }
-        public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = -1;
         public static string version { get { return "1.0"; } }
         public static string productName { get { return "Program"; } }
         public static string companyName { get { return "Program"; } }
         public static string identifier { get { return "com.program.app"; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
         public static event Action quitting;
 
@@ -157,17 +140,11 @@ namespace UnityEngine
         }
 
         public static void SetString(string key, string value) { Set(key, value); }
-        public static void SetInt(string key, int value) { Set(key, (long)value); }
         public static void SetFloat(string key, float value) { Set(key, (double)value); }
 
         public static string GetString(string key, string defaultValue = "")
         {
             return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-        }
-
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            return Values.TryGetValue(key, out object v) && v is long l ? (int)l : defaultValue;
         }
 
         public static float GetFloat(string key, float defaultValue = 0f)
@@ -176,18 +153,6 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-            Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
 
         public static void Save()
         {
@@ -340,7 +305,6 @@ namespace UnityEngine
 
         public bool isDone { get { return done; } }
         public float progress { get { return done ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         public event Action<AsyncOperation> completed;
 
@@ -361,18 +325,6 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get { return 96f; } }
-        public static bool fullScreen { get; set; }
-        public static int sleepTimeout { get; set; }
-        public static ScreenOrientation orientation { get; set; }
-    }
-
-    public enum ScreenOrientation { Portrait, LandscapeLeft, LandscapeRight, AutoRotation }
-
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -416,12 +368,6 @@ namespace UnityEngine
         public TextAreaAttribute(int minLines, int maxLines) { }
     }
 
-    public sealed class MultilineAttribute : PropertyAttribute
-    {
-        public MultilineAttribute() { }
-        public MultilineAttribute(int lines) { }
-    }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -430,33 +376,10 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteInEditMode : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteAlways : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class AddComponentMenu : Attribute
     {
         public AddComponentMenu(string menuName) { }
         public AddComponentMenu(string menuName, int order) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DefaultExecutionOrder : Attribute
-    {
-        public DefaultExecutionOrder(int order) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class CreateAssetMenuAttribute : Attribute
-    {
-        public string fileName { get; set; }
-        public string menuName { get; set; }
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Method)]
@@ -464,15 +387,6 @@ namespace UnityEngine
     {
         public ContextMenu(string itemName) { }
     }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
-    {
-        public RuntimeInitializeOnLoadMethodAttribute() { }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
-    }
-
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, AfterAssembliesLoaded, BeforeSplashScreen, SubsystemRegistration }
 
     public class ScriptableObject : Object
     {

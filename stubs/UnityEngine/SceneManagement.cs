@@ -21,17 +21,10 @@ namespace UnityEngine.SceneManagement
         public string name { get { return Engine.SceneName(handleValue); } }
         public int buildIndex { get { return name == null ? -1 : Engine.BuildIndex(name); } }
         public string path { get { return name == null ? null : "Assets/Scenes/" + name + ".unity"; } }
-        public bool isLoaded { get { return name != null; } }
-        public int rootCount { get { return Engine.Roots(handleValue).Count(); } }
 
         public bool IsValid()
         {
             return name != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            return Engine.Roots(handleValue).ToArray();
         }
 
         public static bool operator ==(Scene a, Scene b) { return a.handleValue == b.handleValue; }
@@ -57,7 +50,6 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount { get { return Engine.LoadedHandles().Count(); } }
-        public static int sceneCountInBuildSettings { get { return Engine.Scenes.Count; } }
 
         internal static void ClearEvents()
         {
@@ -94,11 +86,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneByBuildIndex(int index)
         {
             return index >= 0 && index < Engine.Scenes.Count ? GetSceneByName(Engine.Scenes[index].Key) : new Scene(0);
-        }
-
-        public static Scene GetSceneAt(int index)
-        {
-            return new Scene(Engine.LoadedHandles().ElementAt(index));
         }
 
         static int Index(string name)
@@ -155,9 +142,5 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            go.sceneHandle = scene.handle;
-        }
     }
 }

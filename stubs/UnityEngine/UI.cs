@@ -17,26 +17,15 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public Vector2 position;
-        public GameObject pointerEnter;
     }
 
     public interface IEventSystemHandler
     {
     }
 
-    public interface IPointerClickHandler : IEventSystemHandler
-    {
-        void OnPointerClick(PointerEventData eventData);
-    }
-
     public interface IPointerDownHandler : IEventSystemHandler
     {
         void OnPointerDown(PointerEventData eventData);
-    }
-
-    public interface IPointerUpHandler : IEventSystemHandler
-    {
-        void OnPointerUp(PointerEventData eventData);
     }
 
     public interface IPointerEnterHandler : IEventSystemHandler
@@ -47,16 +36,6 @@ namespace UnityEngine.EventSystems
     public interface IPointerExitHandler : IEventSystemHandler
     {
         void OnPointerExit(PointerEventData eventData);
-    }
-
-    public interface ISelectHandler : IEventSystemHandler
-    {
-        void OnSelect(BaseEventData eventData);
-    }
-
-    public interface IDeselectHandler : IEventSystemHandler
-    {
-        void OnDeselect(BaseEventData eventData);
     }
 
     public class EventSystem : UIBehaviour
@@ -85,7 +64,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
         public Material material { get; set; }
 
         public RectTransform rectTransform
@@ -93,8 +71,6 @@ namespace UnityEngine.UI
             get { return transform as RectTransform; }
         }
 
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { }
-        public void SetAllDirty() { }
     }
 
     public class MaskableGraphic : Graphic
@@ -105,14 +81,6 @@ namespace UnityEngine.UI
     {
         public virtual string text { get; set; } = "";
         public int fontSize { get; set; } = 14;
-        public Font font { get; set; }
-        public TextAnchor alignment { get; set; }
-    }
-
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-
-    public class Font : Object
-    {
     }
 
     public class Image : MaskableGraphic
@@ -120,18 +88,12 @@ namespace UnityEngine.UI
         public enum Type { Simple, Sliced, Tiled, Filled }
 
         public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get; set; }
-        public float fillAmount { get; set; } = 1f;
         public Type type { get; set; }
-        public bool preserveAspect { get; set; }
-        public void SetNativeSize() { }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; }
-        public void SetNativeSize() { }
     }
 
     public struct ColorBlock
@@ -186,7 +148,6 @@ namespace UnityEngine.UI
         bool on;
 
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public ToggleGroup group { get; set; }
         public Graphic graphic { get; set; }
 
         public bool isOn
@@ -201,15 +162,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            on = value;
-        }
-    }
-
-    public class ToggleGroup : UIBehaviour
-    {
-        public bool allowSwitchOff { get; set; }
     }
 
     public class Slider : Selectable
@@ -250,12 +202,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Scrollbar : Selectable
-    {
-        public float value { get; set; }
-        public float size { get; set; }
-    }
-
     public class InputField : Selectable
     {
         public class OnChangeEvent : UnityEvent<string>
@@ -276,7 +222,6 @@ namespace UnityEngine.UI
         public int characterLimit { get; set; }
         public Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
-        public bool isFocused { get; private set; }
         public int caretPosition { get; set; }
 
         public string text
@@ -299,12 +244,10 @@ namespace UnityEngine.UI
 
         public void ActivateInputField()
         {
-            isFocused = true;
         }
 
         public void DeactivateInputField()
         {
-            isFocused = false;
         }
     }
 
@@ -360,55 +303,6 @@ namespace UnityEngine.UI
 
         public void RefreshShownValue() { }
     }
-
-    public class ScrollRect : UIBehaviour
-    {
-        public RectTransform content { get; set; }
-        public float verticalNormalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get; set; }
-    }
-
-    public class LayoutGroup : UIBehaviour
-    {
-    }
-
-    public class HorizontalLayoutGroup : LayoutGroup
-    {
-    }
-
-    public class VerticalLayoutGroup : LayoutGroup
-    {
-    }
-
-    public class GridLayoutGroup : LayoutGroup
-    {
-    }
-
-    public class ContentSizeFitter : UIBehaviour
-    {
-    }
-
-    public class LayoutElement : UIBehaviour
-    {
-    }
-
-    public class CanvasScaler : UIBehaviour
-    {
-    }
-
-    public class GraphicRaycaster : UIBehaviour
-    {
-    }
-
-    public class Mask : UIBehaviour
-    {
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
-    }
 }
 
 namespace UnityEngine
@@ -417,16 +311,11 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
-        public static void ForceUpdateCanvases() { }
     }
 
     public class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }

@@ -6,7 +6,6 @@ namespace Unity.XR.CoreUtils
     public class XROrigin : MonoBehaviour
     {
         public GameObject Camera;
-        public GameObject Origin { get { return gameObject; } }
 
         // Moves the rig so that its camera ends at the given world position.
         public bool MoveCameraToWorldLocation(Vector3 desiredWorldLocation)
