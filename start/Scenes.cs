@@ -29,6 +29,8 @@ namespace Start
             Add("ServerlessLoginScene", ServerlessLoginScene);
             Add("Lobby", Lobby);
             Add("Class 1", Class1);
+            Add("Meeting", OtherClassScene);
+            Add("Lansman", OtherClassScene);
             Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
             Add("DisconnectedScene", DisconnectedScene);
@@ -36,7 +38,7 @@ namespace Start
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
             foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
-                "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Meeting", "Lansman", "Quiz", "Rontgen" })
+                "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }
 
@@ -398,6 +400,13 @@ namespace Start
             gate.handMenuQuizButton = Clickable(gate.objectCollection.transform, "HandMenuQuizButton").gameObject;
             gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
+            ClassRoomParts();
+            ActivateRoots();
+        }
+
+        static void OtherClassScene()
+        {
+            Camera();
             ClassRoomParts();
             ActivateRoots();
         }
