@@ -82,8 +82,8 @@ public class DisplayName : MonoBehaviour
                 UserNotification.instance.ShowMessage("Only teacher can change scenes");
                 return;
             }
-            // Records "MrTestScene" as the current scene on every client's PhotonRejoinManager.
             PhotonNetwork.LoadLevel("MrTestScene");
+            // Records "MrTestScene" as the current scene on every client's PhotonRejoinManager.
             photonView.RPC("RPC_ChangeCurrentSceneNameRejoinManager", RpcTarget.All, "MrTestScene");
         }
         else
