@@ -1,5 +1,7 @@
 // The backend's lesson and room endpoints: the lesson list with each room's state, the room
 // password and Photon id a teacher sets, and the user list a room reports.
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
@@ -9,11 +11,6 @@ namespace StandIn.Server
 {
     public static class Rooms
     {
-        static JsonElement Body(HttpRequest request)
-        {
-            return JsonSerializer.DeserializeAsync<JsonElement>(request.Body).AsTask().GetAwaiter().GetResult();
-        }
-
         static string Text(JsonElement body, string name)
         {
             return body.TryGetProperty(name, out JsonElement v) && v.ValueKind == JsonValueKind.String ? v.GetString() : null;
@@ -40,61 +37,44 @@ namespace StandIn.Server
                 });
             });
 
-            app.MapPut("/photon/updateRoomPassword", (HttpRequest request) =>
+            app.MapPut("/photon/updateRoomPassword", async (HttpRequest request) =>
             {
-                JsonElement body = Body(request);
-                return store.Locked(() =>
-                {
-                    Lesson lesson = store.FindLesson(Text(body, "courseId"));
-                    if (lesson == null)
-                        return Results.Json(new { success = false, message = "Course not found" }, statusCode: 404);
-                    lesson.roomPassword = Text(body, "password") ?? "";
-                    return Results.Json(new { success = true, message = "Password updated" });
-                });
+                JsonElement body = await JsonSerializer.DeserializeAsync<JsonElement>(request.Body);
+                return Update(store, Text(body, "courseId"), "Password updated", l => l.roomPassword = Text(body, "password") ?? "");
             });
 
-            app.MapPost("/photon/setPhotonId", (HttpRequest request) =>
+            app.MapPost("/photon/setPhotonId", async (HttpRequest request) =>
             {
-                JsonElement body = Body(request);
-                return store.Locked(() =>
-                {
-                    Lesson lesson = store.FindLesson(Text(body, "canvas_id"));
-                    if (lesson == null)
-                        return Results.Json(new { success = false, message = "Course not found" }, statusCode: 404);
-                    lesson.photon_id = Text(body, "photon_id") ?? "";
-                    return Results.Json(new { success = true, message = "Photon id saved" });
-                });
+                JsonElement body = await JsonSerializer.DeserializeAsync<JsonElement>(request.Body);
+                return Update(store, Text(body, "canvas_id"), "Photon id saved", l => l.photon_id = Text(body, "photon_id") ?? "");
             });
 
             // A room with users in it is active; an empty list closes it.
-            app.MapPost("/photon/roomInfo", (HttpRequest request) =>
+            app.MapPost("/photon/roomInfo", async (HttpRequest request) =>
             {
-                JsonElement body = Body(request);
-                return store.Locked(() =>
+                JsonElement body = await JsonSerializer.DeserializeAsync<JsonElement>(request.Body);
+                return Update(store, Text(body, "currentCourseID"), "Room info saved", l =>
                 {
-                    Lesson lesson = store.FindLesson(Text(body, "currentCourseID"));
-                    if (lesson == null)
-                        return Results.Json(new { success = false, message = "Course not found" }, statusCode: 404);
-                    lesson.users = body.TryGetProperty("users", out JsonElement users) && users.ValueKind == JsonValueKind.Array
-                        ? users.EnumerateArray().Select(u => u.GetString()).ToList() : new System.Collections.Generic.List<string>();
-                    lesson.roomStatus = lesson.users.Count > 0 ? "active" : "false";
-                    return Results.Json(new { success = true, message = "Room info saved" });
+                    l.users = body.TryGetProperty("users", out JsonElement users) && users.ValueKind == JsonValueKind.Array
+                        ? users.EnumerateArray().Select(u => u.GetString()).ToList() : new List<string>();
+                    l.roomStatus = l.users.Count > 0 ? "active" : "false";
                 });
             });
 
-            app.MapGet("/activate-room/{id}", (string id) => SetStatus(store, id, "active"));
-            app.MapGet("/deactivate-room/{id}", (string id) => SetStatus(store, id, "false"));
+            app.MapGet("/activate-room/{id}", (string id) => Update(store, id, "Room active", l => l.roomStatus = "active"));
+            app.MapGet("/deactivate-room/{id}", (string id) => Update(store, id, "Room false", l => l.roomStatus = "false"));
         }
 
-        static IResult SetStatus(Store store, string id, string status)
+        // Changes the lesson of that course id, or answers 404.
+        static IResult Update(Store store, string courseId, string message, Action<Lesson> change)
         {
             return store.Locked(() =>
             {
-                Lesson lesson = store.FindLesson(id);
+                Lesson lesson = store.FindLesson(courseId);
                 if (lesson == null)
                     return Results.Json(new { success = false, message = "Course not found" }, statusCode: 404);
-                lesson.roomStatus = status;
-                return Results.Json(new { success = true, message = "Room " + status });
+                change(lesson);
+                return Results.Json(new { success = true, message });
             });
         }
     }
