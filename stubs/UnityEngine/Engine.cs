@@ -82,12 +82,14 @@ namespace UnityStandIn
             Logged?.Invoke(message);
         }
 
-        // The player quits: OnApplicationQuit on every live script, then Application.quitting.
+        // The player quits: OnApplicationQuit on every live script, Application.quitting, then
+        // PlayerPrefs are saved.
         public static void Shutdown()
         {
             foreach (MonoBehaviour mb in Live())
                 Call(mb, "OnApplicationQuit");
             Application.RaiseQuitting();
+            PlayerPrefs.Save();
         }
 
         // Clears everything: objects, scenes' state, timers. Tests call it between runs.

@@ -110,7 +110,7 @@ namespace UnityEngine
         }
     }
 
-    // Kept as one JSON file in the data folder.
+    // Kept as one JSON file in the data folder, written by Save and when the player quits.
     public static class PlayerPrefs
     {
         static Dictionary<string, object> values;
@@ -136,7 +136,6 @@ namespace UnityEngine
         static void Set(string key, object value)
         {
             Values[key] = value;
-            Save();
         }
 
         public static void SetString(string key, string value) { Set(key, value); }
