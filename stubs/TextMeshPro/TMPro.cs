@@ -120,7 +120,6 @@ namespace TMPro
             }
 
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
 
         public class DropdownEvent : UnityEvent<int>
@@ -150,22 +149,10 @@ namespace TMPro
                 options.Add(new OptionData(t));
         }
 
-        public void AddOptions(List<OptionData> data)
-        {
-            options.AddRange(data);
-        }
-
         public void ClearOptions()
         {
             options.Clear();
             current = 0;
         }
-
-        public void SetValueWithoutNotify(int input)
-        {
-            current = input;
-        }
-
-        public void RefreshShownValue() { }
     }
 }

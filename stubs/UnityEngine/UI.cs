@@ -196,10 +196,6 @@ namespace UnityEngine.UI
             set { this.value = Mathf.Lerp(minValue, maxValue, value); }
         }
 
-        public void SetValueWithoutNotify(float input)
-        {
-            current = Mathf.Clamp(input, minValue, maxValue);
-        }
     }
 
     public class InputField : Selectable
@@ -265,7 +261,6 @@ namespace UnityEngine.UI
             }
 
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
 
         public class DropdownEvent : UnityEvent<int>
@@ -300,8 +295,6 @@ namespace UnityEngine.UI
             options.Clear();
             current = 0;
         }
-
-        public void RefreshShownValue() { }
     }
 }
 
