@@ -16,7 +16,7 @@ namespace Start
     // components that the scene's scripts need and wires their fields and listeners as the
     // scene file would. Objects are built inactive and switched on together, as Unity calls
     // Awake only once the whole scene is loaded.
-    public static class Scenes
+    public static partial class Scenes
     {
         public static void Register()
         {

@@ -115,9 +115,10 @@ namespace UnityStandIn
             FrameCount = 0;
             ActiveSceneHandle = 0;
             SceneManager.ClearEvents();
+            Physics.Reset();
         }
 
-        // Runs one frame: Start, Update, coroutines, LateUpdate, timers, destroys, scene loads.
+        // Runs one frame: Start, FixedUpdate, contacts, Update, coroutines, LateUpdate, timers, destroys, scene loads.
         public static void Step(float dt)
         {
             DeltaTime = dt;
@@ -144,6 +145,7 @@ namespace UnityStandIn
             foreach (MonoBehaviour mb in Live())
                 if (started.Contains(mb))
                     Call(mb, "FixedUpdate");
+            Physics.Step();
             foreach (MonoBehaviour mb in Live())
                 if (started.Contains(mb))
                     Call(mb, "Update");

@@ -1,5 +1,6 @@
 // Stand-in for Unity's rendering, physics and audio components: plain data holders, since
-// nothing is drawn, simulated or played here. Missing art is a blank placeholder.
+// nothing is drawn, simulated or played here (Physics.cs answers queries and sends contact
+// messages from the colliders' boxes). Missing art is a blank placeholder.
 using System;
 using System.Collections.Generic;
 
@@ -252,21 +253,34 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
+        public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-        public Vector3 ClosestPoint(Vector3 p) { return transform.position; }
+        public Vector3 ClosestPoint(Vector3 p) { Bounds b = bounds; return Vector3.Min(Vector3.Max(p, b.min), b.max); }
     }
 
     public class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
+        public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Abs(Vector3.Scale(transform.lossyScale, size))); } }
+
+        static Vector3 Abs(Vector3 v) { return new Vector3(Mathf.Abs(v.x), Mathf.Abs(v.y), Mathf.Abs(v.z)); }
     }
 
     public class SphereCollider : Collider
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 s = transform.lossyScale;
+                float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+                return new Bounds(transform.TransformPoint(center), Vector3.one * (2f * r));
+            }
+        }
     }
 
     public class MeshCollider : Collider
@@ -292,14 +306,6 @@ namespace UnityEngine
         public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-    }
-
-    public static class Physics
-    {
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hit = new RaycastHit(); return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hit = new RaycastHit(); return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -1) { return false; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -1) { return new RaycastHit[0]; }
     }
 
     public class AudioClip : Object
