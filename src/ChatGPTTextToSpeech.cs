@@ -8,7 +8,7 @@ public class ChatGPTTextToSpeech : MonoBehaviour
     
     // OpenAI API Endpoints and Keys
     private string apiUrl = "https://api.openai.com/v1/tts";
-    private string apiKey = "YOUR_OPENAI_API_KEY";
+    protected string apiKey = "YOUR_OPENAI_API_KEY";
 
     private string lastGPTResponse; // Store the last GPT response
     public AudioSource audioSource;
@@ -45,7 +45,17 @@ public class ChatGPTTextToSpeech : MonoBehaviour
         }
     }
 
+    // The speech comes as 16-bit mono PCM at 24 kHz.
     void PlayAudio(byte[] audioData)
     {
+        float[] samples = new float[audioData.Length / 2];
+        for (int i = 0; i < samples.Length; i++)
+        {
+            samples[i] = System.BitConverter.ToInt16(audioData, i * 2) / 32768f;
+        }
+        AudioClip clip = AudioClip.Create("Speech", samples.Length, 1, 24000, false);
+        clip.SetData(samples, 0);
+        audioSource.clip = clip;
+        audioSource.Play();
     }
 }

@@ -166,6 +166,7 @@ public class ChatGptSystem : MonoBehaviour
         Debug.LogError("Sharon Answer");
         titleObject.GetComponent<TextMeshPro>().SetText(titleText);
         boardTextObject.text = boardText;
+        myText = boardText;
         (GlobalVariables.instance != null && !GlobalVariables.instance.isAndroid ? inputObject : inputObjectAndroid).GetComponent<TMP_InputField>().text = inputText;
     }
 }

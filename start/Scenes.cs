@@ -401,6 +401,7 @@ namespace Start
             gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
             ClassRoomParts();
+            GptBoard();
             ActivateRoots();
         }
 

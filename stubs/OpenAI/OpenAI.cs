@@ -6,4 +6,11 @@ namespace OpenAI
         TTS_1,
         TTS_1_HD
     }
+
+    public class OpenAIApi
+    {
+        public OpenAIApi(string apiKey)
+        {
+        }
+    }
 }

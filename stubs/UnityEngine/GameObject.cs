@@ -331,6 +331,11 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName)
         {
             var m = Engine.FindMethod(GetType(), methodName);
+            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+            {
+                Debug.LogError($"Coroutine '{methodName}' couldn't be started!");
+                return null;
+            }
             return Engine.StartCoroutine(this, (IEnumerator)m.Invoke(this, null));
         }
 

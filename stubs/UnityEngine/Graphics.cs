@@ -321,6 +321,7 @@ namespace UnityEngine
         }
 
         public bool GetData(float[] data, int offsetSamples) { return true; }
+        public bool SetData(float[] data, int offsetSamples) { return true; }
     }
 
     public class AudioSource : Behaviour
@@ -333,7 +334,12 @@ namespace UnityEngine
         public bool playOnAwake { get; set; }
         public bool isPlaying { get; private set; }
         public float time { get; set; }
-        public void Play() { isPlaying = clip != null; }
+        public void Play()
+        {
+            isPlaying = clip != null;
+            if (isPlaying)
+                UnityStandIn.Engine.Log($"[audio] {name} plays {clip.name} ({clip.length:0.00} s)");
+        }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
         public void UnPause() { isPlaying = clip != null; }

@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.MixedReality.Toolkit;
+using Microsoft.MixedReality.Toolkit.Input;
+using Photon.Pun;
+using Start;
+using TMPro;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class GptTests
+    {
+        const string Question = "How does the heart pump blood?";
+
+        static string Text(string name)
+        {
+            return Device.Find(name).GetComponent<TMP_Text>().text;
+        }
+
+        static AudioSource Speaker(string name)
+        {
+            return Device.Find(name).GetComponent<AudioSource>();
+        }
+
+        static int Shares
+        {
+            get { return PhotonStandIn.Sent.Count(s => s.StartsWith("Share(")); }
+        }
+
+        static void Ask(string question)
+        {
+            Player.Type("GptQuestionInput", question);
+            Player.Press("AskButton");
+        }
+
+        [Fact]
+        public void AQuestionTypedOrSpokenIsAnsweredAndShared()
+        {
+            Player.TeacherInClass();
+            Ask(Question);
+            Assert.True(Player.Until(() => Text("GptAnswerText").Contains("heart")));
+            Assert.Equal(Question, Text("GptTitleText"));
+            Assert.True(Player.Until(() => PhotonStandIn.Sent.Contains($"Share({Question}, {Text("GptAnswerText")}, {Question}) to Others")));
+
+            Player.Type("GptQuestionInput", "Where is the femur?");
+            Assert.Equal(1, ((MixedRealityInputSystem)CoreServices.InputSystem).RaiseSpeechKeyword("Ask"));
+            Assert.True(Player.Until(() => Text("GptAnswerText").Contains("femur") && Shares == 2));
+        }
+
+        [Fact]
+        public void AnEmptyQuestionLeavesTheBoardAsItWas()
+        {
+            Player.TeacherInClass();
+            Ask("");
+            Engine.Run(2f);
+            Assert.Equal("", Text("GptAnswerText") ?? "");
+            Assert.Equal(0, Shares);
+        }
+
+        [Fact]
+        public void AnAnswerSharedByAnotherPlayerIsReadAloudHere()
+        {
+            Player.TeacherInClass();
+            PhotonView board = Device.Find("GPT Tahta").GetComponent<PhotonView>();
+            PhotonStandIn.Rpc("ada", board, "Share", "Why?", "Because the muscle contracts.", "Why?");
+            Assert.Equal("Because the muscle contracts.", Text("GptAnswerText"));
+
+            Player.Press("AudioButton");
+            Assert.Contains("RPC_PlayAudio() to All", PhotonStandIn.Sent);
+            Assert.True(Player.Until(() => Speaker("GPT Tahta").isPlaying));
+            Assert.Equal(Color.green, Device.Find("AudioText").GetComponent<TMP_Text>().color);
+            Player.Press("AudioButton");
+            Assert.False(Speaker("GPT Tahta").isPlaying);
+        }
+
+        [Fact]
+        public void AButtonReadsItsOwnTextAloud()
+        {
+            Player.TeacherInClass();
+            Player.Press("ReadAloudButton");
+            Assert.True(Player.Until(() => Speaker("ReadAloudButton").isPlaying));
+            Assert.True(Speaker("ReadAloudButton").clip.length > 0f);
+        }
+
+        [Fact]
+        public void TheOpenAISampleGetsACompletionOfItsPrompt()
+        {
+            var logged = new List<string>();
+            Engine.Logged += logged.Add;
+            try
+            {
+                Player.TeacherInClass();
+                Assert.True(Player.Until(() => logged.Any(l => l.StartsWith("Response: ") && l.Contains("\"text_completion\"") && l.Contains("Once"))));
+            }
+            finally
+            {
+                Engine.Logged -= logged.Add;
+            }
+        }
+    }
+}
