@@ -15,6 +15,7 @@ namespace Start
 {
     // The device stand-in: typed commands in place of the headset.
     //   press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit
+    //   move NAME X Y Z | slide NAME VALUE | touch X Y | touch up
     //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE
     //   remote rpc NICK OBJECT METHOD ARGS... | remote sent
     public class Device
@@ -75,6 +76,15 @@ namespace Start
                     waiting = seconds;
                     Say($"waiting {seconds} s");
                     break;
+                case "move":
+                    Say(Move(arg, rest));
+                    break;
+                case "slide":
+                    Say(Slide(arg, rest));
+                    break;
+                case "touch":
+                    Say(Touch(arg, rest));
+                    break;
                 case "ls":
                     Say(List());
                     break;
@@ -93,7 +103,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit | move NAME X Y Z | slide NAME VALUE | touch X Y | touch up | remote ...");
                     break;
             }
         }
@@ -154,7 +164,8 @@ namespace Start
                 ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<ButtonConfigHelper>()?.MainLabelText == name);
         }
 
-        // Presses what a finger would: a button, an MRTK interactable or pressable button, a toggle.
+        // Presses what a finger would: a button, an MRTK interactable or pressable button, a toggle,
+        // or clicks the pointer on an object that handles pointer events.
         public static string Press(string name)
         {
             GameObject go = name == null ? null : Find(name);
@@ -188,6 +199,16 @@ namespace Start
                 toggle.isOn = !toggle.isOn;
                 return $"{name} is {(toggle.isOn ? "on" : "off")}";
             }
+            else if (go.GetComponents<IMixedRealityPointerHandler>() is IMixedRealityPointerHandler[] handlers && handlers.Length > 0)
+            {
+                var e = new MixedRealityPointerEventData();
+                foreach (IMixedRealityPointerHandler h in handlers)
+                {
+                    h.OnPointerDown(e);
+                    h.OnPointerUp(e);
+                    h.OnPointerClicked(e);
+                }
+            }
             else
             {
                 return name + " cannot be pressed";
@@ -218,6 +239,45 @@ namespace Start
             return $"typed into {name}";
         }
 
+        // A hand holding the object takes it to a world position.
+        public static string Move(string name, string xyz)
+        {
+            GameObject go = name == null ? null : Find(name);
+            float[] v = xyz.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Number).ToArray();
+            if (go == null || v.Length != 3 || v.Any(float.IsNaN))
+                return "move NAME X Y Z: nothing active named " + name + " or no position";
+            go.transform.position = new Vector3(v[0], v[1], v[2]);
+            return $"moved {name} to {go.transform.position}";
+        }
+
+        public static string Slide(string name, string value)
+        {
+            PinchSlider slider = name == null ? null : Find(name)?.GetComponent<PinchSlider>();
+            if (slider == null || float.IsNaN(Number(value)))
+                return "slide NAME VALUE: no slider named " + name + " or no value";
+            slider.SliderValue = Number(value);
+            return $"slid {name} to {slider.SliderValue}";
+        }
+
+        // The finger on the screen (pixels from the bottom left): down or moved to X Y, or up.
+        public static string Touch(string x, string y)
+        {
+            if (x == "up")
+            {
+                Input.SetTouch(Vector2.zero, false);
+                return "finger up";
+            }
+            if (float.IsNaN(Number(x)) || float.IsNaN(Number(y)))
+                return "touch X Y | touch up";
+            Input.SetTouch(new Vector2(Number(x), Number(y)), true);
+            return $"finger at {x} {y}";
+        }
+
+        static float Number(string word)
+        {
+            return float.TryParse(word, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : float.NaN;
+        }
+
         public static string List()
         {
             var lines = new System.Text.StringBuilder("scene " + SceneManager.GetActiveScene().name);
@@ -231,7 +291,8 @@ namespace Start
             if (!t.gameObject.activeInHierarchy)
                 return;
             string kinds = string.Join(", ", t.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name));
-            string text = t.GetComponent<TMP_Text>()?.text ?? t.GetComponent<Text>()?.text ?? t.GetComponent<TMP_InputField>()?.text;
+            string text = t.GetComponent<TMP_Text>()?.text ?? t.GetComponent<Text>()?.text ?? t.GetComponent<TMP_InputField>()?.text
+                ?? (t.GetComponent<TrailRenderer>() is TrailRenderer trail ? $"{trail.positionCount} points, {trail.startColor}, width {trail.startWidth}" : null);
             lines.Append('\n').Append(new string(' ', depth * 2)).Append(t.name);
             if (kinds.Length > 0)
                 lines.Append(" [").Append(kinds).Append(']');

@@ -1,6 +1,6 @@
 // Stand-in for the Mixed Reality Toolkit (MRTK 2): buttons that raise their events when the
-// device stand-in presses them, the choice dialog, grid layout, solvers, hand joints and the
-// input system's handler registry.
+// device stand-in presses them, sliders it slides, the choice dialog, grid layout, solvers, hand
+// joints and the input system's handler registry.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -433,6 +433,41 @@ namespace Microsoft.MixedReality.Toolkit.UI
 
     public class PressableButtonHoloLens2 : PressableButton
     {
+    }
+
+    public class SliderEventData
+    {
+        public SliderEventData(float oldValue, float newValue)
+        {
+            OldValue = oldValue;
+            NewValue = newValue;
+        }
+
+        public float OldValue { get; private set; }
+        public float NewValue { get; private set; }
+    }
+
+    public class SliderEvent : UnityEvent<SliderEventData>
+    {
+    }
+
+    // Raises OnValueUpdated whenever its value is set; the device stand-in slides it.
+    public class PinchSlider : MonoBehaviour
+    {
+        float sliderValue = 0.5f;
+
+        public SliderEvent OnValueUpdated { get; set; } = new SliderEvent();
+
+        public float SliderValue
+        {
+            get { return sliderValue; }
+            set
+            {
+                float old = sliderValue;
+                sliderValue = value;
+                OnValueUpdated.Invoke(new SliderEventData(old, value));
+            }
+        }
     }
 
     [Flags]

@@ -154,6 +154,7 @@ namespace UnityStandIn
             foreach (MonoBehaviour mb in Live())
                 if (started.Contains(mb))
                     Call(mb, "LateUpdate");
+            TrailRenderer.Step();
             FlushDestroys();
             while (pendingLoads.Count > 0)
             {

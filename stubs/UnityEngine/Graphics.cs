@@ -1,6 +1,7 @@
 // Stand-in for Unity's rendering, physics and audio components: plain data holders, since
 // nothing is drawn, simulated or played here (Physics.cs answers queries and sends contact
-// messages from the colliders' boxes). Missing art is a blank placeholder.
+// messages from the colliders' boxes); trails keep the points their objects move through, and
+// the camera casts rays through screen points. Missing art is a blank placeholder.
 using System;
 using System.Collections.Generic;
 
@@ -179,7 +180,40 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public void Clear() { points.Clear(); }
+        public float minVertexDistance { get; set; } = 0.1f;
+        public void Clear() { points.Clear(); start = null; }
+
+        public int GetPositions(Vector3[] positions)
+        {
+            int n = Math.Min(positions.Length, points.Count);
+            points.CopyTo(0, positions, 0, n);
+            return n;
+        }
+
+        public void SetPositions(Vector3[] positions)
+        {
+            for (int i = 0; i < Math.Min(positions.Length, points.Count); i++)
+                points[i] = positions[i];
+        }
+
+        // Each frame after LateUpdate: a trail whose object has moved more than minVertexDistance
+        // from its last point gets a point there (the first move also keeps where it started).
+        Vector3? start;
+
+        internal static void Step()
+        {
+            foreach (TrailRenderer t in FindObjectsOfType<TrailRenderer>())
+            {
+                Vector3 p = t.transform.position;
+                Vector3 last = t.points.Count > 0 ? t.points[t.points.Count - 1] : t.start ?? p;
+                t.start = t.start ?? p;
+                if (Vector3.Distance(last, p) <= t.minVertexDistance)
+                    continue;
+                if (t.points.Count == 0)
+                    t.points.Add(last);
+                t.points.Add(p);
+            }
+        }
     }
 
     public class MeshFilter : Component
@@ -209,7 +243,12 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public void Render() { }
-        public Ray ScreenPointToRay(Vector3 p) { return new Ray(transform.position, transform.forward); }
+        public Ray ScreenPointToRay(Vector3 p)
+        {
+            float h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            var local = new Vector3((2f * p.x / Screen.width - 1f) * h * Screen.width / Screen.height, (2f * p.y / Screen.height - 1f) * h, 1f);
+            return new Ray(transform.position, transform.rotation * local);
+        }
     }
 
     public struct Ray

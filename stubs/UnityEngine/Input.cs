@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input: keys pressed by the device stand-in (`key KEYCODE`) are down
-// for one frame; no mouse, axes or touches.
+// for one frame; one finger touched by the device stand-in (`touch X Y`, `touch up`); no mouse or axes.
 using UnityStandIn;
 
 namespace UnityEngine
@@ -36,7 +36,27 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return false; }
         public static float GetAxis(string name) { return 0f; }
         public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static int touchCount { get { return 0; } }
-        public static Touch GetTouch(int index) { return new Touch(); }
+        public static int touchCount { get { return touching || Engine.FrameCount == touchFrame + 1 ? 1 : 0; } }
+
+        public static Touch GetTouch(int index)
+        {
+            Touch t = touch;
+            if (Engine.FrameCount > touchFrame + 1)
+                t.phase = TouchPhase.Stationary;
+            return t;
+        }
+
+        static Touch touch;
+        static bool touching;
+        static int touchFrame = -2;
+
+        // Stand-in only: the finger goes down on, moves to or (down false) leaves the screen; the
+        // next frame sees it Began, Moved or Ended, later frames Stationary.
+        public static void SetTouch(Vector2 position, bool down)
+        {
+            touch = new Touch { position = position, phase = !down ? TouchPhase.Ended : touching ? TouchPhase.Moved : TouchPhase.Began };
+            touching = down;
+            touchFrame = Engine.FrameCount;
+        }
     }
 }
