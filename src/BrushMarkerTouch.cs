@@ -30,11 +30,11 @@ public class BrushMarkerTouch : MonoBehaviour
                     if (hit.collider.CompareTag("Chalkboard"))
                     {
                         PaintBrushController.instance.transform.position = hit.point;
+                        isDrawing = true;
                         if (drawingCoroutine == null)
                         {
                             drawingCoroutine = StartCoroutine(CallBrushFactory());
                         }
-                        isDrawing = true;
                     }
                     else
                     {

@@ -401,6 +401,7 @@ namespace Start
             gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
             ClassRoomParts();
+            ClassDrawing();
             ActivateRoots();
         }
 
@@ -510,6 +511,7 @@ namespace Start
 
         static void Prefabs()
         {
+            DrawingPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;
