@@ -402,6 +402,7 @@ namespace Start
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
             ClassRoomParts();
             GptBoard();
+            ClassDrawing();
             ActivateRoots();
         }
 
@@ -511,6 +512,7 @@ namespace Start
 
         static void Prefabs()
         {
+            DrawingPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;
