@@ -98,6 +98,9 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
         public Vector3 Forward { get { return Rotation * Vector3.forward; } }
     }
 
+    [Flags]
+    public enum AxisFlags { XAxis = 1, YAxis = 2, ZAxis = 4 }
+
     public enum LayoutOrder { ColumnThenRow, RowThenColumn, Horizontal, Vertical }
 
     // Lays its active children out in a grid of cells when UpdateCollection is called.
@@ -331,6 +334,16 @@ namespace Microsoft.MixedReality.Toolkit.Input
         void OnPointerClicked(MixedRealityPointerEventData eventData);
     }
 
+    public class FocusEventData : BaseInputEventData
+    {
+    }
+
+    public interface IMixedRealityFocusHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnFocusEnter(FocusEventData eventData);
+        void OnFocusExit(FocusEventData eventData);
+    }
+
     public interface IMixedRealityInputHandler : UnityEngine.EventSystems.IEventSystemHandler
     {
         void OnInputUp(InputEventData eventData);
@@ -502,6 +515,19 @@ namespace Microsoft.MixedReality.Toolkit.UI
     {
         public ManipulationEvent OnManipulationStarted { get; set; } = new ManipulationEvent();
         public ManipulationEvent OnManipulationEnded { get; set; } = new ManipulationEvent();
+    }
+
+    public class MoveAxisConstraint : MonoBehaviour
+    {
+        public AxisFlags ConstraintOnMovement { get; set; }
+    }
+
+    // The slider's track in world space and its value; nothing is drawn.
+    public class PinchSlider : MonoBehaviour
+    {
+        public float SliderValue { get; set; }
+        public Vector3 SliderStartPosition { get; set; }
+        public Vector3 SliderTrackDirection { get; set; }
     }
 
     public class ManipulationHandler : MonoBehaviour

@@ -51,6 +51,8 @@ namespace UnityEngine
 
         public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
+        public void SetPixels32(Color32[] colors) { SetPixels(Array.ConvertAll(colors, c => (Color)c)); }
+        public Color32[] GetPixels32() { return Array.ConvertAll(pixels, c => (Color32)c); }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public byte[] EncodeToPNG() { return new byte[0]; }
