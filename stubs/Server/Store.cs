@@ -56,6 +56,25 @@ namespace StandIn.Server
         public List<string> users { get; set; } = new List<string>();
     }
 
+    // A file the media hosts serve, made on request: a blank PNG of its size, or a small MP4.
+    public class MediaFile
+    {
+        public string url { get; set; }
+        public int width { get; set; }
+        public int height { get; set; }
+    }
+
+    // A course's boards: poster and video links, slide decks (one page image link each page) and
+    // the chalkboard recordings.
+    public class CourseBoards
+    {
+        public string course { get; set; }
+        public List<string> posters { get; set; } = new List<string>();
+        public List<List<string>> slides { get; set; } = new List<List<string>>();
+        public List<string> videos { get; set; } = new List<string>();
+        public List<string> records { get; set; } = new List<string>();
+    }
+
     public class Store
     {
         class Seed
@@ -64,11 +83,15 @@ namespace StandIn.Server
             public List<Account> users { get; set; }
             public List<Account> sqliteUsers { get; set; }
             public List<Lesson> lessons { get; set; }
+            public List<MediaFile> files { get; set; }
+            public List<CourseBoards> boards { get; set; }
         }
 
         public readonly List<Company> Companies;
         public readonly List<Account> Users;
         public readonly List<Lesson> Lessons;
+        public readonly List<MediaFile> Files;
+        public readonly List<CourseBoards> Boards;
         public readonly string SqlitePath;
         readonly object gate = new object();
 
@@ -80,6 +103,8 @@ namespace StandIn.Server
                 Companies = seed.companies;
                 Users = seed.users;
                 Lessons = seed.lessons;
+                Files = seed.files;
+                Boards = seed.boards;
                 Directory.CreateDirectory(dataFolder);
                 SqlitePath = Path.Combine(dataFolder, "SelbenixDB.db");
                 using (SqliteConnection db = Open())
