@@ -29,6 +29,7 @@ namespace Start
             Add("ServerlessLoginScene", ServerlessLoginScene);
             Add("Lobby", Lobby);
             Add("Class 1", Class1);
+            Add("Class1SinglePlayer", Class1SinglePlayer);
             Add("Meeting", OtherClassScene);
             Add("Lansman", OtherClassScene);
             Prefabs();
@@ -38,7 +39,7 @@ namespace Start
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
             foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
-                "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
+                "SliderExample", "MrTestScene", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }
 
@@ -156,7 +157,7 @@ namespace Start
             rejoin.rejoinGUIAndroidButtons = Child(rejoin.rejoinGUIAndroid.transform, "RejoinButtons");
             Button(rejoin.rejoinGUIAndroidButtons.transform, "RejoinButton", rejoin.OnRejoinButton);
             rejoin.rejoinGUIAndroidWaiting = Child(rejoin.rejoinGUIAndroid.transform, "RejoinWaiting");
-            Root("ActivityLimitManager").AddComponent<ActivityLimitManager>();
+            ActivityLimits(Root("ActivityLimitManager").AddComponent<ActivityLimitManager>());
             Root("InactivityTimeout").AddComponent<InactivityTimeout>().timeoutDuration = 600f;
             return notification;
         }
@@ -401,6 +402,7 @@ namespace Start
             gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
             ClassRoomParts();
+            ClassBoards();
             ActivateRoots();
         }
 
@@ -510,6 +512,7 @@ namespace Start
 
         static void Prefabs()
         {
+            BoardPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;

@@ -1,0 +1,296 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.MixedReality.Toolkit;
+using Microsoft.MixedReality.Toolkit.UI;
+using Photon.Pun;
+using Start;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using UnityStandIn;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class BoardsTests
+    {
+        // The boards keep their page and video index in statics, which a new process starts afresh.
+        public BoardsTests()
+        {
+            typeof(PDFViewer).GetField("queue", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 1);
+            typeof(PDFViewer).GetField("count", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 1);
+            typeof(VideoPlayerControl).GetField("count", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+        }
+
+        static PhotonView View(string name)
+        {
+            return Device.Find(name).GetComponent<PhotonView>();
+        }
+
+        static bool WasSent(string line)
+        {
+            return PhotonStandIn.Sent.Contains(line);
+        }
+
+        static string Text(string name)
+        {
+            return Engine.SceneObjects().First(g => g.name == name).GetComponent<TMP_Text>().text;
+        }
+
+        static T Find<T>() where T : Object
+        {
+            return Object.FindObjectOfType<T>();
+        }
+
+        // The course's slide decks and videos have arrived from the server.
+        static void BoardsLoaded()
+        {
+            Assert.True(Player.Until(() => Find<PDFViewer>().imageURLs.Count == 2 && Text("VideoCountText") == "1/2"));
+        }
+
+        static void TeacherInDemoClass()
+        {
+            Player.Boot();
+            Player.Press("DemoButton");
+            Player.ToLessons("teacher@school.example", "teacher123");
+            Player.Press("Anatomy 101");
+            Player.Type("RoomPasswordInput", "secret");
+            Player.Press("CreateButton");
+            Assert.True(Player.InScene("Lobby"));
+            Player.Press("GoClassButton");
+            Assert.True(Player.InScene("Class 1"));
+        }
+
+        // A student accepted into the teacher's running lesson.
+        static void StudentInClass()
+        {
+            Player.Boot();
+            StandIn.Server.Lesson anatomy = StandIn.Server.ServerStandIn.Store.FindLesson("course-1");
+            anatomy.roomStatus = "active";
+            anatomy.roomPassword = "secret";
+            anatomy.photon_id = "room-1";
+            PhotonStandIn.CreateRemoteRoom("room-1", "teacher", "Lobby").CustomProperties["OriginalMasterNickname"] = "teacher";
+            Player.ToLessons("student@school.example", "student123");
+            Player.Press("Anatomy 101");
+            Player.Type("RoomPasswordInput", "secret");
+            Player.Press("CreateButton");
+            Assert.True(Player.InScene("Lobby"));
+            PhotonStandIn.Rpc("teacher", View("UserAcceptedStateManager"), "RPC_ReceiveIsUserAcceptedResult", "student", true,
+                UnityEngine.SceneManagement.SceneUtility.GetBuildIndexByScenePath("Class 1"));
+            Assert.True(Player.InScene("Class 1"));
+            Engine.Run(1f);
+        }
+
+        // The local player's avatar, which the avatar area spawns in the class.
+        static GameObject Avatar()
+        {
+            var avatar = new GameObject("LocalAvatar") { tag = "Player" };
+            avatar.AddComponent<PhotonView>().TransferOwnership(PhotonNetwork.LocalPlayer);
+            return avatar;
+        }
+
+        [Fact]
+        public void AStudentIsPlacedAtASpawnKeepsTheCourseAndIsStoppedFreedAndTeleportedByTheTeacher()
+        {
+            StudentInClass();
+            ClassRoomController controller = Find<ClassRoomController>();
+            Vector3 placed = MixedRealityPlayspace.Transform.position;
+            Assert.Contains(controller.spawnPositions.Skip(1), s => s.position == placed);
+            Assert.Equal("course-1", typeof(ClassRoomController).GetField("roomName", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller));
+
+            GameObject avatar = Avatar();
+            PhotonStandIn.Rpc("teacher", View("ClassRoomController"), "StopUsers");
+            Assert.False(controller.isMovementAllowed);
+            PhotonStandIn.Rpc("teacher", View("ClassRoomController"), "AllowMoveUsers");
+            Assert.True(controller.isMovementAllowed);
+            PhotonStandIn.Rpc("teacher", View("ClassRoomController"), "Teleport", new Vector3(1f, 0f, 2f));
+            Assert.Equal(new Vector3(1f, 0f, 2f), avatar.transform.position);
+        }
+
+        [Fact]
+        public void TheTeacherStopsFreesAndCallsTheStudentsToHim()
+        {
+            Player.TeacherInClass();
+            Avatar().transform.position = new Vector3(0f, 0f, 2f);
+            Player.Press("StopUsersButton");
+            Player.Press("AllowMoveUsersButton");
+            Player.Press("TeleportUsersButton");
+
+            Assert.True(WasSent("StopUsers() to OthersBuffered") && WasSent("AllowMoveUsers() to OthersBuffered"));
+            Assert.True(WasSent("Teleport((0.00, 0.00, 2.00)) to OthersBuffered"));
+            Assert.True(Find<ClassRoomController>().isMovementAllowed);
+        }
+
+        [Fact]
+        public void PostersAreFilteredByShapePagedAndTheChosenOneShowsForEveryone()
+        {
+            Player.TeacherInClass();
+            Transform grid = Device.Find("PosterGrid").transform;
+            Assert.True(Player.Until(() => grid.childCount == 6));
+            Assert.False(Device.Find("PreviousPosterPageButton").GetComponent<Interactable>().IsEnabled);
+            Player.Press("NextPosterPageButton");
+            Assert.True(Player.Until(() => grid.childCount == 1));
+            Assert.False(Device.Find("NextPosterPageButton").GetComponent<Interactable>().IsEnabled);
+            Player.Press("PreviousPosterPageButton");
+            Assert.True(Player.Until(() => grid.childCount == 6 && grid.GetChild(2).GetComponentInChildren<RawImage>().texture.height == 90));
+
+            grid.GetChild(2).GetComponent<Interactable>().TriggerOnClick();
+            Image frame = Device.Find("PosterFrame").GetComponent<Image>();
+            Assert.True(WasSent("ImageSelectedByIndexClient(2) to All"));
+            Assert.True(Player.Until(() => frame.sprite != null && frame.sprite.texture.width == 60 && frame.sprite.texture.height == 90));
+            Sprite chosen = frame.sprite;
+            PhotonStandIn.Rpc("ada", View("PosterPicker"), "ImageSelectedByIndexClient", 6);
+            Assert.True(Player.Until(() => frame.sprite != chosen));
+
+            Player.Press("ShowPostersButton");
+            Assert.Equal(Vector3.one, Device.Find("PosterPicker").transform.localScale);
+            for (int i = 0; i < 3; i++)
+                Assert.Equal(90, Device.Find("PortraitHolder" + i).GetComponent<Image>().sprite.texture.height);
+            Assert.False(Player.Active("LandscapeHolder0") || Player.Active("SquareHolder0"));
+        }
+
+        [Fact]
+        public void TheMasterPagesThroughTheCoursesSlideDecks()
+        {
+            Player.TeacherInClass();
+            BoardsLoaded();
+            Player.Press("ShowSlidesButton");
+            RawImage page = Device.Find("PdfPage").GetComponent<RawImage>();
+            Assert.True(WasSent("LoadPdfRPC() to OthersBuffered"));
+            Assert.True(Player.Until(() => page.texture != null && page.texture.width == 32));
+            Assert.Equal("1/3", Text("SlideCountText"));
+
+            Texture first = page.texture;
+            Player.Press("NextPageButton");
+            Assert.True(WasSent("RPC_NextPageToPdf(1, 2) to OthersBuffered"));
+            Assert.Equal("2/3", Text("SlideCountText"));
+            Assert.True(Player.Until(() => page.texture != first));
+            Engine.Run(1f);
+            Player.Press("NextDeckButton");
+            Assert.True(WasSent("RPC_NextPdf(2, 1) to OthersBuffered"));
+            Assert.Equal("1/2", Text("SlideCountText"));
+        }
+
+        [Fact]
+        public void AStudentFollowsTheSlidesAndTheVideos()
+        {
+            StudentInClass();
+            BoardsLoaded();
+            Assert.False(Player.Active("BoardControls"));
+            PhotonView board = View("Board");
+            RawImage page = Device.Find("Board").GetComponent<PDFViewer>().pdfPage;
+            PhotonStandIn.Rpc("teacher", board, "LoadPdfRPC");
+            Assert.True(Player.Until(() => page.texture != null) && Player.Active("PdfPage"));
+            PhotonStandIn.Rpc("teacher", board, "RPC_NextPageToPdf", 1, 3);
+            Assert.Equal("3/3", Text("SlideCountText"));
+
+            VideoPlayer video = Find<VideoPlayerControl>().videoPlayer;
+            PhotonStandIn.Rpc("teacher", board, "RPC_StartVideoLoad", 0);
+            Assert.True(Player.Until(() => video.isPlaying && video.url.EndsWith("heart.mp4")));
+            PhotonStandIn.Rpc("teacher", board, "RPC_PauseVideoLoad");
+            Assert.False(video.isPlaying);
+            PhotonStandIn.Rpc("teacher", board, "RPC_NextVideo", 1);
+            PhotonStandIn.Rpc("teacher", board, "RPC_PlayVideo", 1);
+            Assert.True(video.isPlaying && video.url.EndsWith("lungs.mp4"));
+        }
+
+        [Fact]
+        public void InDemoModeTheBoardsUseTheirOwnPagesAndVideo()
+        {
+            TeacherInDemoClass();
+            Player.Press("ShowSlidesButton");
+            RawImage page = Device.Find("PdfPage").GetComponent<RawImage>();
+            Assert.True(Player.Until(() => page.texture != null && page.texture.width == 32));
+            Assert.Equal("https://slides.example/uploads/demo/slideImages/sample.pdf/page.1.png", Find<PDFViewer>().imageURLs.Single()[0]);
+
+            Player.Press("OpenVideosButton");
+            Player.Press("PlayVideoButton");
+            VideoPlayer video = Find<VideoPlayerControl>().videoPlayer;
+            Assert.True(Player.Until(() => video.isPlaying && video.url == "https://media.example/uploads/videos/demo-video.mp4"));
+        }
+
+        [Fact]
+        public void TheMasterPlaysPausesAndMovesOnThroughTheVideosAndTogglesTheChalkboard()
+        {
+            Player.TeacherInClass();
+            BoardsLoaded();
+            Player.Press("OpenVideosButton");
+            Assert.True(WasSent("OpenVideoPhoton() to OthersBuffered") && !Player.Active("SlideBar"));
+            Player.Press("PlayVideoButton");
+            VideoPlayer video = Find<VideoPlayerControl>().videoPlayer;
+            Assert.True(WasSent("RPC_StartVideoLoad(0) to OthersBuffered"));
+            Assert.True(Player.Until(() => video.isPlaying && video.url.EndsWith("heart.mp4") && !Player.Active("LoadingPanel")));
+            Player.Press("PauseVideoButton");
+            Assert.True(video.isPaused && WasSent("RPC_PauseVideoLoad() to OthersBuffered"));
+            Player.Press("NextVideoButton");
+            Assert.True(video.isPlaying && video.url.EndsWith("lungs.mp4"));
+            Assert.True(WasSent("RPC_NextVideo(1) to OthersBuffered") && WasSent("RPC_PlayVideo(1) to OthersBuffered"));
+            Assert.Equal("2/2", Text("VideoCountText"));
+
+            Player.Press("ChalkboardButton");
+            Assert.True(WasSent("RPC_ToggleChalkboard() to AllBuffered") && Player.Active("Chalkboard"));
+            Assert.False(Device.Find("Board").GetComponent<ObjectManipulator>().enabled);
+        }
+
+        [Fact]
+        public void FreeUsesAreCountedAndKeptThenAnUnpaidUserIsAskedToPayAndAPaidOneGoesOn()
+        {
+            Player.TeacherInClass();
+            BoardsLoaded();
+            Player.Press("OpenVideosButton");
+            VideoPlayer video = Find<VideoPlayerControl>().videoPlayer;
+            for (int i = 0; i < 3; i++)
+            {
+                Player.Press("PlayVideoButton");
+                Assert.True(Player.Until(() => video.isPlaying));
+                video.Pause();
+            }
+            ActivityLimitManager.Activity videos = ActivityLimitManager.instance.activities.Single(a => a.name == ActivityLimitManager.ActivityName.videoPlayer);
+            Assert.Equal(3, videos.currentUsage);
+            string saved = File.ReadAllText(Application.persistentDataPath + "/activityStates.json");
+            Assert.DoesNotContain("currentUsage", saved);
+
+            Player.Press("PlayVideoButton");
+            Assert.Equal("Cannot perform activity: videoPlayer. Limit reached.", Player.Notice);
+            Assert.True(UserNotification.instance.paymentButton.activeSelf);
+            Player.Frames(10);
+            Assert.False(video.isPlaying);
+            Assert.Equal(3, PhotonStandIn.Sent.Count(s => s.StartsWith("RPC_StartVideoLoad(")));
+
+            UsersInRoomServerSync.instance.isPaid = true;
+            Player.Press("PlayVideoButton");
+            Assert.True(Player.Until(() => video.isPlaying) && videos.currentUsage == 4);
+
+            Host.Boot();
+            Player.Frames(2);
+            Assert.Equal(4, ActivityLimitManager.instance.activities.Single(a => a.name == ActivityLimitManager.ActivityName.videoPlayer).currentUsage);
+            Assert.False(ActivityLimitManager.instance.CanPerformActivity(ActivityLimitManager.ActivityName.videoPlayer));
+        }
+
+        [Fact]
+        public void TheSinglePlayerClassPagesItsOwnSlidesAndPlaysTheDefaultCoursesVideoAlone()
+        {
+            Player.Boot("ServerlessLoginScene");
+            Player.Type("NicknameInput", "Ada");
+            Player.Press("ServerlessLoginButton");
+            Assert.True(Player.InScene("GameManager"));
+            Player.Press("SessionLoginButton");
+            Player.Press("Yes");
+            Assert.True(Player.InScene("MainPage"));
+            Player.Press("Class1SinglePlayerButton");
+            Assert.True(Player.InScene("Class1SinglePlayer"));
+            Assert.Equal("8", UsersInRoomServerSync.instance.courseID);
+            Assert.True(Player.Until(() => Text("VideoCountText") == "1/1"));
+
+            Player.Press("NextPageButton");
+            Assert.Equal("2/3", Text("SlideCountText"));
+            Player.Press("OpenVideosButton");
+            Player.Press("PlayVideoButton");
+            VideoPlayer video = Find<VideoPlayerControl>().videoPlayer;
+            Assert.True(Player.Until(() => video.isPlaying && video.url.EndsWith("heart.mp4")));
+            Assert.DoesNotContain(PhotonStandIn.Sent, s => s.StartsWith("RPC_StartVideoLoad("));
+        }
+    }
+}
