@@ -13,7 +13,7 @@ namespace Start
         // Class 1's chalkboard: the board, the marker that draws on it (a touch on Android), the
         // brush controller whose strokes every client gets, the palette, the colour picker, the
         // size slider and the eraser.
-        static void ClassDrawing()
+        static GameObject ClassDrawing()
         {
             GameObject board = Root("Chalkboard");
             board.tag = "Chalkboard";
@@ -79,6 +79,7 @@ namespace Start
             SphereResizer resizer = Root("BrushSize").AddComponent<SphereResizer>();
             resizer.slider = Child<PinchSlider>(resizer.transform, "BrushSizeSlider");
             resizer.slider.OnValueUpdated.AddListener(_ => resizer.ResizeSphere());
+            return board;
         }
 
         // A stroke: its trail follows the brush controller until the stroke ends.

@@ -78,6 +78,7 @@ namespace Program.Tests
             Player.TeacherInClass();
             GlobalVariables.instance.isAndroid = true;
             Device.Find("Marker").SetActive(false);
+            Camera.main.transform.position = Vector3.zero;
             Player.Press("ChalkboardModeButton");
             Assert.Equal("finger at 960 540", Device.Touch("960", "540"));
             Player.Frames(3);

@@ -98,6 +98,9 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
         public Vector3 Forward { get { return Rotation * Vector3.forward; } }
     }
 
+    [Flags]
+    public enum AxisFlags { XAxis = 1, YAxis = 2, ZAxis = 4 }
+
     public enum LayoutOrder { ColumnThenRow, RowThenColumn, Horizontal, Vertical }
 
     // Lays its active children out in a grid of cells when UpdateCollection is called.
@@ -331,6 +334,16 @@ namespace Microsoft.MixedReality.Toolkit.Input
         void OnPointerClicked(MixedRealityPointerEventData eventData);
     }
 
+    public class FocusEventData : BaseInputEventData
+    {
+    }
+
+    public interface IMixedRealityFocusHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnFocusEnter(FocusEventData eventData);
+        void OnFocusExit(FocusEventData eventData);
+    }
+
     public interface IMixedRealityInputHandler : UnityEngine.EventSystems.IEventSystemHandler
     {
         void OnInputUp(InputEventData eventData);
@@ -451,12 +464,15 @@ namespace Microsoft.MixedReality.Toolkit.UI
     {
     }
 
-    // Raises OnValueUpdated whenever its value is set; the device stand-in slides it.
+    // Raises OnValueUpdated whenever its value is set; the device stand-in slides it. The track
+    // is in world space; nothing is drawn.
     public class PinchSlider : MonoBehaviour
     {
         float sliderValue = 0.5f;
 
         public SliderEvent OnValueUpdated { get; set; } = new SliderEvent();
+        public Vector3 SliderStartPosition { get; set; }
+        public Vector3 SliderTrackDirection { get; set; }
 
         public float SliderValue
         {
@@ -537,6 +553,11 @@ namespace Microsoft.MixedReality.Toolkit.UI
     {
         public ManipulationEvent OnManipulationStarted { get; set; } = new ManipulationEvent();
         public ManipulationEvent OnManipulationEnded { get; set; } = new ManipulationEvent();
+    }
+
+    public class MoveAxisConstraint : MonoBehaviour
+    {
+        public AxisFlags ConstraintOnMovement { get; set; }
     }
 
     public class ManipulationHandler : MonoBehaviour
