@@ -270,12 +270,14 @@ namespace Microsoft.MixedReality.Toolkit.Input
             return heard.Length;
         }
 
-        // Stand-in only: a pointer click from the device stand-in.
-        public void RaisePointerClicked()
+        // Stand-in only: a pointer click from the device stand-in, on the target if one is given;
+        // the global handlers and the target's own hear it.
+        public void RaisePointerClicked(GameObject target = null)
         {
-            foreach (IMixedRealityPointerHandler h in handlers.OfType<IMixedRealityPointerHandler>().ToArray())
+            var e = new MixedRealityPointerEventData { Pointer = new HandRayPointer(target) };
+            IEnumerable<IMixedRealityPointerHandler> own = target == null ? new IMixedRealityPointerHandler[0] : target.GetComponents<MonoBehaviour>().OfType<IMixedRealityPointerHandler>();
+            foreach (IMixedRealityPointerHandler h in handlers.OfType<IMixedRealityPointerHandler>().Concat(own).ToArray())
             {
-                var e = new MixedRealityPointerEventData();
                 h.OnPointerDown(e);
                 h.OnPointerUp(e);
                 h.OnPointerClicked(e);
@@ -321,6 +323,64 @@ namespace Microsoft.MixedReality.Toolkit.Input
     public class MixedRealityPointerEventData : InputEventData
     {
         public int Count { get; set; }
+        public IMixedRealityPointer Pointer { get; set; }
+    }
+
+    public interface IMixedRealityPointer
+    {
+        IPointerResult Result { get; }
+    }
+
+    public interface IPointerResult
+    {
+        Microsoft.MixedReality.Toolkit.Physics.FocusDetails Details { get; }
+    }
+
+    // The hand ray: from the main camera to the target, hitting the first collider on its way;
+    // the cursor ("CursorPress") sits where it hits.
+    public class HandRayPointer : IMixedRealityPointer, IPointerResult
+    {
+        static GameObject cursor;
+
+        public HandRayPointer(GameObject target)
+        {
+            if (target == null)
+                return;
+            Vector3 from = Camera.main != null ? Camera.main.transform.position : Vector3.zero;
+            Vector3 to = target.transform.position;
+            var details = new Microsoft.MixedReality.Toolkit.Physics.FocusDetails { Point = to, Normal = (from - to).normalized, Object = target };
+            if (to != from && UnityEngine.Physics.Raycast(from, to - from, out RaycastHit hit))
+                details = new Microsoft.MixedReality.Toolkit.Physics.FocusDetails { Point = hit.point, Normal = hit.normal, Object = hit.collider.gameObject };
+            Details = details;
+            if (cursor == null)
+            {
+                cursor = new GameObject("CursorPress");
+                Object.DontDestroyOnLoad(cursor);
+            }
+            cursor.transform.SetPositionAndRotation(details.Point, Quaternion.LookRotation(details.Normal));
+        }
+
+        public IPointerResult Result { get { return this; } }
+        public Microsoft.MixedReality.Toolkit.Physics.FocusDetails Details { get; private set; }
+    }
+
+    // Raises its events when the object it sits on is clicked.
+    public class PointerHandler : MonoBehaviour, IMixedRealityPointerHandler
+    {
+        public PointerUnityEvent OnPointerClicked { get; set; } = new PointerUnityEvent();
+
+        void IMixedRealityPointerHandler.OnPointerDown(MixedRealityPointerEventData eventData) { }
+        void IMixedRealityPointerHandler.OnPointerDragged(MixedRealityPointerEventData eventData) { }
+        void IMixedRealityPointerHandler.OnPointerUp(MixedRealityPointerEventData eventData) { }
+
+        void IMixedRealityPointerHandler.OnPointerClicked(MixedRealityPointerEventData eventData)
+        {
+            OnPointerClicked.Invoke(eventData);
+        }
+    }
+
+    public class PointerUnityEvent : UnityEvent<MixedRealityPointerEventData>
+    {
     }
 
     public interface IMixedRealityPointerHandler : UnityEngine.EventSystems.IEventSystemHandler
@@ -346,6 +406,17 @@ namespace Microsoft.MixedReality.Toolkit.Input
     // Hand joints fed by the device stand-in; no hand is tracked until it sets one.
     public class HandJointService : IMixedRealityHandJointService
     {
+        // Stand-in only: the device stand-in holds a hand at a point (all its joints there), or
+        // lets it go (null).
+        public void Track(Handedness handedness, Vector3? position)
+        {
+            foreach (TrackedHandJoint joint in Enum.GetValues(typeof(TrackedHandJoint)))
+                if (position.HasValue)
+                    poses[(joint, handedness)] = new MixedRealityPose(position.Value, Quaternion.identity);
+                else
+                    poses.Remove((joint, handedness));
+        }
+
         internal readonly Dictionary<(TrackedHandJoint, Handedness), MixedRealityPose> poses = new Dictionary<(TrackedHandJoint, Handedness), MixedRealityPose>();
         readonly Dictionary<(TrackedHandJoint, Handedness), Transform> transforms = new Dictionary<(TrackedHandJoint, Handedness), Transform>();
 
@@ -368,6 +439,16 @@ namespace Microsoft.MixedReality.Toolkit.Input
         }
     }
 
+}
+
+namespace Microsoft.MixedReality.Toolkit.Physics
+{
+    public struct FocusDetails
+    {
+        public Vector3 Point { get; set; }
+        public Vector3 Normal { get; set; }
+        public GameObject Object { get; set; }
+    }
 }
 
 namespace Microsoft.MixedReality.Toolkit.Input.Utilities

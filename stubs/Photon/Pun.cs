@@ -648,6 +648,12 @@ namespace Photon.Pun
                 Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current connectionStateDetailed: " + NetworkClientState);
                 return null;
             }
+            return Instantiate(localPlayer, prefabName, position, rotation, data);
+        }
+
+        // The copy on this client of an object the owner instantiated.
+        internal static GameObject Instantiate(Player owner, string prefabName, Vector3 position, Quaternion rotation, object[] data)
+        {
             GameObject prefab = Resources.Load<GameObject>(prefabName);
             if (prefab == null)
             {
@@ -658,13 +664,13 @@ namespace Photon.Pun
             go.name = prefab.name + "(Clone)";
             foreach (PhotonView v in go.GetComponentsInChildren<PhotonView>(true))
             {
-                v.ViewID = Math.Max(localPlayer.ActorNumber, 0) * 1000 + 1000000 + nextInstantiatedView++;
-                v.Owner = localPlayer;
-                v.CreatorActorNr = localPlayer.ActorNumber;
+                v.ViewID = Math.Max(owner.ActorNumber, 0) * 1000 + 1000000 + nextInstantiatedView++;
+                v.Owner = owner;
+                v.CreatorActorNr = owner.ActorNumber;
                 v.InstantiationData = data;
             }
             instantiated.Add(go);
-            var info = new PhotonMessageInfo { Sender = localPlayer, photonView = go.GetComponent<PhotonView>(), SentServerTime = Time };
+            var info = new PhotonMessageInfo { Sender = owner, photonView = go.GetComponent<PhotonView>(), SentServerTime = Time };
             foreach (IPunInstantiateMagicCallback cb in go.GetComponents<IPunInstantiateMagicCallback>())
                 cb.OnPhotonInstantiate(info);
             return go;
@@ -894,6 +900,12 @@ namespace UnityStandIn
         public static void Rpc(string senderNick, PhotonView view, string method, params object[] args)
         {
             PhotonNetwork.ExecuteRpc(view, method, args, Find(senderNick));
+        }
+
+        // That player's PhotonNetwork.Instantiate reaching this client.
+        public static GameObject Instantiate(string nick, string prefabName, Vector3 position, Quaternion rotation)
+        {
+            return PhotonNetwork.Instantiate(Find(nick), prefabName, position, rotation, null);
         }
 
         // That player takes a view over, as its grab would.

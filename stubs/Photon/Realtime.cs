@@ -27,6 +27,11 @@ namespace ExitGames.Client.Photon
         public byte Code { get; set; }
         public object CustomData { get; set; }
         public int Sender { get; set; }
+
+        public string ToStringFull()
+        {
+            return "Event " + Code + " from " + Sender + ": " + CustomData;
+        }
     }
 }
 

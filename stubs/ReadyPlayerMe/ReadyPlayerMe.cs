@@ -35,6 +35,9 @@ namespace ReadyPlayerMe.Core
 
         public void LoadAvatar(string url)
         {
+            // A bare avatar id stands for its model on the avatar host, as the SDK's URL processing does.
+            if (!url.Contains("/"))
+                url = "https://models.readyplayer.me/" + url + ".glb";
             Runner.Run(Load(url));
         }
 

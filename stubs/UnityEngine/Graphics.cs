@@ -294,6 +294,13 @@ namespace UnityEngine
         public GameObject gameObject { get; set; }
         public Collider collider { get; set; }
         public Transform transform { get { return gameObject?.transform; } }
+        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
     }
 
     public class Rigidbody : Component
@@ -342,6 +349,12 @@ namespace UnityEngine
 
     public class AudioListener : Behaviour
     {
+    }
+
+    // The headset's one microphone.
+    public static class Microphone
+    {
+        public static string[] devices { get { return new[] { "Headset Microphone" }; } }
     }
 
     public class Animator : Behaviour

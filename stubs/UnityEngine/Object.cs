@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         static int nextId = 1;
         readonly int instanceId = nextId++;
-        string objectName;
+        string objectName = "";
         internal bool destroyed;
 
         public virtual string name

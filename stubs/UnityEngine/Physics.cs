@@ -49,13 +49,14 @@ namespace UnityEngine
             return Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Collider>()).Where(c => c.enabled);
         }
 
-        // Every collider the ray meets within maxDistance, nearest first.
+        // Every collider the ray meets within maxDistance, nearest first; as in Unity, not those
+        // the ray starts inside.
         static RaycastHit[] Hits(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
             var hits = new List<RaycastHit>();
             foreach (Collider c in Live())
             {
-                if ((layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && q == QueryTriggerInteraction.Ignore))
+                if ((layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && q == QueryTriggerInteraction.Ignore) || c.bounds.Contains(ray.origin))
                     continue;
                 if (Enter(c.bounds, ray, out float distance, out Vector3 normal) && distance <= maxDistance)
                     hits.Add(new RaycastHit { point = ray.GetPoint(distance), normal = normal, distance = distance, collider = c });
@@ -156,10 +157,22 @@ namespace UnityEngine
             Send(pair.Item2, message, pair.Item1);
         }
 
+        // The contact is the middle of where the boxes overlap.
         static void Collide((Collider, Collider) pair, string message)
         {
-            Send(pair.Item1, message, new Collision { gameObject = (pair.Item2.attachedRigidbody?.gameObject ?? pair.Item2.gameObject), collider = pair.Item2 });
-            Send(pair.Item2, message, new Collision { gameObject = (pair.Item1.attachedRigidbody?.gameObject ?? pair.Item1.gameObject), collider = pair.Item1 });
+            Bounds a = pair.Item1.bounds, b = pair.Item2.bounds;
+            Vector3 point = (Vector3.Max(a.min, b.min) + Vector3.Min(a.max, b.max)) / 2f;
+            Send(pair.Item1, message, Contact(pair.Item2, point, (a.center - b.center).normalized));
+            Send(pair.Item2, message, Contact(pair.Item1, point, (b.center - a.center).normalized));
+        }
+
+        static Collision Contact(Collider other, Vector3 point, Vector3 normal)
+        {
+            return new Collision
+            {
+                gameObject = other.attachedRigidbody?.gameObject ?? other.gameObject, collider = other,
+                contacts = new[] { new ContactPoint { point = point, normal = normal } }
+            };
         }
 
         // The message goes to the collider's object and, if elsewhere, to its rigidbody's object.

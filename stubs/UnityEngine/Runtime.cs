@@ -39,6 +39,9 @@ namespace UnityEngine
 
     public enum RuntimePlatform { WindowsPlayer, WindowsEditor, OSXPlayer, LinuxPlayer, Android, IPhonePlayer, WebGLPlayer, WSAPlayerX64, WSAPlayerARM }
 
+    [Flags]
+    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+
     public static class Application
     {
         public static string persistentDataPath
@@ -92,6 +95,22 @@ namespace UnityEngine
         public static void Quit(int exitCode)
         {
             Quit();
+        }
+
+        // The user grants what is asked.
+        static UserAuthorization granted;
+
+        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
+        {
+            granted |= mode;
+            var op = new AsyncOperation();
+            op.Complete();
+            return op;
+        }
+
+        public static bool HasUserAuthorization(UserAuthorization mode)
+        {
+            return (granted & mode) == mode;
         }
 
         public static void OpenURL(string url)
