@@ -111,6 +111,7 @@ public class AuthManager : MonoBehaviour
 
                 if (response.success)
                 {
+                    UsersInRoomServerSync.instance.currentEmail = emailRegister;
                     Application.LoadLevel("AvatarCreatorWizard");
                 }
             }

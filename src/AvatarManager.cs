@@ -41,7 +41,6 @@ public class AvatarManager : MonoBehaviourPunCallbacks
         if (instance != null)
         {
             Destroy(instance.gameObject);
-            return;
         }
         instance = this;
 

@@ -417,7 +417,7 @@ public class IKTargetFollowVRRig : MonoBehaviourPunCallbacks
     }
     
     [PunRPC]
-        private void UpdateHandTransforms(Vector3 camerapos, Quaternion camerarot, bool leftActive, Vector3 leftPosition, Quaternion leftRotation, bool rightActive, Vector3 rightPosition, Quaternion rightRotation,PlatformType senderPlatform)
+        private void UpdateHandTransforms(Vector3 camerapos, Quaternion camerarot, bool leftActive, Vector3 leftPosition, Quaternion leftRotation, bool rightActive, Vector3 rightPosition, Quaternion rightRotation)
         {
             head.ikTarget.position = camerapos;
             head.ikTarget.rotation = camerarot;

@@ -16,7 +16,7 @@ public class VoiceController : MonoBehaviourPunCallbacks
         photonViewOfAvatar = transform.GetComponent<PhotonView>();
 
         if (SceneManager.GetActiveScene().name != "Lansman") return;
-        if (!PhotonNetwork.IsMasterClient)
+        if (!PhotonNetwork.IsMasterClient && photonViewOfAvatar.IsMine)
         {
           photonViewOfAvatar.RPC("ToggleMute", RpcTarget.All);
      

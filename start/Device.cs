@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.MixedReality.Toolkit;
 using Microsoft.MixedReality.Toolkit.Input;
 using Microsoft.MixedReality.Toolkit.UI;
+using Microsoft.MixedReality.Toolkit.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,9 +15,10 @@ using Photon.Pun;
 namespace Start
 {
     // The device stand-in: typed commands in place of the headset.
-    //   press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit
-    //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE
-    //   remote rpc NICK OBJECT METHOD ARGS... | remote sent
+    //   press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | wait SECONDS | ls | quit
+    //   head X Y Z [YAW] | hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off
+    //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE | remote instantiate NICK PREFAB [X Y Z]
+    //   remote rpc NICK OBJECT METHOD ARGS... | remote talk NICK on|off | remote sent
     public class Device
     {
         readonly TextWriter output;
@@ -53,6 +55,15 @@ namespace Start
                     break;
                 case "type":
                     Say(Type(arg, rest));
+                    break;
+                case "set":
+                    Say(Set(arg, rest));
+                    break;
+                case "head":
+                    Say(Head(line.Trim().Substring(4)));
+                    break;
+                case "hand":
+                    Say(Hand(arg, rest));
                     break;
                 case "key":
                     if (Enum.TryParse(arg, true, out KeyCode key))
@@ -93,7 +104,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | wait SECONDS | ls | quit | remote ...");
                     break;
             }
         }
@@ -117,8 +128,16 @@ namespace Start
                 case "room":
                     PhotonStandIn.CreateRemoteRoom(words[0], words[1], words.Length > 2 ? string.Join(" ", words.Skip(2)) : "Lobby");
                     return $"room {words[0]} opened by {words[1]}";
+                case "instantiate":
+                    float[] at = Numbers(string.Join(" ", words.Skip(2)));
+                    GameObject copy = PhotonStandIn.Instantiate(words[0], words[1], at.Length == 3 ? new Vector3(at[0], at[1], at[2]) : Vector3.zero, Quaternion.identity);
+                    return copy == null ? "no prefab " + words[1] : $"{words[0]} instantiated {copy.name}";
+                case "talk":
+                    return $"{words[0]} {(words[1] == "on" ? "talks" : "is silent")} ({VoiceStandIn.Talk(words[0], words[1] == "on")} speakers)";
                 case "rpc":
-                    GameObject target = Find(words[1]);
+                    // The sender's own copy of an object of that name first, as its RPC names its view.
+                    GameObject target = Engine.SceneObjects().FirstOrDefault(g => g.name == words[1] && g.activeInHierarchy && g.GetComponent<PhotonView>()?.Owner?.NickName == words[0])
+                        ?? Find(words[1]);
                     PhotonView view = target?.GetComponent<PhotonView>();
                     if (view == null)
                         return "no photon view on " + words[1];
@@ -127,11 +146,12 @@ namespace Start
                 case "sent":
                     return string.Join("\n", PhotonStandIn.Sent);
                 default:
-                    return "remote join NICK | remote leave NICK | remote room NAME MASTER SCENE | remote rpc NICK OBJECT METHOD ARGS... | remote sent";
+                    return "remote join NICK | remote leave NICK | remote room NAME MASTER SCENE | remote instantiate NICK PREFAB [X Y Z] | remote rpc NICK OBJECT METHOD ARGS... | remote talk NICK on|off | remote sent";
             }
         }
 
-        // An RPC argument as typed: a number, true/false, @NICK for a player, [a,b] for a string array, else text.
+        // An RPC argument as typed: a number, true/false, @NICK for a player, (x,y,z) for a vector,
+        // (x,y,z,w) for a rotation, [a,b] for a string array, else text.
         static object Argument(string word)
         {
             if (int.TryParse(word, out int i))
@@ -142,6 +162,11 @@ namespace Start
                 return b;
             if (word.StartsWith("@"))
                 return PhotonNetwork.CurrentRoom.Players.Values.First(p => p.NickName == word.Substring(1));
+            if (word.StartsWith("(") && word.EndsWith(")"))
+            {
+                float[] v = Numbers(word.Trim('(', ')').Replace(',', ' '));
+                return v.Length == 4 ? (object)new Quaternion(v[0], v[1], v[2], v[3]) : new Vector3(v[0], v[1], v[2]);
+            }
             if (word.StartsWith("[") && word.EndsWith("]"))
                 return word.Trim('[', ']').Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             return word;
@@ -183,6 +208,11 @@ namespace Start
                 handler.OnManipulationEnded.Invoke(grab);
                 return "grabbed and let go " + name;
             }
+            else if (go.GetComponents<MonoBehaviour>().Any(m => m is IMixedRealityPointerHandler))
+            {
+                ((MixedRealityInputSystem)CoreServices.InputSystem).RaisePointerClicked(go);
+                return "clicked " + name;
+            }
             else if (go.GetComponent<Toggle>() is Toggle toggle)
             {
                 toggle.isOn = !toggle.isOn;
@@ -216,6 +246,57 @@ namespace Start
                 return name + " takes no text";
             }
             return $"typed into {name}";
+        }
+
+        // Moves a slider or picks a dropdown's option.
+        public static string Set(string name, string value)
+        {
+            GameObject go = name == null ? null : Find(name);
+            if (go == null)
+                return "nothing active named " + name;
+            float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v);
+            if (go.GetComponent<Slider>() is Slider slider)
+                slider.value = v;
+            else if (go.GetComponent<Dropdown>() is Dropdown dropdown)
+                dropdown.value = (int)v;
+            else
+                return name + " takes no value";
+            return $"{name} set to {v}";
+        }
+
+        // The headset moves to a point and turns to a heading.
+        public static string Head(string values)
+        {
+            float[] v = Numbers(values);
+            if (v.Length < 3 || Camera.main == null)
+                return "head X Y Z [YAW]";
+            Camera.main.transform.SetPositionAndRotation(new Vector3(v[0], v[1], v[2]), Quaternion.Euler(0f, v.Length > 3 ? v[3] : 0f, 0f));
+            return "head at " + Camera.main.transform.position;
+        }
+
+        // A hand is held at a point, or let go.
+        public static string Hand(string side, string values)
+        {
+            Handedness hand = string.Equals(side, "left", StringComparison.OrdinalIgnoreCase) ? Handedness.Left : Handedness.Right;
+            if (values.Trim() == "off")
+            {
+                HandJointUtils.service.Track(hand, null);
+                return hand + " hand off";
+            }
+            float[] v = Numbers(values);
+            if (v.Length < 3)
+                return "hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off";
+            HandJointUtils.service.Track(hand, new Vector3(v[0], v[1], v[2]));
+            return $"{hand} hand at {new Vector3(v[0], v[1], v[2])}";
+        }
+
+        static float[] Numbers(string text)
+        {
+            var numbers = new System.Collections.Generic.List<float>();
+            foreach (string w in text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                if (float.TryParse(w, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f))
+                    numbers.Add(f);
+            return numbers.ToArray();
         }
 
         public static string List()

@@ -31,13 +31,14 @@ namespace Start
             Add("Class 1", Class1);
             Add("Meeting", OtherClassScene);
             Add("Lansman", OtherClassScene);
+            Add("AvatarCreatorWizard", AvatarCreatorWizard);
             Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
             Add("DisconnectedScene", DisconnectedScene);
             Add("LegacyRooms", LegacyRooms);
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
-            foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
+            foreach (string name in new[] { "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
                 "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }
@@ -414,6 +415,7 @@ namespace Start
         // What the class scenes share: the player list, the host transfer, the scene switches.
         static void ClassRoomParts()
         {
+            ClassAvatarParts();
             GameObject players = Root("PlayerList");
             players.AddComponent<PhotonView>();
             PlayerListManager list = players.AddComponent<PlayerListManager>();
@@ -510,6 +512,7 @@ namespace Start
 
         static void Prefabs()
         {
+            AvatarPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;

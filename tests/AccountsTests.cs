@@ -104,15 +104,7 @@ namespace Program.Tests
         public void OlderFormsLogInAndRegisterThroughThePortal()
         {
             Player.Boot();
-            Player.Type("OldRegisterUsername", "portaluser");
-            Player.Press("SaveUsernameButton");
-            Player.Type("OldRegisterEmail", "portal@school.example");
-            Player.Press("SaveEmailButton");
-            Player.Type("OldRegisterPassword", "secret99");
-            Player.Press("SavePasswordButton");
-            Player.Type("OldRegisterRepassword", "secret99");
-            Player.Press("SaveRepasswordButton");
-            Player.Press("SaveRegisterButton");
+            Player.OldRegister("portaluser", "portal@school.example", "secret99");
             Assert.True(Player.InScene("AvatarCreatorWizard"));
             Assert.Contains("StudentEnrollment", ServerStandIn.Store.FindUser("portal@school.example").roles);
 

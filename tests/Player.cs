@@ -50,6 +50,20 @@ namespace Program.Tests
             Press("LoginButton");
         }
 
+        // Registers through the older form, one field and its button at a time.
+        public static void OldRegister(string name, string email, string password)
+        {
+            Type("OldRegisterUsername", name);
+            Press("SaveUsernameButton");
+            Type("OldRegisterEmail", email);
+            Press("SaveEmailButton");
+            Type("OldRegisterPassword", password);
+            Press("SavePasswordButton");
+            Type("OldRegisterRepassword", password);
+            Press("SaveRepasswordButton");
+            Press("SaveRegisterButton");
+        }
+
         // Waits for the scene, then lets its Start calls run.
         public static void ServerlessLogin()
         {

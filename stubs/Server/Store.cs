@@ -64,11 +64,13 @@ namespace StandIn.Server
             public List<Account> users { get; set; }
             public List<Account> sqliteUsers { get; set; }
             public List<Lesson> lessons { get; set; }
+            public List<string> avatarModels { get; set; }
         }
 
         public readonly List<Company> Companies;
         public readonly List<Account> Users;
         public readonly List<Lesson> Lessons;
+        public readonly List<string> AvatarModels;
         public readonly string SqlitePath;
         readonly object gate = new object();
 
@@ -80,6 +82,7 @@ namespace StandIn.Server
                 Companies = seed.companies;
                 Users = seed.users;
                 Lessons = seed.lessons;
+                AvatarModels = seed.avatarModels;
                 Directory.CreateDirectory(dataFolder);
                 SqlitePath = Path.Combine(dataFolder, "SelbenixDB.db");
                 using (SqliteConnection db = Open())
