@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.MixedReality.Toolkit;
 using Microsoft.MixedReality.Toolkit.Input;
 using Microsoft.MixedReality.Toolkit.UI;
+using Microsoft.MixedReality.Toolkit.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,10 +15,10 @@ using Photon.Pun;
 namespace Start
 {
     // The device stand-in: typed commands in place of the headset.
-    //   press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit
-    //   move NAME X Y Z | slide NAME VALUE | touch X Y | touch up
-    //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE
-    //   remote rpc NICK OBJECT METHOD ARGS... | remote sent
+    //   press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | wait SECONDS | ls | quit
+    //   head X Y Z [YAW] | hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off | move NAME X Y Z | touch X Y | touch up
+    //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE | remote instantiate NICK PREFAB [X Y Z]
+    //   remote rpc NICK OBJECT METHOD ARGS... | remote talk NICK on|off | remote sent
     public class Device
     {
         readonly TextWriter output;
@@ -55,6 +56,15 @@ namespace Start
                 case "type":
                     Say(Type(arg, rest));
                     break;
+                case "set":
+                    Say(Set(arg, rest));
+                    break;
+                case "head":
+                    Say(Head(line.Trim().Substring(4)));
+                    break;
+                case "hand":
+                    Say(Hand(arg, rest));
+                    break;
                 case "key":
                     if (Enum.TryParse(arg, true, out KeyCode key))
                     {
@@ -79,9 +89,6 @@ namespace Start
                 case "move":
                     Say(Move(arg, rest));
                     break;
-                case "slide":
-                    Say(Slide(arg, rest));
-                    break;
                 case "touch":
                     Say(Touch(arg, rest));
                     break;
@@ -103,7 +110,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit | move NAME X Y Z | slide NAME VALUE | touch X Y | touch up | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z | touch X Y | touch up | wait SECONDS | ls | quit | remote ...");
                     break;
             }
         }
@@ -127,8 +134,16 @@ namespace Start
                 case "room":
                     PhotonStandIn.CreateRemoteRoom(words[0], words[1], words.Length > 2 ? string.Join(" ", words.Skip(2)) : "Lobby");
                     return $"room {words[0]} opened by {words[1]}";
+                case "instantiate":
+                    float[] at = Numbers(string.Join(" ", words.Skip(2)));
+                    GameObject copy = PhotonStandIn.Instantiate(words[0], words[1], at.Length == 3 ? new Vector3(at[0], at[1], at[2]) : Vector3.zero, Quaternion.identity);
+                    return copy == null ? "no prefab " + words[1] : $"{words[0]} instantiated {copy.name}";
+                case "talk":
+                    return $"{words[0]} {(words[1] == "on" ? "talks" : "is silent")} ({VoiceStandIn.Talk(words[0], words[1] == "on")} speakers)";
                 case "rpc":
-                    GameObject target = Find(words[1]);
+                    // The sender's own copy of an object of that name first, as its RPC names its view.
+                    GameObject target = Engine.SceneObjects().FirstOrDefault(g => g.name == words[1] && g.activeInHierarchy && g.GetComponent<PhotonView>()?.Owner?.NickName == words[0])
+                        ?? Find(words[1]);
                     PhotonView view = target?.GetComponent<PhotonView>();
                     if (view == null)
                         return "no photon view on " + words[1];
@@ -137,11 +152,12 @@ namespace Start
                 case "sent":
                     return string.Join("\n", PhotonStandIn.Sent);
                 default:
-                    return "remote join NICK | remote leave NICK | remote room NAME MASTER SCENE | remote rpc NICK OBJECT METHOD ARGS... | remote sent";
+                    return "remote join NICK | remote leave NICK | remote room NAME MASTER SCENE | remote instantiate NICK PREFAB [X Y Z] | remote rpc NICK OBJECT METHOD ARGS... | remote talk NICK on|off | remote sent";
             }
         }
 
-        // An RPC argument as typed: a number, true/false, @NICK for a player, [a,b] for a string array, else text.
+        // An RPC argument as typed: a number, true/false, @NICK for a player, (x,y,z) for a vector,
+        // (x,y,z,w) for a rotation, [a,b] for a string array, else text.
         static object Argument(string word)
         {
             if (int.TryParse(word, out int i))
@@ -152,6 +168,11 @@ namespace Start
                 return b;
             if (word.StartsWith("@"))
                 return PhotonNetwork.CurrentRoom.Players.Values.First(p => p.NickName == word.Substring(1));
+            if (word.StartsWith("(") && word.EndsWith(")"))
+            {
+                float[] v = Numbers(word.Trim('(', ')').Replace(',', ' '));
+                return v.Length == 4 ? (object)new Quaternion(v[0], v[1], v[2], v[3]) : new Vector3(v[0], v[1], v[2]);
+            }
             if (word.StartsWith("[") && word.EndsWith("]"))
                 return word.Trim('[', ']').Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             return word;
@@ -194,20 +215,15 @@ namespace Start
                 handler.OnManipulationEnded.Invoke(grab);
                 return "grabbed and let go " + name;
             }
+            else if (go.GetComponents<MonoBehaviour>().Any(m => m is IMixedRealityPointerHandler))
+            {
+                ((MixedRealityInputSystem)CoreServices.InputSystem).RaisePointerClicked(go);
+                return "clicked " + name;
+            }
             else if (go.GetComponent<Toggle>() is Toggle toggle)
             {
                 toggle.isOn = !toggle.isOn;
                 return $"{name} is {(toggle.isOn ? "on" : "off")}";
-            }
-            else if (go.GetComponents<IMixedRealityPointerHandler>() is IMixedRealityPointerHandler[] handlers && handlers.Length > 0)
-            {
-                var e = new MixedRealityPointerEventData();
-                foreach (IMixedRealityPointerHandler h in handlers)
-                {
-                    h.OnPointerDown(e);
-                    h.OnPointerUp(e);
-                    h.OnPointerClicked(e);
-                }
             }
             else
             {
@@ -239,24 +255,35 @@ namespace Start
             return $"typed into {name}";
         }
 
+        // Moves a slider (UI or pinch) or picks a dropdown's option.
+        public static string Set(string name, string value)
+        {
+            GameObject go = name == null ? null : Find(name);
+            if (go == null)
+                return "nothing active named " + name;
+            float v = Number(value);
+            if (float.IsNaN(v))
+                return "set NAME VALUE: no value";
+            if (go.GetComponent<Slider>() is Slider slider)
+                slider.value = v;
+            else if (go.GetComponent<PinchSlider>() is PinchSlider pinch)
+                pinch.SliderValue = v;
+            else if (go.GetComponent<Dropdown>() is Dropdown dropdown)
+                dropdown.value = (int)v;
+            else
+                return name + " takes no value";
+            return $"{name} set to {v}";
+        }
+
         // A hand holding the object takes it to a world position.
         public static string Move(string name, string xyz)
         {
             GameObject go = name == null ? null : Find(name);
-            float[] v = xyz.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Number).ToArray();
-            if (go == null || v.Length != 3 || v.Any(float.IsNaN))
+            float[] v = Numbers(xyz);
+            if (go == null || v.Length != 3)
                 return "move NAME X Y Z: nothing active named " + name + " or no position";
             go.transform.position = new Vector3(v[0], v[1], v[2]);
             return $"moved {name} to {go.transform.position}";
-        }
-
-        public static string Slide(string name, string value)
-        {
-            PinchSlider slider = name == null ? null : Find(name)?.GetComponent<PinchSlider>();
-            if (slider == null || float.IsNaN(Number(value)))
-                return "slide NAME VALUE: no slider named " + name + " or no value";
-            slider.SliderValue = Number(value);
-            return $"slid {name} to {slider.SliderValue}";
         }
 
         // The finger on the screen (pixels from the bottom left): down or moved to X Y, or up.
@@ -273,9 +300,40 @@ namespace Start
             return $"finger at {x} {y}";
         }
 
+        // The headset moves to a point and turns to a heading.
+        public static string Head(string values)
+        {
+            float[] v = Numbers(values);
+            if (v.Length < 3 || Camera.main == null)
+                return "head X Y Z [YAW]";
+            Camera.main.transform.SetPositionAndRotation(new Vector3(v[0], v[1], v[2]), Quaternion.Euler(0f, v.Length > 3 ? v[3] : 0f, 0f));
+            return "head at " + Camera.main.transform.position;
+        }
+
+        // A hand is held at a point, or let go.
+        public static string Hand(string side, string values)
+        {
+            Handedness hand = string.Equals(side, "left", StringComparison.OrdinalIgnoreCase) ? Handedness.Left : Handedness.Right;
+            if (values.Trim() == "off")
+            {
+                HandJointUtils.service.Track(hand, null);
+                return hand + " hand off";
+            }
+            float[] v = Numbers(values);
+            if (v.Length < 3)
+                return "hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off";
+            HandJointUtils.service.Track(hand, new Vector3(v[0], v[1], v[2]));
+            return $"{hand} hand at {new Vector3(v[0], v[1], v[2])}";
+        }
+
         static float Number(string word)
         {
             return float.TryParse(word, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : float.NaN;
+        }
+
+        static float[] Numbers(string text)
+        {
+            return text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Number).Where(f => !float.IsNaN(f)).ToArray();
         }
 
         public static string List()

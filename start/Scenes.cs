@@ -32,13 +32,14 @@ namespace Start
             Add("Class1SinglePlayer", Class1SinglePlayer);
             Add("Meeting", OtherClassScene);
             Add("Lansman", OtherClassScene);
+            Add("AvatarCreatorWizard", AvatarCreatorWizard);
             Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
             Add("DisconnectedScene", DisconnectedScene);
             Add("LegacyRooms", LegacyRooms);
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
-            foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
+            foreach (string name in new[] { "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
                 "SliderExample", "MrTestScene", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }
@@ -417,6 +418,7 @@ namespace Start
         // What the class scenes share: the player list, the host transfer, the scene switches.
         static void ClassRoomParts()
         {
+            ClassAvatarParts();
             GameObject players = Root("PlayerList");
             players.AddComponent<PhotonView>();
             PlayerListManager list = players.AddComponent<PlayerListManager>();
@@ -515,6 +517,7 @@ namespace Start
         {
             DrawingPrefabs();
             BoardPrefabs();
+            AvatarPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;

@@ -105,10 +105,10 @@ namespace Program.Tests
             Player.Press("PaletteBlue");
             Assert.Equal(Color.blue, Brush.selectedColor);
             Assert.True(WasSent("ChangeColorPhoton(3) to AllBuffered"));
-            Assert.StartsWith("slid", Device.Slide("ColorPickerRed", "1"));
+            Assert.EndsWith("set to 1", Device.Set("ColorPickerRed", "1"));
             Assert.Equal(new Color(1f, 0.5f, 0.5f), Brush.pencilMaterial.color);
             Assert.True(WasSent("OnColorChangedPhoton(1, 0.5, 0.5, 1) to AllBuffered"));
-            Device.Slide("BrushSizeSlider", "0.3");
+            Device.Set("BrushSizeSlider", "0.3");
             Assert.Equal(0.03f, trail.startWidth, 5);
 
             PhotonStandIn.Rpc("ada", View("Palette"), "ChangeColorPhoton", 2);
@@ -118,7 +118,7 @@ namespace Program.Tests
             PhotonNetwork.SetMasterClient(PhotonStandIn.Find("ada"));
             Player.Frames(2);
             Player.Press("PaletteRed");
-            Device.Slide("ColorPickerGreen", "0");
+            Device.Set("ColorPickerGreen", "0");
             Assert.Equal(Color.green, Brush.selectedColor);
         }
 

@@ -39,7 +39,7 @@ namespace Program.Tests
         public static void Press(string name)
         {
             string result = Device.Press(name);
-            Assert.True(result.StartsWith("pressed") || result.StartsWith("grabbed") || result.Contains(" is o"), result);
+            Assert.True(result.StartsWith("pressed") || result.StartsWith("grabbed") || result.StartsWith("clicked") || result.Contains(" is o"), result);
             Frames(1);
         }
 
@@ -48,6 +48,20 @@ namespace Program.Tests
             Type("UsernameInput", email);
             Type("PasswordInput", password);
             Press("LoginButton");
+        }
+
+        // Registers through the older form, one field and its button at a time.
+        public static void OldRegister(string name, string email, string password)
+        {
+            Type("OldRegisterUsername", name);
+            Press("SaveUsernameButton");
+            Type("OldRegisterEmail", email);
+            Press("SaveEmailButton");
+            Type("OldRegisterPassword", password);
+            Press("SavePasswordButton");
+            Type("OldRegisterRepassword", password);
+            Press("SaveRepasswordButton");
+            Press("SaveRegisterButton");
         }
 
         // Waits for the scene, then lets its Start calls run.

@@ -40,6 +40,7 @@ namespace StandIn.Server
             Rooms.Map(app, Store);
             Gpt.Map(app);
             Boards.Map(app, Store);
+            Avatars.Map(app, Store);
             app.StartAsync().GetAwaiter().GetResult();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return address.TrimEnd('/') + "/";

@@ -85,6 +85,7 @@ namespace StandIn.Server
             public List<Lesson> lessons { get; set; }
             public List<MediaFile> files { get; set; }
             public List<CourseBoards> boards { get; set; }
+            public List<string> avatarModels { get; set; }
         }
 
         public readonly List<Company> Companies;
@@ -92,6 +93,7 @@ namespace StandIn.Server
         public readonly List<Lesson> Lessons;
         public readonly List<MediaFile> Files;
         public readonly List<CourseBoards> Boards;
+        public readonly List<string> AvatarModels;
         public readonly string SqlitePath;
         readonly object gate = new object();
 
@@ -105,6 +107,7 @@ namespace StandIn.Server
                 Lessons = seed.lessons;
                 Files = seed.files;
                 Boards = seed.boards;
+                AvatarModels = seed.avatarModels;
                 Directory.CreateDirectory(dataFolder);
                 SqlitePath = Path.Combine(dataFolder, "SelbenixDB.db");
                 using (SqliteConnection db = Open())
