@@ -37,7 +37,7 @@ public class UpgradeManager : MonoBehaviour
             return;
         }
 
-        if (fullName.Split(' ').Length < 1)
+        if (fullName.Split(' ').Length < 2)
         {
             UserNotification.instance.ShowMessage("Full Name must include at least two words (e.g., first and last name).", false, false);
             return;
