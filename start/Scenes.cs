@@ -31,13 +31,14 @@ namespace Start
             Add("Class 1", Class1);
             Add("Meeting", OtherClassScene);
             Add("Lansman", OtherClassScene);
+            Add("Plan Upgrade", PlanUpgrade);
             Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
             Add("DisconnectedScene", DisconnectedScene);
             Add("LegacyRooms", LegacyRooms);
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
-            foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
+            foreach (string name in new[] { "AvatarCreatorWizard", "Showroom", "Minigame", "CustomSceneDesigner",
                 "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }

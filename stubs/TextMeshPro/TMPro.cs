@@ -88,6 +88,8 @@ namespace TMPro
         public void SetTextWithoutNotify(string input)
         {
             value = input ?? "";
+            if (textComponent != null)
+                textComponent.text = value;
         }
 
         public void ActivateInputField()
