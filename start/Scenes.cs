@@ -33,13 +33,14 @@ namespace Start
             Add("Meeting", OtherClassScene);
             Add("Lansman", OtherClassScene);
             Add("AvatarCreatorWizard", AvatarCreatorWizard);
+            Add("Plan Upgrade", PlanUpgrade);
             Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
             Add("DisconnectedScene", DisconnectedScene);
             Add("LegacyRooms", LegacyRooms);
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
-            foreach (string name in new[] { "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
+            foreach (string name in new[] { "Showroom", "Minigame", "CustomSceneDesigner",
                 "SliderExample", "MrTestScene", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }

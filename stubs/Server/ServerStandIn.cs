@@ -41,6 +41,7 @@ namespace StandIn.Server
             Gpt.Map(app);
             Boards.Map(app, Store);
             Avatars.Map(app, Store);
+            Payment.Map(app, Store);
             app.StartAsync().GetAwaiter().GetResult();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return address.TrimEnd('/') + "/";
