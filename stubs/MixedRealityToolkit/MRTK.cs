@@ -98,6 +98,9 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
         public Vector3 Forward { get { return Rotation * Vector3.forward; } }
     }
 
+    [Flags]
+    public enum AxisFlags { XAxis = 1, YAxis = 2, ZAxis = 4 }
+
     public enum LayoutOrder { ColumnThenRow, RowThenColumn, Horizontal, Vertical }
 
     // Lays its active children out in a grid of cells when UpdateCollection is called.
@@ -270,6 +273,23 @@ namespace Microsoft.MixedReality.Toolkit.Input
             return heard.Length;
         }
 
+        GameObject focused;
+
+        // Stand-in only: the gaze of the device stand-in moves onto target; focus leaves the
+        // object it was on and enters target, each heard by the focus handlers up its parents.
+        public void RaiseFocus(GameObject target)
+        {
+            if (focused == target)
+                return;
+            if (focused != null)
+                foreach (IMixedRealityFocusHandler h in focused.GetComponentsInParent<IMixedRealityFocusHandler>())
+                    h.OnFocusExit(new FocusEventData());
+            focused = target;
+            if (target != null)
+                foreach (IMixedRealityFocusHandler h in target.GetComponentsInParent<IMixedRealityFocusHandler>())
+                    h.OnFocusEnter(new FocusEventData());
+        }
+
         // Stand-in only: a pointer click from the device stand-in.
         public void RaisePointerClicked()
         {
@@ -329,6 +349,16 @@ namespace Microsoft.MixedReality.Toolkit.Input
         void OnPointerDragged(MixedRealityPointerEventData eventData);
         void OnPointerUp(MixedRealityPointerEventData eventData);
         void OnPointerClicked(MixedRealityPointerEventData eventData);
+    }
+
+    public class FocusEventData : BaseInputEventData
+    {
+    }
+
+    public interface IMixedRealityFocusHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnFocusEnter(FocusEventData eventData);
+        void OnFocusExit(FocusEventData eventData);
     }
 
     public interface IMixedRealityInputHandler : UnityEngine.EventSystems.IEventSystemHandler
@@ -502,6 +532,24 @@ namespace Microsoft.MixedReality.Toolkit.UI
     {
         public ManipulationEvent OnManipulationStarted { get; set; } = new ManipulationEvent();
         public ManipulationEvent OnManipulationEnded { get; set; } = new ManipulationEvent();
+
+        // The device stand-in lets go within its command, so no grab is left to end.
+        public void ForceEndManipulation()
+        {
+        }
+    }
+
+    public class MoveAxisConstraint : MonoBehaviour
+    {
+        public AxisFlags ConstraintOnMovement { get; set; }
+    }
+
+    // The slider's track in world space and its value; nothing is drawn.
+    public class PinchSlider : MonoBehaviour
+    {
+        public float SliderValue { get; set; }
+        public Vector3 SliderStartPosition { get; set; }
+        public Vector3 SliderTrackDirection { get; set; }
     }
 
     public class ManipulationHandler : MonoBehaviour

@@ -56,6 +56,18 @@ namespace StandIn.Server
         public List<string> users { get; set; } = new List<string>();
     }
 
+    // A catalogue product, an environment-kit object of the scene designer, or one of the demo
+    // server's objects (company "demo"); its model and texture are files named after it.
+    public class Product
+    {
+        public string _id { get; set; }
+        public string name { get; set; }
+        public string category { get; set; }
+        public string company { get; set; }
+        public bool environment { get; set; }
+        public string file { get; set; }
+    }
+
     public class Store
     {
         class Seed
@@ -64,11 +76,13 @@ namespace StandIn.Server
             public List<Account> users { get; set; }
             public List<Account> sqliteUsers { get; set; }
             public List<Lesson> lessons { get; set; }
+            public List<Product> products { get; set; }
         }
 
         public readonly List<Company> Companies;
         public readonly List<Account> Users;
         public readonly List<Lesson> Lessons;
+        public readonly List<Product> Products;
         public readonly string SqlitePath;
         readonly object gate = new object();
 
@@ -80,6 +94,7 @@ namespace StandIn.Server
                 Companies = seed.companies;
                 Users = seed.users;
                 Lessons = seed.lessons;
+                Products = seed.products;
                 Directory.CreateDirectory(dataFolder);
                 SqlitePath = Path.Combine(dataFolder, "SelbenixDB.db");
                 using (SqliteConnection db = Open())

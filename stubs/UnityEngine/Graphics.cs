@@ -124,6 +124,11 @@ namespace UnityEngine
     public class Mesh : Object
     {
         public Bounds bounds { get; set; }
+
+        // No vertices are kept, so the bounds stay as set.
+        public void RecalculateBounds()
+        {
+        }
     }
 
     public class Renderer : Component

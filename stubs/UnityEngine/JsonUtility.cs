@@ -32,9 +32,16 @@ namespace UnityEngine
             JToken token = JToken.Parse(json);
             if (!(token is JObject o))
                 throw new ArgumentException("JSON must represent an object type.");
-            object target = Activator.CreateInstance(type, true);
+            object target = New(type);
             Fill(target, o);
             return target;
+        }
+
+        // As Unity's serializer: the parameterless constructor if there is one, else no constructor.
+        static object New(Type type)
+        {
+            return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
         }
 
         static IEnumerable<FieldInfo> Fields(Type type)
@@ -87,7 +94,7 @@ namespace UnityEngine
             if (depth > 10)
                 return obj;
             if (value == null)
-                value = Activator.CreateInstance(type, true);
+                value = New(type);
             foreach (FieldInfo f in Fields(type))
                 obj[f.Name] = Write(f.GetValue(value), f.FieldType, depth + 1);
             return obj;
@@ -148,7 +155,7 @@ namespace UnityEngine
             }
             if (!(token is JObject o))
                 return existing;
-            object target = existing ?? Activator.CreateInstance(type, true);
+            object target = existing ?? New(type);
             Fill(target, o);
             return target;
         }

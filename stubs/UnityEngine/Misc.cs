@@ -1,10 +1,18 @@
-// Stand-in for smaller Unity modules: Video, Scripting, Animations (Rigging), UIElements.
+// Stand-in for smaller Unity modules: Video, Scripting, Animations (Rigging), UIElements, Profiling.
 using System;
 
 namespace UnityEngine.Scripting
 {
     [AttributeUsage(AttributeTargets.All)]
     public sealed class PreserveAttribute : Attribute
+    {
+    }
+}
+
+namespace UnityEngine.Serialization
+{
+    // The namespace ObjectScaler imports.
+    internal static class SerializationNamespace
     {
     }
 }
@@ -82,6 +90,18 @@ namespace UnityEngine.Animations.Rigging
 namespace UnityEngine.UIElements
 {
     public class VisualElement
+    {
+    }
+
+    public class Button : VisualElement
+    {
+    }
+}
+
+namespace Unity.Profiling
+{
+    // The namespace ProductAPIManager imports.
+    internal static class ProfilingNamespace
     {
     }
 }

@@ -17,6 +17,15 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public Vector2 position;
+
+        public PointerEventData(EventSystem eventSystem)
+        {
+        }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject;
     }
 
     public interface IEventSystemHandler
@@ -46,6 +55,12 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected)
         {
             currentSelectedGameObject = selected;
+        }
+
+        // Nothing is laid out on a screen here, so a screen point hits no UI.
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
         }
 
         void OnEnable()
