@@ -15,6 +15,7 @@ namespace Start
 {
     // The device stand-in: typed commands in place of the headset.
     //   press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit
+    //   drag NAME TARGET | look NAME
     //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE
     //   remote rpc NICK OBJECT METHOD ARGS... | remote sent
     public class Device
@@ -53,6 +54,12 @@ namespace Start
                     break;
                 case "type":
                     Say(Type(arg, rest));
+                    break;
+                case "drag":
+                    Say(Drag(arg, rest.Trim()));
+                    break;
+                case "look":
+                    Say(Look(arg));
                     break;
                 case "key":
                     if (Enum.TryParse(arg, true, out KeyCode key))
@@ -93,7 +100,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | drag NAME TARGET | look NAME | key KEYCODE | say WORD | wait SECONDS | ls | quit | remote ...");
                     break;
             }
         }
@@ -193,6 +200,31 @@ namespace Start
                 return name + " cannot be pressed";
             }
             return "pressed " + name;
+        }
+
+        // Turns the gaze onto the object of that name, or away from everything.
+        public static string Look(string name)
+        {
+            GameObject seen = name == null ? null : Find(name);
+            ((MixedRealityInputSystem)CoreServices.InputSystem).RaiseFocus(seen);
+            return seen == null ? "looking at nothing" : "looking at " + name;
+        }
+
+        // Grabs what a hand can take, carries it onto the target's place and lets go there.
+        public static string Drag(string name, string target)
+        {
+            GameObject go = name == null ? null : Find(name);
+            GameObject to = string.IsNullOrEmpty(target) ? null : Find(target);
+            if (go == null || to == null)
+                return "nothing active named " + (go == null ? name : target);
+            ObjectManipulator manipulator = go.GetComponent<ObjectManipulator>();
+            if (manipulator == null || !manipulator.enabled)
+                return name + " cannot be grabbed";
+            var grab = new ManipulationEventData { ManipulationSource = go };
+            manipulator.OnManipulationStarted.Invoke(grab);
+            go.transform.position = to.transform.position;
+            manipulator.OnManipulationEnded.Invoke(grab);
+            return $"dragged {name} onto {target}";
         }
 
         public static string Type(string name, string text)

@@ -37,8 +37,12 @@ namespace Start
             Add("LegacyRooms", LegacyRooms);
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
-            foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
-                "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
+            Add("Showroom", Showroom);
+            Add("Minigame", Minigame);
+            Add("PatientRoom", PatientRoom);
+            Add("AnatomiLab", AnatomiLab);
+            foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "CustomSceneDesigner",
+                "SliderExample", "MrTestScene", "Class1SinglePlayer", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }
 
@@ -156,7 +160,10 @@ namespace Start
             rejoin.rejoinGUIAndroidButtons = Child(rejoin.rejoinGUIAndroid.transform, "RejoinButtons");
             Button(rejoin.rejoinGUIAndroidButtons.transform, "RejoinButton", rejoin.OnRejoinButton);
             rejoin.rejoinGUIAndroidWaiting = Child(rejoin.rejoinGUIAndroid.transform, "RejoinWaiting");
-            Root("ActivityLimitManager").AddComponent<ActivityLimitManager>();
+            // Every activity with the free-use limit the editor gives it.
+            ActivityLimitManager limits = Root("ActivityLimitManager").AddComponent<ActivityLimitManager>();
+            foreach (ActivityLimitManager.ActivityName activity in Enum.GetValues(typeof(ActivityLimitManager.ActivityName)))
+                limits.activities.Add(new ActivityLimitManager.Activity(activity, 3));
             Root("InactivityTimeout").AddComponent<InactivityTimeout>().timeoutDuration = 600f;
             return notification;
         }
@@ -401,6 +408,7 @@ namespace Start
             gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
             ClassRoomParts();
+            ClassProducts();
             ActivateRoots();
         }
 
@@ -510,6 +518,7 @@ namespace Start
 
         static void Prefabs()
         {
+            ProductPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;

@@ -1,0 +1,212 @@
+using System.Linq;
+using Photon.Pun;
+using Start;
+using TMPro;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class ProductsTests
+    {
+        static string Text(string name)
+        {
+            return Device.Find(name).GetComponent<TMP_Text>().text;
+        }
+
+        static Vector3 Position(string name)
+        {
+            return Device.Find(name).transform.position;
+        }
+
+        static void Drag(string part, string place)
+        {
+            Assert.StartsWith("dragged", Device.Drag(part, place));
+            Player.Frames(2);
+        }
+
+        // From the hub's session login through the main page into a room.
+        static void ThroughMainPage(string button, string scene)
+        {
+            Player.Press("SessionLoginButton");
+            Player.Press("Yes");
+            Assert.True(Player.InScene("MainPage"));
+            Player.Press(button);
+            Assert.True(Player.InScene(scene));
+        }
+
+        // The teacher's class, the catalogue's first category opened.
+        static void Organs()
+        {
+            Assert.True(Player.Until(() => Device.Find("CategoryButton0").transform.Find("IconAndText/TextMeshPro").GetComponent<TMP_Text>().text == "Organs"));
+            Player.Press("CategoryButton0");
+            Assert.True(Player.Until(() => Player.Active("ProductButton0")));
+        }
+
+        static void LoadProduct(string button, string model)
+        {
+            Player.Press(button);
+            Assert.True(Player.Until(() => Player.Active(model) && !ProductAPIManager.instance.isLoadingModel));
+        }
+
+        [Fact]
+        public void ACategoryListsItsProductsWhoseModelLoadsForEveryoneAndIsRemoved()
+        {
+            Player.TeacherInClass();
+            Organs();
+            Assert.Equal("Lungs", Device.Find("ProductButton1").transform.Find("Quad/ProductName").GetComponent<TMP_Text>().text);
+            Assert.False(Player.Active("ProductButton2"));
+
+            LoadProduct("ProductButton0", "heart");
+            Transform product = Device.Find("heart").transform.parent.parent;
+            Assert.Equal("https://media.example/models/heart.glb", product.Find("ModelInfo/Quad/URL").GetComponent<TMP_Text>().text);
+            Assert.Contains(PhotonStandIn.Sent, s => s.StartsWith("RPC_LoadGLTF(" + product.GetComponent<PhotonView>().ViewID + ", https://media.example/models/heart.glb") && s.EndsWith("to All"));
+
+            int removals = PhotonStandIn.Sent.Count(s => s == "RPC_Destroy3DModels() to Others");
+            Player.Press("DestroyButton");
+            Player.Frames(1);
+            Assert.False(Player.Active("heart"));
+            Assert.Equal(removals + 1, PhotonStandIn.Sent.Count(s => s == "RPC_Destroy3DModels() to Others"));
+        }
+
+        [Fact]
+        public void TheCatalogueStopsAtItsFreeUseLimit()
+        {
+            Player.TeacherInClass();
+            Organs();
+            LoadProduct("ProductButton0", "heart");
+            LoadProduct("ProductButton1", "lungs");
+            LoadProduct("ProductButton0", "heart");
+            int loads = PhotonStandIn.Sent.Count(s => s.StartsWith("RPC_LoadGLTF("));
+
+            Player.Press("ProductButton1");
+            Player.Frames(5);
+            Assert.Equal("Cannot perform activity: productManager. Limit reached.", Player.Notice);
+            Assert.Equal(loads, PhotonStandIn.Sent.Count(s => s.StartsWith("RPC_LoadGLTF(")));
+            Assert.True(Player.Active("heart") && !Player.Active("lungs"));
+        }
+
+        [Fact]
+        public void DemoModeListsTheDemoServersObjects()
+        {
+            Player.Boot();
+            Player.Press("DemoButton");
+            Player.ToLessons("teacher@school.example", "teacher123");
+            Player.Press("Anatomy 101");
+            Player.Type("RoomPasswordInput", "secret");
+            Player.Press("CreateButton");
+            Assert.True(Player.InScene("Lobby"));
+            PhotonStandIn.Join("ada");
+            Player.Press("GoClassButton");
+            Assert.True(Player.InScene("Class 1"));
+
+            Organs();
+            Assert.False(Player.Active("ProductButton1"));
+            Assert.Equal("Brain", Device.Find("ProductButton0").transform.Find("Quad/ProductName").GetComponent<TMP_Text>().text);
+            LoadProduct("ProductButton0", "brain");
+        }
+
+        [Fact]
+        public void TheShowroomStepsThroughOrgansAndSystemsThenGoesToTheMinigame()
+        {
+            Player.ServerlessLogin();
+            Player.Press("SinglePlayerButton");
+            Player.Press("Yes");
+            Assert.True(Player.InScene("Showroom"));
+
+            Player.Press("HeartButton");
+            Player.Press("LungsButton");
+            Assert.Equal("Lungs", Text("InfoTitle"));
+            Assert.Equal("Take in oxygen and give off carbon dioxide.", Text("InfoDescription"));
+            Assert.False(Player.Active("OrganHeart(Clone)"));
+            Device.Look("OrganLungs(Clone)");
+            Assert.Equal("Lungs", Text("ModelInfo"));
+            Device.Look(null);
+            Assert.False(Player.Active("ModelInfo"));
+
+            Assert.True(Player.Active("SkeletalSystem"));
+            Player.Press("PreviousModelButton");
+            Assert.True(Player.Active("NervousSystem") && !Player.Active("SkeletalSystem"));
+            Player.Press("NextModelButton");
+            Player.Press("NextModelButton");
+            Player.Press("InfoButton");
+            Assert.Equal("MuscularSystem", Text("ItemName"));
+            Assert.Equal("Muscles that move the bones and the organs.", Text("ItemDescription"));
+
+            Player.Press("MinigameButton");
+            Assert.True(Player.InScene("Minigame"));
+        }
+
+        [Fact]
+        public void EachBoneScoresOnlyOnItsOwnPlaceAndAllOfThemWin()
+        {
+            Player.ServerlessLogin();
+            Player.Press("MinigameModeButton");
+            Player.Press("AcceptButton");
+            Assert.True(Player.InScene("Minigame"));
+            Vector3 skullPlace = Position("Skull");
+
+            Player.Press("StartBoneGameButton");
+            Engine.Run(1.5f);
+            Assert.NotEqual(skullPlace, Position("Skull"));
+            Drag("Skull", "PelvisPlace");
+            Assert.Equal("0", Text("PointsText"));
+            Drag("Skull", "SkullPlace");
+            Assert.Equal("1", Text("PointsText"));
+            Assert.Equal("Skull", Text("PartName"));
+            Assert.Equal(skullPlace, Position("Skull"));
+            Assert.StartsWith("Skull cannot", Device.Drag("Skull", "PelvisPlace"));
+
+            Drag("Ribcage", "RibcagePlace");
+            Drag("Spine", "SpinePlace");
+            Assert.False(Player.Active("WinnerPlate"));
+            Drag("Pelvis", "PelvisPlace");
+            Assert.True(Player.Active("WinnerPlate"));
+            string time = Text("TimerText");
+            Engine.Run(1f);
+            Assert.Equal(time, Text("TimerText"));
+            Assert.True(float.Parse(time, System.Globalization.CultureInfo.InvariantCulture) > 1.5f);
+        }
+
+        [Fact]
+        public void TheBrainScattersAndComesBackUntilTheFreeUsesAreSpent()
+        {
+            Player.Boot();
+            Player.TeacherLogin();
+            ThroughMainPage("AnatomiLabButton", "AnatomiLab");
+            Vector3 lobe = Position("FrontalLobe"), cerebellum = Position("Cerebellum");
+
+            for (int i = 0; i < 3; i++)
+            {
+                Player.Press("ScatterButton");
+                Engine.Run(2f);
+                Assert.Equal(0.5f, Vector3.Distance(lobe, Position("FrontalLobe")), 3);
+                Assert.Equal(cerebellum, Position("Cerebellum"));
+                Player.Press("ResetButton");
+                Engine.Run(2.5f);
+                Assert.Equal(lobe, Position("FrontalLobe"));
+            }
+            Assert.Null(Player.Notice);
+            Player.Press("ScatterButton");
+            Engine.Run(2f);
+            Assert.Equal("Cannot perform activity: scatter. Limit reached.", Player.Notice);
+            Assert.Equal(lobe, Position("FrontalLobe"));
+        }
+
+        [Fact]
+        public void ThePatientRoomSpawnsAnAddressableByIndexOnce()
+        {
+            Player.ServerlessLogin();
+            ThroughMainPage("PatientRoomButton", "PatientRoom");
+
+            Player.Press("SpawnBrainButton");
+            Assert.True(Player.Until(() => Player.Active("OrganBrain(Clone)")));
+            Player.Press("SpawnBrainButton");
+            Player.Frames(3);
+            Transform content = Device.Find("SceneContent").transform;
+            Assert.Equal(1, content.childCount);
+            Assert.Equal("Brain", content.GetChild(0).GetComponent<OrganObject>().OrganName);
+        }
+    }
+}
