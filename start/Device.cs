@@ -16,7 +16,8 @@ namespace Start
 {
     // The device stand-in: typed commands in place of the headset.
     //   press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | wait SECONDS | ls | quit
-    //   head X Y Z [YAW] | hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off | move NAME X Y Z | touch X Y | touch up
+    //   head X Y Z [YAW] | hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off | move NAME X Y Z | drag NAME TARGET
+    //   look NAME | touch X Y | touch up
     //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE | remote instantiate NICK PREFAB [X Y Z]
     //   remote rpc NICK OBJECT METHOD ARGS... | remote talk NICK on|off | remote sent
     public class Device
@@ -65,6 +66,12 @@ namespace Start
                 case "hand":
                     Say(Hand(arg, rest));
                     break;
+                case "drag":
+                    Say(Drag(arg, rest.Trim()));
+                    break;
+                case "look":
+                    Say(Look(arg));
+                    break;
                 case "key":
                     if (Enum.TryParse(arg, true, out KeyCode key))
                     {
@@ -110,7 +117,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z | touch X Y | touch up | wait SECONDS | ls | quit | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z | drag NAME TARGET | look NAME | touch X Y | touch up | wait SECONDS | ls | quit | remote ...");
                     break;
             }
         }
@@ -230,6 +237,31 @@ namespace Start
                 return name + " cannot be pressed";
             }
             return "pressed " + name;
+        }
+
+        // Turns the gaze onto the object of that name, or away from everything.
+        public static string Look(string name)
+        {
+            GameObject seen = name == null ? null : Find(name);
+            ((MixedRealityInputSystem)CoreServices.InputSystem).RaiseFocus(seen);
+            return seen == null ? "looking at nothing" : "looking at " + name;
+        }
+
+        // Grabs what a hand can take, carries it onto the target's place and lets go there.
+        public static string Drag(string name, string target)
+        {
+            GameObject go = name == null ? null : Find(name);
+            GameObject to = string.IsNullOrEmpty(target) ? null : Find(target);
+            if (go == null || to == null)
+                return "nothing active named " + (go == null ? name : target);
+            ObjectManipulator manipulator = go.GetComponent<ObjectManipulator>();
+            if (manipulator == null || !manipulator.enabled)
+                return name + " cannot be grabbed";
+            var grab = new ManipulationEventData { ManipulationSource = go };
+            manipulator.OnManipulationStarted.Invoke(grab);
+            go.transform.position = to.transform.position;
+            manipulator.OnManipulationEnded.Invoke(grab);
+            return $"dragged {name} onto {target}";
         }
 
         public static string Type(string name, string text)

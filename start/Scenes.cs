@@ -40,8 +40,11 @@ namespace Start
             Add("LegacyRooms", LegacyRooms);
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
-            foreach (string name in new[] { "Showroom", "Minigame", "CustomSceneDesigner",
-                "SliderExample", "MrTestScene", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
+            Add("Showroom", Showroom);
+            Add("Minigame", Minigame);
+            Add("PatientRoom", PatientRoom);
+            Add("AnatomiLab", AnatomiLab);
+            foreach (string name in new[] { "CustomSceneDesigner", "SliderExample", "MrTestScene", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }
 
@@ -159,7 +162,10 @@ namespace Start
             rejoin.rejoinGUIAndroidButtons = Child(rejoin.rejoinGUIAndroid.transform, "RejoinButtons");
             Button(rejoin.rejoinGUIAndroidButtons.transform, "RejoinButton", rejoin.OnRejoinButton);
             rejoin.rejoinGUIAndroidWaiting = Child(rejoin.rejoinGUIAndroid.transform, "RejoinWaiting");
-            ActivityLimits(Root("ActivityLimitManager").AddComponent<ActivityLimitManager>());
+            // Every activity with the free-use limit the editor gives it.
+            ActivityLimitManager limits = Root("ActivityLimitManager").AddComponent<ActivityLimitManager>();
+            foreach (ActivityLimitManager.ActivityName activity in Enum.GetValues(typeof(ActivityLimitManager.ActivityName)))
+                limits.activities.Add(new ActivityLimitManager.Activity(activity, 3));
             Root("InactivityTimeout").AddComponent<InactivityTimeout>().timeoutDuration = 600f;
             return notification;
         }
@@ -406,6 +412,7 @@ namespace Start
             ClassRoomParts();
             GptBoard();
             ClassBoards(ClassDrawing());
+            ClassProducts();
             ActivateRoots();
         }
 
@@ -519,6 +526,7 @@ namespace Start
             DrawingPrefabs();
             BoardPrefabs();
             AvatarPrefabs();
+            ProductPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;

@@ -1,4 +1,3 @@
-using System;
 using Microsoft.MixedReality.Toolkit.UI;
 using Microsoft.MixedReality.Toolkit.Utilities;
 using Photon.Pun;
@@ -113,13 +112,6 @@ namespace Start
             ActivityPerformer performer = button.gameObject.AddComponent<ActivityPerformer>();
             performer.activityName = name;
             button.OnClick.AddListener(performer.PerformActivity);
-        }
-
-        // The scene's list holds every feature with the editor's default limit.
-        static void ActivityLimits(ActivityLimitManager limits)
-        {
-            foreach (ActivityLimitManager.ActivityName name in Enum.GetValues(typeof(ActivityLimitManager.ActivityName)))
-                limits.activities.Add(new ActivityLimitManager.Activity(name, 3));
         }
 
         static void BoardPrefabs()

@@ -273,6 +273,23 @@ namespace Microsoft.MixedReality.Toolkit.Input
             return heard.Length;
         }
 
+        GameObject focused;
+
+        // Stand-in only: the gaze of the device stand-in moves onto target; focus leaves the
+        // object it was on and enters target, each heard by the focus handlers up its parents.
+        public void RaiseFocus(GameObject target)
+        {
+            if (focused == target)
+                return;
+            if (focused != null)
+                foreach (IMixedRealityFocusHandler h in focused.GetComponentsInParent<IMixedRealityFocusHandler>())
+                    h.OnFocusExit(new FocusEventData());
+            focused = target;
+            if (target != null)
+                foreach (IMixedRealityFocusHandler h in target.GetComponentsInParent<IMixedRealityFocusHandler>())
+                    h.OnFocusEnter(new FocusEventData());
+        }
+
         // Stand-in only: a pointer click from the device stand-in, on the target if one is given;
         // the global handlers and the target's own hear it.
         public void RaisePointerClicked(GameObject target = null)
@@ -634,6 +651,11 @@ namespace Microsoft.MixedReality.Toolkit.UI
     {
         public ManipulationEvent OnManipulationStarted { get; set; } = new ManipulationEvent();
         public ManipulationEvent OnManipulationEnded { get; set; } = new ManipulationEvent();
+
+        // The device stand-in lets go within its command, so no grab is left to end.
+        public void ForceEndManipulation()
+        {
+        }
     }
 
     public class MoveAxisConstraint : MonoBehaviour

@@ -42,6 +42,7 @@ namespace StandIn.Server
             Boards.Map(app, Store);
             Avatars.Map(app, Store);
             Payment.Map(app, Store);
+            Products.Map(app, Store);
             app.StartAsync().GetAwaiter().GetResult();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return address.TrimEnd('/') + "/";

@@ -75,6 +75,18 @@ namespace StandIn.Server
         public List<string> records { get; set; } = new List<string>();
     }
 
+    // A catalogue product, an environment-kit object of the scene designer, or one of the demo
+    // server's objects (company "demo"); its model and texture are files named after it.
+    public class Product
+    {
+        public string _id { get; set; }
+        public string name { get; set; }
+        public string category { get; set; }
+        public string company { get; set; }
+        public bool environment { get; set; }
+        public string file { get; set; }
+    }
+
     public class Store
     {
         class Seed
@@ -86,6 +98,7 @@ namespace StandIn.Server
             public List<MediaFile> files { get; set; }
             public List<CourseBoards> boards { get; set; }
             public List<string> avatarModels { get; set; }
+            public List<Product> products { get; set; }
         }
 
         public readonly List<Company> Companies;
@@ -94,6 +107,7 @@ namespace StandIn.Server
         public readonly List<MediaFile> Files;
         public readonly List<CourseBoards> Boards;
         public readonly List<string> AvatarModels;
+        public readonly List<Product> Products;
         public readonly string SqlitePath;
         readonly object gate = new object();
 
@@ -108,6 +122,7 @@ namespace StandIn.Server
                 Files = seed.files;
                 Boards = seed.boards;
                 AvatarModels = seed.avatarModels;
+                Products = seed.products;
                 Directory.CreateDirectory(dataFolder);
                 SqlitePath = Path.Combine(dataFolder, "SelbenixDB.db");
                 using (SqliteConnection db = Open())

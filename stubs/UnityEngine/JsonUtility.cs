@@ -37,7 +37,7 @@ namespace UnityEngine
             return target;
         }
 
-        // Unity's serializer also makes objects of classes that have no parameterless constructor.
+        // As Unity's serializer: the parameterless constructor if there is one, else no constructor.
         static object New(Type type)
         {
             return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
