@@ -60,7 +60,7 @@ public class CustomSceneManager : MonoBehaviour
             sceneLoaded = false;
             if (string.IsNullOrEmpty(selectedSceneID))
             {
-                StartCoroutine(GetSceneById(scenesWrapper.scenes[0]._id));
+                StartCoroutine(GetSceneById(scenesWrapper.scenes[0].sceneId._id));
             }
             else
             {
@@ -369,7 +369,7 @@ public class CustomSceneManager : MonoBehaviour
         for (int i = 0; i < customSceneSelectButtons.Length; i++)
         {
             var item = customSceneSelectButtons[i];
-            if (scenesWrapper.scenes.Count > i && scenesWrapper.scenes[item.idx] != null)
+            if (scenesWrapper.scenes.Count > item.idx && scenesWrapper.scenes[item.idx] != null)
             {
                 item.gameObject.SetActive(true);
                 // Index bazlı atamalı

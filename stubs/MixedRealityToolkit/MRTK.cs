@@ -1,6 +1,6 @@
 // Stand-in for the Mixed Reality Toolkit (MRTK 2): buttons that raise their events when the
-// device stand-in presses them, the choice dialog, grid layout, solvers, hand joints and the
-// input system's handler registry.
+// device stand-in presses them, sliders it slides, the choice dialog, grid layout, solvers, hand
+// joints and the input system's handler registry.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,6 +97,9 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
         public Quaternion Rotation { get; set; }
         public Vector3 Forward { get { return Rotation * Vector3.forward; } }
     }
+
+    [Flags]
+    public enum AxisFlags { XAxis = 1, YAxis = 2, ZAxis = 4 }
 
     public enum LayoutOrder { ColumnThenRow, RowThenColumn, Horizontal, Vertical }
 
@@ -331,6 +334,16 @@ namespace Microsoft.MixedReality.Toolkit.Input
         void OnPointerClicked(MixedRealityPointerEventData eventData);
     }
 
+    public class FocusEventData : BaseInputEventData
+    {
+    }
+
+    public interface IMixedRealityFocusHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnFocusEnter(FocusEventData eventData);
+        void OnFocusExit(FocusEventData eventData);
+    }
+
     public interface IMixedRealityInputHandler : UnityEngine.EventSystems.IEventSystemHandler
     {
         void OnInputUp(InputEventData eventData);
@@ -435,6 +448,54 @@ namespace Microsoft.MixedReality.Toolkit.UI
     {
     }
 
+    public class SliderEventData
+    {
+        public SliderEventData(float oldValue, float newValue)
+        {
+            OldValue = oldValue;
+            NewValue = newValue;
+        }
+
+        public float OldValue { get; private set; }
+        public float NewValue { get; private set; }
+    }
+
+    public class SliderEvent : UnityEvent<SliderEventData>
+    {
+    }
+
+    // Raises OnValueUpdated whenever its value is set, and at Start with its first value; the
+    // device stand-in slides it. Its track runs along its x axis.
+    public class PinchSlider : MonoBehaviour
+    {
+        float sliderValue = 0.5f;
+
+        public SliderEvent OnValueUpdated { get; set; } = new SliderEvent();
+        public Vector3 SliderStartPosition { get { return transform.TransformPoint(new Vector3(-0.5f, 0f, 0f)); } }
+        public Vector3 SliderTrackDirection { get { return transform.TransformDirection(Vector3.right); } }
+
+        public float SliderValue
+        {
+            get { return sliderValue; }
+            set
+            {
+                float old = sliderValue;
+                sliderValue = value;
+                OnValueUpdated.Invoke(new SliderEventData(old, value));
+            }
+        }
+
+        void Start()
+        {
+            OnValueUpdated.Invoke(new SliderEventData(sliderValue, sliderValue));
+        }
+    }
+
+    public class MoveAxisConstraint : MonoBehaviour
+    {
+        public AxisFlags ConstraintOnMovement { get; set; }
+    }
+
     [Flags]
     public enum DialogButtonType { None = 0, Close = 1, Confirm = 2, Cancel = 4, Accept = 8, Yes = 16, No = 32, OK = 64 }
 
@@ -502,6 +563,11 @@ namespace Microsoft.MixedReality.Toolkit.UI
     {
         public ManipulationEvent OnManipulationStarted { get; set; } = new ManipulationEvent();
         public ManipulationEvent OnManipulationEnded { get; set; } = new ManipulationEvent();
+
+        // No hand holds an object between the device stand-in's commands, so there is nothing to end.
+        public void ForceEndManipulation()
+        {
+        }
     }
 
     public class ManipulationHandler : MonoBehaviour

@@ -11,7 +11,7 @@ namespace StandIn.Server
 {
     public static class Rooms
     {
-        static string Text(JsonElement body, string name)
+        internal static string Text(JsonElement body, string name)
         {
             return body.TryGetProperty(name, out JsonElement v) && v.ValueKind == JsonValueKind.String ? v.GetString() : null;
         }

@@ -1,5 +1,6 @@
 // Stand-in for the backend's database: companies and users in memory, loaded from seed.json;
-// the SQLite side's users in a real SQLite file in the data folder.
+// the SQLite side's users in a real SQLite file in the data folder; saved layouts and their
+// pictures in memory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,6 +57,21 @@ namespace StandIn.Server
         public List<string> users { get; set; } = new List<string>();
     }
 
+    // A saved classroom layout: its objects as the designer sent them, its pictures, and the id of
+    // the teacher's reference that lists it.
+    public class Layout
+    {
+        public string _id { get; set; }
+        public string referenceId { get; set; }
+        public string teacherId { get; set; }
+        public string name { get; set; }
+        public JsonElement data { get; set; }
+        public string createdAt { get; set; }
+        public string updatedAt { get; set; }
+        public List<string> newPics { get; set; } = new List<string>();
+        public List<string> oldPics { get; set; } = new List<string>();
+    }
+
     public class Store
     {
         class Seed
@@ -69,6 +85,8 @@ namespace StandIn.Server
         public readonly List<Company> Companies;
         public readonly List<Account> Users;
         public readonly List<Lesson> Lessons;
+        public readonly List<Layout> Layouts = new List<Layout>();
+        public readonly Dictionary<string, byte[]> Pictures = new Dictionary<string, byte[]>();
         public readonly string SqlitePath;
         readonly object gate = new object();
 

@@ -49,11 +49,72 @@ namespace UnityEngine
             return true;
         }
 
+        public bool isReadable { get { return true; } }
         public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
+        public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public byte[] EncodeToPNG() { return new byte[0]; }
+
+        // Nothing is rendered, so the read pixels stay blank.
+        public void ReadPixels(Rect source, int destX, int destY) { }
+
+        public Color GetPixelBilinear(float u, float v)
+        {
+            float x = Mathf.Clamp(u * width - 0.5f, 0, width - 1), y = Mathf.Clamp(v * height - 0.5f, 0, height - 1);
+            int x0 = (int)x, y0 = (int)y, x1 = Math.Min(x0 + 1, width - 1), y1 = Math.Min(y0 + 1, height - 1);
+            Color bottom = Color.Lerp(pixels[y0 * width + x0], pixels[y0 * width + x1], x - x0);
+            Color top = Color.Lerp(pixels[y1 * width + x0], pixels[y1 * width + x1], x - x0);
+            return Color.Lerp(bottom, top, y - y0);
+        }
+
+        // A PNG of the pixels: 8-bit RGBA, top row first, unfiltered rows, zlib-compressed.
+        public byte[] EncodeToPNG()
+        {
+            var rows = new System.IO.MemoryStream();
+            using (var zlib = new System.IO.Compression.ZLibStream(rows, System.IO.Compression.CompressionLevel.Fastest, true))
+            {
+                var row = new byte[1 + width * 4];
+                for (int y = height - 1; y >= 0; y--)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        Color c = pixels[y * width + x];
+                        row[1 + x * 4] = (byte)(Mathf.Clamp01(c.r) * 255f);
+                        row[2 + x * 4] = (byte)(Mathf.Clamp01(c.g) * 255f);
+                        row[3 + x * 4] = (byte)(Mathf.Clamp01(c.b) * 255f);
+                        row[4 + x * 4] = (byte)(Mathf.Clamp01(c.a) * 255f);
+                    }
+                    zlib.Write(row, 0, row.Length);
+                }
+            }
+            var png = new System.IO.MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+            Chunk(png, "IHDR", new byte[] { (byte)(width >> 24), (byte)(width >> 16), (byte)(width >> 8), (byte)width,
+                (byte)(height >> 24), (byte)(height >> 16), (byte)(height >> 8), (byte)height, 8, 6, 0, 0, 0 });
+            Chunk(png, "IDAT", rows.ToArray());
+            Chunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        static void Chunk(System.IO.Stream png, string type, byte[] data)
+        {
+            byte[] body = new byte[4 + data.Length];
+            System.Text.Encoding.ASCII.GetBytes(type, 0, 4, body, 0);
+            data.CopyTo(body, 4);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in body)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            }
+            crc = ~crc;
+            int n = data.Length;
+            png.Write(new byte[] { (byte)(n >> 24), (byte)(n >> 16), (byte)(n >> 8), (byte)n }, 0, 4);
+            png.Write(body, 0, body.Length);
+            png.Write(new byte[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc }, 0, 4);
+        }
     }
 
     public class RenderTexture : Texture
@@ -204,6 +265,15 @@ namespace UnityEngine
             }
         }
 
+        public void CopyFrom(Camera other)
+        {
+            fieldOfView = other.fieldOfView;
+            cullingMask = other.cullingMask;
+            targetTexture = other.targetTexture;
+            rect = other.rect;
+            transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
+        }
+
         public float fieldOfView { get; set; } = 60f;
         public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
@@ -338,6 +408,7 @@ namespace UnityEngine
         public void Pause() { isPlaying = false; }
         public void UnPause() { isPlaying = clip != null; }
         public void PlayOneShot(AudioClip c, float volumeScale = 1f) { }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 
     public class AudioListener : Behaviour

@@ -1,4 +1,4 @@
-// Stand-in for smaller Unity modules: Video, Scripting, Animations (Rigging), UIElements.
+// Stand-in for smaller Unity modules: Video, Scripting, Serialization, Animations (Rigging), UIElements.
 using System;
 
 namespace UnityEngine.Scripting
@@ -6,6 +6,17 @@ namespace UnityEngine.Scripting
     [AttributeUsage(AttributeTargets.All)]
     public sealed class PreserveAttribute : Attribute
     {
+    }
+}
+
+namespace UnityEngine.Serialization
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class FormerlySerializedAsAttribute : Attribute
+    {
+        public FormerlySerializedAsAttribute(string oldName)
+        {
+        }
     }
 }
 

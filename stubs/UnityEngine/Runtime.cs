@@ -195,6 +195,11 @@ namespace UnityEngine
             return null;
         }
 
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            return Object.FindObjectsOfType<T>(true);
+        }
+
         public static T[] LoadAll<T>(string path) where T : Object
         {
             return new T[0];

@@ -169,6 +169,11 @@ namespace UnityEngine
             return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
         }
 
+        public Vector3 InverseTransformVector(Vector3 v)
+        {
+            return InverseTransformPoint(position + v);
+        }
+
         public Vector3 TransformDirection(Vector3 d)
         {
             return rotation * d;

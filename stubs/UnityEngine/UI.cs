@@ -17,6 +17,15 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public Vector2 position;
+
+        public PointerEventData(EventSystem eventSystem)
+        {
+        }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject;
     }
 
     public interface IEventSystemHandler
@@ -46,6 +55,11 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected)
         {
             currentSelectedGameObject = selected;
+        }
+
+        // Nothing is drawn, so a pointer meets no UI.
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
         }
 
         void OnEnable()
