@@ -15,6 +15,7 @@ namespace Start
 {
     // The device stand-in: typed commands in place of the headset.
     //   press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit
+    //   move NAME X Y Z [YAW] | slide NAME VALUE
     //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE
     //   remote rpc NICK OBJECT METHOD ARGS... | remote sent
     public class Device
@@ -75,6 +76,12 @@ namespace Start
                     waiting = seconds;
                     Say($"waiting {seconds} s");
                     break;
+                case "move":
+                    Say(Move(arg, rest));
+                    break;
+                case "slide":
+                    Say(Slide(arg, rest));
+                    break;
                 case "ls":
                     Say(List());
                     break;
@@ -93,7 +100,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit | move NAME X Y Z [YAW] | slide NAME VALUE | remote ...");
                     break;
             }
         }
@@ -151,7 +158,8 @@ namespace Start
         public static GameObject Find(string name)
         {
             return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy)
-                ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<ButtonConfigHelper>()?.MainLabelText == name);
+                ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<ButtonConfigHelper>()?.MainLabelText == name)
+                ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<Interactable>() != null && g.GetComponentsInChildren<TMP_Text>().Any(t => t.text == name));
         }
 
         // Presses what a finger would: a button, an MRTK interactable or pressable button, a toggle.
@@ -216,6 +224,33 @@ namespace Start
                 return name + " takes no text";
             }
             return $"typed into {name}";
+        }
+
+        // A hand holding the object takes it to a world position, turned to YAW degrees if given.
+        public static string Move(string name, string xyz)
+        {
+            GameObject go = name == null ? null : Find(name);
+            float[] v = xyz.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Number).ToArray();
+            if (go == null || v.Length < 3 || v.Length > 4 || v.Any(float.IsNaN))
+                return "move NAME X Y Z [YAW]: nothing active named " + name + " or no position";
+            go.transform.position = new Vector3(v[0], v[1], v[2]);
+            if (v.Length == 4)
+                go.transform.rotation = Quaternion.Euler(0f, v[3], 0f);
+            return $"moved {name} to {go.transform.position}";
+        }
+
+        public static string Slide(string name, string value)
+        {
+            PinchSlider slider = name == null ? null : Find(name)?.GetComponent<PinchSlider>();
+            if (slider == null || float.IsNaN(Number(value)))
+                return "slide NAME VALUE: no slider named " + name + " or no value";
+            slider.SliderValue = Number(value);
+            return $"slid {name} to {slider.SliderValue}";
+        }
+
+        static float Number(string word)
+        {
+            return float.TryParse(word, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : float.NaN;
         }
 
         public static string List()

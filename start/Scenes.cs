@@ -31,13 +31,14 @@ namespace Start
             Add("Class 1", Class1);
             Add("Meeting", OtherClassScene);
             Add("Lansman", OtherClassScene);
+            Add("CustomSceneDesigner", CustomSceneDesigner);
             Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
             Add("DisconnectedScene", DisconnectedScene);
             Add("LegacyRooms", LegacyRooms);
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
-            foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
+            foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame",
                 "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }
@@ -401,6 +402,7 @@ namespace Start
             gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
             ClassRoomParts();
+            ClassroomModules();
             ActivateRoots();
         }
 
@@ -557,6 +559,7 @@ namespace Start
                 item.AddComponent<Interactable>().OnClick.AddListener(display.TransferMasterClient);
                 return item;
             };
+            DesignerPrefabs();
         }
 
         // The lesson list: lesson buttons from the server, the password bar and create/join.
@@ -585,6 +588,7 @@ namespace Start
             rooms.createButton.AddComponent<PressableButtonHoloLens2>();
             Child<TextMeshPro>(rooms.createButton.transform, "CreateButtonText");
             Clickable(lessons.transform, "CloseAllRoomsButton", lessons.AddComponent<CloseAllRooms>().OnCalled);
+            LayoutSelection(rooms.roomListPanelObjectParent.transform);
             ActivateRoots();
         }
 
