@@ -16,7 +16,7 @@ namespace Start
 {
     // The device stand-in: typed commands in place of the headset.
     //   press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | wait SECONDS | ls | quit
-    //   head X Y Z [YAW] | hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off | move NAME X Y Z | drag NAME TARGET
+    //   head X Y Z [YAW] | hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off | move NAME X Y Z [YAW] | drag NAME TARGET
     //   look NAME | touch X Y | touch up
     //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE | remote instantiate NICK PREFAB [X Y Z]
     //   remote rpc NICK OBJECT METHOD ARGS... | remote talk NICK on|off | remote sent
@@ -117,7 +117,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z | drag NAME TARGET | look NAME | touch X Y | touch up | wait SECONDS | ls | quit | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z [YAW] | drag NAME TARGET | look NAME | touch X Y | touch up | wait SECONDS | ls | quit | remote ...");
                     break;
             }
         }
@@ -189,7 +189,8 @@ namespace Start
         public static GameObject Find(string name)
         {
             return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy)
-                ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<ButtonConfigHelper>()?.MainLabelText == name);
+                ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<ButtonConfigHelper>()?.MainLabelText == name)
+                ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<Interactable>() != null && g.GetComponentsInChildren<TMP_Text>().Any(t => t.text == name));
         }
 
         // Presses what a finger would: a button, an MRTK interactable or pressable button, a toggle,
@@ -307,14 +308,16 @@ namespace Start
             return $"{name} set to {v}";
         }
 
-        // A hand holding the object takes it to a world position.
+        // A hand holding the object takes it to a world position, turned to YAW degrees if given.
         public static string Move(string name, string xyz)
         {
             GameObject go = name == null ? null : Find(name);
             float[] v = Numbers(xyz);
-            if (go == null || v.Length != 3)
-                return "move NAME X Y Z: nothing active named " + name + " or no position";
+            if (go == null || v.Length < 3 || v.Length > 4)
+                return "move NAME X Y Z [YAW]: nothing active named " + name + " or no position";
             go.transform.position = new Vector3(v[0], v[1], v[2]);
+            if (v.Length == 4)
+                go.transform.rotation = Quaternion.Euler(0f, v[3], 0f);
             return $"moved {name} to {go.transform.position}";
         }
 

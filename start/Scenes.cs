@@ -34,6 +34,7 @@ namespace Start
             Add("Lansman", OtherClassScene);
             Add("AvatarCreatorWizard", AvatarCreatorWizard);
             Add("Plan Upgrade", PlanUpgrade);
+            Add("CustomSceneDesigner", CustomSceneDesigner);
             Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
             Add("DisconnectedScene", DisconnectedScene);
@@ -44,7 +45,7 @@ namespace Start
             Add("Minigame", Minigame);
             Add("PatientRoom", PatientRoom);
             Add("AnatomiLab", AnatomiLab);
-            foreach (string name in new[] { "CustomSceneDesigner", "SliderExample", "MrTestScene", "Quiz", "Rontgen" })
+            foreach (string name in new[] { "SliderExample", "MrTestScene", "Quiz", "Rontgen" })
                 Add(name, Camera);
         }
 
@@ -413,6 +414,7 @@ namespace Start
             GptBoard();
             ClassBoards(ClassDrawing());
             ClassProducts();
+            ClassroomModules();
             ActivateRoots();
         }
 
@@ -574,6 +576,7 @@ namespace Start
                 item.AddComponent<Interactable>().OnClick.AddListener(display.TransferMasterClient);
                 return item;
             };
+            DesignerPrefabs();
         }
 
         // The lesson list: lesson buttons from the server, the password bar and create/join.
@@ -602,6 +605,7 @@ namespace Start
             rooms.createButton.AddComponent<PressableButtonHoloLens2>();
             Child<TextMeshPro>(rooms.createButton.transform, "CreateButtonText");
             Clickable(lessons.transform, "CloseAllRoomsButton", lessons.AddComponent<CloseAllRooms>().OnCalled);
+            LayoutSelection(rooms.roomListPanelObjectParent.transform);
             ActivateRoots();
         }
 

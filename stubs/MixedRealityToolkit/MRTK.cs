@@ -562,15 +562,15 @@ namespace Microsoft.MixedReality.Toolkit.UI
     {
     }
 
-    // Raises OnValueUpdated whenever its value is set; the device stand-in slides it. The track
-    // is in world space; nothing is drawn.
+    // Raises OnValueUpdated whenever its value is set, and at Start with its first value; the
+    // device stand-in slides it. Its track runs along its x axis.
     public class PinchSlider : MonoBehaviour
     {
         float sliderValue = 0.5f;
 
         public SliderEvent OnValueUpdated { get; set; } = new SliderEvent();
-        public Vector3 SliderStartPosition { get; set; }
-        public Vector3 SliderTrackDirection { get; set; }
+        public Vector3 SliderStartPosition { get { return transform.TransformPoint(new Vector3(-0.5f, 0f, 0f)); } }
+        public Vector3 SliderTrackDirection { get { return transform.TransformDirection(Vector3.right); } }
 
         public float SliderValue
         {
@@ -582,6 +582,16 @@ namespace Microsoft.MixedReality.Toolkit.UI
                 OnValueUpdated.Invoke(new SliderEventData(old, value));
             }
         }
+
+        void Start()
+        {
+            OnValueUpdated.Invoke(new SliderEventData(sliderValue, sliderValue));
+        }
+    }
+
+    public class MoveAxisConstraint : MonoBehaviour
+    {
+        public AxisFlags ConstraintOnMovement { get; set; }
     }
 
     [Flags]
@@ -652,15 +662,10 @@ namespace Microsoft.MixedReality.Toolkit.UI
         public ManipulationEvent OnManipulationStarted { get; set; } = new ManipulationEvent();
         public ManipulationEvent OnManipulationEnded { get; set; } = new ManipulationEvent();
 
-        // The device stand-in lets go within its command, so no grab is left to end.
+        // No hand holds an object between the device stand-in's commands, so there is nothing to end.
         public void ForceEndManipulation()
         {
         }
-    }
-
-    public class MoveAxisConstraint : MonoBehaviour
-    {
-        public AxisFlags ConstraintOnMovement { get; set; }
     }
 
     public class ManipulationHandler : MonoBehaviour

@@ -43,6 +43,7 @@ namespace StandIn.Server
             Avatars.Map(app, Store);
             Payment.Map(app, Store);
             Products.Map(app, Store);
+            Designer.Map(app, Store);
             app.StartAsync().GetAwaiter().GetResult();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return address.TrimEnd('/') + "/";

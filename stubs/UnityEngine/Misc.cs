@@ -1,4 +1,5 @@
-// Stand-in for smaller Unity modules: Video, Scripting, Animations (Rigging), UIElements, Profiling.
+// Stand-in for smaller Unity modules: Video, Scripting, Serialization, Animations (Rigging), UIElements,
+// Profiling.
 using System;
 
 namespace UnityEngine.Scripting
@@ -11,9 +12,12 @@ namespace UnityEngine.Scripting
 
 namespace UnityEngine.Serialization
 {
-    // The namespace ObjectScaler imports.
-    internal static class SerializationNamespace
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class FormerlySerializedAsAttribute : Attribute
     {
+        public FormerlySerializedAsAttribute(string oldName)
+        {
+        }
     }
 }
 

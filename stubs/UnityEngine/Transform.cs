@@ -171,9 +171,7 @@ namespace UnityEngine
 
         public Vector3 InverseTransformVector(Vector3 v)
         {
-            Vector3 s = lossyScale;
-            v = Quaternion.Inverse(rotation) * v;
-            return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
+            return InverseTransformPoint(position + v);
         }
 
         public Vector3 TransformDirection(Vector3 d)
