@@ -81,9 +81,12 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
 {
     public enum Handedness { None = 0, Left = 1, Right = 2, Both = 3, Other = 4, Any = 7 }
 
-    public enum TrackedHandJoint { None, Wrist, Palm, ThumbTip, IndexKnuckle, IndexTip, MiddleTip, RingTip, PinkyTip }
+    public enum TrackedHandJoint { None, Wrist, Palm, ThumbTip, IndexKnuckle, IndexMiddleJoint, IndexTip, MiddleTip, RingTip, PinkyTip }
 
     public enum TrackedObjectType { Head, ControllerRay, HandJoint, CustomOverride }
+
+    [Flags]
+    public enum AxisFlags { XAxis = 1, YAxis = 2, ZAxis = 4 }
 
     public struct MixedRealityPose
     {
@@ -307,6 +310,14 @@ namespace Microsoft.MixedReality.Toolkit.Input
     {
     }
 
+    public class NearInteractionGrabbable : MonoBehaviour
+    {
+    }
+
+    public class CursorContextInfo : MonoBehaviour
+    {
+    }
+
     public class BaseInputEventData : UnityEngine.EventSystems.BaseEventData
     {
         public Handedness Handedness { get; set; }
@@ -321,6 +332,16 @@ namespace Microsoft.MixedReality.Toolkit.Input
     public class MixedRealityPointerEventData : InputEventData
     {
         public int Count { get; set; }
+    }
+
+    public class FocusEventData : BaseInputEventData
+    {
+    }
+
+    public interface IMixedRealityFocusHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnFocusEnter(FocusEventData eventData);
+        void OnFocusExit(FocusEventData eventData);
     }
 
     public interface IMixedRealityPointerHandler : UnityEngine.EventSystems.IEventSystemHandler
@@ -392,6 +413,11 @@ namespace Microsoft.MixedReality.Toolkit.UI
         {
             if (IsEnabled)
                 OnClick.Invoke();
+        }
+
+        public void TriggerOnClick(bool immediate)
+        {
+            TriggerOnClick();
         }
     }
 
@@ -509,12 +535,107 @@ namespace Microsoft.MixedReality.Toolkit.UI
         public ManipulationEvent OnManipulationStarted { get; set; } = new ManipulationEvent();
         public ManipulationEvent OnManipulationEnded { get; set; } = new ManipulationEvent();
     }
+
+    public class MoveAxisConstraint : MonoBehaviour
+    {
+        public AxisFlags ConstraintOnMovement { get; set; }
+        public bool UseLocalSpaceForConstraint { get; set; }
+    }
+
+    public class RotationAxisConstraint : MonoBehaviour
+    {
+        public AxisFlags ConstraintOnRotation { get; set; }
+    }
+
+    public class CursorContextObjectManipulator : MonoBehaviour
+    {
+    }
+
+    public class SliderEventData
+    {
+        public SliderEventData(float oldValue, float newValue)
+        {
+            OldValue = oldValue;
+            NewValue = newValue;
+        }
+
+        public float OldValue { get; private set; }
+        public float NewValue { get; private set; }
+    }
+
+    public class SliderEvent : UnityEvent<SliderEventData>
+    {
+    }
+
+    // A slider from 0 to 1: a new value raises OnValueUpdated, as dragging its thumb would.
+    public class PinchSlider : MonoBehaviour
+    {
+        float value = 0.5f;
+
+        public SliderEvent OnValueUpdated { get; set; } = new SliderEvent();
+        public GameObject ThumbRoot { get; set; }
+        public Vector3 SliderStartPosition { get; set; } = new Vector3(-0.5f, 0f, 0f);
+        public Vector3 SliderTrackDirection { get; set; } = Vector3.right;
+
+        public float SliderValue
+        {
+            get { return value; }
+            set
+            {
+                float old = this.value;
+                this.value = Mathf.Clamp01(value);
+                if (old != this.value)
+                    OnValueUpdated.Invoke(new SliderEventData(old, this.value));
+            }
+        }
+    }
+}
+
+namespace Microsoft.MixedReality.Toolkit.UI.BoundsControlTypes
+{
+    public enum BoundsControlActivationType { ActivateOnStart, ActivateByProximity, ActivateByPointer, ActivateByProximityAndPointer, ActivateManually }
+
+    public enum BoundsCalculationMethod { RendererOverCollider, ColliderOverRenderer, ColliderOnly, RendererOnly }
+
+    public class ProximityEffectConfiguration
+    {
+        public bool ProximityEffectActive { get; set; }
+        public float ObjectMediumProximity { get; set; }
+        public float ObjectCloseProximity { get; set; }
+        public float FarScale { get; set; }
+        public float MediumScale { get; set; }
+        public float CloseScale { get; set; }
+        public float FarGrowRate { get; set; }
+        public float MediumGrowRate { get; set; }
+        public float CloseGrowRate { get; set; }
+    }
+
+    public class HandlesConfiguration
+    {
+        public Material HandleMaterial { get; set; }
+        public Material HandleGrabbedMaterial { get; set; }
+    }
+
+    public class BoxDisplayConfiguration
+    {
+        public Material BoxMaterial { get; set; }
+    }
 }
 
 namespace Microsoft.MixedReality.Toolkit.UI.BoundsControl
 {
+    using Microsoft.MixedReality.Toolkit.UI.BoundsControlTypes;
+
     public class BoundsControl : MonoBehaviour
     {
+        public GameObject Target { get; set; }
+        public BoxCollider BoundsOverride { get; set; }
+        public BoundsControlActivationType BoundsControlActivation { get; set; }
+        public BoundsCalculationMethod CalculationMethod { get; set; }
+        public ProximityEffectConfiguration HandleProximityEffectConfig { get; set; }
+        public HandlesConfiguration ScaleHandlesConfig { get; } = new HandlesConfiguration();
+        public HandlesConfiguration RotationHandlesConfig { get; } = new HandlesConfiguration();
+        public BoxDisplayConfiguration BoxDisplayConfig { get; } = new BoxDisplayConfiguration();
     }
 }
 

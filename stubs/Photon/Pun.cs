@@ -85,6 +85,14 @@ namespace Photon.Pun
         public PhotonTransformViewScaleModel m_ScaleModel = new PhotonTransformViewScaleModel();
     }
 
+    public class PhotonTransformView : MonoBehaviour
+    {
+        public bool m_SynchronizePosition = true;
+        public bool m_SynchronizeRotation = true;
+        public bool m_SynchronizeScale;
+        public bool m_UseLocal;
+    }
+
     public class ServerSettings
     {
         public AppSettings AppSettings = new AppSettings();
@@ -918,5 +926,13 @@ namespace UnityStandIn
             PhotonNetwork.ResetAll();
             Sent.Clear();
         }
+    }
+}
+
+namespace Photon.Pun.Demo.Cockpit
+{
+    // The namespace of PUN's cockpit demo, which SocketController imports.
+    internal static class CockpitNamespace
+    {
     }
 }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8, RGB24, RGBA32, ARGB32, R8, RFloat, RGBAFloat, R16 }
+    public enum TextureFormat { Alpha8, RGB24, RGBA32, ARGB32, R8, RFloat, RGBAFloat, R16, RHalf }
 
     public class Texture : Object
     {
@@ -54,6 +54,32 @@ namespace UnityEngine
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public byte[] EncodeToPNG() { return new byte[0]; }
+    }
+
+    public class Texture3D : Texture
+    {
+        readonly Color[] pixels;
+
+        public Texture3D(int width, int height, int depth, TextureFormat format, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            this.depth = depth;
+            pixels = new Color[Math.Max(0, width * height * depth)];
+        }
+
+        public int depth { get; private set; }
+
+        public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
+        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
+        public void Apply() { }
+
+        // One channel a voxel, kept in red.
+        public void SetPixelData(float[] data, int mipLevel)
+        {
+            for (int i = 0; i < Math.Min(data.Length, pixels.Length); i++)
+                pixels[i] = new Color(data[i], 0f, 0f, 1f);
+        }
     }
 
     public class RenderTexture : Texture
@@ -111,6 +137,7 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
+        public bool enableInstancing { get; set; }
 
         public void SetColor(string name, Color value) { props[name] = value; }
         public Color GetColor(string name) { return props.TryGetValue(name, out object v) ? (Color)v : Color.white; }

@@ -57,7 +57,8 @@ namespace UnityEngine
 
         public static string streamingAssetsPath { get { return Path.Combine(SourceFolder(), "StreamingAssets"); } }
 
-        public static string temporaryCachePath { get { return Path.GetTempPath(); } }
+        // The app's own cache folder, as on a device (MrManager deletes files from it).
+        public static string temporaryCachePath { get { return Directory.CreateDirectory(Path.Combine(persistentDataPath, "Cache")).FullName; } }
 
         // The project's src/ folder, found above the running program.
         internal static string SourceFolder()
@@ -200,6 +201,20 @@ namespace UnityEngine
             return new T[0];
         }
 
+        // The folder's images, by name; other kinds of asset are not read from disk.
+        public static Object[] LoadAll(string path, Type type)
+        {
+            string dir = Path.Combine(Application.SourceFolder(), "Resources", path);
+            if (type != typeof(Texture2D) || !Directory.Exists(dir))
+                return new Object[0];
+            return Directory.GetFiles(dir, "*.png").OrderBy(f => f, StringComparer.Ordinal).Select(f =>
+            {
+                var texture = new Texture2D(2, 2) { name = Path.GetFileNameWithoutExtension(f) };
+                texture.LoadImage(File.ReadAllBytes(f));
+                return (Object)texture;
+            }).ToArray();
+        }
+
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();
@@ -329,7 +344,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class HideInInspector : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]

@@ -16,7 +16,16 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
+        public PointerEventData(EventSystem eventSystem)
+        {
+        }
+
         public Vector2 position;
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject;
     }
 
     public interface IEventSystemHandler
@@ -46,6 +55,12 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected)
         {
             currentSelectedGameObject = selected;
+        }
+
+        // Nothing is drawn, so a pointer hits no UI.
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
         }
 
         void OnEnable()
