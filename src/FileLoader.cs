@@ -117,7 +117,7 @@ public class FileLoader : MonoBehaviour
     }
     
     /// <summary>
-    /// Downloads a zip of segment files, unpacks it into persistentDataPath/NiftiFiles and builds
+    /// Downloads a zip of segment files, unpacks it into streamingAssetsPath/NiftiFiles and builds
     /// one button for each file whose name starts with "segment". ".zip" is appended to localPath,
     /// so the caller passes a path such as "x.nii" and the archive is saved as "x.nii.zip".
     /// </summary>
@@ -125,9 +125,9 @@ public class FileLoader : MonoBehaviour
 {
     // Ensure localPath has .zip extension
     localPath = localPath + ".zip";
-    // The archive is unpacked outside the download folder, and the folder is reused between calls,
-    // so files from earlier archives stay and get buttons too.
-    string extractPath = Path.Combine(Application.persistentDataPath, "NiftiFiles");
+    // The archive is unpacked into the download folder, where MrManager looks volumes up by name.
+    // The folder is reused between calls, so files from earlier archives stay and get buttons too.
+    string extractPath = Path.Combine(Application.streamingAssetsPath, "NiftiFiles");
 
     Debug.LogError("Extract path: " + extractPath);
     Debug.LogError("Local path: " + localPath);

@@ -2669,9 +2669,9 @@ public class MrManager : MonoBehaviourPunCallbacks
         {
             isMainLoading = true;
         }
-        // Paths are converted to backslashes before listing, and only .dcm files in any subfolder
-        // are used.
-        filePath = filePath.Replace("/", "\\");
+        // Paths are converted to the platform's separator before listing, and only .dcm files in
+        // any subfolder are used.
+        filePath = filePath.Replace('/', Path.DirectorySeparatorChar);
         var files = Directory.GetFiles(filePath, "*.*", SearchOption.AllDirectories)
             .Where(f => f.EndsWith(".dcm", StringComparison.OrdinalIgnoreCase));
         foreach (var file in files)

@@ -555,6 +555,7 @@ public class SocketController : MonoBehaviour
 
     if (MrManager.currentLoadedMr != null)
     {
+      MrManager.instance.leftCrossSectionPlane.transform.parent = null;
       Destroy(MrManager.currentLoadedMr.gameObject);
       MrManager.currentLoadedMr = null;
     }

@@ -14,7 +14,7 @@ using Photon.Pun;
 namespace Start
 {
     // The device stand-in: typed commands in place of the headset.
-    //   press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit
+    //   press NAME | type NAME TEXT | slide NAME VALUE | key KEYCODE | say WORD | wait SECONDS | ls | quit
     //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE
     //   remote rpc NICK OBJECT METHOD ARGS... | remote sent
     public class Device
@@ -53,6 +53,9 @@ namespace Start
                     break;
                 case "type":
                     Say(Type(arg, rest));
+                    break;
+                case "slide":
+                    Say(Slide(arg, rest));
                     break;
                 case "key":
                     if (Enum.TryParse(arg, true, out KeyCode key))
@@ -93,7 +96,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | key KEYCODE | say WORD | wait SECONDS | ls | quit | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | slide NAME VALUE | key KEYCODE | say WORD | wait SECONDS | ls | quit | remote ...");
                     break;
             }
         }
@@ -216,6 +219,23 @@ namespace Start
                 return name + " takes no text";
             }
             return $"typed into {name}";
+        }
+
+        // Moves a pinch slider (0 to 1) or a UI slider to the value, as a hand would.
+        public static string Slide(string name, string value)
+        {
+            GameObject go = name == null ? null : Find(name);
+            if (go == null)
+                return "nothing active named " + name;
+            if (!float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v))
+                return "not a number: " + value;
+            if (go.GetComponent<PinchSlider>() is PinchSlider pinch)
+                pinch.SliderValue = v;
+            else if (go.GetComponent<Slider>() is Slider slider)
+                slider.value = v;
+            else
+                return name + " is no slider";
+            return $"{name} at {v.ToString(System.Globalization.CultureInfo.InvariantCulture)}";
         }
 
         public static string List()

@@ -16,6 +16,7 @@ namespace Start
         // What a start and a test share: the scene list and prefabs, then the first scene.
         public static void Boot(string firstScene = "LoginScene")
         {
+            SocketIOStandIn.Reset();
             Engine.Reset();
             PhotonStandIn.Reset();
             Scenes.Register();

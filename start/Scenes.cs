@@ -31,6 +31,9 @@ namespace Start
             Add("Class 1", Class1);
             Add("Meeting", OtherClassScene);
             Add("Lansman", OtherClassScene);
+            Add("MrTestScene", MrTestScene);
+            Add("SliderExample", SliderExample);
+            Add("Rontgen", Rontgen);
             Prefabs();
             // Scenes whose own parts come with their areas; for now each holds its camera.
             Add("DisconnectedScene", DisconnectedScene);
@@ -38,7 +41,7 @@ namespace Start
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
             foreach (string name in new[] { "AvatarCreatorWizard", "Plan Upgrade", "Showroom", "Minigame", "CustomSceneDesigner",
-                "SliderExample", "MrTestScene", "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Quiz", "Rontgen" })
+                "Class1SinglePlayer", "PatientRoom", "AnatomiLab", "Quiz" })
                 Add(name, Camera);
         }
 
@@ -414,7 +417,7 @@ namespace Start
         // What the class scenes share: the player list, the host transfer, the scene switches.
         static void ClassRoomParts()
         {
-            GameObject players = Root("PlayerList");
+            GameObject players = Root("PlayerListManager");
             players.AddComponent<PhotonView>();
             PlayerListManager list = players.AddComponent<PlayerListManager>();
             list.playerListItemPrefab = Resources.Load<GameObject>("PlayerListItem");
@@ -443,6 +446,7 @@ namespace Start
             Clickable(scenes.transform, "CourseSelectionButton", switcher.ChangeToGameManagerScene);
             scenes.AddComponent<SceneSyncManager>();
             Clickable(scenes.transform, "SyncSceneButton", () => SceneSyncManager.instance.LoadLevelOfMasterClient());
+            MrClassParts(switcher);
 
             GameObject teacherOnly = Root("TeacherOnlyTools");
             teacherOnly.AddComponent<PhotonView>();
@@ -510,6 +514,7 @@ namespace Start
 
         static void Prefabs()
         {
+            MrPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;

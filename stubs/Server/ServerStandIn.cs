@@ -38,6 +38,7 @@ namespace StandIn.Server
             });
             Accounts.Map(app, Store);
             Rooms.Map(app, Store);
+            Mr.Map(app, Store);
             app.StartAsync().GetAwaiter().GetResult();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return address.TrimEnd('/') + "/";

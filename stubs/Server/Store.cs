@@ -69,6 +69,7 @@ namespace StandIn.Server
         public readonly List<Company> Companies;
         public readonly List<Account> Users;
         public readonly List<Lesson> Lessons;
+        public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
         public readonly string SqlitePath;
         readonly object gate = new object();
 

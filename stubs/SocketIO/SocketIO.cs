@@ -2,7 +2,7 @@
 // (Engine.IO 4 over System.Net.WebSockets.ClientWebSocket) with the members the code calls. It
 // reconnects after a drop, as the real client does; STANDIN_SERVER points it at the server
 // stand-in, passing the original host on in X-Original-Host. OnUnityThread handlers run on the
-// frame loop.
+// frame loop. UnityStandIn.SocketIOStandIn.Reset ends every client, as quitting the player does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,6 +61,26 @@ namespace SocketIOClient.Newtonsoft.Json
     }
 }
 
+namespace UnityStandIn
+{
+    public static class SocketIOStandIn
+    {
+        internal static readonly object gate = new object();
+        internal static readonly List<SocketIOUnity> clients = new List<SocketIOUnity>();
+
+        // Ends every client without raising its events; the start calls it before each boot.
+        public static void Reset()
+        {
+            lock (gate)
+            {
+                foreach (SocketIOUnity client in clients)
+                    client.End();
+                clients.Clear();
+            }
+        }
+    }
+}
+
 public class SocketIOUnity
 {
     readonly Uri target;
@@ -69,6 +89,7 @@ public class SocketIOUnity
     readonly SemaphoreSlim sending = new SemaphoreSlim(1, 1);
     ClientWebSocket socket;
     volatile bool closing;
+    bool ended;
 
     public SocketIOUnity(Uri uri, SocketIOOptions options)
     {
@@ -99,7 +120,16 @@ public class SocketIOUnity
     public void Connect()
     {
         closing = false;
+        lock (SocketIOStandIn.gate)
+            SocketIOStandIn.clients.Add(this);
         Task.Run(Run);
+    }
+
+    internal void End()
+    {
+        ended = true;
+        closing = true;
+        socket?.Abort();
     }
 
     public void Disconnect()
@@ -212,7 +242,7 @@ public class SocketIOUnity
                 string name = (string)arguments[0];
                 arguments.RemoveAt(0);
                 if (handlers.TryGetValue(name, out Action<SocketIOResponse> handler))
-                    handler(new SocketIOResponse(arguments));
+                    Raise(() => handler(new SocketIOResponse(arguments)));
             }
         }
         return opened;
@@ -236,15 +266,20 @@ public class SocketIOUnity
     }
 
     // A handler's fault is logged, as the real client's event loop does, and the connection goes on.
-    static void Raise(Action raise)
+    void Raise(Action raise)
     {
-        try
+        lock (SocketIOStandIn.gate)
         {
-            raise();
-        }
-        catch (Exception e)
-        {
-            Debug.LogError(e.ToString());
+            if (ended)
+                return;
+            try
+            {
+                raise();
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e.ToString());
+            }
         }
     }
 }

@@ -376,6 +376,8 @@ namespace UnityStandIn
         // references inside the copied hierarchy at their copies.
         internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldSpace)
         {
+            if (original is Material material)
+                return new Material(material) { name = material.name + "(Clone)" };
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>();
             GameObject copy = CopyTree(source, map);

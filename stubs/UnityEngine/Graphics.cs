@@ -122,6 +122,11 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
 
+        // A blank material, as Resources.Load gives for missing art.
+        Material()
+        {
+        }
+
         public Material(Shader shader)
         {
             this.shader = shader;
@@ -132,6 +137,8 @@ namespace UnityEngine
             shader = source.shader;
             color = source.color;
             mainTexture = source.mainTexture;
+            foreach (var prop in source.props)
+                props[prop.Key] = prop.Value;
         }
 
         public Shader shader { get; set; }
