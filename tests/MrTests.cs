@@ -156,6 +156,10 @@ namespace Program.Tests
             Assert.True(Player.Until(() => Volume != null && Volume.name == "VolumeRenderedObject_head" && Volume.dataset.dimZ == 3));
             Assert.True(WasSent("TriggerDicomPatientLoadOnOtherClients(uploads/dicom/head) to Others"));
 
+            // The image event loads its fixed file at once, with no request.
+            Push("image", "[]");
+            Assert.True(Player.Until(() => Volume != null && Volume.name == "VolumeRenderedObject_deneme.nii.gz.nii"));
+
             Push("segment", "[\"uploads/mr/brain-seg.zip\"]");
             Accept();
             Assert.True(Player.Until(() => SegmentButton("optic") != null));

@@ -53,6 +53,7 @@ namespace StandIn.Server
                 sockets.Clear();
             }
             store.Files["uploads/mr/brain.nii.gz"] = Gzip(Nifti((x, y, z) => Math.Max(0, 255 - 32 * (int)Math.Sqrt((x - 8) * (x - 8) + (y - 8) * (y - 8) + (z - 8) * (z - 8)))));
+            store.Files["deneme.nii.gz"] = store.Files["uploads/mr/brain.nii.gz"];
             store.Files["uploads/mr/brain-seg.zip"] = Zip(Enumerable.Range(1, 3).ToDictionary(i => $"segment{i}.nii",
                 i => Nifti((x, y, z) => x / 4 == i && y / 4 == 1 ? 1 : 0)));
             store.Files["uploads/dicom/head"] = Zip(Enumerable.Range(1, 3).ToDictionary(i => $"head/slice{i}.dcm",
@@ -88,6 +89,7 @@ namespace StandIn.Server
             });
 
             app.MapGet("/uploads/{**path}", (string path) => File(store, "uploads/" + path));
+            app.MapGet("/deneme.nii.gz", () => File(store, "deneme.nii.gz"));
             app.MapGet("/unity-nifti-patients/{id}/{company}", (string id, string company) => File(store, $"unity-nifti-patients/{id}/{company}"));
         }
 

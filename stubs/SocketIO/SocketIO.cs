@@ -174,16 +174,16 @@ public class SocketIOUnity
             }
             try
             {
-                if (await Session())
-                    attempt = 0;
+                await Session();
             }
             catch (Exception e)
             {
-                if (attempt == 0)
+                if (!Connected && attempt == 0)
                     Raise(() => OnError?.Invoke(this, e.Message));
             }
             if (Connected)
             {
+                attempt = 0;
                 Connected = false;
                 Raise(() => OnDisconnected?.Invoke(this, "transport close"));
             }
@@ -191,9 +191,8 @@ public class SocketIOUnity
     }
 
     // One connection: the Engine.IO handshake, the namespace connect, then packets until it closes.
-    async Task<bool> Session()
+    async Task Session()
     {
-        bool opened = false;
         socket = new ClientWebSocket();
         if (originalHost != null)
             socket.Options.SetRequestHeader("X-Original-Host", originalHost);
@@ -225,7 +224,6 @@ public class SocketIOUnity
             }
             else if (packet.StartsWith("40"))
             {
-                opened = true;
                 Connected = true;
                 Raise(() => OnConnected?.Invoke(this, EventArgs.Empty));
             }
@@ -245,7 +243,6 @@ public class SocketIOUnity
                     Raise(() => handler(new SocketIOResponse(arguments)));
             }
         }
-        return opened;
     }
 
     void Send(string packet)
