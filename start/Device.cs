@@ -305,7 +305,7 @@ namespace Start
                 dropdown.value = (int)v;
             else
                 return name + " takes no value";
-            return $"{name} set to {v}";
+            return $"{name} set to {v.ToString(System.Globalization.CultureInfo.InvariantCulture)}";
         }
 
         // A hand holding the object takes it to a world position, turned to YAW degrees if given.

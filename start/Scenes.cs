@@ -35,18 +35,20 @@ namespace Start
             Add("AvatarCreatorWizard", AvatarCreatorWizard);
             Add("Plan Upgrade", PlanUpgrade);
             Add("CustomSceneDesigner", CustomSceneDesigner);
-            Prefabs();
-            // Scenes whose own parts come with their areas; for now each holds its camera.
-            Add("DisconnectedScene", DisconnectedScene);
-            Add("LegacyRooms", LegacyRooms);
-            Add("LegacySingleRoom", LegacySingleRoom);
-            Add("LegacyCreateRoom", LegacyCreateRoom);
+            Add("MrTestScene", MrTestScene);
+            Add("SliderExample", SliderExample);
+            Add("Rontgen", Rontgen);
             Add("Showroom", Showroom);
             Add("Minigame", Minigame);
             Add("PatientRoom", PatientRoom);
             Add("AnatomiLab", AnatomiLab);
-            foreach (string name in new[] { "SliderExample", "MrTestScene", "Quiz", "Rontgen" })
-                Add(name, Camera);
+            Prefabs();
+            Add("DisconnectedScene", DisconnectedScene);
+            Add("LegacyRooms", LegacyRooms);
+            Add("LegacySingleRoom", LegacySingleRoom);
+            Add("LegacyCreateRoom", LegacyCreateRoom);
+            // A scene whose own parts come with its area; for now it holds its camera.
+            Add("Quiz", Camera);
         }
 
         static void Add(string name, Action build)
@@ -429,7 +431,7 @@ namespace Start
         static void ClassRoomParts()
         {
             ClassAvatarParts();
-            GameObject players = Root("PlayerList");
+            GameObject players = Root("PlayerListManager");
             players.AddComponent<PhotonView>();
             PlayerListManager list = players.AddComponent<PlayerListManager>();
             list.playerListItemPrefab = Resources.Load<GameObject>("PlayerListItem");
@@ -458,6 +460,7 @@ namespace Start
             Clickable(scenes.transform, "CourseSelectionButton", switcher.ChangeToGameManagerScene);
             scenes.AddComponent<SceneSyncManager>();
             Clickable(scenes.transform, "SyncSceneButton", () => SceneSyncManager.instance.LoadLevelOfMasterClient());
+            MrClassParts(switcher);
 
             GameObject teacherOnly = Root("TeacherOnlyTools");
             teacherOnly.AddComponent<PhotonView>();
@@ -529,6 +532,7 @@ namespace Start
             BoardPrefabs();
             AvatarPrefabs();
             ProductPrefabs();
+            MrPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;

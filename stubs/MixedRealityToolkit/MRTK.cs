@@ -81,9 +81,12 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
 {
     public enum Handedness { None = 0, Left = 1, Right = 2, Both = 3, Other = 4, Any = 7 }
 
-    public enum TrackedHandJoint { None, Wrist, Palm, ThumbTip, IndexKnuckle, IndexTip, MiddleTip, RingTip, PinkyTip }
+    public enum TrackedHandJoint { None, Wrist, Palm, ThumbTip, IndexKnuckle, IndexMiddleJoint, IndexTip, MiddleTip, RingTip, PinkyTip }
 
     public enum TrackedObjectType { Head, ControllerRay, HandJoint, CustomOverride }
+
+    [Flags]
+    public enum AxisFlags { XAxis = 1, YAxis = 2, ZAxis = 4 }
 
     public struct MixedRealityPose
     {
@@ -97,9 +100,6 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
         public Quaternion Rotation { get; set; }
         public Vector3 Forward { get { return Rotation * Vector3.forward; } }
     }
-
-    [Flags]
-    public enum AxisFlags { XAxis = 1, YAxis = 2, ZAxis = 4 }
 
     public enum LayoutOrder { ColumnThenRow, RowThenColumn, Horizontal, Vertical }
 
@@ -329,6 +329,14 @@ namespace Microsoft.MixedReality.Toolkit.Input
     {
     }
 
+    public class NearInteractionGrabbable : MonoBehaviour
+    {
+    }
+
+    public class CursorContextInfo : MonoBehaviour
+    {
+    }
+
     public class BaseInputEventData : UnityEngine.EventSystems.BaseEventData
     {
         public Handedness Handedness { get; set; }
@@ -403,14 +411,6 @@ namespace Microsoft.MixedReality.Toolkit.Input
     {
     }
 
-    public interface IMixedRealityPointerHandler : UnityEngine.EventSystems.IEventSystemHandler
-    {
-        void OnPointerDown(MixedRealityPointerEventData eventData);
-        void OnPointerDragged(MixedRealityPointerEventData eventData);
-        void OnPointerUp(MixedRealityPointerEventData eventData);
-        void OnPointerClicked(MixedRealityPointerEventData eventData);
-    }
-
     public class FocusEventData : BaseInputEventData
     {
     }
@@ -419,6 +419,14 @@ namespace Microsoft.MixedReality.Toolkit.Input
     {
         void OnFocusEnter(FocusEventData eventData);
         void OnFocusExit(FocusEventData eventData);
+    }
+
+    public interface IMixedRealityPointerHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnPointerDown(MixedRealityPointerEventData eventData);
+        void OnPointerDragged(MixedRealityPointerEventData eventData);
+        void OnPointerUp(MixedRealityPointerEventData eventData);
+        void OnPointerClicked(MixedRealityPointerEventData eventData);
     }
 
     public interface IMixedRealityInputHandler : UnityEngine.EventSystems.IEventSystemHandler
@@ -504,6 +512,11 @@ namespace Microsoft.MixedReality.Toolkit.UI
             if (IsEnabled)
                 OnClick.Invoke();
         }
+
+        public void TriggerOnClick(bool immediate)
+        {
+            TriggerOnClick();
+        }
     }
 
     public class ButtonConfigHelper : MonoBehaviour
@@ -569,6 +582,7 @@ namespace Microsoft.MixedReality.Toolkit.UI
         float sliderValue = 0.5f;
 
         public SliderEvent OnValueUpdated { get; set; } = new SliderEvent();
+        public GameObject ThumbRoot { get; set; }
         public Vector3 SliderStartPosition { get { return transform.TransformPoint(new Vector3(-0.5f, 0f, 0f)); } }
         public Vector3 SliderTrackDirection { get { return transform.TransformDirection(Vector3.right); } }
 
@@ -592,6 +606,7 @@ namespace Microsoft.MixedReality.Toolkit.UI
     public class MoveAxisConstraint : MonoBehaviour
     {
         public AxisFlags ConstraintOnMovement { get; set; }
+        public bool UseLocalSpaceForConstraint { get; set; }
     }
 
     [Flags]
@@ -673,12 +688,63 @@ namespace Microsoft.MixedReality.Toolkit.UI
         public ManipulationEvent OnManipulationStarted { get; set; } = new ManipulationEvent();
         public ManipulationEvent OnManipulationEnded { get; set; } = new ManipulationEvent();
     }
+
+    public class RotationAxisConstraint : MonoBehaviour
+    {
+        public AxisFlags ConstraintOnRotation { get; set; }
+    }
+
+    public class CursorContextObjectManipulator : MonoBehaviour
+    {
+    }
+
+}
+
+namespace Microsoft.MixedReality.Toolkit.UI.BoundsControlTypes
+{
+    public enum BoundsControlActivationType { ActivateOnStart, ActivateByProximity, ActivateByPointer, ActivateByProximityAndPointer, ActivateManually }
+
+    public enum BoundsCalculationMethod { RendererOverCollider, ColliderOverRenderer, ColliderOnly, RendererOnly }
+
+    public class ProximityEffectConfiguration
+    {
+        public bool ProximityEffectActive { get; set; }
+        public float ObjectMediumProximity { get; set; }
+        public float ObjectCloseProximity { get; set; }
+        public float FarScale { get; set; }
+        public float MediumScale { get; set; }
+        public float CloseScale { get; set; }
+        public float FarGrowRate { get; set; }
+        public float MediumGrowRate { get; set; }
+        public float CloseGrowRate { get; set; }
+    }
+
+    public class HandlesConfiguration
+    {
+        public Material HandleMaterial { get; set; }
+        public Material HandleGrabbedMaterial { get; set; }
+    }
+
+    public class BoxDisplayConfiguration
+    {
+        public Material BoxMaterial { get; set; }
+    }
 }
 
 namespace Microsoft.MixedReality.Toolkit.UI.BoundsControl
 {
+    using Microsoft.MixedReality.Toolkit.UI.BoundsControlTypes;
+
     public class BoundsControl : MonoBehaviour
     {
+        public GameObject Target { get; set; }
+        public BoxCollider BoundsOverride { get; set; }
+        public BoundsControlActivationType BoundsControlActivation { get; set; }
+        public BoundsCalculationMethod CalculationMethod { get; set; }
+        public ProximityEffectConfiguration HandleProximityEffectConfig { get; set; }
+        public HandlesConfiguration ScaleHandlesConfig { get; } = new HandlesConfiguration();
+        public HandlesConfiguration RotationHandlesConfig { get; } = new HandlesConfiguration();
+        public BoxDisplayConfiguration BoxDisplayConfig { get; } = new BoxDisplayConfiguration();
     }
 }
 

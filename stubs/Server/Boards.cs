@@ -39,7 +39,7 @@ namespace StandIn.Server
                 if (file == null)
                     return Results.NotFound();
                 return file.url.EndsWith(".mp4") ? Results.Bytes(Mp4(), "video/mp4") : Results.Bytes(Png(file.width, file.height), "image/png");
-            });
+            }).RequireHost("media.example", "slides.example");
         }
 
         static CourseBoards Course(Store store, string id)

@@ -36,6 +36,8 @@ namespace StandIn.Server
                     context.Request.Host = new HostString(host.ToString());
                 return next(context);
             });
+            // Routes match on the original host: routing runs after the host is restored.
+            app.UseRouting();
             Accounts.Map(app, Store);
             Rooms.Map(app, Store);
             Gpt.Map(app);
@@ -44,6 +46,7 @@ namespace StandIn.Server
             Payment.Map(app, Store);
             Products.Map(app, Store);
             Designer.Map(app, Store);
+            Mr.Map(app, Store);
             app.StartAsync().GetAwaiter().GetResult();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return address.TrimEnd('/') + "/";

@@ -126,6 +126,7 @@ namespace StandIn.Server
         public readonly List<Product> Products;
         public readonly List<Layout> Layouts = new List<Layout>();
         public readonly Dictionary<string, byte[]> Pictures = new Dictionary<string, byte[]>();
+        public readonly Dictionary<string, byte[]> Imaging = new Dictionary<string, byte[]>();
         public readonly string SqlitePath;
         readonly object gate = new object();
 

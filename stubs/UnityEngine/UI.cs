@@ -16,11 +16,11 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public Vector2 position;
-
         public PointerEventData(EventSystem eventSystem)
         {
         }
+
+        public Vector2 position;
     }
 
     public struct RaycastResult
