@@ -42,9 +42,9 @@ public class ToggleButton : MonoBehaviour
             // If there is no PhotonView ID, allocate one manually.
             PhotonNetwork.AllocateViewID(pw);
         }
-        else if (PhotonNetwork.IsConnected && pw != null)
+        else if (PhotonNetwork.IsConnected && pw != null && pw.ViewID == 0)
         {
-            // If there is a PhotonView, just allocate its view id just incase.
+            // If there is a PhotonView without an id, allocate one; a scene view keeps the id every client shares.
             PhotonNetwork.AllocateViewID(pw);
         }
         // With no GPT key, the target is hidden and setup stops, so the DeactivateObjects scales

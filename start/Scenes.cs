@@ -413,7 +413,7 @@ namespace Start
             gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
             ClassRoomParts();
-            GptBoard();
+            GptBoard(menu.GetComponent<HandMenuLimiter>().handMenu.transform);
             ClassBoards(ClassDrawing());
             ClassProducts();
             ClassroomModules();

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Microsoft.MixedReality.Toolkit.UI;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;
@@ -7,8 +9,9 @@ namespace Start
     public static partial class Scenes
     {
         // Class 1's GPT board ("GPT Tahta"): ask by typing or by saying "ask", the answer shared
-        // with everyone and read aloud, a button that reads its own text, and the OpenAI sample.
-        static void GptBoard()
+        // with everyone and read aloud, a button that reads its own text, the master's hand-menu
+        // toggle that shows or hides the board for everyone, and the OpenAI sample.
+        static void GptBoard(Transform handMenu)
         {
             GameObject board = Root("GPT Tahta");
             ChatGptSystem gpt = board.AddComponent<ChatGptSystem>();
@@ -39,7 +42,21 @@ namespace Start
             speech.textMesh = Child<TextMeshPro>(readAloud.transform, "ReadAloudText");
             speech.textMesh.text = "Ask the board a question";
 
+            ToggleButton toggle = Clickable(handMenu, "GptBoardToggleButton").gameObject.AddComponent<ToggleButton>();
+            ToggleTarget(toggle, board);
+            toggle.isGPTBoard = true;
+
             Root("OpenAIExample").AddComponent<OpenAIExample>();
+        }
+
+        // A networked toggle button with the scene's PhotonView, shared by every client.
+        static void ToggleTarget(ToggleButton toggle, GameObject target)
+        {
+            Set(toggle, "ClippingObject", target);
+            Set(toggle, "DeactivateObjects", new List<GameObject>());
+            toggle.isPhoton = true;
+            toggle.pw = toggle.gameObject.AddComponent<PhotonView>();
+            toggle.gameObject.GetComponent<Interactable>().OnClick.AddListener(toggle.ToggleClipping);
         }
     }
 }

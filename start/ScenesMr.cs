@@ -122,6 +122,9 @@ namespace Start
             Clickable(mr.CrossSection.transform, "AllSlicersOffButton", mr.ToggleAllSlicersOff);
             mr.controlPlane = Child(ui, "ControlPlane");
             mr.leftCrossSectionPlane = Root("CrossSectionPlane");
+            ToggleButton clipping = Clickable(mr.CrossSection.transform, "CrossSectionToggleButton").gameObject.AddComponent<ToggleButton>();
+            ToggleTarget(clipping, mr.leftCrossSectionPlane);
+            clipping.isCrossSection = true;
             mr.leftCrossSectionPlane.AddComponent<CrossSectionPlane>();
             mr.rightCrossSectionPlane = Root("RightCrossSectionPlane");
             mr.leftCrossSectionPlaneSegmentation = Root("CrossSectionPlaneSegmentation");

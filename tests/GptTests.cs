@@ -6,6 +6,7 @@ using Photon.Pun;
 using Start;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityStandIn;
 using Xunit;
 
@@ -83,6 +84,39 @@ namespace Program.Tests
             Player.Press("ReadAloudButton");
             Assert.True(Player.Until(() => Speaker("ReadAloudButton").isPlaying));
             Assert.True(Speaker("ReadAloudButton").clip.length > 0f);
+        }
+
+        // The teacher's class with the lesson's GPT key as given; returns the board toggle's view
+        // id as the scene built it, the id every client's copy of the scene shares.
+        static int ClassWithKey(string key)
+        {
+            Player.TeacherOpensRoom();
+            UsersInRoomServerSync.instance.gptKey = key;
+            int built = 0;
+            SceneManager.sceneLoaded += (scene, mode) => built = Device.Find("GptBoardToggleButton").GetComponent<PhotonView>().ViewID;
+            PhotonStandIn.Join("ada");
+            Player.Press("GoClassButton");
+            Assert.True(Player.InScene("Class 1"));
+            return built;
+        }
+
+        [Fact]
+        public void TheBoardIsToggledForEveryoneOnlyWithTheLessonsKey()
+        {
+            int built = ClassWithKey("gpt-key-c1");
+            PhotonView toggle = Device.Find("GptBoardToggleButton").GetComponent<PhotonView>();
+            Assert.Equal(built, toggle.ViewID);
+            Player.Press("GptBoardToggleButton");
+            Assert.Contains("RPC_ToggleClipping() to All", PhotonStandIn.Sent);
+            Assert.False(Player.Active("GPT Tahta"));
+            PhotonStandIn.Rpc("ada", toggle, "RPC_ToggleClipping");
+            Assert.True(Player.Active("GPT Tahta"));
+
+            ClassWithKey(null);
+            Assert.False(Player.Active("GPT Tahta"));
+            Player.Press("GptBoardToggleButton");
+            Assert.False(Player.Active("GPT Tahta"));
+            Assert.Equal("You don't have a valid GPT key", Player.Notice);
         }
 
         [Fact]
