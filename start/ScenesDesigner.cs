@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.MixedReality.Toolkit.UI;
 using Microsoft.MixedReality.Toolkit.Utilities;
+using Photon.Pun;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -37,6 +38,27 @@ namespace Start
             for (int i = 0; i < 3; i++)
                 SnapPoint(activate.triggerParent.transform, "FloorSnapPoint" + (i + 1), 0.3f, false).transform.localPosition = new Vector3(i - 1, 0f, 2f);
             Child<Toggle>(snappers.transform, "SnapPointsToggle").onValueChanged.AddListener(snappers.AddComponent<CustomSceneActivateSnappersCallback>().OnActivateSnappers);
+            // The palette: a spawn button for each object, paged and searched; the environment kit's
+            // objects from the server in a palette of their own.
+            GameObject paletteRoot = Root("ObjectPalette");
+            PagingSystem palette = Child<PagingSystem>(paletteRoot.transform, "PaletteButtons");
+            palette.spawner = manager.GetComponent<CustomSceneObjectSpawner>();
+            palette.spawnButtonPrefab = Resources.Load<GameObject>("SpawnButton");
+            palette.itemsPerPage = 3;
+            palette.prevButton = Clickable(paletteRoot.transform, "PreviousPaletteButton", palette.PrevPage).gameObject;
+            palette.nextButton = Clickable(paletteRoot.transform, "NextPaletteButton", palette.NextPage).gameObject;
+            palette.pageText = Child<TextMeshPro>(paletteRoot.transform, "PalettePageText");
+            palette.searchInput = Field(paletteRoot.transform, "PaletteSearchInput");
+            GameObject kit = Root("EnvironmentKit");
+            ProductAPIManager products = kit.AddComponent<ProductAPIManager>();
+            products.isEnvironmentKit = true;
+            products.view = kit.AddComponent<PhotonView>();
+            products.productBase = Resources.Load<GameObject>("ProductBase");
+            Set(products, "InstanceContainer", Child(kit.transform, "ProductSpawner"));
+            PagingSystem kitPalette = Child<PagingSystem>(kit.transform, "KitPaletteButtons");
+            kitPalette.isMarketplace = true;
+            kitPalette.marketplaceButtonPrefab = Resources.Load<GameObject>("KitButton");
+
             GameObject bin = Root("TrashBin");
             bin.transform.position = new Vector3(2.5f, 0.5f, 0f);
             bin.AddComponent<BoxCollider>().isTrigger = true;
@@ -195,6 +217,17 @@ namespace Start
             return go;
         }
 
+        // A palette button, green for a small object and blue for a large one.
+        static GameObject SpawnButton(string name)
+        {
+            GameObject button = Clickable(null, name).gameObject;
+            SpawnButtonType type = button.AddComponent<SpawnButtonType>();
+            type.GreenMat = new Material((Shader)null) { name = "Green" };
+            type.BlueMat = new Material((Shader)null) { name = "Blue" };
+            Set(type, "FrontplateObject", Child<MeshRenderer>(button.transform, "FrontPlate").gameObject);
+            return button;
+        }
+
         static void DesignerPrefabs()
         {
             Engine.Prefabs["SceneObjectBase"] = () => new GameObject("SceneObjectBase");
@@ -206,6 +239,13 @@ namespace Start
             };
             foreach (var o in sceneObjects)
                 Engine.Prefabs[o.name] = () => SceneObject(o.name, o.category, o.small, o.stand);
+            Engine.Prefabs["SpawnButton"] = () => SpawnButton("SpawnButton");
+            Engine.Prefabs["KitButton"] = () =>
+            {
+                GameObject button = SpawnButton("KitButton");
+                button.AddComponent<ModelButton>();
+                return button;
+            };
             Engine.Prefabs["SceneSelectButton"] = () =>
             {
                 var item = new GameObject("SceneSelectButton");

@@ -70,6 +70,17 @@ namespace Program.Tests
             return go.GetComponent<SnapableObject>().cso.hasSnapped;
         }
 
+        // A designer object of that name in the room (its palette button is labelled so too).
+        static bool Placed(string name)
+        {
+            return Engine.SceneObjects().Any(g => g.name == name && g.activeInHierarchy);
+        }
+
+        static string Text(string name)
+        {
+            return Device.Find(name).GetComponent<TMP_Text>().text;
+        }
+
         static GameObject SpawnStand()
         {
             Engine.PressKey(KeyCode.F1);
@@ -83,7 +94,7 @@ namespace Program.Tests
             Player.Boot();
             Seed("Kit", Obj("Microscope", 1, 0.1f, 0));
             ToDesigner();
-            Assert.True(Player.Active("Microscope"));
+            Assert.True(Placed("Microscope"));
             GameObject stand = SpawnStand();
             Player.Press("SnapPointsToggle");
 
@@ -105,6 +116,30 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ThePaletteIsPagedAndSearchedAndSpawnsItsObjects()
+        {
+            Player.Boot();
+            ToDesigner();
+            Assert.Equal("1/2", Text("PalettePageText"));
+            Assert.True(Player.Active("SpawnBtn_Stand"));
+            Assert.False(Player.Active("SpawnBtn_Microscope"));
+            Player.Press("NextPaletteButton");
+            Assert.Equal("2/2", Text("PalettePageText"));
+            Assert.True(Player.Active("SpawnBtn_Microscope"));
+            Assert.False(Player.Active("SpawnBtn_Stand"));
+
+            Player.Type("PaletteSearchInput", "furniture");
+            Assert.Equal("1/1", Text("PalettePageText"));
+            Assert.True(Player.Active("SpawnBtn_Desk"));
+            Assert.False(Player.Active("SpawnBtn_Microscope"));
+            Player.Press("SpawnBtn_Desk");
+            Assert.True(Placed("Desk"));
+
+            // The environment kit's object from the server gets a button and its model is placed.
+            Assert.True(Player.Until(() => Player.Active("MarketBtn_Desk") && Placed("desk") && !ProductAPIManager.instance.isLoadingModel));
+        }
+
+        [Fact]
         public void AnObjectIsScaledRaisedTurnedToAQuarterAndThrownAway()
         {
             Player.Boot();
@@ -122,7 +157,7 @@ namespace Program.Tests
             Assert.InRange(desk.transform.eulerAngles.y, 89.9f, 90.1f);
 
             Move("Desk", 2.5f, 0.5f, 0);
-            Assert.False(Player.Active("Desk"));
+            Assert.False(Placed("Desk"));
             Assert.Empty(CustomSceneObjectSpawner.instance.spawnedObjects);
         }
 
@@ -172,7 +207,7 @@ namespace Program.Tests
             ToDesigner();
             Assert.True(Player.Until(() => Device.Find("LoadSceneName1")?.GetComponent<TMP_Text>().text == "Theatre"));
             Player.Press("LoadSceneButton1");
-            Assert.True(Player.Until(() => Player.Active("Desk") && !Player.Active("Stand")));
+            Assert.True(Player.Until(() => Placed("Desk") && !Placed("Stand")));
 
             Player.Press("GameManagerButton");
             Assert.True(Player.InScene("GameManager"));
