@@ -57,6 +57,7 @@ namespace StandIn.Server
             if (app == null)
                 return;
             app.StopAsync().GetAwaiter().GetResult();
+            ((IAsyncDisposable)app).DisposeAsync().AsTask().GetAwaiter().GetResult();
             app = null;
         }
 
