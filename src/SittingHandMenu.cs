@@ -8,8 +8,8 @@ public class SittingHandMenu : MonoBehaviour
     [SerializeField] private Interactable closePipButton;
     [SerializeField] private Interactable requestToSpeakButton;
     /// <summary>
-    /// The VoiceController whose PhotonView belongs to this client; it stays null if none exists
-    /// when Start runs.
+    /// The VoiceController whose PhotonView belongs to this client; looked up again at a request
+    /// while none is found.
     /// </summary>
     private VoiceController localVoiceController; // Sadece local oyuncu 
 
@@ -19,12 +19,15 @@ public class SittingHandMenu : MonoBehaviour
         closePipButton.OnClick.AddListener(OnClosePipClicked);
         requestToSpeakButton.OnClick.AddListener(OnRequestToSpeakClicked);
 
-        
+        FindLocalVoiceController();
+    }
+
+    private void FindLocalVoiceController()
+    {
         // VoiceController bulunur
         VoiceController[] allControllers = FindObjectsOfType<VoiceController>();
 
-        // Picks the first controller owned by this client; controllers spawned after Start are
-        // never found.
+        // Picks the first controller owned by this client.
         foreach (VoiceController vc in allControllers)
         {
             PhotonView pv = vc.GetComponent<PhotonView>();
@@ -56,6 +59,11 @@ public class SittingHandMenu : MonoBehaviour
 
 	private void OnRequestToSpeakClicked()
 	{
+        if (localVoiceController == null)
+        {
+            FindLocalVoiceController();
+        }
+
         if (localVoiceController != null)
         {
             // Speech requests go only through this client's own controller, never another

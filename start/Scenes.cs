@@ -431,6 +431,7 @@ namespace Start
         static void ClassRoomParts()
         {
             ClassAvatarParts();
+            ClassPip();
             GameObject players = Root("PlayerListManager");
             players.AddComponent<PhotonView>();
             PlayerListManager list = players.AddComponent<PlayerListManager>();
@@ -533,6 +534,7 @@ namespace Start
             AvatarPrefabs();
             ProductPrefabs();
             MrPrefabs();
+            PipPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;

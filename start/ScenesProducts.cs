@@ -48,22 +48,6 @@ namespace Start
                 products.productButtons.Add(product);
             }
             products.destroyButton = Clickable(panel, "DestroyButton", catalogue.AddComponent<DestroyIslemi>().OnDestroyProduct).gameObject;
-
-            // The picture-in-picture view the catalogue turns to a loaded model.
-            GameObject pipRoot = Root("PIPManager");
-            PIPManager pip = pipRoot.AddComponent<PIPManager>();
-            pip.pw = pipRoot.AddComponent<PhotonView>();
-            pip.pipCamera = Child<Camera>(pipRoot.transform, "PIPCamera");
-            pip.content = Child(pipRoot.transform, "PIPContent");
-            pip.pipRect = Child<RectTransform>(pip.content.transform, "PIPScreen");
-            pip.sizeChangeButtonRect = Child<RectTransform>(pip.content.transform, "PIPSizeButton");
-            pip.sliderRect = Child<RectTransform>(pip.content.transform, "PIPSlider");
-            pip.pipButtonAndroid = Child<Button>(pipRoot.transform, "PIPButtonAndroid");
-            pip.pipButtonAndroid.image = pip.pipButtonAndroid.gameObject.AddComponent<Image>();
-            pip.pipRepelTrigger = Child<SphereCollider>(pipRoot.transform, "PIPRepel");
-            pip.documentView = Child(pipRoot.transform, "DocumentView");
-            for (int i = 0; i < 4; i++)
-                pip.pipPinPoints.Add(Child(pipRoot.transform, "PIPpin:" + i).transform);
         }
 
         static GameObject CatalogueButton(Transform parent, string name, bool active)
