@@ -122,7 +122,7 @@ public class QuizTeacherPanel : MonoBehaviourPunCallbacks
     public void LoadCurrentStudents(bool isReset = false)
     {
         //find index of first element we will show
-        int pageItemCount = quizStudentItems.Count;
+        int pageItemCount = quizStudentItems.Count - 1;
         int firstIndex = (pageIndex * pageItemCount);
         //load pageItemCount items after firstIndex
         for (int i = 1; i < quizStudentItems.Count; i++)

@@ -170,7 +170,7 @@ public class QuizTracker : MonoBehaviourPunCallbacks
             quizAnswerButtons[i].answerTitle.text = question.answers[i].title;
             quizAnswerButtons[i].answer = question.answers[i];
 
-            quizAnswerButtonsAndroid[i].answerTitle.text = question.answers[i].title;
+            quizAnswerButtonsAndroid[i].answerTitleAndroid.text = question.answers[i].title;
             quizAnswerButtonsAndroid[i].answer = question.answers[i];
         }
     }

@@ -164,9 +164,11 @@ namespace Start
         }
 
         // An RPC argument as typed: a number, true/false, @NICK for a player, (x,y,z) for a vector,
-        // (x,y,z,w) for a rotation, [a,b] for a string array, else text.
+        // (x,y,z,w) for a rotation, [a,b] for a string array, "..." for text as typed, else text.
         static object Argument(string word)
         {
+            if (word.Length > 1 && word.StartsWith("\"") && word.EndsWith("\""))
+                return word.Substring(1, word.Length - 2);
             if (int.TryParse(word, out int i))
                 return i;
             if (float.TryParse(word, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f))

@@ -47,8 +47,7 @@ namespace Start
             Add("LegacyRooms", LegacyRooms);
             Add("LegacySingleRoom", LegacySingleRoom);
             Add("LegacyCreateRoom", LegacyCreateRoom);
-            // A scene whose own parts come with its area; for now it holds its camera.
-            Add("Quiz", Camera);
+            Add("Quiz", QuizScene);
         }
 
         static void Add(string name, Action build)

@@ -63,26 +63,6 @@ namespace Program.Tests
             Assert.True(Player.InScene("Class 1"));
         }
 
-        // A student accepted into the teacher's running lesson.
-        static void StudentInClass()
-        {
-            Player.Boot();
-            StandIn.Server.Lesson anatomy = StandIn.Server.ServerStandIn.Store.FindLesson("course-1");
-            anatomy.roomStatus = "active";
-            anatomy.roomPassword = "secret";
-            anatomy.photon_id = "room-1";
-            PhotonStandIn.CreateRemoteRoom("room-1", "teacher", "Lobby").CustomProperties["OriginalMasterNickname"] = "teacher";
-            Player.ToLessons("student@school.example", "student123");
-            Player.Press("Anatomy 101");
-            Player.Type("RoomPasswordInput", "secret");
-            Player.Press("CreateButton");
-            Assert.True(Player.InScene("Lobby"));
-            PhotonStandIn.Rpc("teacher", View("UserAcceptedStateManager"), "RPC_ReceiveIsUserAcceptedResult", "student", true,
-                UnityEngine.SceneManagement.SceneUtility.GetBuildIndexByScenePath("Class 1"));
-            Assert.True(Player.InScene("Class 1"));
-            Engine.Run(1f);
-        }
-
         // The local player's avatar, which the avatar area spawns in the class.
         static GameObject Avatar()
         {
@@ -94,7 +74,7 @@ namespace Program.Tests
         [Fact]
         public void AStudentIsPlacedAtASpawnKeepsTheCourseAndIsStoppedFreedAndTeleportedByTheTeacher()
         {
-            StudentInClass();
+            Player.StudentInClass();
             ClassRoomController controller = Find<ClassRoomController>();
             Vector3 placed = MixedRealityPlayspace.Transform.position;
             Assert.Contains(controller.spawnPositions.Skip(1), s => s.position == placed);
@@ -176,7 +156,7 @@ namespace Program.Tests
         [Fact]
         public void AStudentFollowsTheSlidesAndTheVideos()
         {
-            StudentInClass();
+            Player.StudentInClass();
             BoardsLoaded();
             Assert.False(Player.Active("BoardControls"));
             PhotonView board = View("Board");

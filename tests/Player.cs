@@ -111,6 +111,26 @@ namespace Program.Tests
             UnityStandIn.Engine.Run(2.1f);
         }
 
+        // A student accepted into the teacher's running lesson.
+        public static void StudentInClass()
+        {
+            Boot();
+            StandIn.Server.Lesson anatomy = ServerStandIn.Store.FindLesson("course-1");
+            anatomy.roomStatus = "active";
+            anatomy.roomPassword = "secret";
+            anatomy.photon_id = "room-1";
+            PhotonStandIn.CreateRemoteRoom("room-1", "teacher", "Lobby").CustomProperties["OriginalMasterNickname"] = "teacher";
+            ToLessons("student@school.example", "student123");
+            Press("Anatomy 101");
+            Type("RoomPasswordInput", "secret");
+            Press("CreateButton");
+            Assert.True(InScene("Lobby"));
+            PhotonStandIn.Rpc("teacher", Device.Find("UserAcceptedStateManager").GetComponent<Photon.Pun.PhotonView>(), "RPC_ReceiveIsUserAcceptedResult", "student", true,
+                SceneUtility.GetBuildIndexByScenePath("Class 1"));
+            Assert.True(InScene("Class 1"));
+            Engine.Run(1f);
+        }
+
         public static bool Active(string name)
         {
             return Device.Find(name) != null;

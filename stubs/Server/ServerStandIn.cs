@@ -47,6 +47,7 @@ namespace StandIn.Server
             Products.Map(app, Store);
             Designer.Map(app, Store);
             Mr.Map(app, Store);
+            Quiz.Map(app, Store);
             app.StartAsync().GetAwaiter().GetResult();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return address.TrimEnd('/') + "/";

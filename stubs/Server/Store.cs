@@ -1,6 +1,6 @@
 // Stand-in for the backend's database: companies and users in memory, loaded from seed.json;
 // the SQLite side's users in a real SQLite file in the data folder; saved layouts and their
-// pictures in memory.
+// pictures, and the quiz results in memory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -103,6 +103,18 @@ namespace StandIn.Server
         public List<string> oldPics { get; set; } = new List<string>();
     }
 
+    // A student's quiz result as the quiz posts it, after an answer or, final, at the end.
+    public class QuizResult
+    {
+        public string studentName { get; set; }
+        public int points { get; set; }
+        public int trueCount { get; set; }
+        public int falseCount { get; set; }
+        public string quizId { get; set; }
+        public string courseId { get; set; }
+        public bool final { get; set; }
+    }
+
     public class Store
     {
         class Seed
@@ -115,6 +127,7 @@ namespace StandIn.Server
             public List<CourseBoards> boards { get; set; }
             public List<string> avatarModels { get; set; }
             public List<Product> products { get; set; }
+            public Dictionary<string, JsonElement> quizzes { get; set; }
         }
 
         public readonly List<Company> Companies;
@@ -124,6 +137,8 @@ namespace StandIn.Server
         public readonly List<CourseBoards> Boards;
         public readonly List<string> AvatarModels;
         public readonly List<Product> Products;
+        public readonly Dictionary<string, JsonElement> Quizzes;
+        public readonly List<QuizResult> QuizResults = new List<QuizResult>();
         public readonly List<Layout> Layouts = new List<Layout>();
         public readonly Dictionary<string, byte[]> Pictures = new Dictionary<string, byte[]>();
         public readonly Dictionary<string, byte[]> Imaging = new Dictionary<string, byte[]>();
@@ -142,6 +157,7 @@ namespace StandIn.Server
                 Boards = seed.boards;
                 AvatarModels = seed.avatarModels;
                 Products = seed.products;
+                Quizzes = seed.quizzes;
                 Directory.CreateDirectory(dataFolder);
                 SqlitePath = Path.Combine(dataFolder, "SelbenixDB.db");
                 using (SqliteConnection db = Open())
