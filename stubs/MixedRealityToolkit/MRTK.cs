@@ -213,6 +213,10 @@ namespace Microsoft.MixedReality.Toolkit.Utilities.Solvers
         public SolverHandler SolverHandler { get { return GetComponent<SolverHandler>(); } }
     }
 
+    public class HandConstraintPalmUp : Solver
+    {
+    }
+
     public class Follow : Solver
     {
     }
@@ -234,6 +238,23 @@ namespace Microsoft.MixedReality.Toolkit.Input
         void Disable();
         void RegisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler);
         void UnregisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler);
+        HashSet<IMixedRealityController> DetectedControllers { get; }
+    }
+
+    public enum DeviceInputType { None, ThumbStick, ButtonPress }
+
+    public class MixedRealityInteractionMapping
+    {
+        public DeviceInputType InputType { get; set; }
+        public string Description { get; set; }
+        public bool BoolData { get; set; }
+        public Vector2 Vector2Data { get; set; }
+    }
+
+    public interface IMixedRealityController
+    {
+        Handedness ControllerHandedness { get; }
+        MixedRealityInteractionMapping[] Interactions { get; }
     }
 
     // Keeps the registered handlers; the device stand-in's input reaches them through it.
@@ -242,6 +263,9 @@ namespace Microsoft.MixedReality.Toolkit.Input
         internal readonly List<object> handlers = new List<object>();
 
         public bool IsEnabled { get; private set; } = true;
+
+        // No motion controller is detected here.
+        public HashSet<IMixedRealityController> DetectedControllers { get; } = new HashSet<IMixedRealityController>();
 
         public void Enable()
         {
@@ -348,6 +372,16 @@ namespace Microsoft.MixedReality.Toolkit.Input
     {
     }
 
+    public class InputEventData<T> : InputEventData
+    {
+        public T InputData { get; set; }
+    }
+
+    public interface IMixedRealityHandJointHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnHandJointsUpdated(InputEventData<IDictionary<TrackedHandJoint, MixedRealityPose>> eventData);
+    }
+
     public class MixedRealityPointerEventData : InputEventData
     {
         public int Count { get; set; }
@@ -444,15 +478,28 @@ namespace Microsoft.MixedReality.Toolkit.Input
     // Hand joints fed by the device stand-in; no hand is tracked until it sets one.
     public class HandJointService : IMixedRealityHandJointService
     {
-        // Stand-in only: the device stand-in holds a hand at a point (all its joints there), or
-        // lets it go (null).
-        public void Track(Handedness handedness, Vector3? position)
+        // Stand-in only: the device stand-in holds a hand at a point (all its joints there) with its
+        // finger curls (pinch, thumb, index, middle, ring, pinky; open if not given), and the hand
+        // joint handlers hear it; or lets it go (null).
+        public void Track(Handedness handedness, Vector3? position, float[] fingers = null)
         {
             foreach (TrackedHandJoint joint in Enum.GetValues(typeof(TrackedHandJoint)))
                 if (position.HasValue)
                     poses[(joint, handedness)] = new MixedRealityPose(position.Value, Quaternion.identity);
                 else
                     poses.Remove((joint, handedness));
+            string[] names = { "pinch", "thumb", "index", "middle", "ring", "pinky" };
+            for (int i = 0; i < names.Length; i++)
+                if (position.HasValue)
+                    HandPoseUtils.curls[(names[i], handedness)] = fingers != null && i < fingers.Length ? fingers[i] : 0f;
+                else
+                    HandPoseUtils.curls.Remove((names[i], handedness));
+            if (!position.HasValue)
+                return;
+            var e = new InputEventData<IDictionary<TrackedHandJoint, MixedRealityPose>> { Handedness = handedness };
+            e.InputData = poses.Where(p => p.Key.Item2 == handedness).ToDictionary(p => p.Key.Item1, p => p.Value);
+            foreach (IMixedRealityHandJointHandler h in ((MixedRealityInputSystem)CoreServices.InputSystem).handlers.OfType<IMixedRealityHandJointHandler>().ToArray())
+                h.OnHandJointsUpdated(e);
         }
 
         internal readonly Dictionary<(TrackedHandJoint, Handedness), MixedRealityPose> poses = new Dictionary<(TrackedHandJoint, Handedness), MixedRealityPose>();
