@@ -345,7 +345,8 @@ namespace Start
             return "head at " + Camera.main.transform.position;
         }
 
-        // A hand is held at a point, or let go.
+        // A hand is held at a point, its fingers curled as given (pinch, thumb, index, middle, ring,
+        // pinky, from 0 open to 1 closed), or let go.
         public static string Hand(string side, string values)
         {
             Handedness hand = string.Equals(side, "left", StringComparison.OrdinalIgnoreCase) ? Handedness.Left : Handedness.Right;
@@ -356,8 +357,8 @@ namespace Start
             }
             float[] v = Numbers(values);
             if (v.Length < 3)
-                return "hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off";
-            HandJointUtils.service.Track(hand, new Vector3(v[0], v[1], v[2]));
+                return "hand LEFT|RIGHT X Y Z [CURLS] | hand LEFT|RIGHT off";
+            HandJointUtils.service.Track(hand, new Vector3(v[0], v[1], v[2]), v.Skip(3).ToArray());
             return $"{hand} hand at {new Vector3(v[0], v[1], v[2])}";
         }
 

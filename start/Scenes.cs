@@ -31,7 +31,7 @@ namespace Start
             Add("Class 1", Class1);
             Add("Class1SinglePlayer", Class1SinglePlayer);
             Add("Meeting", OtherClassScene);
-            Add("Lansman", OtherClassScene);
+            Add("Lansman", Lansman);
             Add("AvatarCreatorWizard", AvatarCreatorWizard);
             Add("Plan Upgrade", PlanUpgrade);
             Add("CustomSceneDesigner", CustomSceneDesigner);
@@ -533,6 +533,7 @@ namespace Start
             AvatarPrefabs();
             ProductPrefabs();
             MrPrefabs();
+            LansmanPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;

@@ -90,6 +90,7 @@ namespace Start
                 gestures.animator = animator;
                 gestures.gestures = new List<GestureData>();
                 Set(gestures, "view", view);
+                LansmanPlayerParts(player, gestures);
                 return player;
             };
         }

@@ -66,20 +66,7 @@ namespace Program.Tests
         // A student accepted into the teacher's running lesson.
         static void StudentInClass()
         {
-            Player.Boot();
-            StandIn.Server.Lesson anatomy = StandIn.Server.ServerStandIn.Store.FindLesson("course-1");
-            anatomy.roomStatus = "active";
-            anatomy.roomPassword = "secret";
-            anatomy.photon_id = "room-1";
-            PhotonStandIn.CreateRemoteRoom("room-1", "teacher", "Lobby").CustomProperties["OriginalMasterNickname"] = "teacher";
-            Player.ToLessons("student@school.example", "student123");
-            Player.Press("Anatomy 101");
-            Player.Type("RoomPasswordInput", "secret");
-            Player.Press("CreateButton");
-            Assert.True(Player.InScene("Lobby"));
-            PhotonStandIn.Rpc("teacher", View("UserAcceptedStateManager"), "RPC_ReceiveIsUserAcceptedResult", "student", true,
-                UnityEngine.SceneManagement.SceneUtility.GetBuildIndexByScenePath("Class 1"));
-            Assert.True(Player.InScene("Class 1"));
+            Player.StudentAccepted("course-1", "Anatomy 101", "Class 1");
             Engine.Run(1f);
         }
 

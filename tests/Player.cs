@@ -91,14 +91,33 @@ namespace Program.Tests
         }
 
         // A teacher's lesson room, created with a password; the teacher waits in Lobby.
-        public static void TeacherOpensRoom()
+        public static void TeacherOpensRoom(string lesson = "Anatomy 101")
         {
             Boot();
             ToLessons("teacher@school.example", "teacher123");
-            Press("Anatomy 101");
+            Press(lesson);
             Type("RoomPasswordInput", "secret");
             Press("CreateButton");
             Assert.True(InScene("Lobby"));
+        }
+
+        // A student accepted into the teacher's running lesson, in the scene the teacher sends.
+        public static void StudentAccepted(string course, string lesson, string scene)
+        {
+            Boot();
+            StandIn.Server.Lesson running = ServerStandIn.Store.FindLesson(course);
+            running.roomStatus = "active";
+            running.roomPassword = "secret";
+            running.photon_id = "room-1";
+            PhotonStandIn.CreateRemoteRoom("room-1", "teacher", "Lobby").CustomProperties["OriginalMasterNickname"] = "teacher";
+            ToLessons("student@school.example", "student123");
+            Press(lesson);
+            Type("RoomPasswordInput", "secret");
+            Press("CreateButton");
+            Assert.True(InScene("Lobby"));
+            PhotonStandIn.Rpc("teacher", Device.Find("UserAcceptedStateManager").GetComponent<Photon.Pun.PhotonView>(), "RPC_ReceiveIsUserAcceptedResult", "student", true,
+                SceneUtility.GetBuildIndexByScenePath(scene));
+            Assert.True(InScene(scene));
         }
 
         // The teacher's class with one accepted student in it.

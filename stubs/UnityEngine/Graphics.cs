@@ -258,7 +258,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        readonly List<Vector3> points = new List<Vector3>();
+        List<Vector3> points = new List<Vector3>();
 
         public int positionCount { get { return points.Count; } set { while (points.Count < value) points.Add(Vector3.zero); while (points.Count > value) points.RemoveAt(points.Count - 1); } }
         public float startWidth { get; set; }

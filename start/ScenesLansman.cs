@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using Microsoft.MixedReality.Toolkit.Utilities;
+using Photon.Pun;
+using UnityEngine;
+using UnityStandIn;
+
+namespace Start
+{
+    // Area N: the presentation scene "Lansman": the podium, the seat groups for 10, 20 and 50
+    // attendees (each seat a chair that pushes a walking player back), the teleport points and
+    // pad, the room's walls, the stage's offset zone and the master's menu; the player's seating,
+    // laser and colliders.
+    public static partial class Scenes
+    {
+        static void LansmanPrefabs()
+        {
+            Engine.Prefabs["Laser"] = () =>
+            {
+                var laser = new GameObject("Laser");
+                laser.AddComponent<PhotonView>();
+                laser.AddComponent<LineRenderer>().positionCount = 2;
+                return laser;
+            };
+        }
+
+        // What the player prefab holds for the presentation: the seat freeze, the laser with its
+        // "Projection" gesture (index out, the other fingers curled; an open hand is nearer the
+        // "Pinch" and ends it), its body collider and the collider the stage's offset zone sees.
+        static void LansmanPlayerParts(GameObject player, YeniGestureDetection gestures)
+        {
+            player.tag = "Player";
+            BoxCollider body = player.AddComponent<BoxCollider>();
+            body.center = new Vector3(0f, 0.9f, 0f);
+            body.size = new Vector3(0.4f, 1.8f, 0.4f);
+            GameObject offset = player.GetComponent<IKTargetFollowVRRig>().lansmanOffsetActivator;
+            offset.tag = "OffsetTag";
+            offset.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
+            player.AddComponent<FreezeCharacterControl>();
+
+            gestures.gestures.Add(new GestureData { name = "Projection", thumbFingerCurl = 1f, middleFingerCurl = 1f, ringFingerCurl = 1f, pinkyFingerCurl = 1f });
+            gestures.gestures.Add(new GestureData { name = "Pinch", indexPinch = 1f, thumbFingerCurl = 0.5f, indexFingerCurl = 0.5f });
+            NetworkPinchLaser laser = player.AddComponent<NetworkPinchLaser>();
+            laser.laserPrefab = Resources.Load<GameObject>("Laser");
+            Set(laser, "handGesture", gestures);
+            Set(laser, "rightFingerTip", Child(player.transform, "RightFingerTip").transform);
+        }
+
+        static Transform Point(Transform parent, string name, Vector3 position, float yaw = 0f)
+        {
+            Transform point = (parent == null ? Root(name) : Child(parent, name)).transform;
+            point.SetPositionAndRotation(position, Quaternion.Euler(0f, yaw, 0f));
+            return point;
+        }
+
+        static BoxCollider Zone(string name, Vector3 position, Vector3 size)
+        {
+            BoxCollider box = Point(null, name, position).gameObject.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = size;
+            return box;
+        }
+
+        static void Lansman()
+        {
+            // The headset under its rig, with the collider and body the boundaries' triggers see.
+            GameObject cam = Child(Root("CameraRig").transform, "Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            cam.AddComponent<AudioListener>();
+            cam.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
+            cam.AddComponent<Rigidbody>().isKinematic = true;
+            ClassRoomParts();
+
+            Transform podium = Point(null, "PodiumOrigin", new Vector3(0f, 0f, 5f), 180f);
+            Zone("Stage", new Vector3(0f, 0.5f, 5f), new Vector3(6f, 1f, 2f)).gameObject.AddComponent<LansmanOffset>().offsetAmount = new Vector3(0f, 0.3f, 0f);
+            Set(Zone("PodiumTeleportPad", new Vector3(4f, 0f, 0f), new Vector3(1f, 2f, 1f)).gameObject.AddComponent<PodiumTeleport>(), "defaultPosition", podium);
+            Transform center = Point(null, "DefaultPoint", new Vector3(0f, 0f, 2f));
+            Vector3[] walls = { new Vector3(-6.5f, 0f, 0f), new Vector3(6.5f, 0f, 0f), new Vector3(0f, 0f, -8.5f), new Vector3(0f, 0f, 7.5f) };
+            for (int i = 0; i < walls.Length; i++)
+                Set(Zone("Boundary" + (i + 1), walls[i], i < 2 ? new Vector3(1f, 3f, 16f) : new Vector3(14f, 3f, 1f)).gameObject.AddComponent<BoundriesController>(), "defaultPosition", center);
+
+            TeleportController teleports = Root("TeleportPoints").AddComponent<TeleportController>();
+            teleports.teleportPoints = new List<Transform>
+            {
+                Point(teleports.transform, "TeleportPoint1", new Vector3(0f, 0f, 3f)),
+                Point(teleports.transform, "TeleportPoint2", new Vector3(-3f, 0f, -3f)),
+                Point(teleports.transform, "TeleportPoint3", new Vector3(3f, 0f, -3f))
+            };
+
+            // Rows of chairs facing the podium, a group for each conference size.
+            LansmanManager manager = Root("LansmanManager").AddComponent<LansmanManager>();
+            Set(manager, "chairCols", new List<Collider>());
+            Set(manager, "seats", new Transform[0]);
+            foreach (int size in new[] { 10, 20, 50 })
+            {
+                Transform group = Child(manager.transform, "Seats" + size).transform;
+                int columns = size == 50 ? 10 : 5;
+                for (int i = 0; i < size; i++)
+                {
+                    Transform seat = Point(group, "Seat" + (i + 1), new Vector3((i % columns - (columns - 1) / 2f) * 1f, 0f, -1f - i / columns));
+                    seat.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.6f, 1f, 0.6f);
+                    seat.gameObject.AddComponent<Rigidbody>();
+                    seat.gameObject.AddComponent<ChairBoundryController>();
+                }
+                Set(manager, "seats" + size + "Parent", group);
+            }
+
+            var sitting = new GameObject("SittingHandMenu");
+            sitting.SetActive(false);
+            SittingHandMenu seated = sitting.AddComponent<SittingHandMenu>();
+            Set(seated, "closePipButton", Clickable(sitting.transform, "ClosePipButton"));
+            Set(seated, "requestToSpeakButton", Clickable(sitting.transform, "SeatedRequestToSpeakButton"));
+            manager.sittingHandMenu = seated;
+
+            // The master's menu seats and frees the attendees; theirs steps through the teleport points.
+            GameObject menu = Root("LansmanMenu");
+            LansmanMenuButtonsAuthShow show = menu.AddComponent<LansmanMenuButtonsAuthShow>();
+            show.masterButton = Clickable(menu.transform, "FreezeToggleButton", manager.ToggleFreezeCharacter).gameObject;
+            show.normalButton = Clickable(menu.transform, "NextTeleportPointButton", teleports.IncrementAndTeleport).gameObject;
+            ActivateRoots();
+        }
+    }
+}
