@@ -91,6 +91,7 @@ namespace Start
                 gestures.gestures = new List<GestureData>();
                 Set(gestures, "view", view);
                 PipAvatarParts(player);
+                LansmanPlayerParts(player, gestures);
                 return player;
             };
         }
