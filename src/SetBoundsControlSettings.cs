@@ -1,5 +1,6 @@
 using Microsoft.MixedReality.Toolkit.UI;
 using Microsoft.MixedReality.Toolkit.UI.BoundsControl;
+using BoundsControlTypes = Microsoft.MixedReality.Toolkit.UI.BoundsControlTypes;
 using UnityEngine;
 
 /// <summary>

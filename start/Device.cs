@@ -17,7 +17,9 @@ namespace Start
     // The device stand-in: typed commands in place of the headset.
     //   press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | wait SECONDS | ls | quit
     //   head X Y Z [YAW] | hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off | move NAME X Y Z [YAW] | drag NAME TARGET
-    //   look NAME | touch X Y | touch up
+    //   look NAME | touch X Y | touch up | hand LEFT|RIGHT curl T I M R P [PINCH] | plane Y
+    //   controller LEFT|RIGHT stick X Y | controller LEFT|RIGHT X|Y|A|B|trigger|grip [VALUE] | controller LEFT|RIGHT off
+    //   mouse X Y | mouse down|up [right] | key KEYCODE [SECONDS]
     //   remote join NICK | remote leave NICK | remote room NAME MASTER SCENE | remote instantiate NICK PREFAB [X Y Z]
     //   remote rpc NICK OBJECT METHOD ARGS... | remote talk NICK on|off | remote sent
     public class Device
@@ -75,7 +77,7 @@ namespace Start
                 case "key":
                     if (Enum.TryParse(arg, true, out KeyCode key))
                     {
-                        Engine.PressKey(key);
+                        Engine.PressKey(key, float.IsNaN(Number(rest)) ? 0f : Number(rest));
                         Say("key " + key);
                     }
                     else
@@ -99,6 +101,15 @@ namespace Start
                 case "touch":
                     Say(Touch(arg, rest));
                     break;
+                case "controller":
+                    Say(Controller(arg, rest));
+                    break;
+                case "mouse":
+                    Say(Mouse(arg, rest));
+                    break;
+                case "plane":
+                    Say(float.IsNaN(Number(arg)) ? "plane Y" : $"plane at {arg} found by {UnityEngine.XR.ARFoundation.ARPlaneManager.Detect(Number(arg))} plane managers");
+                    break;
                 case "ls":
                     Say(List());
                     break;
@@ -117,7 +128,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z [YAW] | drag NAME TARGET | look NAME | touch X Y | touch up | wait SECONDS | ls | quit | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z [YAW] | drag NAME TARGET | look NAME | touch X Y | touch up | controller LEFT|RIGHT stick X Y|BUTTON [VALUE]|off | mouse X Y|down|up [right] | plane Y | wait SECONDS | ls | quit | remote ...");
                     break;
             }
         }
@@ -198,12 +209,18 @@ namespace Start
         public static string Press(string name)
         {
             GameObject go = name == null ? null : Find(name);
+            if (go == null && GUIStandIn.Shows(name))
+            {
+                GUIStandIn.Click(name);
+                return "pressed " + name;
+            }
             if (go == null)
                 return "nothing active named " + name;
             if (go.GetComponent<Interactable>() is Interactable interactable)
             {
                 if (!interactable.IsEnabled)
                     return name + " is disabled";
+                ((MixedRealityInputSystem)CoreServices.InputSystem).RaisePointerClicked(go);
                 interactable.TriggerOnClick();
             }
             else if (go.GetComponent<PressableButton>() is PressableButton pressable)
@@ -226,6 +243,11 @@ namespace Start
             else if (go.GetComponents<MonoBehaviour>().Any(m => m is IMixedRealityPointerHandler))
             {
                 ((MixedRealityInputSystem)CoreServices.InputSystem).RaisePointerClicked(go);
+                return "clicked " + name;
+            }
+            else if (go.GetComponents<MonoBehaviour>().OfType<UnityEngine.EventSystems.IPointerDownHandler>().FirstOrDefault() is UnityEngine.EventSystems.IPointerDownHandler down)
+            {
+                down.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
                 return "clicked " + name;
             }
             else if (go.GetComponent<Toggle>() is Toggle toggle)
@@ -335,6 +357,62 @@ namespace Start
             return $"finger at {x} {y}";
         }
 
+        static readonly string[] buttons = { "trigger", "grip", "x", "y", "a", "b" };
+        static readonly string[] paths = { "trigger", "grip", "primaryButton", "secondaryButton", "primaryButton", "secondaryButton" };
+
+        // A Quest controller: its stick held at X Y, a button pressed for a frame or held at a value
+        // (0 lets it go), or the controller put down. The MRTK and the Input System both see it.
+        public static string Controller(string side, string rest)
+        {
+            Handedness hand = string.Equals(side, "left", StringComparison.OrdinalIgnoreCase) ? Handedness.Left : Handedness.Right;
+            var input = (MixedRealityInputSystem)CoreServices.InputSystem;
+            string[] w = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            string control = w.Length > 0 ? w[0].ToLowerInvariant() : "";
+            float[] v = Numbers(w.Length > 1 ? w[1] : "");
+            string path = $"<XRController>{{{hand}Hand}}/";
+            int index = Array.IndexOf(buttons, control);
+            if (control == "off")
+            {
+                input.RemoveController(hand);
+                return hand + " controller put down";
+            }
+            if (control == "stick" && v.Length == 2)
+            {
+                input.Controller(hand).Interactions[0].Vector2Data = new Vector2(v[0], v[1]);
+                UnityEngine.InputSystem.InputAction.Feed(path + "primary2DAxis", new Vector2(v[0], v[1]));
+                return $"{hand} stick at {v[0]} {v[1]}";
+            }
+            if (index < 0 || (index >= 2 && (index < 4) != (hand == Handedness.Left)))
+                return "controller LEFT|RIGHT stick X Y | controller LEFT|RIGHT trigger|grip|X|Y (left)|A|B (right) [VALUE] | controller LEFT|RIGHT off";
+            MixedRealityInteractionMapping mapping = input.Controller(hand).Interactions[index < 2 ? index + 1 : 3 + index % 2];
+            if (v.Length == 0)
+            {
+                mapping.Press();
+                UnityEngine.InputSystem.InputAction.Feed(path + paths[index], 1f);
+                UnityEngine.InputSystem.InputAction.Feed(path + paths[index], 0f);
+                return $"{hand} {control} pressed";
+            }
+            mapping.BoolData = v[0] > 0.5f;
+            mapping.FloatData = v[0];
+            UnityEngine.InputSystem.InputAction.Feed(path + paths[index], v[0]);
+            return $"{hand} {control} at {v[0]}";
+        }
+
+        // The mouse moves to a screen point (pixels from the bottom left), or a button goes down or up.
+        public static string Mouse(string what, string rest)
+        {
+            int button = rest.Trim() == "right" ? 1 : 0;
+            if (what == "down" || what == "up")
+            {
+                Input.SetMouseButton(button, what == "down");
+                return $"mouse {(button == 1 ? "right" : "left")} {what}";
+            }
+            if (float.IsNaN(Number(what)) || float.IsNaN(Number(rest)))
+                return "mouse X Y | mouse down|up [right]";
+            Input.SetMouse(new Vector3(Number(what), Number(rest), 0f));
+            return $"mouse at {what} {rest}";
+        }
+
         // The headset moves to a point and turns to a heading.
         public static string Head(string values)
         {
@@ -354,9 +432,15 @@ namespace Start
                 HandJointUtils.service.Track(hand, null);
                 return hand + " hand off";
             }
+            if (values.Trim().StartsWith("curl"))
+            {
+                float[] curls = Numbers(values.Trim().Substring(4));
+                HandJointUtils.service.Curl(hand, curls);
+                return $"{hand} fingers curled {string.Join(" ", curls)}";
+            }
             float[] v = Numbers(values);
             if (v.Length < 3)
-                return "hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off";
+                return "hand LEFT|RIGHT X Y Z | hand LEFT|RIGHT off | hand LEFT|RIGHT curl T I M R P [PINCH]";
             HandJointUtils.service.Track(hand, new Vector3(v[0], v[1], v[2]));
             return $"{hand} hand at {new Vector3(v[0], v[1], v[2])}";
         }

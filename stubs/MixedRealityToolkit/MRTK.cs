@@ -1,6 +1,7 @@
 // Stand-in for the Mixed Reality Toolkit (MRTK 2): buttons that raise their events when the
 // device stand-in presses them, sliders it slides, the choice dialog, grid layout, solvers, hand
-// joints and the input system's handler registry.
+// joints, finger curls and controllers, the input system's handler registry, dwell and the
+// non-native keyboard.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,10 @@ namespace Microsoft.MixedReality.Toolkit
     }
 
     public class MixedRealityToolkitConfigurationProfile : ScriptableObject
+    {
+    }
+
+    public class ExperimentalAttribute : Attribute
     {
     }
 
@@ -99,6 +104,7 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
         public Vector3 Position { get; set; }
         public Quaternion Rotation { get; set; }
         public Vector3 Forward { get { return Rotation * Vector3.forward; } }
+        public Vector3 Up { get { return Rotation * Vector3.up; } }
     }
 
     public enum LayoutOrder { ColumnThenRow, RowThenColumn, Horizontal, Vertical }
@@ -217,6 +223,28 @@ namespace Microsoft.MixedReality.Toolkit.Utilities.Solvers
     {
     }
 
+    // Activates while a hand is tracked (the stand-in's hands count as palm up).
+    public class HandConstraint : Solver
+    {
+        bool active;
+
+        public UnityEvent OnHandActivate { get; set; } = new UnityEvent();
+        public UnityEvent OnHandDeactivate { get; set; } = new UnityEvent();
+
+        void Update()
+        {
+            bool tracked = HandJointUtils.service.IsHandTracked(Handedness.Any);
+            if (tracked == active)
+                return;
+            active = tracked;
+            (active ? OnHandActivate : OnHandDeactivate).Invoke();
+        }
+    }
+
+    public class HandConstraintPalmUp : HandConstraint
+    {
+    }
+
     public class Orbital : Solver
     {
     }
@@ -234,6 +262,8 @@ namespace Microsoft.MixedReality.Toolkit.Input
         void Disable();
         void RegisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler);
         void UnregisterHandler<T>(UnityEngine.EventSystems.IEventSystemHandler handler);
+        IEnumerable<IMixedRealityInputSource> DetectedInputSources { get; }
+        IEnumerable<IMixedRealityController> DetectedControllers { get; }
     }
 
     // Keeps the registered handlers; the device stand-in's input reaches them through it.
@@ -264,6 +294,40 @@ namespace Microsoft.MixedReality.Toolkit.Input
             handlers.Remove(handler);
         }
 
+        readonly Dictionary<Handedness, BaseController> controllers = new Dictionary<Handedness, BaseController>();
+        readonly GenericPointer gaze = new GenericPointer("Gaze Pointer");
+
+        // The gaze, whose pointer is on what `look` looked at, and each tracked hand with its ray.
+        public IEnumerable<IMixedRealityInputSource> DetectedInputSources
+        {
+            get { return new IMixedRealityInputSource[] { new BaseGenericInputSource("Gaze", InputSourceType.Head, gaze) }.Concat(HandJointUtils.service.Sources()); }
+        }
+
+        public IEnumerable<IMixedRealityController> DetectedControllers
+        {
+            get { return controllers.Values.ToArray(); }
+        }
+
+        // Stand-in only: the device stand-in's controller of that hand, picked up if it was not held.
+        public BaseController Controller(Handedness hand)
+        {
+            if (!controllers.TryGetValue(hand, out BaseController controller))
+                controllers[hand] = controller = new BaseController(hand);
+            return controller;
+        }
+
+        public void RemoveController(Handedness hand)
+        {
+            controllers.Remove(hand);
+        }
+
+        internal void RaiseHandJoints(Handedness hand, IDictionary<TrackedHandJoint, MixedRealityPose> joints)
+        {
+            var e = new InputEventData<IDictionary<TrackedHandJoint, MixedRealityPose>> { Handedness = hand, InputData = joints };
+            foreach (IMixedRealityHandJointHandler h in handlers.OfType<IMixedRealityHandJointHandler>().ToArray())
+                h.OnHandJointsUpdated(e);
+        }
+
         // Stand-in only: a keyword said to the device stand-in; returns how many handlers heard it.
         public int RaiseSpeechKeyword(string keyword)
         {
@@ -285,6 +349,7 @@ namespace Microsoft.MixedReality.Toolkit.Input
                 foreach (IMixedRealityFocusHandler h in focused.GetComponentsInParent<IMixedRealityFocusHandler>())
                     h.OnFocusExit(new FocusEventData());
             focused = target;
+            gaze.Details = new Microsoft.MixedReality.Toolkit.Physics.FocusDetails { Object = target, Point = target != null ? target.transform.position : Vector3.zero };
             if (target != null)
                 foreach (IMixedRealityFocusHandler h in target.GetComponentsInParent<IMixedRealityFocusHandler>())
                     h.OnFocusEnter(new FocusEventData());
@@ -348,6 +413,101 @@ namespace Microsoft.MixedReality.Toolkit.Input
     {
     }
 
+    public class InputEventData<T> : InputEventData
+    {
+        public T InputData { get; set; }
+    }
+
+    public interface IMixedRealityHandJointHandler : UnityEngine.EventSystems.IEventSystemHandler
+    {
+        void OnHandJointsUpdated(InputEventData<IDictionary<TrackedHandJoint, MixedRealityPose>> eventData);
+    }
+
+    public enum InputSourceType { Other, Hand, Controller, Head, Eyes, Voice }
+
+    public interface IMixedRealityInputSource
+    {
+        string SourceName { get; }
+        InputSourceType SourceType { get; }
+        IMixedRealityPointer[] Pointers { get; }
+    }
+
+    public class BaseGenericInputSource : IMixedRealityInputSource
+    {
+        public BaseGenericInputSource(string name, InputSourceType sourceType, params IMixedRealityPointer[] pointers)
+        {
+            SourceName = name;
+            SourceType = sourceType;
+            Pointers = pointers;
+        }
+
+        public string SourceName { get; private set; }
+        public InputSourceType SourceType { get; private set; }
+        public IMixedRealityPointer[] Pointers { get; private set; }
+    }
+
+    public enum DeviceInputType { None, ThumbStick, Trigger, GripPress, ButtonPress }
+
+    // One control of a controller: a stick's Vector2Data, a trigger's FloatData, a button's
+    // BoolData (pressed for one frame or held).
+    public class MixedRealityInteractionMapping
+    {
+        bool pressed;
+        int pressFrame = -1;
+
+        public MixedRealityInteractionMapping(string description, DeviceInputType inputType)
+        {
+            Description = description;
+            InputType = inputType;
+        }
+
+        public string Description { get; private set; }
+        public DeviceInputType InputType { get; private set; }
+        public Vector2 Vector2Data { get; set; }
+        public float FloatData { get; set; }
+
+        public bool BoolData
+        {
+            get { return pressed && (pressFrame < 0 || UnityStandIn.Engine.FrameCount <= pressFrame + 1); }
+            set { pressed = value; pressFrame = -1; }
+        }
+
+        // Stand-in only: the button is down during the next frame only.
+        public void Press()
+        {
+            pressed = true;
+            pressFrame = UnityStandIn.Engine.FrameCount;
+        }
+    }
+
+    public interface IMixedRealityController
+    {
+        Handedness ControllerHandedness { get; }
+        MixedRealityInteractionMapping[] Interactions { get; }
+    }
+
+    // A Quest touch controller: its stick, trigger, grip and two face buttons (A and B on the
+    // right, X and Y on the left).
+    public class BaseController : IMixedRealityController
+    {
+        public BaseController(Handedness handedness)
+        {
+            ControllerHandedness = handedness;
+            bool left = handedness == Handedness.Left;
+            Interactions = new[]
+            {
+                new MixedRealityInteractionMapping("Thumbstick", DeviceInputType.ThumbStick),
+                new MixedRealityInteractionMapping("Trigger", DeviceInputType.Trigger),
+                new MixedRealityInteractionMapping("Grip Press", DeviceInputType.GripPress),
+                new MixedRealityInteractionMapping(left ? "Button.Three Press" : "Button.One Press", DeviceInputType.ButtonPress),
+                new MixedRealityInteractionMapping(left ? "Button.Four Press" : "Button.Two Press", DeviceInputType.ButtonPress)
+            };
+        }
+
+        public Handedness ControllerHandedness { get; private set; }
+        public MixedRealityInteractionMapping[] Interactions { get; private set; }
+    }
+
     public class MixedRealityPointerEventData : InputEventData
     {
         public int Count { get; set; }
@@ -356,7 +516,45 @@ namespace Microsoft.MixedReality.Toolkit.Input
 
     public interface IMixedRealityPointer
     {
+        string PointerName { get; }
         IPointerResult Result { get; }
+    }
+
+    public class GenericPointer : IMixedRealityPointer, IPointerResult
+    {
+        public GenericPointer(string pointerName)
+        {
+            PointerName = pointerName;
+        }
+
+        public string PointerName { get; private set; }
+        public IPointerResult Result { get { return this; } }
+        public Microsoft.MixedReality.Toolkit.Physics.FocusDetails Details { get; set; }
+    }
+
+    // A hand's ray, from the hand away from the head.
+    public class LinePointer : MonoBehaviour, IMixedRealityPointer, IPointerResult
+    {
+        public Handedness Handedness { get; set; }
+        public bool IsActive { get; set; } = true;
+        public bool IsInteractionEnabled { get { return IsActive && isActiveAndEnabled; } }
+        public Vector3 Position { get { return transform.position; } }
+        public Quaternion Rotation { get { return transform.rotation; } }
+        public string PointerName { get { return name; } }
+        public IPointerResult Result { get { return this; } }
+        public Microsoft.MixedReality.Toolkit.Physics.FocusDetails Details { get; set; }
+    }
+
+    public static class PointerUtils
+    {
+        public static T GetPointer<T>(Handedness handedness) where T : class, IMixedRealityPointer
+        {
+            foreach (IMixedRealityInputSource source in CoreServices.InputSystem.DetectedInputSources)
+                foreach (IMixedRealityPointer pointer in source.Pointers)
+                    if (pointer is T found && (!(pointer is LinePointer line) || (line.Handedness & handedness) != 0))
+                        return found;
+            return null;
+        }
     }
 
     public interface IPointerResult
@@ -388,6 +586,7 @@ namespace Microsoft.MixedReality.Toolkit.Input
             cursor.transform.SetPositionAndRotation(details.Point, Quaternion.LookRotation(details.Normal));
         }
 
+        public string PointerName { get { return "Hand Ray"; } }
         public IPointerResult Result { get { return this; } }
         public Microsoft.MixedReality.Toolkit.Physics.FocusDetails Details { get; private set; }
     }
@@ -444,8 +643,12 @@ namespace Microsoft.MixedReality.Toolkit.Input
     // Hand joints fed by the device stand-in; no hand is tracked until it sets one.
     public class HandJointService : IMixedRealityHandJointService
     {
-        // Stand-in only: the device stand-in holds a hand at a point (all its joints there), or
-        // lets it go (null).
+        static readonly string[] fingers = { "thumb", "index", "middle", "ring", "pinky" };
+        static readonly TrackedHandJoint[] tips = { TrackedHandJoint.ThumbTip, TrackedHandJoint.IndexTip, TrackedHandJoint.MiddleTip, TrackedHandJoint.RingTip, TrackedHandJoint.PinkyTip };
+        readonly Dictionary<Handedness, LinePointer> rays = new Dictionary<Handedness, LinePointer>();
+
+        // Stand-in only: the device stand-in holds a hand at a point (its joints there, each
+        // fingertip 8 cm up when straight, 3 cm forward when curled), or lets it go (null).
         public void Track(Handedness handedness, Vector3? position)
         {
             foreach (TrackedHandJoint joint in Enum.GetValues(typeof(TrackedHandJoint)))
@@ -453,6 +656,44 @@ namespace Microsoft.MixedReality.Toolkit.Input
                     poses[(joint, handedness)] = new MixedRealityPose(position.Value, Quaternion.identity);
                 else
                     poses.Remove((joint, handedness));
+            if (!position.HasValue)
+                return;
+            for (int i = 0; i < tips.Length; i++)
+            {
+                HandPoseUtils.curls.TryGetValue((fingers[i], handedness), out float curl);
+                poses[(tips[i], handedness)] = new MixedRealityPose(position.Value + Vector3.Lerp(Vector3.up * 0.08f, Vector3.forward * 0.03f, curl), Quaternion.identity);
+            }
+            ((MixedRealityInputSystem)CoreServices.InputSystem).RaiseHandJoints(handedness, poses.Where(p => p.Key.Item2 == handedness).ToDictionary(p => p.Key.Item1, p => p.Value));
+        }
+
+        // Stand-in only: the fingers' curls (thumb, index, middle, ring, pinky, from 0 straight to
+        // 1 curled) and the index pinch.
+        public void Curl(Handedness handedness, float[] values)
+        {
+            for (int i = 0; i < values.Length && i < 6; i++)
+                HandPoseUtils.curls[(i < 5 ? fingers[i] : "pinch", handedness)] = values[i];
+            if (IsHandTracked(handedness))
+                Track(handedness, poses[(TrackedHandJoint.Wrist, handedness)].Position);
+        }
+
+        // Each tracked hand as an input source with its ray, from the hand away from the head.
+        internal IEnumerable<IMixedRealityInputSource> Sources()
+        {
+            foreach (Handedness hand in new[] { Handedness.Left, Handedness.Right })
+            {
+                if (!HandJointUtils.TryGetJointPose(TrackedHandJoint.IndexKnuckle, hand, out MixedRealityPose knuckle))
+                    continue;
+                if (!rays.TryGetValue(hand, out LinePointer ray) || ray == null)
+                {
+                    var go = new GameObject(hand + " Hand Ray");
+                    Object.DontDestroyOnLoad(go);
+                    rays[hand] = ray = go.AddComponent<LinePointer>();
+                    ray.Handedness = hand;
+                }
+                Vector3 head = Camera.main != null ? Camera.main.transform.position : Vector3.zero;
+                ray.transform.SetPositionAndRotation(knuckle.Position, knuckle.Position == head ? Quaternion.identity : Quaternion.LookRotation(knuckle.Position - head));
+                yield return new BaseGenericInputSource(hand + " Hand", InputSourceType.Hand, ray);
+            }
         }
 
         internal readonly Dictionary<(TrackedHandJoint, Handedness), MixedRealityPose> poses = new Dictionary<(TrackedHandJoint, Handedness), MixedRealityPose>();
@@ -705,6 +946,11 @@ namespace Microsoft.MixedReality.Toolkit.UI.BoundsControlTypes
     public enum BoundsControlActivationType { ActivateOnStart, ActivateByProximity, ActivateByPointer, ActivateByProximityAndPointer, ActivateManually }
 
     public enum BoundsCalculationMethod { RendererOverCollider, ColliderOverRenderer, ColliderOnly, RendererOnly }
+}
+
+namespace Microsoft.MixedReality.Toolkit.UI.BoundsControl
+{
+    using Microsoft.MixedReality.Toolkit.UI.BoundsControlTypes;
 
     public class ProximityEffectConfiguration
     {
@@ -729,11 +975,6 @@ namespace Microsoft.MixedReality.Toolkit.UI.BoundsControlTypes
     {
         public Material BoxMaterial { get; set; }
     }
-}
-
-namespace Microsoft.MixedReality.Toolkit.UI.BoundsControl
-{
-    using Microsoft.MixedReality.Toolkit.UI.BoundsControlTypes;
 
     public class BoundsControl : MonoBehaviour
     {
@@ -745,18 +986,137 @@ namespace Microsoft.MixedReality.Toolkit.UI.BoundsControl
         public HandlesConfiguration ScaleHandlesConfig { get; } = new HandlesConfiguration();
         public HandlesConfiguration RotationHandlesConfig { get; } = new HandlesConfiguration();
         public BoxDisplayConfiguration BoxDisplayConfig { get; } = new BoxDisplayConfiguration();
+
+        // Nothing is drawn here, so there is no box to recompute.
+        public void UpdateBounds()
+        {
+        }
     }
 }
 
 namespace Microsoft.MixedReality.Toolkit.Experimental.UI
 {
+    public class MRTKTMPInputField : TMPro.TMP_InputField
+    {
+    }
+
+    // The keyboard's own field carries what is typed on it; Enter submits and closes it.
     public class NonNativeKeyboard : MonoBehaviour
     {
         public static NonNativeKeyboard Instance { get; private set; }
 
+        public TMPro.TMP_InputField InputField;
+        public event Action<string> OnTextUpdated;
+        public event EventHandler OnTextSubmitted;
+        public event EventHandler OnClosed;
+
         void Awake()
         {
             Instance = this;
+            if (InputField != null)
+                InputField.onValueChanged.AddListener(text => OnTextUpdated?.Invoke(text));
+        }
+
+        public void PresentKeyboard()
+        {
+            gameObject.SetActive(true);
+        }
+
+        public void PresentKeyboard(string startText)
+        {
+            PresentKeyboard();
+            InputField.text = startText;
+        }
+
+        public void Enter()
+        {
+            OnTextSubmitted?.Invoke(this, EventArgs.Empty);
+            Close();
+        }
+
+        public void Close()
+        {
+            OnClosed?.Invoke(this, EventArgs.Empty);
+            gameObject.SetActive(false);
+        }
+    }
+}
+
+namespace Microsoft.MixedReality.Toolkit.Dwell
+{
+    public class DwellUnityEvent : UnityEvent<IMixedRealityPointer>
+    {
+    }
+
+    // Dwelling: while focus stays on the object its progress fills over TimeToCompleteDwell
+    // seconds, then it completes; focus leaving cancels it.
+    public class DwellHandler : MonoBehaviour, IMixedRealityFocusHandler
+    {
+        float started = -1f;
+
+        public float TimeToCompleteDwell { get; set; } = 2f;
+        public float DwellProgress { get; private set; }
+        public DwellUnityEvent DwellStarted { get; set; } = new DwellUnityEvent();
+        public DwellUnityEvent DwellCompleted { get; set; } = new DwellUnityEvent();
+        public DwellUnityEvent DwellCanceled { get; set; } = new DwellUnityEvent();
+
+        public void OnFocusEnter(FocusEventData eventData)
+        {
+            started = Time.time;
+            DwellStarted.Invoke(null);
+        }
+
+        public void OnFocusExit(FocusEventData eventData)
+        {
+            if (started >= 0f)
+                DwellCanceled.Invoke(null);
+            started = -1f;
+            DwellProgress = 0f;
+        }
+
+        void Update()
+        {
+            if (started < 0f)
+                return;
+            DwellProgress = Mathf.Clamp01((Time.time - started) / TimeToCompleteDwell);
+            if (DwellProgress < 1f)
+                return;
+            started = -1f;
+            DwellCompleted.Invoke(null);
+        }
+    }
+
+    // MRTK's dwell example base: a progress image and the dwell events it answers.
+    public class BaseDwellSample : MonoBehaviour
+    {
+        [SerializeField]
+        protected UnityEngine.UI.Image dwellVisualImage = null;
+        protected DwellHandler DwellHandler;
+        protected bool isDwelling;
+
+        protected virtual void Awake()
+        {
+            DwellHandler = GetComponent<DwellHandler>();
+        }
+
+        public virtual void DwellStarted(IMixedRealityPointer pointer)
+        {
+            isDwelling = true;
+        }
+
+        public virtual void DwellCanceled(IMixedRealityPointer pointer)
+        {
+            isDwelling = false;
+        }
+
+        public virtual void DwellCompleted(IMixedRealityPointer pointer)
+        {
+            isDwelling = false;
+            ButtonExecute();
+        }
+
+        public virtual void ButtonExecute()
+        {
         }
     }
 }

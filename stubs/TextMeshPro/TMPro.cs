@@ -8,7 +8,7 @@ using UnityEngine.UI;
 namespace TMPro
 {
 
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
+    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, Strikethrough = 64 }
 
     public class TMP_Text : MaskableGraphic
     {

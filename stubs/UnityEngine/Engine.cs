@@ -50,6 +50,7 @@ namespace UnityStandIn
         internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
+        static readonly Dictionary<KeyCode, float> keyHolds = new Dictionary<KeyCode, float>();
         static readonly HashSet<KeyCode> pressQueue = new HashSet<KeyCode>();
 
         class Routine
@@ -70,10 +71,11 @@ namespace UnityStandIn
             public float repeat;
         }
 
-        // Presses a key for one frame: GetKeyDown is true during the next frame.
-        public static void PressKey(KeyCode key)
+        // Presses a key for one frame, or holds it for some seconds: GetKeyDown is true during the next frame.
+        public static void PressKey(KeyCode key, float seconds = 0f)
         {
             pressQueue.Add(key);
+            keyHolds[key] = TimeNow + seconds;
         }
 
         public static void Log(string message)
@@ -113,6 +115,7 @@ namespace UnityStandIn
             QuitRequested = false;
             TimeNow = 0f;
             FrameCount = 0;
+            keyHolds.Clear();
             ActiveSceneHandle = 0;
             SceneManager.ClearEvents();
             Physics.Reset();
@@ -130,6 +133,7 @@ namespace UnityStandIn
             keysDown.UnionWith(pressQueue);
             keysHeld.Clear();
             keysHeld.UnionWith(pressQueue);
+            keysHeld.UnionWith(keyHolds.Where(h => h.Value > TimeNow + 1e-4f).Select(h => h.Key));
             pressQueue.Clear();
             for (int n = posted.Count; n > 0 && posted.TryDequeue(out Action action); n--)
                 action();
@@ -154,6 +158,10 @@ namespace UnityStandIn
             foreach (MonoBehaviour mb in Live())
                 if (started.Contains(mb))
                     Call(mb, "LateUpdate");
+            GUIStandIn.BeginFrame();
+            foreach (MonoBehaviour mb in Live())
+                if (started.Contains(mb))
+                    Call(mb, "OnGUI");
             TrailRenderer.Step();
             FlushDestroys();
             while (pendingLoads.Count > 0)

@@ -1,5 +1,47 @@
-// Stand-in for Unity's immediate-mode GUI and Gizmos: nothing is drawn, no IMGUI button is
-// ever clicked, and the engine stand-in does not call OnGUI or OnDrawGizmos.
+// Stand-in for Unity's immediate-mode GUI and Gizmos: nothing is drawn; the engine stand-in
+// calls OnGUI each frame (not OnDrawGizmos), and an IMGUI button is clicked when the device
+// stand-in presses its label.
+using System.Collections.Generic;
+using UnityStandIn;
+
+namespace UnityStandIn
+{
+    public static class GUIStandIn
+    {
+        static readonly HashSet<string> drawn = new HashSet<string>();
+        static readonly HashSet<string> shown = new HashSet<string>();
+        static string clicked;
+
+        // The buttons the last OnGUI pass drew.
+        public static bool Shows(string label)
+        {
+            return shown.Contains(label);
+        }
+
+        // The next OnGUI pass sees the button of that label clicked.
+        public static void Click(string label)
+        {
+            clicked = label;
+        }
+
+        internal static void BeginFrame()
+        {
+            shown.Clear();
+            shown.UnionWith(drawn);
+            drawn.Clear();
+        }
+
+        internal static bool Button(string label)
+        {
+            drawn.Add(label);
+            if (clicked != label)
+                return false;
+            clicked = null;
+            return true;
+        }
+    }
+}
+
 namespace UnityEngine
 {
     public sealed class GUILayoutOption
@@ -13,7 +55,7 @@ namespace UnityEngine
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
         public static void Label(string text, params GUILayoutOption[] options) { }
-        public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+        public static bool Button(string text, params GUILayoutOption[] options) { return GUIStandIn.Button(text); }
         public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return text; }
         public static string TextField(string text, params GUILayoutOption[] options) { return text; }
         public static void Space(float pixels) { }
@@ -25,7 +67,7 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
         public static void Label(Rect position, string text) { }
-        public static bool Button(Rect position, string text) { return false; }
+        public static bool Button(Rect position, string text) { return GUIStandIn.Button(text); }
     }
 
     public static class Gizmos

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Input: keys pressed by the device stand-in (`key KEYCODE`) are down
-// for one frame; one finger touched by the device stand-in (`touch X Y`, `touch up`); no mouse or axes.
+// for one frame or held; one finger touched by the device stand-in (`touch X Y`, `touch up`); the
+// mouse it moves and clicks (`mouse ...`), whose motion the Mouse X and Mouse Y axes give.
 using UnityStandIn;
 
 namespace UnityEngine
@@ -31,11 +32,39 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) { return Engine.keysUp.Contains(key) && !Engine.keysHeld.Contains(key); }
         public static bool GetKeyDown(string key) { return System.Enum.TryParse(key, true, out KeyCode k) && GetKeyDown(k); }
         public static bool GetKey(string key) { return System.Enum.TryParse(key, true, out KeyCode k) && GetKey(k); }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static float GetAxis(string name) { return 0f; }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        public static bool GetMouseButtonDown(int button) { return buttons[button] && Engine.FrameCount == buttonFrames[button] + 1; }
+        public static bool GetMouseButton(int button) { return buttons[button]; }
+        public static bool GetMouseButtonUp(int button) { return !buttons[button] && Engine.FrameCount == buttonFrames[button] + 1; }
+        public static Vector3 mousePosition { get { return mouse; } }
+
+        // Mouse X and Y: the pointer's motion of the last frame, at the input manager's 0.1 a pixel.
+        public static float GetAxis(string name)
+        {
+            if (Engine.FrameCount != mouseFrame + 1)
+                return 0f;
+            return name == "Mouse X" ? mouseDelta.x * 0.1f : name == "Mouse Y" ? mouseDelta.y * 0.1f : 0f;
+        }
+
+        static readonly bool[] buttons = new bool[3];
+        static readonly int[] buttonFrames = { -2, -2, -2 };
+        static Vector3 mouse;
+        static Vector3 mouseDelta;
+        static int mouseFrame = -2;
+
+        // Stand-in only: the mouse moves to a screen point, or a button goes down or up; the next
+        // frame sees it.
+        public static void SetMouse(Vector3 position)
+        {
+            mouseDelta = position - mouse;
+            mouse = position;
+            mouseFrame = Engine.FrameCount;
+        }
+
+        public static void SetMouseButton(int button, bool down)
+        {
+            buttons[button] = down;
+            buttonFrames[button] = Engine.FrameCount;
+        }
         public static int touchCount { get { return touching || Engine.FrameCount == touchFrame + 1 ? 1 : 0; } }
 
         public static Touch GetTouch(int index)

@@ -37,7 +37,7 @@ namespace UnityEngine
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
     }
 
-    public enum RuntimePlatform { WindowsPlayer, WindowsEditor, OSXPlayer, LinuxPlayer, Android, IPhonePlayer, WebGLPlayer, WSAPlayerX64, WSAPlayerARM }
+    public enum RuntimePlatform { WindowsPlayer, WindowsEditor, OSXPlayer, LinuxPlayer, Android, IPhonePlayer, WebGLPlayer, WSAPlayerX86, WSAPlayerX64, WSAPlayerARM, PS4, XboxOne }
 
     [Flags]
     public enum UserAuthorization { WebCam = 1, Microphone = 2 }
@@ -72,7 +72,8 @@ namespace UnityEngine
             return Path.Combine(AppContext.BaseDirectory, "src");
         }
 
-        public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
+        // The start sets the build's platform (stand-in only setter).
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static string version { get { return "1.0"; } }
