@@ -30,6 +30,10 @@ public class XRFloorSelector : MonoBehaviour
 
     void OnPlanesChanged(ARPlanesChangedEventArgs args)
     {
+        if (floorSet || args.added.Count == 0)
+            return;
+        SetFloorToPlane(args.added[0]);
+        floorSet = true;
     }
 
     /// <summary>

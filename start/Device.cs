@@ -218,7 +218,7 @@ namespace Start
                 return "nothing active named " + name;
             if (go.GetComponent<Interactable>() is Interactable interactable)
             {
-                if (!interactable.IsEnabled)
+                if (!interactable.IsEnabled || !interactable.enabled)
                     return name + " is disabled";
                 ((MixedRealityInputSystem)CoreServices.InputSystem).RaisePointerClicked(go);
                 interactable.TriggerOnClick();

@@ -131,6 +131,7 @@ namespace Start
         {
             GlobalVariables globals = Root("GlobalVariables").AddComponent<GlobalVariables>();
             globals.isServerless = serverless;
+            Build(globals);
             globals.loadingGUI = Child(globals.transform, "LoadingGUI", false);
             globals.gameObject.AddComponent<AccountLogout>();
             Root("AccountLoginStateTracker").AddComponent<AccountLoginStateTracker>();
@@ -239,6 +240,7 @@ namespace Start
             Button(oldRegister.transform, "SaveRepasswordButton", oldRegister.SaveRepassword);
             Button(oldRegister.transform, "SaveRegisterButton", oldRegister.SaveRegister);
 
+            LoginXr(login, oldLogin);
             ActivateRoots();
         }
 
@@ -268,7 +270,7 @@ namespace Start
             GameObject mrtk3 = Root("MRTK3Components");
             mrtk3.AddComponent<MRTK3ComponentManager>();
             mrtk3.AddComponent<SceneLoader>();
-            Child(mrtk3.transform, "NonNativeKeyboard", false).AddComponent<Microsoft.MixedReality.Toolkit.Experimental.UI.NonNativeKeyboard>();
+            Keyboard(mrtk3.transform);
 
             DialogExampleController dialogs = Dialogs("DialogExampleController", "DialogExampleControllerTag");
             DialogExampleController sessionDialogs = Dialogs("DialogExampleController2", "DialogExampleControllerTag2");
@@ -371,6 +373,7 @@ namespace Start
             entry.translationEntries.Add(new LocalizedTextManager.LanguageEntry { languageCode = "tr", translation = "Hoş geldiniz" });
             texts.localizedTexts.Add(entry);
             Clickable(language.transform, "LanguageButton", texts.ToggleLanguage);
+            HubXr(menu);
 
             ActivateRoots();
         }
@@ -412,6 +415,7 @@ namespace Start
             gate.handMenuQuizButton = Clickable(gate.objectCollection.transform, "HandMenuQuizButton").gameObject;
             gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
+            QuestHandMenu(menu);
             ClassRoomParts();
             GptBoard();
             ClassBoards(ClassDrawing());
@@ -477,6 +481,7 @@ namespace Start
             GameObject board = Root("SharedBoard");
             board.AddComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Request;
             board.AddComponent<PhotonView_TransferOwnership>();
+            ClassXr();
         }
 
         // Shown after a connection drop: it leaves any room and reconnects to the master server.
@@ -533,6 +538,7 @@ namespace Start
             AvatarPrefabs();
             ProductPrefabs();
             MrPrefabs();
+            XrPrefabs();
             Engine.Prefabs["LessonButton"] = () =>
             {
                 GameObject button = Clickable(null, "LessonButton").gameObject;
@@ -605,6 +611,7 @@ namespace Start
             rooms.passwordContainer = Child(lessons.transform, "PasswordBar", false);
             rooms.roomNameText = Child<TextMeshPro>(rooms.passwordContainer.transform, "RoomNameText");
             rooms.passwordInput = Field(rooms.passwordContainer.transform, "RoomPasswordInput");
+            LessonKeyboard(rooms.passwordInput);
             rooms.createButton = Clickable(rooms.passwordContainer.transform, "CreateButton").gameObject;
             rooms.createButton.AddComponent<PressableButtonHoloLens2>();
             Child<TextMeshPro>(rooms.createButton.transform, "CreateButtonText");

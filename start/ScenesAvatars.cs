@@ -88,7 +88,7 @@ namespace Start
 
                 YeniGestureDetection gestures = player.AddComponent<YeniGestureDetection>();
                 gestures.animator = animator;
-                gestures.gestures = new List<GestureData>();
+                gestures.gestures = Gestures();
                 Set(gestures, "view", view);
                 return player;
             };

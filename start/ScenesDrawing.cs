@@ -49,6 +49,7 @@ namespace Start
 
             GameObject tools = Root("DrawingTools");
             Clickable(tools.transform, "ChalkboardModeButton", brush.ChangeChalkboardMode);
+            Clickable(tools.transform, "PaintModeButton", brush.ChangePaintMode);
             Clickable(tools.transform, "DeleteAllBrushesButton", brush.DeleteAllBrushes);
             EraserController eraser = Root("Eraser").AddComponent<EraserController>();
             eraser.transform.position = new Vector3(0f, 0f, 1.5f);

@@ -152,7 +152,8 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
 {
     using Microsoft.MixedReality.Toolkit.Input;
 
-    // Finger curls in 0 (open) to 1 (closed); no hand is tracked unless the device stand-in sets one.
+    // Finger curls in 0 (open) to 1 (closed) of the tracked hands; no hand is tracked unless the
+    // device stand-in sets one.
     public static class HandPoseUtils
     {
         internal static readonly Dictionary<(string, Handedness), float> curls = new Dictionary<(string, Handedness), float>();
@@ -160,7 +161,7 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
         static float Curl(string finger, Handedness hand)
         {
             foreach (var c in curls)
-                if (c.Key.Item1 == finger && (c.Key.Item2 & hand) != 0)
+                if (c.Key.Item1 == finger && (c.Key.Item2 & hand) != 0 && HandJointUtils.service.IsHandTracked(c.Key.Item2))
                     return c.Value;
             return 0f;
         }
