@@ -37,8 +37,6 @@ namespace Start
             offset.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
             player.AddComponent<FreezeCharacterControl>();
 
-            gestures.gestures.Add(new GestureData { name = "Projection", thumbFingerCurl = 1f, middleFingerCurl = 1f, ringFingerCurl = 1f, pinkyFingerCurl = 1f });
-            gestures.gestures.Add(new GestureData { name = "Pinch", indexPinch = 1f, thumbFingerCurl = 0.5f, indexFingerCurl = 0.5f });
             NetworkPinchLaser laser = player.AddComponent<NetworkPinchLaser>();
             laser.laserPrefab = Resources.Load<GameObject>("Laser");
             Set(laser, "handGesture", gestures);
@@ -69,6 +67,7 @@ namespace Start
             cam.AddComponent<AudioListener>();
             cam.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
             cam.AddComponent<Rigidbody>().isKinematic = true;
+            ActivateRoots();
             ClassRoomParts();
 
             Transform podium = Point(null, "PodiumOrigin", new Vector3(0f, 0f, 5f), 180f);

@@ -55,7 +55,7 @@ namespace Start
             foreach (VolumeRotateButton button in rotate.GetComponentsInChildren<VolumeRotateButton>(true))
                 button.isClassRoom = true;
 
-            foreach (var (name, x) in new[] { ("SkullModel", -1f), ("HeartModel", -1.6f) })
+            foreach (var (name, x) in new[] { ("SkullModel", 1f), ("HeartModel", 1.6f) })
             {
                 GameObject model = Root(name);
                 model.transform.position = new Vector3(x, 1f, 1f);

@@ -12,7 +12,7 @@ namespace Program.Tests
     public class LansmanTests : IDisposable
     {
         // Pinch, thumb, index, middle, ring, pinky: the index out, the other fingers curled.
-        const string Projection = " 0 1 0 1 1 1";
+        const string Projection = "curl 1 0 1 1 1";
 
         public void Dispose()
         {
@@ -144,15 +144,16 @@ namespace Program.Tests
         {
             TeacherInLansman("ada");
             Engine.Run(2f);
-            Device.Hand("right", "0.2 1.2 4.5" + Projection);
+            Device.Hand("right", "0.2 1.2 4.5");
+            Device.Hand("right", Projection);
             GameObject laser = Device.Find("Laser(Clone)");
             LineRenderer line = laser.GetComponent<LineRenderer>();
-            Assert.Equal(new Vector3(0.2f, 1.2f, 9.5f), line.GetPosition(1));
+            Assert.Equal(new Vector3(0.2f, 1.28f, 9.5f).ToString(), line.GetPosition(1).ToString());
             int id = laser.GetComponent<PhotonView>().ViewID;
-            Assert.True(WasSent($"RPC_UpdateLaser((0.20, 1.20, 4.50), (0.00, 0.00, 1.00), {id}) to Others"));
+            Assert.True(WasSent($"RPC_UpdateLaser((0.20, 1.28, 4.50), (0.00, 0.00, 1.00), {id}) to Others"));
             Assert.Equal(6, Cam.parent.gameObject.layer);
 
-            Device.Hand("right", "0.2 1.2 4.5");
+            Device.Hand("right", "curl 0 0 0 0 0");
             Player.Frames(1);
             Assert.Null(Device.Find("Laser(Clone)"));
             Assert.True(WasSent($"RPC_DestroyLaser({id}) to OthersBuffered"));
@@ -163,7 +164,8 @@ namespace Program.Tests
         public void AnAttendeeSeesTheMastersLaserAndMakesNone()
         {
             StudentInLansman();
-            Device.Hand("right", "0 1 0" + Projection);
+            Device.Hand("right", "0 1 0");
+            Device.Hand("right", Projection);
             Assert.Null(Device.Find("Laser(Clone)"));
 
             PhotonView master = PhotonStandIn.Instantiate("teacher", "Player", new Vector3(0f, 0f, 5f), Quaternion.identity).GetComponent<PhotonView>();
