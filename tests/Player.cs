@@ -91,9 +91,11 @@ namespace Program.Tests
         }
 
         // A teacher's lesson room, created with a password; the teacher waits in Lobby.
-        public static void TeacherOpensRoom(string lesson = "Anatomy 101")
+        public static void TeacherOpensRoom(string lesson = "Anatomy 101", bool demo = false)
         {
             Boot();
+            if (demo)
+                Press("DemoButton");
             ToLessons("teacher@school.example", "teacher123");
             Press(lesson);
             Type("RoomPasswordInput", "secret");

@@ -90,13 +90,7 @@ namespace Program.Tests
         [Fact]
         public void DemoModeListsTheDemoServersObjects()
         {
-            Player.Boot();
-            Player.Press("DemoButton");
-            Player.ToLessons("teacher@school.example", "teacher123");
-            Player.Press("Anatomy 101");
-            Player.Type("RoomPasswordInput", "secret");
-            Player.Press("CreateButton");
-            Assert.True(Player.InScene("Lobby"));
+            Player.TeacherOpensRoom(demo: true);
             PhotonStandIn.Join("ada");
             Player.Press("GoClassButton");
             Assert.True(Player.InScene("Class 1"));
