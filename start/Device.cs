@@ -203,7 +203,7 @@ namespace Start
         {
             return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy)
                 ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<ButtonConfigHelper>()?.MainLabelText == name)
-                ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<Interactable>() != null && g.GetComponentsInChildren<TMP_Text>().Any(t => t.text == name));
+                ?? Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && (g.GetComponent<Interactable>() != null || g.GetComponent<Button>() != null) && g.GetComponentsInChildren<TMP_Text>().Any(t => t.text == name));
         }
 
         // Presses what a finger would: a button, an MRTK interactable or pressable button, a toggle,

@@ -548,6 +548,13 @@ namespace Start
                 Child<MeshRenderer>(Child(button.transform, "BackPlate").transform, "Quad");
                 return button;
             };
+            Engine.Prefabs["LessonButtonAndroid"] = () =>
+            {
+                var button = new GameObject("LessonButtonAndroid");
+                button.AddComponent<Button>();
+                Child<TextMeshProUGUI>(button.transform, "Text");
+                return button;
+            };
             Engine.Prefabs["JoinRequest"] = () =>
             {
                 var item = new GameObject("JoinRequest");
@@ -610,6 +617,12 @@ namespace Start
             rooms.ButtonsContainerGrid = rooms.ButtonsGrid;
             rooms.ButtonPrefab = Resources.Load<GameObject>("LessonButton");
             rooms.ButtonsContainerAndroid = Child(lessons.transform, "LessonButtonsAndroid");
+            rooms.ButtonPrefabAndroid = Resources.Load<GameObject>("LessonButtonAndroid");
+            rooms.passwordContainerAndroid = Child(lessons.transform, "PasswordBarAndroid", false);
+            rooms.roomNameTextAndroid = Child<TextMeshProUGUI>(rooms.passwordContainerAndroid.transform, "RoomNameTextAndroid");
+            rooms.passwordInputAndroid = Field(rooms.passwordContainerAndroid.transform, "RoomPasswordInputAndroid");
+            rooms.createButtonAndroid = Child<Button>(rooms.passwordContainerAndroid.transform, "CreateButtonAndroid").gameObject;
+            Child<TextMeshProUGUI>(rooms.createButtonAndroid.transform, "CreateButtonAndroidText");
             rooms.passwordContainer = Child(lessons.transform, "PasswordBar", false);
             rooms.roomNameText = Child<TextMeshPro>(rooms.passwordContainer.transform, "RoomNameText");
             rooms.passwordInput = Field(rooms.passwordContainer.transform, "RoomPasswordInput");

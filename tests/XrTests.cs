@@ -253,8 +253,19 @@ namespace Program.Tests
         [Fact]
         public void OnAPhoneTheMenuSwipesBetweenPanelsAndResetsThePosition()
         {
-            Player.TeacherOpensRoom();
-            GlobalVariables.instance.isAndroid = true;
+            Environment.SetEnvironmentVariable("STANDIN_BUILD", "android");
+            Player.Boot();
+            Player.Type("UsernameInputAndroid", "teacher@school.example");
+            Player.Type("PasswordInputAndroid", "teacher123");
+            Player.Press("LoginButton");
+            Assert.True(Player.InScene("GameManager"));
+            Player.Press("MultiplayerModeButton");
+            Player.Press("AcceptButton");
+            Assert.True(Player.InScene("HandMenuLayoutExamples") && Player.Until(() => Player.Active("Anatomy 101")));
+            Player.Press("Anatomy 101");
+            Player.Type("RoomPasswordInputAndroid", "secret");
+            Player.Press("Create Room");
+            Assert.True(Player.InScene("Lobby"));
             Player.Press("GoClassButton");
             Assert.True(Player.InScene("Class 1"));
             Engine.Run(0.2f);
