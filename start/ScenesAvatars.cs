@@ -91,7 +91,7 @@ namespace Start
                 gestures.gestures = Gestures();
                 Set(gestures, "view", view);
                 PipAvatarParts(player);
-                LansmanPlayerParts(player, gestures);
+                player.tag = "Player";
                 return player;
             };
         }

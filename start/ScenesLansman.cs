@@ -21,14 +21,20 @@ namespace Start
                 laser.AddComponent<LineRenderer>().positionCount = 2;
                 return laser;
             };
+            // The presentation's player: the class player with the seat freeze, the laser that
+            // its "Projection" gesture shows, its body collider and the collider the stage's
+            // offset zone sees.
+            Engine.Prefabs["LansmanPlayer"] = () =>
+            {
+                GameObject player = Engine.Prefabs["Player"]();
+                player.name = "LansmanPlayer";
+                LansmanPlayerParts(player, player.GetComponent<YeniGestureDetection>());
+                return player;
+            };
         }
 
-        // What the player prefab holds for the presentation: the seat freeze, the laser with its
-        // "Projection" gesture (index out, the other fingers curled; an open hand is nearer the
-        // "Pinch" and ends it), its body collider and the collider the stage's offset zone sees.
         static void LansmanPlayerParts(GameObject player, YeniGestureDetection gestures)
         {
-            player.tag = "Player";
             BoxCollider body = player.AddComponent<BoxCollider>();
             body.center = new Vector3(0f, 0.9f, 0f);
             body.size = new Vector3(0.4f, 1.8f, 0.4f);
@@ -69,6 +75,7 @@ namespace Start
             cam.AddComponent<Rigidbody>().isKinematic = true;
             ActivateRoots();
             ClassRoomParts();
+            roots.Find(r => r.name == "AvatarManager").GetComponent<AvatarManager>().playerPrefab = Resources.Load<GameObject>("LansmanPlayer");
 
             Transform podium = Point(null, "PodiumOrigin", new Vector3(0f, 0f, 5f), 180f);
             Zone("Stage", new Vector3(0f, 0.5f, 5f), new Vector3(6f, 1f, 2f)).gameObject.AddComponent<LansmanOffset>().offsetAmount = new Vector3(0f, 0.3f, 0f);

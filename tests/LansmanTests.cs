@@ -67,8 +67,8 @@ namespace Program.Tests
             Assert.True(Player.Active("FreezeToggleButton"));
             Assert.False(Player.Active("NextTeleportPointButton"));
             Assert.False(Player.Active("Seats10") || Player.Active("Seats50"));
-            FreezeCharacterControl ada = PhotonStandIn.Instantiate("ada", "Player", new Vector3(0f, 0f, 2f), Quaternion.identity).GetComponent<FreezeCharacterControl>();
-            PhotonStandIn.Instantiate("bob", "Player", new Vector3(1f, 0f, 2f), Quaternion.identity);
+            FreezeCharacterControl ada = PhotonStandIn.Instantiate("ada", "LansmanPlayer", new Vector3(0f, 0f, 2f), Quaternion.identity).GetComponent<FreezeCharacterControl>();
+            PhotonStandIn.Instantiate("bob", "LansmanPlayer", new Vector3(1f, 0f, 2f), Quaternion.identity);
             Player.Frames(2);
 
             // Nobody is seated yet: the first press frees, the second seats by join order and freezes.
@@ -168,7 +168,7 @@ namespace Program.Tests
             Device.Hand("right", Projection);
             Assert.Null(Device.Find("Laser(Clone)"));
 
-            PhotonView master = PhotonStandIn.Instantiate("teacher", "Player", new Vector3(0f, 0f, 5f), Quaternion.identity).GetComponent<PhotonView>();
+            PhotonView master = PhotonStandIn.Instantiate("teacher", "LansmanPlayer", new Vector3(0f, 0f, 5f), Quaternion.identity).GetComponent<PhotonView>();
             GameObject laser = PhotonStandIn.Instantiate("teacher", "Laser", Vector3.zero, Quaternion.identity);
             int id = laser.GetComponent<PhotonView>().ViewID;
             PhotonStandIn.Rpc("teacher", master, "RPC_UpdateLaser", new Vector3(0f, 1f, 5f), Vector3.back, id);
