@@ -192,15 +192,21 @@ namespace Program.Tests
             Assert.Equal("secret", Find<TMP_InputField>("RoomPasswordInput").text);
         }
 
-        [Fact]
-        public void OnTheDesktopKeysWalkTheMouseLooksClicksSetsTheSliderAndDrags()
+        // The WebGL and Android builds log in through the login screen's Android fields.
+        static void LoginOn(string build)
         {
-            Environment.SetEnvironmentVariable("STANDIN_BUILD", "webgl");
+            Environment.SetEnvironmentVariable("STANDIN_BUILD", build);
             Player.Boot();
             Player.Type("UsernameInputAndroid", "teacher@school.example");
             Player.Type("PasswordInputAndroid", "teacher123");
             Player.Press("LoginButton");
             Assert.True(Player.InScene("GameManager"));
+        }
+
+        [Fact]
+        public void OnTheDesktopKeysWalkTheMouseLooksClicksSetsTheSliderAndDrags()
+        {
+            LoginOn("webgl");
             Transform head = UnityEngine.Camera.main.transform;
             Device.Head("0 1.6 0");
             Run("key W 1");
@@ -253,12 +259,7 @@ namespace Program.Tests
         [Fact]
         public void OnAPhoneTheMenuSwipesBetweenPanelsAndResetsThePosition()
         {
-            Environment.SetEnvironmentVariable("STANDIN_BUILD", "android");
-            Player.Boot();
-            Player.Type("UsernameInputAndroid", "teacher@school.example");
-            Player.Type("PasswordInputAndroid", "teacher123");
-            Player.Press("LoginButton");
-            Assert.True(Player.InScene("GameManager"));
+            LoginOn("android");
             Player.Press("MultiplayerModeButton");
             Player.Press("AcceptButton");
             Assert.True(Player.InScene("HandMenuLayoutExamples") && Player.Until(() => Player.Active("Anatomy 101")));
