@@ -46,6 +46,11 @@ namespace Start
 
         public void Run(string line)
         {
+            Engine.Guard(() => Command(line));
+        }
+
+        void Command(string line)
+        {
             string[] parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0)
                 return;
@@ -415,13 +420,14 @@ namespace Start
             return $"mouse at {what} {rest}";
         }
 
-        // The headset moves to a point and turns to a heading.
+        // The tracked headset moves to a point within the playspace and turns to a heading there.
         public static string Head(string values)
         {
             float[] v = Numbers(values);
             if (v.Length < 3 || Camera.main == null)
                 return "head X Y Z [YAW]";
-            Camera.main.transform.SetPositionAndRotation(new Vector3(v[0], v[1], v[2]), Quaternion.Euler(0f, v.Length > 3 ? v[3] : 0f, 0f));
+            Camera.main.transform.localPosition = new Vector3(v[0], v[1], v[2]);
+            Camera.main.transform.localRotation = Quaternion.Euler(0f, v.Length > 3 ? v[3] : 0f, 0f);
             return "head at " + Camera.main.transform.position;
         }
 

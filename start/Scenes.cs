@@ -118,7 +118,7 @@ namespace Start
 
         static void Camera()
         {
-            GameObject cam = Root("Main Camera");
+            GameObject cam = Child(Root("MixedRealityPlayspace").transform, "Main Camera");
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>();
             cam.AddComponent<AudioListener>();
@@ -132,7 +132,6 @@ namespace Start
             globals.isServerless = serverless;
             Build(globals);
             globals.loadingGUI = Child(globals.transform, "LoadingGUI", false);
-            globals.gameObject.AddComponent<AccountLogout>();
             Root("AccountLoginStateTracker").AddComponent<AccountLoginStateTracker>();
             Root("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 
@@ -261,8 +260,9 @@ namespace Start
             Camera();
             GameObject menu = Root("HandMenu");
             menu.AddComponent<GetAvatar>();
-            Clickable(menu.transform, "LogoutButton", () => GlobalVariables.instance.GetComponent<AccountLogout>().OnLoggedOut());
-            Clickable(menu.transform, "QuitButton", () => GlobalVariables.instance.GetComponent<AccountLogout>().Quit());
+            AccountLogout logout = menu.AddComponent<AccountLogout>();
+            Clickable(menu.transform, "LogoutButton", logout.OnLoggedOut);
+            Clickable(menu.transform, "QuitButton", logout.Quit);
             menu.AddComponent<MainSceneManager>().userText = Child<TextMeshPro>(menu.transform, "UserNameText");
 
             // Persistent hub parts: the scene loader with the MRTK3 components it shows and hides.

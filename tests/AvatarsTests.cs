@@ -79,8 +79,10 @@ namespace Program.Tests
             PhotonStandIn.Rpc("ada", theirs.GetComponent<PhotonView>(), "RPC_SetPlayerAvatar", Model);
             Assert.True(Player.Until(() => Loaded(theirs)));
 
+            GameObject unloaded = PhotonStandIn.Instantiate("ada", "Player", Vector3.zero, Quaternion.identity);
+
             PhotonStandIn.Leave("ada");
-            Assert.True(Player.Until(() => theirs == null));
+            Assert.True(Player.Until(() => theirs == null && unloaded == null));
             Assert.True(Mine != null);
         }
 

@@ -72,6 +72,7 @@ namespace Program.Tests
             ClassRoomController controller = Find<ClassRoomController>();
             Vector3 placed = MixedRealityPlayspace.Transform.position;
             Assert.Contains(controller.spawnPositions.Skip(1), s => s.position == placed);
+            Assert.Equal(new Vector3(placed.x, 0f, placed.z), Vector3.Scale(Camera.main.transform.position, new Vector3(1f, 0f, 1f)));
             Assert.Equal("course-1", typeof(ClassRoomController).GetField("roomName", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller));
 
             GameObject avatar = Avatar();

@@ -289,6 +289,25 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AHandlerThatThrowsIsLoggedAndThePlayerGoesOn()
+        {
+            TeacherInMr();
+            var logged = new System.Collections.Generic.List<string>();
+            Engine.Logged += logged.Add;
+            try
+            {
+                new Device(System.IO.TextWriter.Null).Run("press MoveVolumeButton");
+                Push("mute", "[]");
+                Assert.True(Player.Until(() => logged.Count(l => l.StartsWith("Exception: System.NullReferenceException")) >= 2));
+            }
+            finally
+            {
+                Engine.Logged -= logged.Add;
+            }
+            LoadHead();
+        }
+
+        [Fact]
         public void ThePortalsMuteAndKickReachThePlayerList()
         {
             Player.TeacherInClass();

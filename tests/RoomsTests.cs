@@ -223,6 +223,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheTeacherGoesFromTheClassToCourseSelection()
+        {
+            Player.TeacherInClass();
+            Player.Press("CourseSelectionButton");
+            Assert.True(Player.InScene("GameManager"));
+            Engine.Run(2f);
+            Assert.Equal("GameManager", Player.Scene);
+        }
+
+        [Fact]
         public void ALateJoinerAsksTheMasterForItsScene()
         {
             StudentAtLessons();

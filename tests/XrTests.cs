@@ -140,7 +140,8 @@ namespace Program.Tests
             Device.Controller("left", "stick 0 1");
             Player.Frames(30);
             Device.Controller("left", "stick 0 0");
-            Assert.Equal(1.5f, Playspace.position.z, 1);
+            Assert.Equal(1.5f * Mathf.Cos(Mathf.PI / 4f), Playspace.position.z, 1);
+            Assert.Equal(Playspace.position.x, UnityEngine.Camera.main.transform.position.x, 3);
 
             Device.Controller("left", "X");
             Player.Frames(2);

@@ -50,7 +50,7 @@ namespace Microsoft.MixedReality.Toolkit
         public MixedRealityToolkitConfigurationProfile ActiveProfile { get; set; }
     }
 
-    // The rig's root; the main camera sits under it on a headset.
+    // The rig's root in the scene; the main camera sits under it.
     public static class MixedRealityPlayspace
     {
         static GameObject playspace;
@@ -60,10 +60,7 @@ namespace Microsoft.MixedReality.Toolkit
             get
             {
                 if (playspace == null)
-                {
-                    playspace = new GameObject("MixedRealityPlayspace");
-                    Object.DontDestroyOnLoad(playspace);
-                }
+                    playspace = GameObject.Find("MixedRealityPlayspace") ?? new GameObject("MixedRealityPlayspace");
                 return playspace.transform;
             }
         }

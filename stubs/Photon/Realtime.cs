@@ -174,6 +174,7 @@ namespace Photon.Realtime
         internal int nextActor = 1;
         internal string[] propsForLobby;
         internal int playerTtl;
+        internal bool cleanupCacheOnLeave;
 
         public Room(string name, RoomOptions options)
         {
@@ -183,6 +184,7 @@ namespace Photon.Realtime
             IsOpen = options.IsOpen;
             IsVisible = options.IsVisible;
             playerTtl = options.PlayerTtl;
+            cleanupCacheOnLeave = options.CleanupCacheOnLeave;
             propsForLobby = options.CustomRoomPropertiesForLobby;
             if (options.CustomRoomProperties != null)
                 foreach (var p in options.CustomRoomProperties)

@@ -136,7 +136,7 @@ namespace UnityStandIn
             keysHeld.UnionWith(keyHolds.Where(h => h.Value > TimeNow + 1e-4f).Select(h => h.Key));
             pressQueue.Clear();
             for (int n = posted.Count; n > 0 && posted.TryDequeue(out Action action); n--)
-                action();
+                Guard(action);
 
             foreach (MonoBehaviour mb in Live())
                 if (!started.Contains(mb) && awoken.Contains(mb))
@@ -252,6 +252,19 @@ namespace UnityStandIn
             {
                 Debug.LogException(e.InnerException);
                 return null;
+            }
+        }
+
+        // A handler that throws is logged, as Unity logs it, and the frame goes on.
+        public static void Guard(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
             }
         }
 
@@ -723,7 +736,7 @@ namespace UnityStandIn
                 else
                     timers.Remove(t);
                 if (t.action != null)
-                    t.action();
+                    Guard(t.action);
                 else if (t.owner.isActiveAndEnabled || t.repeat <= 0f)
                     Call(t.owner, t.method);
             }
