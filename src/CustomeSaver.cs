@@ -268,14 +268,6 @@ public class CustomeSaver : MonoBehaviour
         // Wait for objects to fully activate
         yield return new WaitForSeconds(0.5f);
         
-        // Trigger ColorController refresh
-        if (colorController != null)
-        {
-            // The refresh runs before the loaded materials are applied, so ColorController's list
-            // still points at the replaced materials afterwards.
-            colorController.RefreshMaterialList();
-        }
-        
         // Process materials in batches to avoid lag
         int batchSize = 5;
         int materialCount = 0;
@@ -291,6 +283,12 @@ public class CustomeSaver : MonoBehaviour
             {
                 yield return null; // Prevent lag spike
             }
+        }
+        
+        // Trigger ColorController refresh
+        if (colorController != null)
+        {
+            colorController.RefreshMaterialList();
         }
         
         Debug.Log($"Character loaded! Objects: {saveData.activeChildren.Count}, Materials: {saveData.materialData.Count}");

@@ -167,6 +167,11 @@ namespace Program.Tests
             Player.Frames(20);
             Assert.True(Player.Active("Cloth2") && !Player.Active("Cloth1"));
             Assert.Equal(new Color(0.2f, 1f, 0.9f), Device.Find("Cloth2").GetComponent<Renderer>().material.GetColor("_BaseColor"));
+
+            Player.Press("SaveCostumeButton");
+            var saved = JsonUtility.FromJson<CustomeSaver.CharacterSaveData>(File.ReadAllText(Path.Combine(Application.dataPath, "SavedStates", "saved_character.json")));
+            saved.OnAfterDeserialize();
+            Assert.Equal(new Color(0.2f, 1f, 0.9f), saved.materialData["Cloth2_0"].color);
         }
 
         [Fact]
