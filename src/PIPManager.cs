@@ -449,9 +449,8 @@ private void LateUpdate()
         }
 
         Debug.Log($"content active : {content.activeInHierarchy == false}");
-        // The GUI is switched on when the inset content is currently hidden, and off when it is
-        // shown.
-        SetPIPGUI(content.activeInHierarchy == false);
+        // The presser's inset stays on with the pin's view.
+        SetPIPGUI(true);
         
         // The layer change is sent to others from inside HidePipObjects.
         HidePipObjects(pinPointIndex);

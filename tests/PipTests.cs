@@ -45,6 +45,7 @@ namespace Program.Tests
             Assert.True(Player.Until(() => Engine.SceneObjects().First(g => g.name == "VideoCountText").GetComponent<TMP_Text>().text == "1/2"));
             Player.Press("PIPPinButton3");
             Assert.Contains("RPC_SetCameraToPinPoint(3) to AllBuffered", PhotonStandIn.Sent);
+            Assert.True(pip.content.activeSelf && camera.gameObject.activeSelf);
             Assert.True(Player.Until(() => video.isPlaying));
             Engine.Run(0.5f);
             Assert.True(Vector3.Distance(pip.pipPinPoints[3].position, camera.position) < 0.01f);
