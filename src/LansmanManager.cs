@@ -204,8 +204,8 @@ public class LansmanManager : MonoBehaviourPunCallbacks
 
 
 
-        // The count decides which seat group is used: 9 selects the 10-seat group, and values
-        // other than 0, 9, 20 and 50 leave the seats unchanged.
+        // The count decides which seat group is used; values other than 0, 10, 20 and 50 leave
+        // the seats unchanged.
         int count = ModuleManager.instance.isConceferenceModuleActive;
 
         Debug.Log("Count: " + count);
@@ -215,7 +215,7 @@ public class LansmanManager : MonoBehaviourPunCallbacks
                 Debug.Log("burdayim");
                 gameObject.SetActive(false);
                 break;
-            case 9:
+            case 10:
                 Debug.Log("burdayim1");
                 parent = seats10Parent;
                 break;

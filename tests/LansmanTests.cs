@@ -88,6 +88,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ATenPersonConferenceSeatsItsAttendeesInTheTenSeatGroup()
+        {
+            Player.TeacherOpensRoom("Conference");
+            ModuleManager.instance.isConceferenceModuleActive = 10;
+            PhotonStandIn.Join("ada");
+            Player.Press("GoClassButton");
+            Assert.True(Player.Until(() => Mine != null) && Player.Active("Seats10"));
+            PhotonStandIn.Instantiate("ada", "LansmanPlayer", new Vector3(0f, 0f, 2f), Quaternion.identity);
+            Player.Frames(2);
+            Player.Press("FreezeToggleButton");
+            Player.Press("FreezeToggleButton");
+            Assert.True(WasSent("TeleportCamera((-2.00, 0.00, -1.00), 0) to ada"));
+        }
+
+        [Fact]
         public void AnAttendeeIsHeldAtTheSeatTillFreed()
         {
             StudentInLansman();
