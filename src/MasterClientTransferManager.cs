@@ -9,7 +9,7 @@ public class MasterClientTransferManager : MonoBehaviourPunCallbacks
 {
     public static MasterClientTransferManager instance;
     public GameObject container; // Assign the container in the inspector
-    private const string MasterPlayerPropertyKey = "MasterClientNickname";
+    private const string MasterPlayerPropertyKey = "OriginalMasterNickname";
 
     void Awake()
     {
@@ -138,7 +138,7 @@ public class MasterClientTransferManager : MonoBehaviourPunCallbacks
 
         UpdatePlayerList();
 
-        if (PhotonNetwork.IsMasterClient)
+        if (PhotonNetwork.IsMasterClient && otherPlayer.NickName == (string)PhotonNetwork.CurrentRoom.CustomProperties[MasterPlayerPropertyKey])
         {
             Debug.Log("MasterClient left, making all players leave...");
             photonView.RPC(nameof(RPC_LeaveRoomAndLoadScene), RpcTarget.OthersBuffered);

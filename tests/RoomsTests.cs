@@ -170,7 +170,7 @@ namespace Program.Tests
             Player.Press("PlayerNameDisplayItem(Clone)");
             Assert.True(Player.Until(() => PhotonNetwork.MasterClient.NickName == "ada"));
             Assert.Equal("ada is now the host", Player.Notice);
-            Assert.Equal("ada", PhotonNetwork.CurrentRoom.CustomProperties["MasterClientNickname"]);
+            Assert.Equal("ada", PhotonNetwork.CurrentRoom.CustomProperties["OriginalMasterNickname"]);
 
             StudentAtLessons();
             Player.Press("Anatomy 101");
@@ -181,6 +181,22 @@ namespace Program.Tests
             Assert.True(Player.Until(() => PhotonNetwork.IsMasterClient));
             PhotonStandIn.Join("teacher");
             Assert.True(Player.Until(() => PhotonNetwork.MasterClient.NickName == "teacher"));
+        }
+
+        [Fact]
+        public void AStudentLeavingKeepsTheClassAndTheMasterLeavingSendsTheOthersOut()
+        {
+            Player.TeacherInClass();
+            PhotonStandIn.Join("bob");
+            PhotonStandIn.Leave("ada");
+            Player.Frames(2);
+            Assert.False(WasSent("RPC_LeaveRoomAndLoadScene"));
+
+            Player.StudentInClass();
+            PhotonStandIn.Join("bob");
+            PhotonStandIn.Leave("teacher");
+            Player.Frames(2);
+            Assert.True(WasSent("RPC_LeaveRoomAndLoadScene() to OthersBuffered"));
         }
 
         [Fact]
