@@ -17,6 +17,7 @@ using Image = UnityEngine.UI.Image;
 
 public class ClassRoomController : MonoBehaviourPunCallbacks
 {
+    public static ClassRoomController instance;
     public GameObject brush;
     public bool isMovementAllowed = true;
     public Camera mainCamera;
@@ -52,6 +53,7 @@ public class ClassRoomController : MonoBehaviourPunCallbacks
         
         temporaryMasterPlayer = temporaryMasterClient.Owner;
         
+        instance = this;
         isMovementAllowed = true;
 
             // Her oyuncuya rastgele bir spawn pozisyonu atayın
@@ -196,7 +198,7 @@ public class ClassRoomController : MonoBehaviourPunCallbacks
         {
             if (player.GetComponent<PhotonView>().IsMine)
             {
-                player.transform.position = position;
+                MixedRealityPlayspace.Transform.position = position;
             }
         }
     }

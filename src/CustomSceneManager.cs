@@ -60,7 +60,7 @@ public class CustomSceneManager : MonoBehaviour
             sceneLoaded = false;
             if (string.IsNullOrEmpty(selectedSceneID))
             {
-                StartCoroutine(GetSceneById(scenesWrapper.scenes[0].sceneId._id));
+                StartCoroutine(GetSceneById(scenesWrapper.scenes[0]._id));
             }
             else
             {

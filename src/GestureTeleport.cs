@@ -48,6 +48,8 @@ public class GestureTeleport : MonoBehaviour
 
     private void Update()
     {
+        if (ClassRoomController.instance != null && !ClassRoomController.instance.isMovementAllowed)
+            return;
         var test = HandPoseUtils.CalculateIndexPinch(Handedness.Left);
         var test2 = HandPoseUtils.ThumbFingerCurl(Handedness.Left);
         if (isTeleporting)

@@ -199,7 +199,8 @@ public class MetaQuestControls : MonoBehaviour
         moveVector.y = 0;
         if (isDebug)
             Debug.Log($"World move vector: {moveVector}");
-        MixedRealityPlayspace.Transform.position += moveVector * (moveSpeed * Time.deltaTime);
+        if (ClassRoomController.instance == null || ClassRoomController.instance.isMovementAllowed)
+            MixedRealityPlayspace.Transform.position += moveVector * (moveSpeed * Time.deltaTime);
     }
 
     private void ToggleHandMenu()

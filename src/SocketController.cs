@@ -158,7 +158,7 @@ public class SocketController : MonoBehaviour
     // runs again.
     socket.OnUnityThread(PlayerPrefs.GetString("name") + "-kick", (data) =>
     {
-      GameObject.Find("PlayerListManager").GetComponent<PlayerListManager>().KickPlayer(PhotonNetwork.LocalPlayer.ActorNumber);
+      GameObject.Find("PlayerListManager").GetComponent<PlayerListManager>().photonView.RPC("KickPlayerRPC", PhotonNetwork.LocalPlayer);
     });
 
   }

@@ -164,6 +164,9 @@ public class VideoPlayerControl : MonoBehaviourPun
         }
         
         StartCoroutine(LoadVideo(index));
+
+        videopanel.SetActive(true);
+        pdfpanel.SetActive(false);
     }
 
     public void PauseVideoLoad()

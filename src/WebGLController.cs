@@ -185,7 +185,8 @@ public class WebGLController : MonoBehaviour
         }
 
         // Apply the smoothed speed
-        cameraTransform.position += moveDirection * currentSpeed * Time.deltaTime;
+        if (ClassRoomController.instance == null || ClassRoomController.instance.isMovementAllowed)
+            cameraTransform.position += moveDirection * currentSpeed * Time.deltaTime;
 
         if (Input.GetMouseButton(1))
         {

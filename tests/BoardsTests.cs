@@ -75,13 +75,18 @@ namespace Program.Tests
             Assert.Equal(new Vector3(placed.x, 0f, placed.z), Vector3.Scale(Camera.main.transform.position, new Vector3(1f, 0f, 1f)));
             Assert.Equal("course-1", typeof(ClassRoomController).GetField("roomName", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller));
 
-            GameObject avatar = Avatar();
+            Avatar();
             PhotonStandIn.Rpc("teacher", View("ClassRoomController"), "StopUsers");
-            Assert.False(controller.isMovementAllowed);
+            Device.Controller("left", "stick 0 1");
+            Player.Frames(10);
+            Assert.Equal(placed, MixedRealityPlayspace.Transform.position);
             PhotonStandIn.Rpc("teacher", View("ClassRoomController"), "AllowMoveUsers");
-            Assert.True(controller.isMovementAllowed);
+            Player.Frames(10);
+            Device.Controller("left", "off");
+            Assert.NotEqual(placed, MixedRealityPlayspace.Transform.position);
             PhotonStandIn.Rpc("teacher", View("ClassRoomController"), "Teleport", new Vector3(1f, 0f, 2f));
-            Assert.Equal(new Vector3(1f, 0f, 2f), avatar.transform.position);
+            Assert.Equal(new Vector3(1f, 0f, 2f), MixedRealityPlayspace.Transform.position);
+            Assert.Equal(new Vector3(1f, 0f, 2f), Vector3.Scale(Camera.main.transform.position, new Vector3(1f, 0f, 1f)));
         }
 
         [Fact]
@@ -164,6 +169,7 @@ namespace Program.Tests
             VideoPlayer video = Find<VideoPlayerControl>().videoPlayer;
             PhotonStandIn.Rpc("teacher", board, "RPC_StartVideoLoad", 0);
             Assert.True(Player.Until(() => video.isPlaying && video.url.EndsWith("heart.mp4")));
+            Assert.True(Player.Active("VideoPanel") && !Player.Active("PdfPanel"));
             PhotonStandIn.Rpc("teacher", board, "RPC_PauseVideoLoad");
             Assert.False(video.isPlaying);
             PhotonStandIn.Rpc("teacher", board, "RPC_NextVideo", 1);

@@ -42,7 +42,7 @@ namespace Program.Tests
             Settle();
         }
 
-        // Each fetch of the layouts, three as a gallery opens, loads the first (or picked) one again.
+        // Each fetch of the layouts, three as a gallery opens, loads the picked one again.
         static void Settle()
         {
             Player.Until(() => false, 1.5f);
@@ -94,6 +94,7 @@ namespace Program.Tests
             Player.Boot();
             Seed("Kit", Obj("Microscope", 1, 0.1f, 0));
             ToDesigner();
+            Player.Press("LoadSceneButton0");
             Assert.True(Placed("Microscope"));
             GameObject stand = SpawnStand();
             Player.Press("SnapPointsToggle");
@@ -145,6 +146,7 @@ namespace Program.Tests
             Player.Boot();
             Seed("Desks", Obj("Desk", 0, 0.4f, -1));
             ToDesigner();
+            Player.Press("LoadSceneButton0");
             GameObject desk = Device.Find("Desk");
 
             Slide("ScaleSlider", 0.8f);
@@ -227,6 +229,25 @@ namespace Program.Tests
             Assert.Equal(pick._id, CustomSceneManager.instance.selectedSceneID);
             Assert.Equal(Vector3.one, Device.Find("RoomListPanel").transform.localScale);
             Assert.False(Player.Active("DefaultOrCustomWindow"));
+        }
+
+        [Fact]
+        public void TheDefaultClassroomGetsNoSavedLayout()
+        {
+            Player.Boot();
+            Seed("Lab", Obj("Stand", -1, 0.4f, 2));
+            Player.ToLessons("teacher@school.example", "teacher123");
+            Player.Press("DefaultSceneButton");
+            Settle();
+            Assert.False(Placed("Stand"));
+            Player.Press("Anatomy 101");
+            Player.Type("RoomPasswordInput", "secret");
+            Player.Press("CreateButton");
+            Assert.True(Player.InScene("Lobby"));
+            Player.Press("GoClassButton");
+            Assert.True(Player.InScene("Class 1"));
+            Settle();
+            Assert.False(Placed("Stand"));
         }
 
         [Fact]

@@ -319,5 +319,15 @@ namespace Program.Tests
             Assert.True(Player.InScene("GameManager"));
             Assert.False(PhotonNetwork.InRoom);
         }
+
+        [Fact]
+        public void ThePortalsKickSendsTheNamedStudentOutOfTheClass()
+        {
+            Player.StudentInClass();
+            Assert.True(Joined(1));
+            Push(PlayerPrefs.GetString("name") + "-kick", "[]");
+            Assert.True(Player.InScene("GameManager"));
+            Assert.False(PhotonNetwork.InRoom);
+        }
     }
 }
