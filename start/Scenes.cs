@@ -410,12 +410,12 @@ namespace Start
             GameObject menu = Root("ClassHandMenu");
             ClassModuleActivator gate = menu.AddComponent<ClassModuleActivator>();
             gate.objectCollection = Child<GridObjectCollection>(menu.transform, "HandMenuButtons");
-            gate.handMenuMrButton = Clickable(gate.objectCollection.transform, "HandMenuMrButton").gameObject;
-            gate.handMenuQuizButton = Clickable(gate.objectCollection.transform, "HandMenuQuizButton").gameObject;
-            gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton").gameObject;
             menu.AddComponent<HandMenuLimiter>().handMenu = Child(menu.transform, "MasterHandMenu");
             QuestHandMenu(menu);
-            ClassRoomParts();
+            DisplayName switcher = ClassRoomParts();
+            gate.handMenuMrButton = Clickable(gate.objectCollection.transform, "HandMenuMrButton", switcher.ChangeMRScene).gameObject;
+            gate.handMenuQuizButton = Clickable(gate.objectCollection.transform, "HandMenuQuizButton", switcher.ChangeToQuizScene).gameObject;
+            gate.handMenuMinigameButton = Clickable(gate.objectCollection.transform, "HandMenuMinigameButton", switcher.ChangeToMinigameScene).gameObject;
             GptBoard(menu.GetComponent<HandMenuLimiter>().handMenu.transform);
             ClassBoards(ClassDrawing());
             ClassProducts();
@@ -431,7 +431,7 @@ namespace Start
         }
 
         // What the class scenes share: the player list, the host transfer, the scene switches.
-        static void ClassRoomParts()
+        static DisplayName ClassRoomParts()
         {
             ClassAvatarParts();
             ClassPip();
@@ -453,17 +453,7 @@ namespace Start
             MasterClientTransferManager transfer = names.AddComponent<MasterClientTransferManager>();
             transfer.container = names;
 
-            GameObject scenes = Root("SceneMenu");
-            DisplayName switcher = scenes.AddComponent<DisplayName>();
-            switcher.photonView = scenes.AddComponent<PhotonView>();
-            switcher.playerNameText = Child<TextMeshPro>(scenes.transform, "PlayerNameText");
-            Clickable(scenes.transform, "MrSceneButton", switcher.ChangeMRScene);
-            Clickable(scenes.transform, "QuizSceneButton", switcher.ChangeToQuizScene);
-            Clickable(scenes.transform, "ClassSceneButton", switcher.ChangeToNormalScene);
-            Clickable(scenes.transform, "ShowroomSceneButton", switcher.ChangeToGameScene);
-            Clickable(scenes.transform, "CourseSelectionButton", switcher.ChangeToGameManagerScene);
-            scenes.AddComponent<SceneSyncManager>();
-            Clickable(scenes.transform, "SyncSceneButton", () => SceneSyncManager.instance.LoadLevelOfMasterClient());
+            DisplayName switcher = SceneMenu();
             MrClassParts(switcher);
 
             GameObject teacherOnly = Root("TeacherOnlyTools");
@@ -482,6 +472,22 @@ namespace Start
             board.AddComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Request;
             board.AddComponent<PhotonView_TransferOwnership>();
             ClassXr();
+            return switcher;
+        }
+
+        // The scene switches of the class scenes and MrTestScene.
+        static DisplayName SceneMenu()
+        {
+            GameObject scenes = Root("SceneMenu");
+            DisplayName switcher = scenes.AddComponent<DisplayName>();
+            switcher.photonView = scenes.AddComponent<PhotonView>();
+            switcher.playerNameText = Child<TextMeshPro>(scenes.transform, "PlayerNameText");
+            Clickable(scenes.transform, "ClassSceneButton", switcher.ChangeToNormalScene);
+            Clickable(scenes.transform, "ShowroomSceneButton", switcher.ChangeToGameScene);
+            Clickable(scenes.transform, "CourseSelectionButton", switcher.ChangeToGameManagerScene);
+            scenes.AddComponent<SceneSyncManager>();
+            Clickable(scenes.transform, "SyncSceneButton", () => SceneSyncManager.instance.LoadLevelOfMasterClient());
+            return switcher;
         }
 
         // Shown after a connection drop: it leaves any room and reconnects to the master server.

@@ -1,4 +1,5 @@
 using Microsoft.MixedReality.Toolkit.UI;
+using Microsoft.MixedReality.Toolkit.Utilities;
 using Microsoft.MixedReality.Toolkit.Utilities.Solvers;
 using Photon.Pun;
 using UnityEngine;
@@ -41,6 +42,8 @@ namespace Start
             PaintBrushController brush = controller.AddComponent<PaintBrushController>();
             brush.view = controller.AddComponent<PhotonView>();
             brush.solverHandler = controller.AddComponent<SolverHandler>();
+            brush.solverHandler.TrackedTargetType = TrackedObjectType.HandJoint;
+            brush.solverHandler.TrackedHandedness = Handedness.Right;
             controller.AddComponent<Orbital>();
             brush.brushPrefab = Resources.Load<GameObject>("Brush");
             brush.pencilMaterial = new Material((Shader)null);

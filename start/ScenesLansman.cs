@@ -81,7 +81,7 @@ namespace Start
             Zone("Stage", new Vector3(0f, 0.5f, 5f), new Vector3(6f, 1f, 2f)).gameObject.AddComponent<LansmanOffset>().offsetAmount = new Vector3(0f, 0.3f, 0f);
             Set(Zone("PodiumTeleportPad", new Vector3(4f, 0f, 0f), new Vector3(1f, 2f, 1f)).gameObject.AddComponent<PodiumTeleport>(), "defaultPosition", podium);
             Transform center = Point(null, "DefaultPoint", new Vector3(0f, 0f, 2f));
-            Vector3[] walls = { new Vector3(-6.5f, 0f, 0f), new Vector3(6.5f, 0f, 0f), new Vector3(0f, 0f, -8.5f), new Vector3(0f, 0f, 7.5f) };
+            Vector3[] walls = { new Vector3(-5.5f, 0f, 0f), new Vector3(5.5f, 0f, 0f), new Vector3(0f, 0f, -5.5f), new Vector3(0f, 0f, 7.5f) };
             for (int i = 0; i < walls.Length; i++)
                 Set(Zone("Boundary" + (i + 1), walls[i], i < 2 ? new Vector3(1f, 3f, 16f) : new Vector3(14f, 3f, 1f)).gameObject.AddComponent<BoundriesController>(), "defaultPosition", center);
 
@@ -103,8 +103,8 @@ namespace Start
                 int columns = size == 50 ? 10 : 5;
                 for (int i = 0; i < size; i++)
                 {
-                    Transform seat = Point(group, "Seat" + (i + 1), new Vector3((i % columns - (columns - 1) / 2f) * 1f, 0f, -1f - i / columns));
-                    seat.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.6f, 1f, 0.6f);
+                    Transform seat = Point(group, "Seat" + (i + 1), new Vector3((i % columns - (columns - 1) / 2f) * 1f, 0f, -1f - 0.95f * (i / columns)));
+                    seat.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.6f, 1f, 0.4f);
                     seat.gameObject.AddComponent<Rigidbody>();
                     seat.gameObject.AddComponent<ChairBoundryController>();
                 }

@@ -156,6 +156,7 @@ namespace Start
             mr.show2DScreenBtn = Clickable(mr.viewing2DMode.transform, "Show2DScreenButton", () => MrManager.instance.CreateSliceRenderer2D("xz")).gameObject;
             DisplayMRIImageMRTK slices = Child<MeshRenderer>(mr.viewing2DMode.transform, "MRISliceQuad").gameObject.AddComponent<DisplayMRIImageMRTK>();
             slices.slider = PinchSliderChild(mr.viewing2DMode.transform, "MRISliceSlider", 0f, null);
+            SceneMenu();
             ActivateRoots();
         }
 

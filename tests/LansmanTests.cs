@@ -119,7 +119,7 @@ namespace Program.Tests
             Player.Press("NextTeleportPointButton");
             AssertAt(-3f, -3f);
 
-            Device.Head("0 0 -9");
+            Device.Head("0 0 -5");
             Player.Frames(2);
             AssertAt(0f, 2f);
 
@@ -134,7 +134,7 @@ namespace Program.Tests
 
             // Walking into a free chair pushes the player back off it.
             Device.Head("-2 0 -1");
-            Player.Frames(3);
+            Player.Frames(10);
             AssertAt(-2f, -1.5f);
             Assert.Equal(-1.5f, Mine.transform.position.z, 2);
         }

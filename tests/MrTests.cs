@@ -60,8 +60,8 @@ namespace Program.Tests
         // The teacher's class moves to the MR scene; the class scene's socket stays connected, as on a device.
         static void TeacherInMr()
         {
-            Player.TeacherInClass();
-            Player.Press("MrSceneButton");
+            Player.TeacherInClass(modules: true);
+            Player.Press("HandMenuMrButton");
             Assert.True(Player.InScene("MrTestScene"));
             Assert.True(Joined(2));
         }
@@ -101,6 +101,14 @@ namespace Program.Tests
             Player.Frames(1);
             PhotonStandIn.Rpc("ada", MrManager.instance.GetComponent<PhotonView>(), "RPC_LoadNiftiFromStreamingAssets", "NiftiFiles/head.nii.gz");
             Assert.True(Player.Until(() => Volume != null && Volume.name == "VolumeRenderedObject_head.nii.gz"));
+        }
+
+        [Fact]
+        public void TheTeacherInTheMrSceneGoesBackToTheClass()
+        {
+            TeacherInMr();
+            Player.Press("ClassSceneButton");
+            Assert.True(Player.InScene("Class 1"));
         }
 
         [Fact]

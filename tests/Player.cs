@@ -90,10 +90,13 @@ namespace Program.Tests
             Assert.True(Until(() => Active("Anatomy 101")));
         }
 
-        // A teacher's lesson room, created with a password; the teacher waits in Lobby.
-        public static void TeacherOpensRoom(string lesson = "Anatomy 101", bool demo = false)
+        // A teacher's lesson room, created with a password; the teacher waits in Lobby. With
+        // modules, the server grants Anatomy 101 its MR, Quiz and minigame modules.
+        public static void TeacherOpensRoom(string lesson = "Anatomy 101", bool demo = false, bool modules = false)
         {
             Boot();
+            StandIn.Server.Lesson granted = ServerStandIn.Store.FindLesson("course-1");
+            granted.isMrModuleActive = granted.isQuizModuleActive = granted.isMinigameModuleActive = modules;
             if (demo)
                 Press("DemoButton");
             ToLessons("teacher@school.example", "teacher123");
@@ -123,9 +126,9 @@ namespace Program.Tests
         }
 
         // The teacher's class with one accepted student in it.
-        public static void TeacherInClass()
+        public static void TeacherInClass(bool modules = false)
         {
-            TeacherOpensRoom();
+            TeacherOpensRoom(modules: modules);
             UnityStandIn.PhotonStandIn.Join("ada");
             Press("GoClassButton");
             Assert.True(InScene("Class 1"));

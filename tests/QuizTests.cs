@@ -41,8 +41,8 @@ namespace Program.Tests
         // The teacher's class moves to the quiz, whose list holds the lesson's quizzes.
         static void TeacherInQuiz()
         {
-            Player.TeacherInClass();
-            Player.Press("QuizSceneButton");
+            Player.TeacherInClass(modules: true);
+            Player.Press("HandMenuQuizButton");
             Assert.True(Player.InScene("Quiz"));
             Assert.True(Player.Until(() => Player.Active("QuizListButton2")));
         }

@@ -209,17 +209,23 @@ namespace Program.Tests
         [Fact]
         public void TheTeacherSwitchesScenesForEveryone()
         {
-            Player.TeacherInClass();
-            Player.Press("QuizSceneButton");
+            Player.TeacherInClass(modules: true);
+            Assert.False(Player.Active("MrSceneButton") || Player.Active("QuizSceneButton"));
+            Player.Press("HandMenuQuizButton");
             Assert.True(Player.InScene("Quiz"));
             Assert.Equal("Quiz", PhotonNetwork.CurrentRoom.CustomProperties["curScn"]);
             Assert.Equal("Quiz", PhotonRejoinManager.instance.currentScene);
 
             UnityEngine.SceneManagement.SceneManager.LoadScene("Class 1");
             Assert.True(Player.InScene("Class 1"));
-            Player.Press("MrSceneButton");
+            Player.Press("HandMenuMrButton");
             Assert.True(Player.InScene("MrTestScene"));
             Assert.Equal("MrTestScene", PhotonRejoinManager.instance.currentScene);
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Class 1");
+            Assert.True(Player.InScene("Class 1"));
+            Player.Press("HandMenuMinigameButton");
+            Assert.True(Player.InScene("Minigame"));
         }
 
         [Fact]

@@ -63,7 +63,7 @@ namespace Program.Tests
             GameObject ada = PhotonStandIn.Instantiate("ada", "Player", new Vector3(0f, 0f, 2f), Quaternion.identity);
             Player.Press("PaintModeButton");
             Device.Hand("right", "curl 0.5 0.5 0 0 0 1");
-            Device.Hand("right", "0.2 1.2 0.5");
+            Device.Hand("right", "0.2 0 1");
             Player.Frames(6);
 
             Animator mine = AvatarManager.instance.playerInstance.GetComponent<Animator>();
@@ -71,6 +71,11 @@ namespace Program.Tests
             Assert.Contains(PhotonStandIn.Sent, s => s.StartsWith("UpdateAnimations(Right Hand Value, 0.5)"));
             FollowBrushController brush = Assert.Single(UnityEngine.Object.FindObjectsOfType<FollowBrushController>());
             Assert.True(brush.CanFollow);
+            Device.Hand("right", "0.6 0.4 1");
+            Player.Frames(3);
+            TrailRenderer trail = brush.GetComponent<TrailRenderer>();
+            Assert.Equal(2, trail.positionCount);
+            Assert.Equal(new Vector3(0.6f, 0.4f, 1f), trail.GetPosition(1));
 
             Device.Hand("right", "curl 0 0 0 0 0 0");
             Player.Frames(6);

@@ -191,17 +191,24 @@ namespace Microsoft.MixedReality.Toolkit.Utilities
 
 namespace Microsoft.MixedReality.Toolkit.Utilities.Solvers
 {
-    // Keeps the object at its tracked target (the main camera or the override transform).
+    // Keeps the object at its tracked target (the main camera, the tracked hand's palm or the
+    // override transform).
     public class SolverHandler : MonoBehaviour
     {
         public TrackedObjectType TrackedTargetType { get; set; } = TrackedObjectType.Head;
+        public Handedness TrackedHandedness { get; set; } = Handedness.Both;
         public Transform TransformOverride { get; set; }
         public Vector3 AdditionalOffset { get; set; }
         public bool UpdateSolvers { get; set; } = true;
 
         public Transform TransformTarget
         {
-            get { return TrackedTargetType == TrackedObjectType.CustomOverride ? TransformOverride : Camera.main?.transform; }
+            get
+            {
+                if (TrackedTargetType == TrackedObjectType.HandJoint)
+                    return HandJointUtils.service.IsHandTracked(TrackedHandedness) ? HandJointUtils.service.RequestJointTransform(TrackedHandJoint.Palm, TrackedHandedness) : null;
+                return TrackedTargetType == TrackedObjectType.CustomOverride ? TransformOverride : Camera.main?.transform;
+            }
         }
 
         void LateUpdate()
