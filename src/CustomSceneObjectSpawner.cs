@@ -151,7 +151,7 @@ public class CustomSceneObjectSpawner : MonoBehaviour
         childObj.transform.localRotation = Quaternion.identity;
 
         // 3) CustomSceneObject ekleyip initialize et
-        CustomSceneObject cso = childObj.AddComponent<CustomSceneObject>();
+        CustomSceneObject cso = childObj.GetComponent<CustomSceneObject>();
         cso.Initialize();
 
         if (childObj.TryGetComponent<ObjectManipulator>(out var objectManipulator))

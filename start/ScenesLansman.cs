@@ -67,7 +67,7 @@ namespace Start
         static void Lansman()
         {
             // The headset under its rig, with the collider and body the boundaries' triggers see.
-            GameObject cam = Child(Root("CameraRig").transform, "Main Camera");
+            GameObject cam = Child(Root("MixedRealityPlayspace").transform, "Main Camera");
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>();
             cam.AddComponent<AudioListener>();

@@ -164,6 +164,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheLocalSaveListsTheSnappedObjects()
+        {
+            Player.Boot();
+            ToDesigner();
+            SpawnStand();
+            Player.Press("SnapPointsToggle");
+            Move("Stand", -1, 0.4f, 2);
+            Player.Type("SceneNameInput", "Corner");
+            Player.Press("SaveSceneButton");
+            string saved = System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "Corner.json"));
+            Assert.Contains("\"objectName\": \"Stand\"", saved);
+        }
+
+        [Fact]
         public void ALayoutIsSavedWithItsPicturesThenUpdatedAndDeleted()
         {
             Player.Boot();

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Microsoft.MixedReality.Toolkit;
 using Microsoft.MixedReality.Toolkit.Utilities;
 using Photon.Pun;
 using Start;
@@ -32,6 +33,13 @@ namespace Program.Tests
         static bool WasSent(string prefix)
         {
             return PhotonStandIn.Sent.Any(s => s.StartsWith(prefix));
+        }
+
+        // The headset walks to a point of the hall, wherever the playspace stands.
+        static void Walk(float x, float z)
+        {
+            Vector3 playspace = MixedRealityPlayspace.Transform.position;
+            Device.Head(FormattableString.Invariant($"{x - playspace.x} 0 {z - playspace.z}"));
         }
 
         static void AssertAt(float x, float z)
@@ -134,21 +142,21 @@ namespace Program.Tests
             Player.Press("NextTeleportPointButton");
             AssertAt(-3f, -3f);
 
-            Device.Head("0 0 -5");
+            Walk(0f, -5f);
             Player.Frames(2);
             AssertAt(0f, 2f);
 
             // The pad takes the headset to the podium, on the stage that lifts the avatar.
             IKTargetFollowVRRig rig = Mine.GetComponent<IKTargetFollowVRRig>();
-            Device.Head("4 0 0");
+            Walk(4f, 0f);
             Player.Frames(2);
             AssertAt(0f, 5f);
             Assert.True(Player.Until(() => rig.lansmanOffset == new Vector3(0f, 0.3f, 0f), 1f));
-            Device.Head("0 0 2");
+            Walk(0f, 2f);
             Assert.True(Player.Until(() => rig.lansmanOffset == Vector3.zero, 1f));
 
             // Walking into a free chair pushes the player back off it.
-            Device.Head("-2 0 -1");
+            Walk(-2f, -1f);
             Player.Frames(10);
             AssertAt(-2f, -1.5f);
             Assert.Equal(-1.5f, Mine.transform.position.z, 2);
