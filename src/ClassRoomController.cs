@@ -18,6 +18,8 @@ using Image = UnityEngine.UI.Image;
 public class ClassRoomController : MonoBehaviourPunCallbacks
 {
     public static ClassRoomController instance;
+    // Outside a class nothing stops the player's own movement.
+    public static bool MovementAllowed => instance == null || instance.isMovementAllowed;
     public GameObject brush;
     public bool isMovementAllowed = true;
     public Camera mainCamera;

@@ -48,7 +48,7 @@ public class GestureTeleport : MonoBehaviour
 
     private void Update()
     {
-        if (ClassRoomController.instance != null && !ClassRoomController.instance.isMovementAllowed)
+        if (!ClassRoomController.MovementAllowed)
             return;
         var test = HandPoseUtils.CalculateIndexPinch(Handedness.Left);
         var test2 = HandPoseUtils.ThumbFingerCurl(Handedness.Left);

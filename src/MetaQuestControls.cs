@@ -199,7 +199,7 @@ public class MetaQuestControls : MonoBehaviour
         moveVector.y = 0;
         if (isDebug)
             Debug.Log($"World move vector: {moveVector}");
-        if (ClassRoomController.instance == null || ClassRoomController.instance.isMovementAllowed)
+        if (ClassRoomController.MovementAllowed)
             MixedRealityPlayspace.Transform.position += moveVector * (moveSpeed * Time.deltaTime);
     }
 

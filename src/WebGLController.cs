@@ -185,7 +185,7 @@ public class WebGLController : MonoBehaviour
         }
 
         // Apply the smoothed speed
-        if (ClassRoomController.instance == null || ClassRoomController.instance.isMovementAllowed)
+        if (ClassRoomController.MovementAllowed)
             cameraTransform.position += moveDirection * currentSpeed * Time.deltaTime;
 
         if (Input.GetMouseButton(1))

@@ -116,13 +116,14 @@ namespace Start
             return button;
         }
 
-        static void Camera()
+        static GameObject Camera()
         {
             GameObject cam = Child(Root("MixedRealityPlayspace").transform, "Main Camera");
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>();
             cam.AddComponent<AudioListener>();
             ActivateRoots();
+            return cam;
         }
 
         // The session's persistent singletons; each keeps itself with DontDestroyOnLoad.

@@ -67,13 +67,9 @@ namespace Start
         static void Lansman()
         {
             // The headset under its rig, with the collider and body the boundaries' triggers see.
-            GameObject cam = Child(Root("MixedRealityPlayspace").transform, "Main Camera");
-            cam.tag = "MainCamera";
-            cam.AddComponent<Camera>();
-            cam.AddComponent<AudioListener>();
+            GameObject cam = Camera();
             cam.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
             cam.AddComponent<Rigidbody>().isKinematic = true;
-            ActivateRoots();
             ClassRoomParts();
             roots.Find(r => r.name == "AvatarManager").GetComponent<AvatarManager>().playerPrefab = Resources.Load<GameObject>("LansmanPlayer");
 
