@@ -71,11 +71,17 @@ namespace Start
             cam.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
             cam.AddComponent<Rigidbody>().isKinematic = true;
             ClassRoomParts();
+            // The camera is kept within the hall's walls rather than the class rooms' 10 m square.
+            CameraBoundsLimiter bounds = cam.GetComponent<CameraBoundsLimiter>();
+            bounds.areaCenter = new Vector3(0f, 0f, 1f);
+            bounds.areaSize = new Vector3(10f, 5f, 12f);
             roots.Find(r => r.name == "AvatarManager").GetComponent<AvatarManager>().playerPrefab = Resources.Load<GameObject>("LansmanPlayer");
 
             Transform podium = Point(null, "PodiumOrigin", new Vector3(0f, 0f, 5f), 180f);
-            Zone("Stage", new Vector3(0f, 0.5f, 5f), new Vector3(6f, 1f, 2f)).gameObject.AddComponent<LansmanOffset>().offsetAmount = new Vector3(0f, 0.3f, 0f);
-            Set(Zone("PodiumTeleportPad", new Vector3(4f, 0f, 0f), new Vector3(1f, 2f, 1f)).gameObject.AddComponent<PodiumTeleport>(), "defaultPosition", podium);
+            BoxCollider stage = Zone("Stage", new Vector3(0f, 0.5f, 5f), new Vector3(6f, 1f, 2f));
+            stage.gameObject.AddComponent<LansmanOffset>().offsetAmount = new Vector3(0f, 0.3f, 0f);
+            BoxCollider pad = Zone("PodiumTeleportPad", new Vector3(4f, 0f, 0f), new Vector3(1f, 2f, 1f));
+            Set(pad.gameObject.AddComponent<PodiumTeleport>(), "defaultPosition", podium);
             Transform center = Point(null, "DefaultPoint", new Vector3(0f, 0f, 2f));
             Vector3[] walls = { new Vector3(-5.5f, 0f, 0f), new Vector3(5.5f, 0f, 0f), new Vector3(0f, 0f, -5.5f), new Vector3(0f, 0f, 7.5f) };
             for (int i = 0; i < walls.Length; i++)
@@ -89,18 +95,31 @@ namespace Start
                 Point(teleports.transform, "TeleportPoint3", new Vector3(3f, 0f, -3f))
             };
 
-            // Rows of chairs facing the podium, a group for each conference size.
+            // Rows of chairs facing the podium, a group for each conference size, filled from the
+            // front wall back. Seats at least 1.55 m apart on rows at least 1.35 m apart leave a
+            // player that a chair pushes 0.5 m clear of the others; the smaller groups have room
+            // to spare for the step the avatar trails the headset by. A cell stays empty where its
+            // chair would touch the stage, the pad or a player standing at DefaultPoint or a
+            // teleport point.
             LansmanManager manager = Root("LansmanManager").AddComponent<LansmanManager>();
             Set(manager, "chairCols", new List<Collider>());
             Set(manager, "seats", new Transform[0]);
+            Vector3 chair = new Vector3(0.6f, 1f, 0.4f);
+            var taken = new List<Bounds> { stage.bounds, pad.bounds };
+            foreach (Transform point in new List<Transform>(teleports.teleportPoints) { center })
+                taken.Add(new Bounds(point.position, new Vector3(0.4f, 1f, 0.4f)));
             foreach (int size in new[] { 10, 20, 50 })
             {
                 Transform group = Child(manager.transform, "Seats" + size).transform;
-                int columns = size == 50 ? 10 : 5;
-                for (int i = 0; i < size; i++)
+                int columns = size == 50 ? 7 : 5;
+                float across = size == 50 ? 1.55f : 1.62f, back = size == 50 ? 1.35f : 1.45f;
+                for (int cell = 0, i = 0; i < size; cell++)
                 {
-                    Transform seat = Point(group, "Seat" + (i + 1), new Vector3((i % columns - (columns - 1) / 2f) * 1f, 0f, -1f - 0.95f * (i / columns)));
-                    seat.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.6f, 1f, 0.4f);
+                    Vector3 position = new Vector3((cell % columns - (columns - 1) / 2f) * across, 0f, 6f - back * (cell / columns));
+                    if (taken.Exists(b => new Bounds(b.center, b.size + chair).Contains(position)))
+                        continue;
+                    Transform seat = Point(group, "Seat" + ++i, position);
+                    seat.gameObject.AddComponent<BoxCollider>().size = chair;
                     seat.gameObject.AddComponent<Rigidbody>();
                     seat.gameObject.AddComponent<ChairBoundryController>();
                 }

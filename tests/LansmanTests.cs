@@ -82,7 +82,7 @@ namespace Program.Tests
             // Nobody is seated yet: the first press frees, the second seats by join order and freezes.
             Player.Press("FreezeToggleButton");
             Player.Press("FreezeToggleButton");
-            Assert.True(WasSent("TeleportCamera((-2.00, 0.00, -1.00), 0) to ada") && WasSent("TeleportCamera((-1.00, 0.00, -1.00), 0) to bob"));
+            Assert.True(WasSent("TeleportCamera((-3.24, 0.00, 3.10), 0) to ada") && WasSent("TeleportCamera((-1.62, 0.00, 3.10), 0) to bob"));
             Assert.Equal(2, PhotonStandIn.Sent.Count(s => s == "SetFreezeState(True) to AllBuffered"));
             Assert.True(ada.isFreezed);
             Assert.All(Device.Find("Seats20").GetComponentsInChildren<BoxCollider>(), c => Assert.False(c.enabled));
@@ -107,7 +107,7 @@ namespace Program.Tests
             Player.Frames(2);
             Player.Press("FreezeToggleButton");
             Player.Press("FreezeToggleButton");
-            Assert.True(WasSent("TeleportCamera((-2.00, 0.00, -1.00), 0) to ada"));
+            Assert.True(WasSent("TeleportCamera((-3.24, 0.00, 3.10), 0) to ada"));
         }
 
         [Fact]
@@ -156,10 +156,25 @@ namespace Program.Tests
             Assert.True(Player.Until(() => rig.lansmanOffset == Vector3.zero, 1f));
 
             // Walking into a free chair pushes the player back off it.
-            Walk(-2f, -1f);
+            Walk(-1.62f, -1.25f);
             Player.Frames(10);
-            AssertAt(-2f, -1.5f);
-            Assert.Equal(-1.5f, Mine.transform.position.z, 2);
+            AssertAt(-1.62f, -1.75f);
+            Assert.Equal(-1.75f, Mine.transform.position.z, 2);
+        }
+
+        [Fact]
+        public void AWalkDownTheMiddleColumnOfSeatsReachesTheOpenFloorBehind()
+        {
+            // In 10 cm steps through Seats20's middle chairs, each pushing the walker off.
+            StudentInLansman();
+            for (int step = 0; step < 76; step++)
+            {
+                Walk(0f, 4f - 0.1f * step);
+                Player.Frames(1);
+            }
+            Walk(0f, -4.5f);
+            Player.Frames(2);
+            AssertAt(0f, -4.5f);
         }
 
         [Fact]
