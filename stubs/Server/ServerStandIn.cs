@@ -48,7 +48,7 @@ namespace StandIn.Server
             Designer.Map(app, Store);
             Mr.Map(app, Store);
             Quiz.Map(app, Store);
-            app.StartAsync().GetAwaiter().GetResult();
+            Task.Run(() => app.StartAsync()).GetAwaiter().GetResult();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             return address.TrimEnd('/') + "/";
         }
@@ -57,8 +57,13 @@ namespace StandIn.Server
         {
             if (app == null)
                 return;
-            app.StopAsync().GetAwaiter().GetResult();
-            ((IAsyncDisposable)app).DisposeAsync().AsTask().GetAwaiter().GetResult();
+            // As the start, off the caller's thread: on the frame loop's context its awaits would wait
+            // for the frame loop that waits on them.
+            Task.Run(async () =>
+            {
+                await app.StopAsync();
+                await ((IAsyncDisposable)app).DisposeAsync();
+            }).GetAwaiter().GetResult();
             app = null;
         }
 

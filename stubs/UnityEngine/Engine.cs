@@ -42,6 +42,17 @@ namespace UnityStandIn
             posted.Enqueue(action);
         }
 
+        // As Unity's, the frame loop's context brings an await begun there back to the frame loop.
+        sealed class FrameContext : System.Threading.SynchronizationContext
+        {
+            public override void Post(System.Threading.SendOrPostCallback d, object state)
+            {
+                Engine.Post(() => d(state));
+            }
+        }
+
+        static readonly FrameContext frameContext = new FrameContext();
+
         public static float TimeNow { get; private set; }
         public static float DeltaTime { get; private set; } = 1f / 30f;
         public static int FrameCount { get; private set; }
@@ -124,6 +135,7 @@ namespace UnityStandIn
         // Runs one frame: Start, FixedUpdate, contacts, Update, coroutines, LateUpdate, timers, destroys, scene loads.
         public static void Step(float dt)
         {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(frameContext);
             DeltaTime = dt;
             TimeNow += dt;
             FrameCount++;
