@@ -254,10 +254,7 @@ namespace Program.Tests
             Player.Press("DefaultSceneButton");
             Settle();
             Assert.False(Placed("Stand"));
-            Player.Press("Anatomy 101");
-            Player.Type("RoomPasswordInput", "secret");
-            Player.Press("CreateButton");
-            Assert.True(Player.InScene("Lobby"));
+            Player.EnterRoom("Anatomy 101");
             Player.Press("GoClassButton");
             Assert.True(Player.InScene("Class 1"));
             Settle();
@@ -276,10 +273,7 @@ namespace Program.Tests
             Engine.Run(1f);
             Player.Press("Cinema");
             Player.Press("SelectSceneButton");
-            Player.Press("Anatomy 101");
-            Player.Type("RoomPasswordInput", "secret");
-            Player.Press("CreateButton");
-            Assert.True(Player.InScene("Lobby"));
+            Player.EnterRoom("Anatomy 101");
             PhotonStandIn.Join("ada");
             Player.Press("GoClassButton");
             Assert.True(Player.InScene("Class 1"));

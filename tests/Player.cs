@@ -90,6 +90,15 @@ namespace Program.Tests
             Assert.True(Until(() => Active("Anatomy 101")));
         }
 
+        // The lesson's room, entered with its password; the player waits in Lobby.
+        public static void EnterRoom(string lesson)
+        {
+            Press(lesson);
+            Type("RoomPasswordInput", "secret");
+            Press("CreateButton");
+            Assert.True(InScene("Lobby"));
+        }
+
         // A teacher's lesson room, created with a password; the teacher waits in Lobby. With
         // modules, the server grants Anatomy 101 its MR, Quiz and minigame modules.
         public static void TeacherOpensRoom(string lesson = "Anatomy 101", bool demo = false, bool modules = false)
@@ -100,10 +109,7 @@ namespace Program.Tests
             if (demo)
                 Press("DemoButton");
             ToLessons("teacher@school.example", "teacher123");
-            Press(lesson);
-            Type("RoomPasswordInput", "secret");
-            Press("CreateButton");
-            Assert.True(InScene("Lobby"));
+            EnterRoom(lesson);
         }
 
         // A student accepted into the teacher's running lesson, in the scene the teacher sends.
@@ -116,10 +122,7 @@ namespace Program.Tests
             running.photon_id = "room-1";
             PhotonStandIn.CreateRemoteRoom("room-1", "teacher", "Lobby").CustomProperties["OriginalMasterNickname"] = "teacher";
             ToLessons("student@school.example", "student123");
-            Press(lesson);
-            Type("RoomPasswordInput", "secret");
-            Press("CreateButton");
-            Assert.True(InScene("Lobby"));
+            EnterRoom(lesson);
             PhotonStandIn.Rpc("teacher", Device.Find("UserAcceptedStateManager").GetComponent<Photon.Pun.PhotonView>(), "RPC_ReceiveIsUserAcceptedResult", "student", true,
                 SceneUtility.GetBuildIndexByScenePath(scene));
             Assert.True(InScene(scene));

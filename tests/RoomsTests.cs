@@ -91,10 +91,7 @@ namespace Program.Tests
         public void ARejectedStudentGoesBackToGameManager()
         {
             StudentAtLessons();
-            Player.Press("Anatomy 101");
-            Player.Type("RoomPasswordInput", "secret");
-            Player.Press("CreateButton");
-            Assert.True(Player.InScene("Lobby"));
+            Player.EnterRoom("Anatomy 101");
 
             PhotonStandIn.Rpc("teacher", View("WaitRoom"), "Reject", PhotonNetwork.MasterClient, "student");
 
@@ -173,10 +170,7 @@ namespace Program.Tests
             Assert.Equal("ada", PhotonNetwork.CurrentRoom.CustomProperties["OriginalMasterNickname"]);
 
             StudentAtLessons();
-            Player.Press("Anatomy 101");
-            Player.Type("RoomPasswordInput", "secret");
-            Player.Press("CreateButton");
-            Assert.True(Player.InScene("Lobby"));
+            Player.EnterRoom("Anatomy 101");
             PhotonStandIn.Leave("teacher");
             Assert.True(Player.Until(() => PhotonNetwork.IsMasterClient));
             PhotonStandIn.Join("teacher");
@@ -258,10 +252,7 @@ namespace Program.Tests
         public void ALateJoinerAsksTheMasterForItsScene()
         {
             StudentAtLessons();
-            Player.Press("Anatomy 101");
-            Player.Type("RoomPasswordInput", "secret");
-            Player.Press("CreateButton");
-            Assert.True(Player.InScene("Lobby"));
+            Player.EnterRoom("Anatomy 101");
             UnityEngine.SceneManagement.SceneManager.LoadScene("Class 1");
             Assert.True(Player.InScene("Class 1"));
 
