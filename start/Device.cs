@@ -364,6 +364,11 @@ namespace Start
             return $"finger at {x} {y}";
         }
 
+        static Handedness Side(string side)
+        {
+            return string.Equals(side, "left", StringComparison.OrdinalIgnoreCase) ? Handedness.Left : Handedness.Right;
+        }
+
         static readonly string[] buttons = { "trigger", "grip", "x", "y", "a", "b" };
         static readonly string[] paths = { "trigger", "grip", "primaryButton", "secondaryButton", "primaryButton", "secondaryButton" };
 
@@ -371,7 +376,7 @@ namespace Start
         // (0 lets it go), or the controller put down. The MRTK and the Input System both see it.
         public static string Controller(string side, string rest)
         {
-            Handedness hand = string.Equals(side, "left", StringComparison.OrdinalIgnoreCase) ? Handedness.Left : Handedness.Right;
+            Handedness hand = Side(side);
             var input = (MixedRealityInputSystem)CoreServices.InputSystem;
             string[] w = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             string control = w.Length > 0 ? w[0].ToLowerInvariant() : "";
@@ -435,7 +440,7 @@ namespace Start
         // pinky, from 0 open to 1 closed), or let go.
         public static string Hand(string side, string values)
         {
-            Handedness hand = string.Equals(side, "left", StringComparison.OrdinalIgnoreCase) ? Handedness.Left : Handedness.Right;
+            Handedness hand = Side(side);
             if (values.Trim() == "off")
             {
                 HandJointUtils.service.Track(hand, null);

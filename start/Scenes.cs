@@ -373,7 +373,7 @@ namespace Start
             entry.translationEntries.Add(new LocalizedTextManager.LanguageEntry { languageCode = "tr", translation = "Hoş geldiniz" });
             texts.localizedTexts.Add(entry);
             Clickable(language.transform, "LanguageButton", texts.ToggleLanguage);
-            HubXr(menu);
+            HubXr(menu, modeGrid);
 
             ActivateRoots();
         }
@@ -472,7 +472,7 @@ namespace Start
             GameObject board = Root("SharedBoard");
             board.AddComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Request;
             board.AddComponent<PhotonView_TransferOwnership>();
-            ClassXr();
+            ClassXr(model);
             return switcher;
         }
 

@@ -28,8 +28,7 @@ namespace Start
             Camera();
             CustomSceneManager manager = LayoutManager();
             ClassroomModules();
-            GameObject web = Root("WebGLController");
-            web.AddComponent<WebGLController>().objectFollowTransform = Child(web.transform, "ObjectFollow").transform;
+            WebGL();
 
             // The room's snap points for large objects, live while an object is held.
             GameObject snappers = Root("Snappers");
@@ -49,12 +48,9 @@ namespace Start
             palette.nextButton = Clickable(paletteRoot.transform, "NextPaletteButton", palette.NextPage).gameObject;
             palette.pageText = Child<TextMeshPro>(paletteRoot.transform, "PalettePageText");
             palette.searchInput = Field(paletteRoot.transform, "PaletteSearchInput");
-            GameObject kit = Root("EnvironmentKit");
-            ProductAPIManager products = kit.AddComponent<ProductAPIManager>();
+            ProductAPIManager products = ProductManager("EnvironmentKit");
             products.isEnvironmentKit = true;
-            products.view = kit.AddComponent<PhotonView>();
-            products.productBase = Resources.Load<GameObject>("ProductBase");
-            Set(products, "InstanceContainer", Child(kit.transform, "ProductSpawner"));
+            GameObject kit = products.gameObject;
             PagingSystem kitPalette = Child<PagingSystem>(kit.transform, "KitPaletteButtons");
             kitPalette.isMarketplace = true;
             kitPalette.marketplaceButtonPrefab = Resources.Load<GameObject>("KitButton");

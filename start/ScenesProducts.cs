@@ -20,14 +20,22 @@ namespace Start
             new[] { "Brain", "Controls thought, movement and the senses." }
         };
 
+        // A product manager whose models everyone sees, spawned at its ProductSpawner.
+        static ProductAPIManager ProductManager(string name)
+        {
+            GameObject root = Root(name);
+            ProductAPIManager products = root.AddComponent<ProductAPIManager>();
+            products.view = root.AddComponent<PhotonView>();
+            products.productBase = Resources.Load<GameObject>("ProductBase");
+            Set(products, "InstanceContainer", Child(root.transform, "ProductSpawner"));
+            return products;
+        }
+
         // The catalogue: categories and products from the server, a product's model for everyone.
         static void ClassProducts()
         {
-            GameObject catalogue = Root("ProductCatalogue");
-            ProductAPIManager products = catalogue.AddComponent<ProductAPIManager>();
-            products.view = catalogue.AddComponent<PhotonView>();
-            products.productBase = Resources.Load<GameObject>("ProductBase");
-            Set(products, "InstanceContainer", Child(catalogue.transform, "ProductSpawner"));
+            ProductAPIManager products = ProductManager("ProductCatalogue");
+            GameObject catalogue = products.gameObject;
             Transform panel = (products.categoryPanel = Child(catalogue.transform, "CategoryPanel")).transform;
             products.categoryPanelServerless = Child(catalogue.transform, "CategoryPanelServerless", false);
             products.backgroundImage = Child(panel, "Background").transform;

@@ -5,6 +5,7 @@ using Microsoft.MixedReality.Toolkit.Dwell;
 using Microsoft.MixedReality.Toolkit.Experimental.UI;
 using Microsoft.MixedReality.Toolkit.UI;
 using Microsoft.MixedReality.Toolkit.UI.BoundsControl;
+using Microsoft.MixedReality.Toolkit.Utilities;
 using Microsoft.MixedReality.Toolkit.Utilities.Solvers;
 using Photon.Pun;
 using TMPro;
@@ -146,7 +147,16 @@ namespace Start
         // The hub: the hand menu's Quest and thumbs-up parts, the rig kept across scenes (Quest
         // controls, controller buttons and models, pointer feedback, loading markers, the desktop
         // controller), the device label and the dwell sample.
-        static void HubXr(GameObject menu)
+        // The WebGL build's keyboard and mouse controls, with the point a held object follows.
+        static WebGLController WebGL()
+        {
+            GameObject web = Root("WebGLController");
+            WebGLController controller = web.AddComponent<WebGLController>();
+            controller.objectFollowTransform = Child(web.transform, "ObjectFollow").transform;
+            return controller;
+        }
+
+        static void HubXr(GameObject menu, GridObjectCollection modeButtons)
         {
             HandConstraintPalmUp palm = QuestHandMenu(menu);
             ThumbsUpDetector thumbs = menu.AddComponent<ThumbsUpDetector>();
@@ -182,7 +192,7 @@ namespace Start
 
             Root("PointerDebugger").AddComponent<PointerDebugger>().debugRaycast = true;
             Root("LoadingButtonSpawner").AddComponent<LoadingButtonSpawner>().loadingPrefab = Resources.Load<GameObject>("LoadingSpinner");
-            foreach (Interactable button in roots.SelectMany(r => r.GetComponentsInChildren<Interactable>(true)).Where(b => b.transform.parent.name == "ModeButtons"))
+            foreach (Interactable button in modeButtons.GetComponentsInChildren<Interactable>(true).Where(b => b.transform.parent == modeButtons.transform))
             {
                 button.gameObject.tag = "Interactable";
                 button.gameObject.AddComponent<LoadingButtonTag>();
@@ -190,9 +200,7 @@ namespace Start
                 Child<MeshRenderer>(button.transform, "FrontPlate");
             }
 
-            GameObject web = Root("WebGLController");
-            WebGLController controller = web.AddComponent<WebGLController>();
-            controller.objectFollowTransform = Child(web.transform, "ObjectFollow").transform;
+            WebGLController controller = WebGL();
             controller.interactionLayers = ~0;
             controller.sliderMult = 1f;
             controller.sliderAdjustValue = 0f;
@@ -216,7 +224,7 @@ namespace Start
 
         // The class scenes: wrist followers and the pinch point, the victory-sign teleport, the AR
         // floor, the phone's menu, a camera kept in the room, and the small behaviours.
-        static void ClassXr()
+        static void ClassXr(GameObject model)
         {
             Root("RightHandFollower").AddComponent<FollowHand>();
             Root("LeftHandFollower").AddComponent<FollowHandLeft>();
@@ -285,7 +293,7 @@ namespace Start
             Child<HeartbeatScaler>(signs.transform, "HeartbeatIcon");
             Child<GroundDistanceController>(signs.transform, "FloatingSign").transform.position = new Vector3(2f, 1f, 2f);
             GameObject modelLabel = Child(signs.transform, "SharedModelLabel");
-            modelLabel.AddComponent<ObjectTransformFollow>().transformToFollow = roots.First(r => r.name == "SharedModel").transform;
+            modelLabel.AddComponent<ObjectTransformFollow>().transformToFollow = model.transform;
             modelLabel.AddComponent<ObjectDestroyTracker>().targetObjectName = "SharedModel";
             Child(Child(Child(modelLabel.transform, "Frame").transform, "Panel").transform, "NameText").AddComponent<TextMeshPro>().gameObject.AddComponent<SetParentNameText>();
             GameObject logPanel = Child(signs.transform, "LogPanel");
