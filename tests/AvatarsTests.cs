@@ -24,11 +24,6 @@ namespace Program.Tests
                 Directory.Delete(Path.Combine(Application.dataPath, "SavedStates"), true);
         }
 
-        static GameObject Mine
-        {
-            get { return AvatarManager.instance.playerInstance; }
-        }
-
         static IKTargetFollowVRRig Rig(GameObject avatar)
         {
             return avatar.GetComponent<IKTargetFollowVRRig>();
@@ -44,11 +39,6 @@ namespace Program.Tests
             return Rig(avatar).enabled;
         }
 
-        static bool WasSent(string prefix)
-        {
-            return PhotonStandIn.Sent.Any(s => s.StartsWith(prefix));
-        }
-
         // The teacher's class with a remote player whose avatar has come in and loaded.
         static GameObject ClassWith(string nick)
         {
@@ -56,7 +46,7 @@ namespace Program.Tests
             PhotonStandIn.Join(nick);
             Player.Press("GoClassButton");
             Assert.True(Player.InScene("Class 1"));
-            Assert.True(Player.Until(() => Mine != null && Loaded(Mine)));
+            Assert.True(Player.Until(() => Player.Mine != null && Loaded(Player.Mine)));
             GameObject theirs = PhotonStandIn.Instantiate(nick, "Player", new Vector3(0f, 0f, 2f), Quaternion.identity);
             PhotonStandIn.Rpc(nick, theirs.GetComponent<PhotonView>(), "RPC_SetPlayerAvatar", Model);
             Assert.True(Player.Until(() => Loaded(theirs)));
@@ -69,11 +59,11 @@ namespace Program.Tests
             Player.TeacherOpensRoom();
             PhotonStandIn.Join("ada");
             Player.Press("GoClassButton");
-            Assert.True(Player.Until(() => AvatarManager.instance != null && Mine != null));
-            Assert.Equal(GameObject.FindWithTag("SpawnPoint").transform.position, Mine.transform.position);
-            Assert.True(WasSent("RPC_SetPlayerAvatar(" + Model + ") to AllBuffered"));
-            Assert.True(Player.Until(() => Loaded(Mine)));
-            Assert.Equal("https://models.readyplayer.me/" + Model + ".glb", Part(Mine, "Body").GetComponent<SkinnedMeshRenderer>().sharedMesh.name);
+            Assert.True(Player.Until(() => AvatarManager.instance != null && Player.Mine != null));
+            Assert.Equal(GameObject.FindWithTag("SpawnPoint").transform.position, Player.Mine.transform.position);
+            Assert.True(Player.WasSent("RPC_SetPlayerAvatar(" + Model + ") to AllBuffered"));
+            Assert.True(Player.Until(() => Loaded(Player.Mine)));
+            Assert.Equal("https://models.readyplayer.me/" + Model + ".glb", Part(Player.Mine, "Body").GetComponent<SkinnedMeshRenderer>().sharedMesh.name);
 
             GameObject theirs = PhotonStandIn.Instantiate("ada", "Player", Vector3.zero, Quaternion.identity);
             PhotonStandIn.Rpc("ada", theirs.GetComponent<PhotonView>(), "RPC_SetPlayerAvatar", Model);
@@ -83,7 +73,7 @@ namespace Program.Tests
 
             PhotonStandIn.Leave("ada");
             Assert.True(Player.Until(() => theirs == null && unloaded == null));
-            Assert.True(Mine != null);
+            Assert.True(Player.Mine != null);
         }
 
         [Fact]
@@ -92,7 +82,7 @@ namespace Program.Tests
             ClassWith("ada");
             PhotonStandIn.Rpc("ada", Device.Find("SceneMenu").GetComponent<PhotonView>(), "RPC_LoadLevel", "Meeting");
             Assert.True(Player.InScene("Meeting"));
-            Assert.True(Player.Until(() => Mine != null && Loaded(Mine)));
+            Assert.True(Player.Until(() => Player.Mine != null && Loaded(Player.Mine)));
             GameObject theirs = PhotonStandIn.Instantiate("ada", "Player", Vector3.zero, Quaternion.identity);
             PhotonStandIn.Rpc("ada", theirs.GetComponent<PhotonView>(), "RPC_SetPlayerAvatar", Model);
             Assert.True(Player.Until(() => Loaded(theirs)));
@@ -105,15 +95,15 @@ namespace Program.Tests
         {
             GameObject theirs = ClassWith("Ada Lovelace");
             Assert.Equal("Ada L.", Part(theirs, "NameTag").GetComponent<TextMeshPro>().text);
-            Assert.Equal("teacher", Part(Mine, "NameTag").GetComponent<TextMeshPro>().text);
+            Assert.Equal("teacher", Part(Player.Mine, "NameTag").GetComponent<TextMeshPro>().text);
 
             Device.Head("1 1.6 0.5");
             Device.Hand("left", "1.2 1.2 0.8");
             Player.Frames(30);
-            Assert.Equal(new Vector3(1f, 0f, 0.5f), Mine.transform.position);
-            Assert.Equal(new Vector3(1f, 1.6f, 0.5f), Part(Mine, "HeadTarget").position);
-            Assert.True(Rig(Mine).leftIkActive);
-            Assert.True(Vector3.Distance(new Vector3(1.2f, 0.5f, 0.8f), Rig(Mine).leftHandPos) < 0.01f);
+            Assert.Equal(new Vector3(1f, 0f, 0.5f), Player.Mine.transform.position);
+            Assert.Equal(new Vector3(1f, 1.6f, 0.5f), Part(Player.Mine, "HeadTarget").position);
+            Assert.True(Rig(Player.Mine).leftIkActive);
+            Assert.True(Vector3.Distance(new Vector3(1.2f, 0.5f, 0.8f), Rig(Player.Mine).leftHandPos) < 0.01f);
             Assert.StartsWith("UpdateHandTransforms((1.00, 1.60, 0.50), ", PhotonStandIn.Sent.Last(s => s.StartsWith("UpdateHand")));
             Assert.Contains("True, (1.20, 0.50, 0.80)", PhotonStandIn.Sent.Last(s => s.StartsWith("UpdateHand")));
 
@@ -179,26 +169,26 @@ namespace Program.Tests
         {
             GameObject theirs = ClassWith("ada");
             Player.Press("RequestToSpeakButton");
-            Assert.True(Part(Mine, "RequestIcon").gameObject.activeSelf);
-            Assert.True(WasSent("RequestSpeechRpc() to All"));
+            Assert.True(Part(Player.Mine, "RequestIcon").gameObject.activeSelf);
+            Assert.True(Player.WasSent("RequestSpeechRpc() to All"));
 
             PhotonStandIn.Rpc("ada", theirs.GetComponent<PhotonView>(), "RequestSpeechRpc");
             Assert.True(Part(theirs, "RequestIcon").gameObject.activeSelf);
             Part(theirs, "RequestIcon").GetComponent<Interactable>().TriggerOnClick();
             Assert.False(Part(theirs, "RequestIcon").gameObject.activeSelf);
             Assert.True(theirs.GetComponent<AudioSource>().mute);
-            Assert.True(WasSent("IconClose() to All"));
+            Assert.True(Player.WasSent("IconClose() to All"));
 
             Player.Press("MicIcon");
-            Assert.True(Mine.GetComponent<AudioSource>().mute);
-            Assert.Equal("Icon 46", Part(Mine, "MicIcon").GetComponent<ButtonConfigHelper>().IconName);
+            Assert.True(Player.Mine.GetComponent<AudioSource>().mute);
+            Assert.Equal("Icon 46", Part(Player.Mine, "MicIcon").GetComponent<ButtonConfigHelper>().IconName);
             Player.Press("MicIcon");
-            Assert.False(Mine.GetComponent<AudioSource>().mute);
-            Assert.Equal("Icon 47", Part(Mine, "MicIcon").GetComponent<ButtonConfigHelper>().IconName);
+            Assert.False(Player.Mine.GetComponent<AudioSource>().mute);
+            Assert.Equal("Icon 47", Part(Player.Mine, "MicIcon").GetComponent<ButtonConfigHelper>().IconName);
             Player.Press("MuteAllUsersButton");
-            Assert.True(Mine.GetComponent<AudioSource>().mute && theirs.GetComponent<AudioSource>().mute);
+            Assert.True(Player.Mine.GetComponent<AudioSource>().mute && theirs.GetComponent<AudioSource>().mute);
             Player.Press("Unmute All");
-            Assert.False(Mine.GetComponent<AudioSource>().mute);
+            Assert.False(Player.Mine.GetComponent<AudioSource>().mute);
             Assert.True(theirs.GetComponent<AudioSource>().mute);
         }
 
@@ -206,7 +196,7 @@ namespace Program.Tests
         public void SpeakingClickingTheDoorAndTheResetShowOnTheAvatars()
         {
             GameObject theirs = ClassWith("ada");
-            Assert.True(Part(Mine, "PointerUp").gameObject.activeSelf);
+            Assert.True(Part(Player.Mine, "PointerUp").gameObject.activeSelf);
             Assert.False(Part(theirs, "PointerDown").gameObject.activeSelf);
             VoiceStandIn.Talk("ada", true);
             Player.Frames(1);
@@ -216,21 +206,21 @@ namespace Program.Tests
             Player.Frames(30);
             Assert.Equal("clicked Player(Clone)", Device.Press("Player(Clone)"));
             Assert.Equal(new Vector3(0f, 0.9f, 0f), GameObject.Find("AvatarClickFx(Clone)").transform.position);
-            Assert.True(WasSent("SharePointer((0.00, 0.90, 0.00), "));
+            Assert.True(Player.WasSent("SharePointer((0.00, 0.90, 0.00), "));
             PhotonStandIn.Rpc("ada", theirs.GetComponent<PhotonView>(), "SharePointer", new Vector3(0f, 1f, 2f), Quaternion.identity);
             Assert.Contains(UnityEngine.Object.FindObjectsOfType<MeshRenderer>(), r => r.name == "AvatarClickFx(Clone)" && r.transform.position == new Vector3(0f, 1f, 2f));
 
-            Material skin = Rig(Mine).avatarSkinnedMesh.sharedMaterial;
+            Material skin = Rig(Player.Mine).avatarSkinnedMesh.sharedMaterial;
             Device.Head("3 1.6 0");
             Player.Frames(3);
-            Assert.Equal(Rig(Mine).proximityMaterial, Rig(Mine).avatarSkinnedMesh.sharedMaterial);
+            Assert.Equal(Rig(Player.Mine).proximityMaterial, Rig(Player.Mine).avatarSkinnedMesh.sharedMaterial);
             Engine.PressKey(KeyCode.U);
             Player.Frames(1);
-            Assert.Equal(GameObject.Find("OriginPoint").transform.position, Mine.transform.position);
-            Assert.True(WasSent("ResetTeleport() to All"));
+            Assert.Equal(GameObject.Find("OriginPoint").transform.position, Player.Mine.transform.position);
+            Assert.True(Player.WasSent("ResetTeleport() to All"));
             Device.Head("0 1.6 0");
             Player.Frames(4);
-            Assert.Equal(skin, Rig(Mine).avatarSkinnedMesh.sharedMaterial);
+            Assert.Equal(skin, Rig(Player.Mine).avatarSkinnedMesh.sharedMaterial);
         }
     }
 }

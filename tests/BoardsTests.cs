@@ -24,16 +24,6 @@ namespace Program.Tests
             typeof(VideoPlayerControl).GetField("count", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
         }
 
-        static PhotonView View(string name)
-        {
-            return Device.Find(name).GetComponent<PhotonView>();
-        }
-
-        static bool WasSent(string line)
-        {
-            return PhotonStandIn.Sent.Contains(line);
-        }
-
         static string Text(string name)
         {
             return Engine.SceneObjects().First(g => g.name == name).GetComponent<TMP_Text>().text;
@@ -76,15 +66,15 @@ namespace Program.Tests
             Assert.Equal("course-1", typeof(ClassRoomController).GetField("roomName", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller));
 
             Avatar();
-            PhotonStandIn.Rpc("teacher", View("ClassRoomController"), "StopUsers");
+            PhotonStandIn.Rpc("teacher", Player.View("ClassRoomController"), "StopUsers");
             Device.Controller("left", "stick 0 1");
             Player.Frames(10);
             Assert.Equal(placed, MixedRealityPlayspace.Transform.position);
-            PhotonStandIn.Rpc("teacher", View("ClassRoomController"), "AllowMoveUsers");
+            PhotonStandIn.Rpc("teacher", Player.View("ClassRoomController"), "AllowMoveUsers");
             Player.Frames(10);
             Device.Controller("left", "off");
             Assert.NotEqual(placed, MixedRealityPlayspace.Transform.position);
-            PhotonStandIn.Rpc("teacher", View("ClassRoomController"), "Teleport", new Vector3(1f, 0f, 2f));
+            PhotonStandIn.Rpc("teacher", Player.View("ClassRoomController"), "Teleport", new Vector3(1f, 0f, 2f));
             Assert.Equal(new Vector3(1f, 0f, 2f), MixedRealityPlayspace.Transform.position);
             Assert.Equal(new Vector3(1f, 0f, 2f), Vector3.Scale(Camera.main.transform.position, new Vector3(1f, 0f, 1f)));
         }
@@ -98,8 +88,8 @@ namespace Program.Tests
             Player.Press("AllowMoveUsersButton");
             Player.Press("TeleportUsersButton");
 
-            Assert.True(WasSent("StopUsers() to OthersBuffered") && WasSent("AllowMoveUsers() to OthersBuffered"));
-            Assert.True(WasSent("Teleport((0.00, 0.00, 2.00)) to OthersBuffered"));
+            Assert.True(Player.WasSentExactly("StopUsers() to OthersBuffered") && Player.WasSentExactly("AllowMoveUsers() to OthersBuffered"));
+            Assert.True(Player.WasSentExactly("Teleport((0.00, 0.00, 2.00)) to OthersBuffered"));
             Assert.True(Find<ClassRoomController>().isMovementAllowed);
         }
 
@@ -118,10 +108,10 @@ namespace Program.Tests
 
             grid.GetChild(2).GetComponent<Interactable>().TriggerOnClick();
             Image frame = Device.Find("PosterFrame").GetComponent<Image>();
-            Assert.True(WasSent("ImageSelectedByIndexClient(2) to All"));
+            Assert.True(Player.WasSentExactly("ImageSelectedByIndexClient(2) to All"));
             Assert.True(Player.Until(() => frame.sprite != null && frame.sprite.texture.width == 60 && frame.sprite.texture.height == 90));
             Sprite chosen = frame.sprite;
-            PhotonStandIn.Rpc("ada", View("PosterPicker"), "ImageSelectedByIndexClient", 6);
+            PhotonStandIn.Rpc("ada", Player.View("PosterPicker"), "ImageSelectedByIndexClient", 6);
             Assert.True(Player.Until(() => frame.sprite != chosen));
 
             Player.Press("ShowPostersButton");
@@ -138,18 +128,18 @@ namespace Program.Tests
             BoardsLoaded();
             Player.Press("ShowSlidesButton");
             RawImage page = Device.Find("PdfPage").GetComponent<RawImage>();
-            Assert.True(WasSent("LoadPdfRPC() to OthersBuffered"));
+            Assert.True(Player.WasSentExactly("LoadPdfRPC() to OthersBuffered"));
             Assert.True(Player.Until(() => page.texture != null && page.texture.width == 32));
             Assert.Equal("1/3", Text("SlideCountText"));
 
             Texture first = page.texture;
             Player.Press("NextPageButton");
-            Assert.True(WasSent("RPC_NextPageToPdf(1, 2) to OthersBuffered"));
+            Assert.True(Player.WasSentExactly("RPC_NextPageToPdf(1, 2) to OthersBuffered"));
             Assert.Equal("2/3", Text("SlideCountText"));
             Assert.True(Player.Until(() => page.texture != first));
             Engine.Run(1f);
             Player.Press("NextDeckButton");
-            Assert.True(WasSent("RPC_NextPdf(2, 1) to OthersBuffered"));
+            Assert.True(Player.WasSentExactly("RPC_NextPdf(2, 1) to OthersBuffered"));
             Assert.Equal("1/2", Text("SlideCountText"));
         }
 
@@ -159,7 +149,7 @@ namespace Program.Tests
             Player.StudentInClass();
             BoardsLoaded();
             Assert.False(Player.Active("BoardControls"));
-            PhotonView board = View("Board");
+            PhotonView board = Player.View("Board");
             RawImage page = Device.Find("Board").GetComponent<PDFViewer>().pdfPage;
             PhotonStandIn.Rpc("teacher", board, "LoadPdfRPC");
             Assert.True(Player.Until(() => page.texture != null) && Player.Active("PdfPage"));
@@ -198,20 +188,20 @@ namespace Program.Tests
             Player.TeacherInClass();
             BoardsLoaded();
             Player.Press("OpenVideosButton");
-            Assert.True(WasSent("OpenVideoPhoton() to OthersBuffered") && !Player.Active("SlideBar"));
+            Assert.True(Player.WasSentExactly("OpenVideoPhoton() to OthersBuffered") && !Player.Active("SlideBar"));
             Player.Press("PlayVideoButton");
             VideoPlayer video = Find<VideoPlayerControl>().videoPlayer;
-            Assert.True(WasSent("RPC_StartVideoLoad(0) to OthersBuffered"));
+            Assert.True(Player.WasSentExactly("RPC_StartVideoLoad(0) to OthersBuffered"));
             Assert.True(Player.Until(() => video.isPlaying && video.url.EndsWith("heart.mp4") && !Player.Active("LoadingPanel")));
             Player.Press("PauseVideoButton");
-            Assert.True(video.isPaused && WasSent("RPC_PauseVideoLoad() to OthersBuffered"));
+            Assert.True(video.isPaused && Player.WasSentExactly("RPC_PauseVideoLoad() to OthersBuffered"));
             Player.Press("NextVideoButton");
             Assert.True(video.isPlaying && video.url.EndsWith("lungs.mp4"));
-            Assert.True(WasSent("RPC_NextVideo(1) to OthersBuffered") && WasSent("RPC_PlayVideo(1) to OthersBuffered"));
+            Assert.True(Player.WasSentExactly("RPC_NextVideo(1) to OthersBuffered") && Player.WasSentExactly("RPC_PlayVideo(1) to OthersBuffered"));
             Assert.Equal("2/2", Text("VideoCountText"));
 
             Player.Press("ChalkboardButton");
-            Assert.True(WasSent("RPC_ToggleChalkboard() to AllBuffered") && !Player.Active("Chalkboard"));
+            Assert.True(Player.WasSentExactly("RPC_ToggleChalkboard() to AllBuffered") && !Player.Active("Chalkboard"));
             Assert.True(Device.Find("Board").GetComponent<ObjectManipulator>().enabled);
         }
 

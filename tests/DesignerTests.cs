@@ -76,11 +76,6 @@ namespace Program.Tests
             return Engine.SceneObjects().Any(g => g.name == name && g.activeInHierarchy);
         }
 
-        static string Text(string name)
-        {
-            return Device.Find(name).GetComponent<TMP_Text>().text;
-        }
-
         static GameObject SpawnStand()
         {
             Engine.PressKey(KeyCode.F1);
@@ -121,16 +116,16 @@ namespace Program.Tests
         {
             Player.Boot();
             ToDesigner();
-            Assert.Equal("1/2", Text("PalettePageText"));
+            Assert.Equal("1/2", Player.Text("PalettePageText"));
             Assert.True(Player.Active("SpawnBtn_Stand"));
             Assert.False(Player.Active("SpawnBtn_Microscope"));
             Player.Press("NextPaletteButton");
-            Assert.Equal("2/2", Text("PalettePageText"));
+            Assert.Equal("2/2", Player.Text("PalettePageText"));
             Assert.True(Player.Active("SpawnBtn_Microscope"));
             Assert.False(Player.Active("SpawnBtn_Stand"));
 
             Player.Type("PaletteSearchInput", "furniture");
-            Assert.Equal("1/1", Text("PalettePageText"));
+            Assert.Equal("1/1", Player.Text("PalettePageText"));
             Assert.True(Player.Active("SpawnBtn_Desk"));
             Assert.False(Player.Active("SpawnBtn_Microscope"));
             Player.Press("SpawnBtn_Desk");

@@ -21,16 +21,6 @@ namespace Program.Tests
             get { return Object.FindObjectsOfType<TrailRenderer>(); }
         }
 
-        static bool WasSent(string line)
-        {
-            return PhotonStandIn.Sent.Contains(line);
-        }
-
-        static PhotonView View(string name)
-        {
-            return Device.Find(name).GetComponent<PhotonView>();
-        }
-
         static void Move(string name, float x, float y, float z)
         {
             Assert.StartsWith("moved", Device.Move(name, $"{x} {y} {z}"));
@@ -55,19 +45,19 @@ namespace Program.Tests
             TrailRenderer trail = Stroke();
 
             Assert.True(Brush.isChalkboardMode);
-            Assert.True(WasSent("RPC_ChangeChalkboardMode() to AllBuffered"));
+            Assert.True(Player.WasSentExactly("RPC_ChangeChalkboardMode() to AllBuffered"));
             Assert.Equal(new Vector3(0.3f, 0.1f, 1.99f).ToString(), trail.GetPosition(1).ToString());
             Assert.Equal(3, trail.positionCount);
             Assert.Equal(Device.Find("Chalkboard").transform, trail.transform.parent);
-            Assert.True(WasSent("BroadcastBrush(@teacher) to All"));
-            Assert.True(WasSent("BrushDestroyerBroadcast(@teacher) to Others"));
+            Assert.True(Player.WasSentExactly("BroadcastBrush(@teacher) to All"));
+            Assert.True(Player.WasSentExactly("BrushDestroyerBroadcast(@teacher) to Others"));
 
             // Ada's stroke follows the brush controller here until she lifts her marker.
-            PhotonStandIn.Rpc("ada", View("BrushController"), "BroadcastBrush", PhotonStandIn.Find("ada"));
+            PhotonStandIn.Rpc("ada", Player.View("BrushController"), "BroadcastBrush", PhotonStandIn.Find("ada"));
             Move("Marker", -0.5f, 0f, 1.5f);
             TrailRenderer hers = Trails.Single(t => t != trail);
             Assert.Equal(new Vector3(-0.5f, 0f, 1.6f).ToString(), hers.transform.position.ToString());
-            PhotonStandIn.Rpc("ada", View("BrushController"), "BrushDestroyerBroadcast", PhotonStandIn.Find("ada"));
+            PhotonStandIn.Rpc("ada", Player.View("BrushController"), "BrushDestroyerBroadcast", PhotonStandIn.Find("ada"));
             Move("Marker", 0f, 0f, 1.5f);
             Assert.Equal(new Vector3(-0.5f, 0f, 1.6f).ToString(), hers.transform.position.ToString());
         }
@@ -104,14 +94,14 @@ namespace Program.Tests
 
             Player.Press("PaletteBlue");
             Assert.Equal(Color.blue, Brush.selectedColor);
-            Assert.True(WasSent("ChangeColorPhoton(3) to AllBuffered"));
+            Assert.True(Player.WasSentExactly("ChangeColorPhoton(3) to AllBuffered"));
             Assert.EndsWith("set to 1", Device.Set("ColorPickerRed", "1"));
             Assert.Equal(new Color(1f, 0.5f, 0.5f), Brush.pencilMaterial.color);
-            Assert.True(WasSent("OnColorChangedPhoton(1, 0.5, 0.5, 1) to AllBuffered"));
+            Assert.True(Player.WasSentExactly("OnColorChangedPhoton(1, 0.5, 0.5, 1) to AllBuffered"));
             Device.Set("BrushSizeSlider", "0.3");
             Assert.Equal(0.03f, trail.startWidth, 5);
 
-            PhotonStandIn.Rpc("ada", View("Palette"), "ChangeColorPhoton", 2);
+            PhotonStandIn.Rpc("ada", Player.View("Palette"), "ChangeColorPhoton", 2);
             Assert.Equal(Color.green, Brush.selectedColor);
 
             // Only the master client changes the colour.
@@ -140,9 +130,9 @@ namespace Program.Tests
 
             Player.Press("DeleteAllBrushesButton");
             Assert.Empty(Trails);
-            Assert.True(WasSent("DeleteAllBrushesPhoton() to Others"));
-            PhotonStandIn.Rpc("ada", View("BrushController"), "BroadcastBrush", PhotonStandIn.Find("ada"));
-            PhotonStandIn.Rpc("ada", View("BrushController"), "DeleteAllBrushesPhoton");
+            Assert.True(Player.WasSentExactly("DeleteAllBrushesPhoton() to Others"));
+            PhotonStandIn.Rpc("ada", Player.View("BrushController"), "BroadcastBrush", PhotonStandIn.Find("ada"));
+            PhotonStandIn.Rpc("ada", Player.View("BrushController"), "DeleteAllBrushesPhoton");
             Player.Frames(1);
             Assert.Empty(Trails);
         }

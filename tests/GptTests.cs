@@ -16,11 +16,6 @@ namespace Program.Tests
     {
         const string Question = "How does the heart pump blood?";
 
-        static string Text(string name)
-        {
-            return Device.Find(name).GetComponent<TMP_Text>().text;
-        }
-
         static AudioSource Speaker(string name)
         {
             return Device.Find(name).GetComponent<AudioSource>();
@@ -42,13 +37,13 @@ namespace Program.Tests
         {
             Player.TeacherInClass();
             Ask(Question);
-            Assert.True(Player.Until(() => Text("GptAnswerText").Contains("heart")));
-            Assert.Equal(Question, Text("GptTitleText"));
-            Assert.True(Player.Until(() => PhotonStandIn.Sent.Contains($"Share({Question}, {Text("GptAnswerText")}, {Question}) to Others")));
+            Assert.True(Player.Until(() => Player.Text("GptAnswerText").Contains("heart")));
+            Assert.Equal(Question, Player.Text("GptTitleText"));
+            Assert.True(Player.Until(() => PhotonStandIn.Sent.Contains($"Share({Question}, {Player.Text("GptAnswerText")}, {Question}) to Others")));
 
             Player.Type("GptQuestionInput", "Where is the femur?");
             Assert.Equal(1, ((MixedRealityInputSystem)CoreServices.InputSystem).RaiseSpeechKeyword("Ask"));
-            Assert.True(Player.Until(() => Text("GptAnswerText").Contains("femur") && Shares == 2));
+            Assert.True(Player.Until(() => Player.Text("GptAnswerText").Contains("femur") && Shares == 2));
         }
 
         [Fact]
@@ -57,7 +52,7 @@ namespace Program.Tests
             Player.TeacherInClass();
             Ask("");
             Engine.Run(2f);
-            Assert.Equal("", Text("GptAnswerText") ?? "");
+            Assert.Equal("", Player.Text("GptAnswerText") ?? "");
             Assert.Equal(0, Shares);
         }
 
@@ -67,7 +62,7 @@ namespace Program.Tests
             Player.TeacherInClass();
             PhotonView board = Device.Find("GPT Tahta").GetComponent<PhotonView>();
             PhotonStandIn.Rpc("ada", board, "Share", "Why?", "Because the muscle contracts.", "Why?");
-            Assert.Equal("Because the muscle contracts.", Text("GptAnswerText"));
+            Assert.Equal("Because the muscle contracts.", Player.Text("GptAnswerText"));
 
             Player.Press("AudioButton");
             Assert.Contains("RPC_PlayAudio() to All", PhotonStandIn.Sent);

@@ -20,19 +20,9 @@ namespace Program.Tests
             HandJointUtils.service.Track(Handedness.Right, null);
         }
 
-        static GameObject Mine
-        {
-            get { return AvatarManager.instance.playerInstance; }
-        }
-
         static Transform Cam
         {
             get { return Camera.main.transform; }
-        }
-
-        static bool WasSent(string prefix)
-        {
-            return PhotonStandIn.Sent.Any(s => s.StartsWith(prefix));
         }
 
         // The headset walks to a point of the hall, wherever the playspace stands.
@@ -55,14 +45,14 @@ namespace Program.Tests
                 PhotonStandIn.Join(nick);
             Player.Press("GoClassButton");
             Assert.True(Player.InScene("Lansman"));
-            Assert.True(Player.Until(() => Mine != null));
+            Assert.True(Player.Until(() => Player.Mine != null));
         }
 
         // A student accepted into the teacher's running conference, the avatar loaded.
         static void StudentInLansman()
         {
             Player.StudentAccepted("course-2", "Conference", "Lansman");
-            Assert.True(Player.Until(() => Mine != null && Mine.GetComponent<IKTargetFollowVRRig>().enabled));
+            Assert.True(Player.Until(() => Player.Mine != null && Player.Mine.GetComponent<IKTargetFollowVRRig>().enabled));
         }
 
         [Fact]
@@ -82,7 +72,7 @@ namespace Program.Tests
             // Nobody is seated yet: the first press frees, the second seats by join order and freezes.
             Player.Press("FreezeToggleButton");
             Player.Press("FreezeToggleButton");
-            Assert.True(WasSent("TeleportCamera((-3.24, 0.00, 3.10), 0) to ada") && WasSent("TeleportCamera((-1.62, 0.00, 3.10), 0) to bob"));
+            Assert.True(Player.WasSent("TeleportCamera((-3.24, 0.00, 3.10), 0) to ada") && Player.WasSent("TeleportCamera((-1.62, 0.00, 3.10), 0) to bob"));
             Assert.Equal(2, PhotonStandIn.Sent.Count(s => s == "SetFreezeState(True) to AllBuffered"));
             Assert.True(ada.isFreezed);
             Assert.All(Device.Find("Seats20").GetComponentsInChildren<BoxCollider>(), c => Assert.False(c.enabled));
@@ -102,12 +92,12 @@ namespace Program.Tests
             ModuleManager.instance.isConceferenceModuleActive = 10;
             PhotonStandIn.Join("ada");
             Player.Press("GoClassButton");
-            Assert.True(Player.Until(() => Mine != null) && Player.Active("Seats10"));
+            Assert.True(Player.Until(() => Player.Mine != null) && Player.Active("Seats10"));
             PhotonStandIn.Instantiate("ada", "LansmanPlayer", new Vector3(0f, 0f, 2f), Quaternion.identity);
             Player.Frames(2);
             Player.Press("FreezeToggleButton");
             Player.Press("FreezeToggleButton");
-            Assert.True(WasSent("TeleportCamera((-3.24, 0.00, 3.10), 0) to ada"));
+            Assert.True(Player.WasSent("TeleportCamera((-3.24, 0.00, 3.10), 0) to ada"));
         }
 
         [Fact]
@@ -116,7 +106,7 @@ namespace Program.Tests
             StudentInLansman();
             Assert.True(Player.Active("NextTeleportPointButton"));
             Assert.False(Player.Active("FreezeToggleButton"));
-            PhotonView view = Mine.GetComponent<PhotonView>();
+            PhotonView view = Player.Mine.GetComponent<PhotonView>();
             PhotonStandIn.Rpc("teacher", view, "TeleportCamera", new Vector3(1f, 0f, -2f), 0f);
             PhotonStandIn.Rpc("teacher", view, "SetFreezeState", true);
             Engine.Run(2f);
@@ -147,7 +137,7 @@ namespace Program.Tests
             AssertAt(0f, 2f);
 
             // The pad takes the headset to the podium, on the stage that lifts the avatar.
-            IKTargetFollowVRRig rig = Mine.GetComponent<IKTargetFollowVRRig>();
+            IKTargetFollowVRRig rig = Player.Mine.GetComponent<IKTargetFollowVRRig>();
             Walk(4f, 0f);
             Player.Frames(2);
             AssertAt(0f, 5f);
@@ -159,7 +149,7 @@ namespace Program.Tests
             Walk(-1.62f, -1.25f);
             Player.Frames(10);
             AssertAt(-1.62f, -1.75f);
-            Assert.Equal(-1.75f, Mine.transform.position.z, 2);
+            Assert.Equal(-1.75f, Player.Mine.transform.position.z, 2);
         }
 
         [Fact]
@@ -188,13 +178,13 @@ namespace Program.Tests
             LineRenderer line = laser.GetComponent<LineRenderer>();
             Assert.Equal(new Vector3(0.2f, 1.28f, 9.5f).ToString(), line.GetPosition(1).ToString());
             int id = laser.GetComponent<PhotonView>().ViewID;
-            Assert.True(WasSent($"RPC_UpdateLaser((0.20, 1.28, 4.50), (0.00, 0.00, 1.00), {id}) to Others"));
+            Assert.True(Player.WasSent($"RPC_UpdateLaser((0.20, 1.28, 4.50), (0.00, 0.00, 1.00), {id}) to Others"));
             Assert.Equal(6, Cam.parent.gameObject.layer);
 
             Device.Hand("right", "curl 0 0 0 0 0");
             Player.Frames(1);
             Assert.Null(Device.Find("Laser(Clone)"));
-            Assert.True(WasSent($"RPC_DestroyLaser({id}) to OthersBuffered"));
+            Assert.True(Player.WasSent($"RPC_DestroyLaser({id}) to OthersBuffered"));
             Assert.Equal(0, Cam.gameObject.layer);
         }
 

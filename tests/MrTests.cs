@@ -20,16 +20,6 @@ namespace Program.Tests
             get { return MrManager.currentLoadedMr; }
         }
 
-        static bool WasSent(string prefix)
-        {
-            return PhotonStandIn.Sent.Any(s => s.StartsWith(prefix));
-        }
-
-        static GameObject Find(string name)
-        {
-            return Device.Find(name);
-        }
-
         // The lesson's socket.io room holds that many sockets.
         static bool Joined(int sockets)
         {
@@ -94,7 +84,7 @@ namespace Program.Tests
             Assert.Equal("VolumeRenderedObject_head.nii.gz", Volume.name);
             Assert.Equal(new[] { 16, 16, 16 }, new[] { Volume.dataset.dimX, Volume.dataset.dimY, Volume.dataset.dimZ });
             Assert.Equal(1f, Volume.dataset.GetDataTexture().GetPixels().Max(c => c.r));
-            Assert.True(WasSent("RPC_LoadNiftiFromStreamingAssets(NiftiFiles/head.nii.gz) to Others"));
+            Assert.True(Player.WasSent("RPC_LoadNiftiFromStreamingAssets(NiftiFiles/head.nii.gz) to Others"));
 
             // The same RPC on another client loads the volume there.
             UnityEngine.Object.Destroy(Volume.gameObject);
@@ -138,11 +128,11 @@ namespace Program.Tests
             Accept();
             Assert.True(Player.Until(() => Volume != null && Volume.name == "VolumeRenderedObject_brain.nii.gz.nii"));
             Assert.Equal(16, Volume.dataset.dimZ);
-            Assert.True(WasSent("TriggerMrObjectsDestroy() to Others"));
-            Assert.True(WasSent("TriggerNiftiLoadOnOtherClients(uploads/mr/brain.nii.gz, False) to Others"));
+            Assert.True(Player.WasSent("TriggerMrObjectsDestroy() to Others"));
+            Assert.True(Player.WasSent("TriggerNiftiLoadOnOtherClients(uploads/mr/brain.nii.gz, False) to Others"));
 
             // Another client gets the same two RPCs and downloads the same file.
-            PhotonView socket = Find("SocketController").GetComponent<PhotonView>();
+            PhotonView socket = Device.Find("SocketController").GetComponent<PhotonView>();
             PhotonStandIn.Rpc("ada", socket, "TriggerMrObjectsDestroy");
             Assert.Null(Volume);
             PhotonStandIn.Rpc("ada", socket, "TriggerNiftiLoadOnOtherClients", "uploads/mr/brain.nii.gz", false);
@@ -154,15 +144,15 @@ namespace Program.Tests
         {
             TeacherInMr();
             Push("nifti", "[{\"data\":\"p1\",\"type\":\"MR\"}]");
-            Assert.True(Player.Until(() => Find("TextMeshPro (1)")?.GetComponent<TMP_Text>().text == "MR Download Request"));
+            Assert.True(Player.Until(() => Device.Find("TextMeshPro (1)")?.GetComponent<TMP_Text>().text == "MR Download Request"));
             Accept();
             Assert.True(Player.Until(() => Volume != null && Volume.name == "VolumeRenderedObject_p1.nii"));
-            Assert.True(WasSent("TriggerNiftiPatientLoadOnOtherClients(p1) to Others"));
+            Assert.True(Player.WasSent("TriggerNiftiPatientLoadOnOtherClients(p1) to Others"));
 
             Push("dicom", "[{\"data\":\"uploads/dicom/head\",\"type\":\"CT\"}]");
             Accept();
             Assert.True(Player.Until(() => Volume != null && Volume.name == "VolumeRenderedObject_head" && Volume.dataset.dimZ == 3));
-            Assert.True(WasSent("TriggerDicomPatientLoadOnOtherClients(uploads/dicom/head) to Others"));
+            Assert.True(Player.WasSent("TriggerDicomPatientLoadOnOtherClients(uploads/dicom/head) to Others"));
 
             // The image event loads its fixed file at once, with no request.
             Push("image", "[]");
@@ -173,7 +163,7 @@ namespace Program.Tests
             Assert.True(Player.Until(() => SegmentButton("optic") != null));
             Assert.NotNull(SegmentButton("roi"));
             Assert.NotNull(SegmentButton("eye"));
-            Assert.True(WasSent("RPC_LoadSegmentationZip(uploads/mr/brain-seg.zip) to Others"));
+            Assert.True(Player.WasSent("RPC_LoadSegmentationZip(uploads/mr/brain-seg.zip) to Others"));
         }
 
         [Fact]
@@ -188,7 +178,7 @@ namespace Program.Tests
             Assert.Equal(0.3f, MrManager.instance.xyPlane.transform.localPosition.y, 3);
             Slide("XYSlicerUISlider", 0.2f);
             Assert.Equal(-0.3f, MrManager.instance.xyPlane.transform.localPosition.y, 3);
-            Assert.True(WasSent("RPC_MoveSlicer(xy, -0.3"));
+            Assert.True(Player.WasSent("RPC_MoveSlicer(xy, -0.3"));
 
             // Grabbing the plane moves the slider with it.
             ObjectManipulator grab = MrManager.instance.xyPlane.GetComponent<ObjectManipulator>();
@@ -211,7 +201,7 @@ namespace Program.Tests
             Assert.Equal(Volume.volumeContainerObject.transform, MrManager.instance.loadedSegmentationsMR[0].transform.parent);
             SegmentButton("roi").GetComponent<Interactable>().TriggerOnClick();
             Assert.Empty(MrManager.instance.loadedSegmentationsMR);
-            Assert.True(WasSent("RPC_ToggleSegmentView(1) to OthersBuffered"));
+            Assert.True(Player.WasSent("RPC_ToggleSegmentView(1) to OthersBuffered"));
         }
 
         [Fact]
@@ -222,7 +212,7 @@ namespace Program.Tests
             Assert.Equal(UnityVolumeRendering.RenderMode.IsosurfaceRendering, Volume.GetRenderMode());
             Player.Press("MipModeButton");
             Assert.Equal(UnityVolumeRendering.RenderMode.MaximumIntensityProjectipon, Volume.GetRenderMode());
-            Assert.True(WasSent("ChangeRenderModeRPC(1) to AllBuffered"));
+            Assert.True(Player.WasSent("ChangeRenderModeRPC(1) to AllBuffered"));
 
             Player.Press("BlueTransferFunctionButton");
             Assert.Same(MrManager.instance.blueTransferFunction, Volume.transferFunction);
@@ -232,7 +222,7 @@ namespace Program.Tests
             Slide("VisibleValueRangeSlider", 0.25f);
             Slide("VisibleValueRangeLengthSlider", 0.5f);
             Assert.Equal(new Vector2(0.25f, 0.75f), Volume.GetVisibilityWindow());
-            Assert.True(WasSent("UpdateVisibleValueRangeLengthRPC(0.25, 0.75) to OthersBuffered"));
+            Assert.True(Player.WasSent("UpdateVisibleValueRangeLengthRPC(0.25, 0.75) to OthersBuffered"));
 
             Transform container = Volume.volumeContainerObject.transform;
             Vector3 euler = container.eulerAngles;
@@ -250,7 +240,7 @@ namespace Program.Tests
 
             Player.Press("DeleteExistingView");
             Assert.Null(Volume);
-            Assert.True(WasSent("RPC_DeleteCurrentView() to OthersBuffered"));
+            Assert.True(Player.WasSent("RPC_DeleteCurrentView() to OthersBuffered"));
             Engine.Run(0.7f);
             Assert.False(Player.Active("DeleteExistingView"));
         }
@@ -261,7 +251,7 @@ namespace Program.Tests
             Player.Boot("Rontgen", server: false);
             Slide("BrightnessSlider", 0.75f);
             Slide("ContrastSlider", 0.25f);
-            Material image = Find("XRayImage").GetComponent<Renderer>().material;
+            Material image = Device.Find("XRayImage").GetComponent<Renderer>().material;
             Assert.Equal(1.5f, image.GetFloat("_Brightness"));
             Assert.Equal(0.5f, image.GetFloat("_Contrast"));
         }
@@ -271,8 +261,8 @@ namespace Program.Tests
         {
             Player.Boot("SliderExample", server: false);
             Slide("MRISlider", 2f);
-            Assert.Equal("slice2", Find("MRIImageQuad").GetComponent<Renderer>().material.mainTexture.name);
-            var volume = (Texture3D)Find("NPYVolume").GetComponent<Renderer>().material.GetTexture("_MainTex");
+            Assert.Equal("slice2", Device.Find("MRIImageQuad").GetComponent<Renderer>().material.mainTexture.name);
+            var volume = (Texture3D)Device.Find("NPYVolume").GetComponent<Renderer>().material.GetTexture("_MainTex");
             Assert.Equal(new[] { 8, 8, 8 }, new[] { volume.width, volume.height, volume.depth });
             Assert.Equal(1f / 255f * 32f, volume.GetPixels()[1].a, 3);
         }
@@ -288,7 +278,7 @@ namespace Program.Tests
             Assert.False(Player.Active("SliceRenderer"));
             Assert.False(Volume.meshRenderer.enabled);
             Slide("MRISliceSlider", 1f);
-            Assert.Equal("slice2", Find("MRISliceQuad").GetComponent<Renderer>().material.mainTexture.name);
+            Assert.Equal("slice2", Device.Find("MRISliceQuad").GetComponent<Renderer>().material.mainTexture.name);
 
             Player.Press("Activate3DButton");
             Engine.Run(0.6f);
@@ -321,7 +311,7 @@ namespace Program.Tests
             Player.TeacherInClass();
             Assert.True(Joined(1));
             Push("mute", "[]");
-            Assert.True(Player.Until(() => WasSent("UpdateMuteStatus(2, True) to AllBuffered")));
+            Assert.True(Player.Until(() => Player.WasSent("UpdateMuteStatus(2, True) to AllBuffered")));
 
             Push("teacher-kick", "[]");
             Assert.True(Player.InScene("GameManager"));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using StandIn.Server;
 using Start;
 using UnityEngine.SceneManagement;
@@ -28,6 +29,33 @@ namespace Program.Tests
         public static string Scene
         {
             get { return SceneManager.GetActiveScene().name; }
+        }
+
+        // This player's own avatar.
+        public static UnityEngine.GameObject Mine
+        {
+            get { return AvatarManager.instance.playerInstance; }
+        }
+
+        public static Photon.Pun.PhotonView View(string name)
+        {
+            return Device.Find(name).GetComponent<Photon.Pun.PhotonView>();
+        }
+
+        // Whether an RPC or event starting so was sent to the other players.
+        public static bool WasSent(string prefix)
+        {
+            return PhotonStandIn.Sent.Any(s => s.StartsWith(prefix));
+        }
+
+        public static bool WasSentExactly(string line)
+        {
+            return PhotonStandIn.Sent.Contains(line);
+        }
+
+        public static string Text(string name)
+        {
+            return Device.Find(name).GetComponent<TMPro.TMP_Text>().text;
         }
 
         public static void Type(string field, string text)
@@ -84,10 +112,26 @@ namespace Program.Tests
         {
             Login(email, password);
             Assert.True(InScene("GameManager"));
+            OpenLessons();
+        }
+
+        // The mode menu's multiplayer mode: the lesson list.
+        public static void OpenLessons()
+        {
             Press("MultiplayerModeButton");
             Press("AcceptButton");
             Assert.True(InScene("HandMenuLayoutExamples"));
             Assert.True(Until(() => Active("Anatomy 101")));
+        }
+
+        // From the hub's session login through the main page into a room.
+        public static void ThroughMainPage(string button, string scene)
+        {
+            Press("SessionLoginButton");
+            Press("Yes");
+            Assert.True(InScene("MainPage"));
+            Press(button);
+            Assert.True(InScene(scene));
         }
 
         // The lesson's room, entered with its password; the player waits in Lobby.
@@ -112,8 +156,8 @@ namespace Program.Tests
             EnterRoom(lesson);
         }
 
-        // A student accepted into the teacher's running lesson, in the scene the teacher sends.
-        public static void StudentAccepted(string course, string lesson, string scene)
+        // A student logged in with the lesson list open, the teacher's room of the course already running.
+        public static void StudentAtLessons(string course = "course-1")
         {
             Boot();
             StandIn.Server.Lesson running = ServerStandIn.Store.FindLesson(course);
@@ -122,6 +166,12 @@ namespace Program.Tests
             running.photon_id = "room-1";
             PhotonStandIn.CreateRemoteRoom("room-1", "teacher", "Lobby").CustomProperties["OriginalMasterNickname"] = "teacher";
             ToLessons("student@school.example", "student123");
+        }
+
+        // A student accepted into the teacher's running lesson, in the scene the teacher sends.
+        public static void StudentAccepted(string course, string lesson, string scene)
+        {
+            StudentAtLessons(course);
             EnterRoom(lesson);
             PhotonStandIn.Rpc("teacher", Device.Find("UserAcceptedStateManager").GetComponent<Photon.Pun.PhotonView>(), "RPC_ReceiveIsUserAcceptedResult", "student", true,
                 SceneUtility.GetBuildIndexByScenePath(scene));

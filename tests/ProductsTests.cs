@@ -10,11 +10,6 @@ namespace Program.Tests
 {
     public class ProductsTests
     {
-        static string Text(string name)
-        {
-            return Device.Find(name).GetComponent<TMP_Text>().text;
-        }
-
         static Vector3 Position(string name)
         {
             return Device.Find(name).transform.position;
@@ -24,16 +19,6 @@ namespace Program.Tests
         {
             Assert.StartsWith("dragged", Device.Drag(part, place));
             Player.Frames(2);
-        }
-
-        // From the hub's session login through the main page into a room.
-        static void ThroughMainPage(string button, string scene)
-        {
-            Player.Press("SessionLoginButton");
-            Player.Press("Yes");
-            Assert.True(Player.InScene("MainPage"));
-            Player.Press(button);
-            Assert.True(Player.InScene(scene));
         }
 
         // The teacher's class, the catalogue's first category opened.
@@ -111,11 +96,11 @@ namespace Program.Tests
 
             Player.Press("HeartButton");
             Player.Press("LungsButton");
-            Assert.Equal("Lungs", Text("InfoTitle"));
-            Assert.Equal("Take in oxygen and give off carbon dioxide.", Text("InfoDescription"));
+            Assert.Equal("Lungs", Player.Text("InfoTitle"));
+            Assert.Equal("Take in oxygen and give off carbon dioxide.", Player.Text("InfoDescription"));
             Assert.False(Player.Active("OrganHeart(Clone)"));
             Device.Look("OrganLungs(Clone)");
-            Assert.Equal("Lungs", Text("ModelInfo"));
+            Assert.Equal("Lungs", Player.Text("ModelInfo"));
             Device.Look(null);
             Assert.False(Player.Active("ModelInfo"));
 
@@ -125,8 +110,8 @@ namespace Program.Tests
             Player.Press("NextModelButton");
             Player.Press("NextModelButton");
             Player.Press("InfoButton");
-            Assert.Equal("MuscularSystem", Text("ItemName"));
-            Assert.Equal("Muscles that move the bones and the organs.", Text("ItemDescription"));
+            Assert.Equal("MuscularSystem", Player.Text("ItemName"));
+            Assert.Equal("Muscles that move the bones and the organs.", Player.Text("ItemDescription"));
 
             Player.Press("MinigameButton");
             Assert.True(Player.InScene("Minigame"));
@@ -145,10 +130,10 @@ namespace Program.Tests
             Engine.Run(1.5f);
             Assert.NotEqual(skullPlace, Position("Skull"));
             Drag("Skull", "PelvisPlace");
-            Assert.Equal("0", Text("PointsText"));
+            Assert.Equal("0", Player.Text("PointsText"));
             Drag("Skull", "SkullPlace");
-            Assert.Equal("1", Text("PointsText"));
-            Assert.Equal("Skull", Text("PartName"));
+            Assert.Equal("1", Player.Text("PointsText"));
+            Assert.Equal("Skull", Player.Text("PartName"));
             Assert.Equal(skullPlace, Position("Skull"));
             Assert.StartsWith("Skull cannot", Device.Drag("Skull", "PelvisPlace"));
 
@@ -157,9 +142,9 @@ namespace Program.Tests
             Assert.False(Player.Active("WinnerPlate"));
             Drag("Pelvis", "PelvisPlace");
             Assert.True(Player.Active("WinnerPlate"));
-            string time = Text("TimerText");
+            string time = Player.Text("TimerText");
             Engine.Run(1f);
-            Assert.Equal(time, Text("TimerText"));
+            Assert.Equal(time, Player.Text("TimerText"));
             Assert.True(float.Parse(time, System.Globalization.CultureInfo.InvariantCulture) > 1.5f);
         }
 
@@ -168,7 +153,7 @@ namespace Program.Tests
         {
             Player.Boot();
             Player.TeacherLogin();
-            ThroughMainPage("AnatomiLabButton", "AnatomiLab");
+            Player.ThroughMainPage("AnatomiLabButton", "AnatomiLab");
             Vector3 lobe = Position("FrontalLobe"), cerebellum = Position("Cerebellum");
 
             for (int i = 0; i < 3; i++)
@@ -192,7 +177,7 @@ namespace Program.Tests
         public void ThePatientRoomSpawnsAnAddressableByIndexOnce()
         {
             Player.ServerlessLogin();
-            ThroughMainPage("PatientRoomButton", "PatientRoom");
+            Player.ThroughMainPage("PatientRoomButton", "PatientRoom");
 
             Player.Press("SpawnBrainButton");
             Assert.True(Player.Until(() => Player.Active("OrganBrain(Clone)")));

@@ -12,21 +12,6 @@ namespace Program.Tests
 {
     public class QuizTests
     {
-        static PhotonView View(string name)
-        {
-            return Device.Find(name).GetComponent<PhotonView>();
-        }
-
-        static bool WasSent(string line)
-        {
-            return PhotonStandIn.Sent.Contains(line);
-        }
-
-        static string Text(string name)
-        {
-            return Device.Find(name).GetComponent<TMP_Text>().text;
-        }
-
         static List<QuizResult> Results
         {
             get { return ServerStandIn.Store.Locked(() => ServerStandIn.Store.QuizResults.ToList()); }
@@ -35,7 +20,7 @@ namespace Program.Tests
         // A student's tracker reports its progress, as at the scene's start and after each answer.
         static void Report(string nick, int points, int right, int wrong, int empty, bool finished = false)
         {
-            PhotonStandIn.Rpc(nick, View("QuizTracker"), "RPC_UpdateStudentStatus", nick, points.ToString(), right.ToString(), wrong.ToString(), empty.ToString(), finished);
+            PhotonStandIn.Rpc(nick, Player.View("QuizTracker"), "RPC_UpdateStudentStatus", nick, points.ToString(), right.ToString(), wrong.ToString(), empty.ToString(), finished);
         }
 
         // The teacher's class moves to the quiz, whose list holds the lesson's quizzes.
@@ -52,12 +37,12 @@ namespace Program.Tests
         {
             Player.StudentInClass();
             Assert.True(Player.Until(() => LessonBucket.instance.currentLessonID == "course-1"));
-            PhotonStandIn.Rpc("teacher", View("SceneMenu"), "RPC_LoadLevel", "Quiz");
+            PhotonStandIn.Rpc("teacher", Player.View("SceneMenu"), "RPC_LoadLevel", "Quiz");
             Assert.True(Player.InScene("Quiz"));
             Assert.True(Player.Until(() => QuizManager.instance.quizzes.Count == 2));
-            PhotonStandIn.Rpc("teacher", View("QuizTracker"), "RPC_SetCurrentQuiz", 0);
-            PhotonStandIn.Rpc("teacher", View("QuizTracker"), "RPC_ActivateStartQuizScreen");
-            Assert.Equal("Bones of the Arm", Text("StartQuizTitle"));
+            PhotonStandIn.Rpc("teacher", Player.View("QuizTracker"), "RPC_SetCurrentQuiz", 0);
+            PhotonStandIn.Rpc("teacher", Player.View("QuizTracker"), "RPC_ActivateStartQuizScreen");
+            Assert.Equal("Bones of the Arm", Player.Text("StartQuizTitle"));
             Player.Press("StartQuizButton");
         }
 
@@ -65,19 +50,19 @@ namespace Program.Tests
         public void TeacherPicksAQuizOfTheLessonAndOpensTheStartScreenForEveryone()
         {
             TeacherInQuiz();
-            Assert.Equal("Bones of the Arm", Text("QuizName1"));
+            Assert.Equal("Bones of the Arm", Player.Text("QuizName1"));
             Assert.False(Player.Active("QuizListButton3"));
             Report("ada", 0, 0, 0, 3);
 
             Player.Press("The Heart");
-            Assert.True(WasSent("RPC_SetCurrentQuiz(1) to All"));
+            Assert.True(Player.WasSentExactly("RPC_SetCurrentQuiz(1) to All"));
             Assert.Equal("Questions: 1\nDuration: 00:05:00", QuizManager.instance.startQuizDescription.text);
             Assert.False(Player.Active("QuizListPanel"));
-            Assert.Equal("ada", Text("StudentText1"));
-            Assert.Equal("0", Text("EmptyText1"));
+            Assert.Equal("ada", Player.Text("StudentText1"));
+            Assert.Equal("0", Player.Text("EmptyText1"));
 
             Player.Press("ActivateQuizButton");
-            Assert.True(WasSent("RPC_ActivateStartQuizScreen() to Others"));
+            Assert.True(Player.WasSentExactly("RPC_ActivateStartQuizScreen() to Others"));
             Assert.False(Player.Active("ActivateQuizButton"));
             Assert.True(Player.Active("EndQuizButton"));
         }
@@ -86,28 +71,28 @@ namespace Program.Tests
         public void StudentAnswersEachQuestionAgainstTheTimerAndTheResultsArePosted()
         {
             StudentInQuiz();
-            Assert.True(WasSent("RPC_StartStudentTimeTeacher(student, 60, False) to MasterClient"));
-            Assert.Equal("Which bone is in the upper arm?", Text("QuestionHeadText"));
+            Assert.True(Player.WasSentExactly("RPC_StartStudentTimeTeacher(student, 60, False) to MasterClient"));
+            Assert.Equal("Which bone is in the upper arm?", Player.Text("QuestionHeadText"));
             Player.Press("Humerus");
-            Assert.True(WasSent("RPC_UpdateStudentStatus(student, 10, 1, 0, 2, False) to All"));
+            Assert.True(Player.WasSentExactly("RPC_UpdateStudentStatus(student, 10, 1, 0, 2, False) to All"));
             Assert.Equal("Answered", Device.Find("QuestionState1").GetComponent<MeshRenderer>().sharedMaterial.name);
             Player.Press("NextQuestionButton");
             Player.Press("Ulna");
             Player.Press("NextQuestionButton");
-            Assert.Equal("Question: 3/3", Text("QuestionNumberText"));
+            Assert.Equal("Question: 3/3", Player.Text("QuestionNumberText"));
             Player.Press("8");
-            Assert.True(WasSent("RPC_UpdateStudentStatus(student, 40, 2, 1, 0, False) to All"));
+            Assert.True(Player.WasSentExactly("RPC_UpdateStudentStatus(student, 40, 2, 1, 0, False) to All"));
             Assert.True(Player.Until(() => Results.Count == 3));
             Assert.Equal(new[] { 10, 10, 40 }, Results.Select(r => r.points));
 
             Engine.Run(55f);
             Assert.True(Player.Active("QuizTrackerPanel"));
             Engine.Run(6f);
-            Assert.EndsWith("Score:</color> 40", Text("QuizResultsText"));
+            Assert.EndsWith("Score:</color> 40", Player.Text("QuizResultsText"));
             Assert.True(Player.Until(() => Results.Any(r => r.final)));
             QuizResult final = Results.Single(r => r.final);
             Assert.Equal(("student", 40, 2, 1, "1", "course-1"), (final.studentName, final.points, final.trueCount, final.falseCount, final.quizId, final.courseId));
-            Assert.True(WasSent("RPC_UpdateStudentStatus(student, 40, 2, 1, 0, True) to All"));
+            Assert.True(Player.WasSentExactly("RPC_UpdateStudentStatus(student, 40, 2, 1, 0, True) to All"));
         }
 
         [Fact]
@@ -121,32 +106,32 @@ namespace Program.Tests
                 Report(nick, 0, 0, 0, 3);
             Player.Press("Bones of the Arm");
             Player.Press("ActivateQuizButton");
-            PhotonStandIn.Rpc("bob", View("QuizTracker"), "RPC_StartStudentTimeTeacher", "bob", 60f, false);
+            PhotonStandIn.Rpc("bob", Player.View("QuizTracker"), "RPC_StartStudentTimeTeacher", "bob", 60f, false);
             Report("ada", 10, 1, 0, 2);
             Report("bob", 50, 2, 1, 0);
             Engine.Run(5.5f);
-            Assert.Equal(("bob", "50", "2", "1"), (Text("StudentText2"), Text("PointsText2"), Text("CorrectText2"), Text("WrongText2")));
-            Assert.Equal(("2", "bob", "50"), (Text("Order2"), Text("LeaderName2"), Text("Score2")));
-            Assert.Equal("00:00:05", Text("FinishedInText2"));
+            Assert.Equal(("bob", "50", "2", "1"), (Player.Text("StudentText2"), Player.Text("PointsText2"), Player.Text("CorrectText2"), Player.Text("WrongText2")));
+            Assert.Equal(("2", "bob", "50"), (Player.Text("Order2"), Player.Text("LeaderName2"), Player.Text("Score2")));
+            Assert.Equal("00:00:05", Player.Text("FinishedInText2"));
 
             Player.Press("AverageScoreButton");
-            Assert.Equal("12.00", Text("AverageScoreText"));
+            Assert.Equal("12.00", Player.Text("AverageScoreText"));
             Device.Set("AverageModeDropdown", "3");
             Player.Press("AverageScoreButton");
-            Assert.Equal("0.00", Text("AverageScoreText"));
+            Assert.Equal("0.00", Player.Text("AverageScoreText"));
 
-            Assert.Equal("dan", Text("StudentText4"));
+            Assert.Equal("dan", Player.Text("StudentText4"));
             Player.Press("NextPageButton");
-            Assert.Equal("eve", Text("StudentText1"));
+            Assert.Equal("eve", Player.Text("StudentText1"));
             Assert.False(Player.Active("StudentItem2"));
             Player.Press("PreviousPageButton");
 
             Player.Press("KickButton1");
-            Assert.True(WasSent("Reject(@ada, ada) to All"));
-            Assert.Equal("bob", Text("StudentText1"));
+            Assert.True(Player.WasSentExactly("Reject(@ada, ada) to All"));
+            Assert.Equal("bob", Player.Text("StudentText1"));
 
             Player.Press("EndQuizButton");
-            Assert.True(WasSent("RPC_EndQuizTeacher() to Others"));
+            Assert.True(Player.WasSentExactly("RPC_EndQuizTeacher() to Others"));
             Report("eve", 0, 0, 0, 3, true);
             Assert.True(Player.Active("Finished4"));
             Assert.True(Player.Active("ActivateQuizButton"));
@@ -157,11 +142,11 @@ namespace Program.Tests
         {
             StudentInQuiz();
             Player.Press("Humerus");
-            PhotonStandIn.Rpc("teacher", View("QuizTracker"), "RPC_EndQuizTeacher");
+            PhotonStandIn.Rpc("teacher", Player.View("QuizTracker"), "RPC_EndQuizTeacher");
             Assert.True(Player.Active("QuizResultsPanel"));
             Assert.True(Player.Until(() => Results.Any(r => r.final && r.points == 10)));
 
-            PhotonStandIn.Rpc("teacher", View("QuizTeacherPanel"), "Reject", PhotonNetwork.LocalPlayer, "student");
+            PhotonStandIn.Rpc("teacher", Player.View("QuizTeacherPanel"), "Reject", PhotonNetwork.LocalPlayer, "student");
             Assert.True(Player.InScene("GameManager"));
             Assert.False(PhotonNetwork.InRoom);
         }

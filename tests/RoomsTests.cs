@@ -16,27 +16,6 @@ namespace Program.Tests
             get { return ServerStandIn.Store.FindLesson("course-1"); }
         }
 
-        static PhotonView View(string name)
-        {
-            return Device.Find(name).GetComponent<PhotonView>();
-        }
-
-        static bool WasSent(string prefix)
-        {
-            return PhotonStandIn.Sent.Any(s => s.StartsWith(prefix));
-        }
-
-        // A student logged in with the lesson list open, the teacher's room already running.
-        static void StudentAtLessons()
-        {
-            Player.Boot();
-            Anatomy.roomStatus = "active";
-            Anatomy.roomPassword = "secret";
-            Anatomy.photon_id = "room-1";
-            PhotonStandIn.CreateRemoteRoom("room-1", "teacher", "Lobby").CustomProperties["OriginalMasterNickname"] = "teacher";
-            Player.ToLessons("student@school.example", "student123");
-        }
-
         [Fact]
         public void TheLessonListComesFromTheServer()
         {
@@ -64,7 +43,7 @@ namespace Program.Tests
         [Fact]
         public void AStudentNeedsTheRightPasswordThenWaitsAndIsAcceptedIntoClass()
         {
-            StudentAtLessons();
+            Player.StudentAtLessons();
             Player.Press("Anatomy 101");
             Player.Type("RoomPasswordInput", "guess");
             Player.Press("CreateButton");
@@ -75,14 +54,14 @@ namespace Program.Tests
             Player.Press("CreateButton");
             Assert.True(Player.InScene("Lobby"));
             Assert.True(Player.Active("WaitingUI"));
-            Assert.True(WasSent("RPC_RequestIsUserAccepted("));
+            Assert.True(Player.WasSent("RPC_RequestIsUserAccepted("));
 
-            PhotonStandIn.Rpc("teacher", View("WaitRoom"), "Accept", PhotonNetwork.MasterClient, "student", new[] { "teacher" });
+            PhotonStandIn.Rpc("teacher", Player.View("WaitRoom"), "Accept", PhotonNetwork.MasterClient, "student", new[] { "teacher" });
             Assert.True(Player.Active("AcceptedUI"));
             Assert.True(LateJoiningManager.instance.isLateJoiner);
-            Assert.True(WasSent("StartClass(@student, " + UnityEngine.SceneManagement.SceneUtility.GetBuildIndexByScenePath("Lobby") + ")"));
+            Assert.True(Player.WasSent("StartClass(@student, " + UnityEngine.SceneManagement.SceneUtility.GetBuildIndexByScenePath("Lobby") + ")"));
 
-            PhotonStandIn.Rpc("teacher", View("UserAcceptedStateManager"), "RPC_ReceiveIsUserAcceptedResult", "student", true,
+            PhotonStandIn.Rpc("teacher", Player.View("UserAcceptedStateManager"), "RPC_ReceiveIsUserAcceptedResult", "student", true,
                 UnityEngine.SceneManagement.SceneUtility.GetBuildIndexByScenePath("Class 1"));
             Assert.True(Player.InScene("Class 1"));
         }
@@ -90,10 +69,10 @@ namespace Program.Tests
         [Fact]
         public void ARejectedStudentGoesBackToGameManager()
         {
-            StudentAtLessons();
+            Player.StudentAtLessons();
             Player.EnterRoom("Anatomy 101");
 
-            PhotonStandIn.Rpc("teacher", View("WaitRoom"), "Reject", PhotonNetwork.MasterClient, "student");
+            PhotonStandIn.Rpc("teacher", Player.View("WaitRoom"), "Reject", PhotonNetwork.MasterClient, "student");
 
             Assert.True(Player.InScene("GameManager"));
             Assert.False(PhotonNetwork.InRoom);
@@ -106,22 +85,22 @@ namespace Program.Tests
             Player.TeacherOpensRoom();
             PhotonStandIn.Join("ada");
             PhotonStandIn.Join("bob");
-            PhotonStandIn.Rpc("ada", View("WaitRoom"), "RequestJoin", "ada");
-            PhotonStandIn.Rpc("bob", View("WaitRoom"), "RequestJoin", "bob");
+            PhotonStandIn.Rpc("ada", Player.View("WaitRoom"), "RequestJoin", "ada");
+            PhotonStandIn.Rpc("bob", Player.View("WaitRoom"), "RequestJoin", "bob");
             Player.Frames(2);
             Player.Press("GoClassButton");
             Assert.Equal("There are users waiting for approval or denial", Player.Notice);
 
             Player.Press("Accept");
-            Assert.True(WasSent("Accept(@teacher, ada, "));
+            Assert.True(Player.WasSent("Accept(@teacher, ada, "));
             Player.Press("Reject");
-            Assert.True(WasSent("Reject(@teacher, bob)"));
+            Assert.True(Player.WasSent("Reject(@teacher, bob)"));
             Assert.Equal("bob", Device.Find("RejectList").GetComponentInChildren<TMP_Text>().text);
 
-            PhotonStandIn.Rpc("ada", View("WaitRoom"), "ResetList", PhotonStandIn.Find("ada"), new[] { "teacher", "ada" });
+            PhotonStandIn.Rpc("ada", Player.View("WaitRoom"), "ResetList", PhotonStandIn.Find("ada"), new[] { "teacher", "ada" });
             Player.Frames(2);
             Player.Press("Kick");
-            Assert.True(WasSent("Kick(@teacher, teacher)"));
+            Assert.True(Player.WasSent("Kick(@teacher, teacher)"));
 
             Player.Press("GoClassButton");
             Assert.True(Player.InScene("Class 1"));
@@ -133,15 +112,15 @@ namespace Program.Tests
             Player.TeacherOpensRoom();
             PhotonStandIn.Join("ada");
             PhotonStandIn.Join("carl");
-            PhotonStandIn.Rpc("ada", View("WaitRoom"), "RequestJoin", "ada");
+            PhotonStandIn.Rpc("ada", Player.View("WaitRoom"), "RequestJoin", "ada");
             Player.Frames(2);
             Player.Press("Accept");
 
-            PhotonStandIn.Rpc("ada", View("UserAcceptedStateManager"), "RPC_RequestIsUserAccepted", PhotonStandIn.Find("ada").ActorNumber, "ada", 6);
-            PhotonStandIn.Rpc("carl", View("UserAcceptedStateManager"), "RPC_RequestIsUserAccepted", PhotonStandIn.Find("carl").ActorNumber, "carl", 6);
+            PhotonStandIn.Rpc("ada", Player.View("UserAcceptedStateManager"), "RPC_RequestIsUserAccepted", PhotonStandIn.Find("ada").ActorNumber, "ada", 6);
+            PhotonStandIn.Rpc("carl", Player.View("UserAcceptedStateManager"), "RPC_RequestIsUserAccepted", PhotonStandIn.Find("carl").ActorNumber, "carl", 6);
 
-            Assert.True(WasSent("RPC_ReceiveIsUserAcceptedResult(ada, True, 6) to ada"));
-            Assert.True(WasSent("RPC_ReceiveIsUserAcceptedResult(carl, False, 6) to carl"));
+            Assert.True(Player.WasSent("RPC_ReceiveIsUserAcceptedResult(ada, True, 6) to ada"));
+            Assert.True(Player.WasSent("RPC_ReceiveIsUserAcceptedResult(carl, False, 6) to carl"));
         }
     
         [Fact]
@@ -152,11 +131,11 @@ namespace Program.Tests
                 .Where(t => t.name == "PlayerName").Select(t => t.text));
 
             Player.Press("MuteButton");
-            Assert.True(WasSent("UpdateMuteStatus(" + PhotonStandIn.Find("ada").ActorNumber + ", True) to AllBuffered"));
+            Assert.True(Player.WasSent("UpdateMuteStatus(" + PhotonStandIn.Find("ada").ActorNumber + ", True) to AllBuffered"));
             GameObject adaItem = Device.Find("PlayerListContainer").GetComponentsInChildren<TextMeshPro>().First(t => t.text == "ada").transform.parent.gameObject;
             adaItem.transform.Find("KickButton").GetComponent<Microsoft.MixedReality.Toolkit.UI.PressableButton>().Press();
 
-            Assert.True(WasSent("KickPlayerRPC() to ada"));
+            Assert.True(Player.WasSent("KickPlayerRPC() to ada"));
             Assert.Single(PhotonNetwork.PlayerList);
         }
 
@@ -169,7 +148,7 @@ namespace Program.Tests
             Assert.Equal("ada is now the host", Player.Notice);
             Assert.Equal("ada", PhotonNetwork.CurrentRoom.CustomProperties["OriginalMasterNickname"]);
 
-            StudentAtLessons();
+            Player.StudentAtLessons();
             Player.EnterRoom("Anatomy 101");
             PhotonStandIn.Leave("teacher");
             Assert.True(Player.Until(() => PhotonNetwork.IsMasterClient));
@@ -184,13 +163,13 @@ namespace Program.Tests
             PhotonStandIn.Join("bob");
             PhotonStandIn.Leave("ada");
             Player.Frames(2);
-            Assert.False(WasSent("RPC_LeaveRoomAndLoadScene"));
+            Assert.False(Player.WasSent("RPC_LeaveRoomAndLoadScene"));
 
             Player.StudentInClass();
             PhotonStandIn.Join("bob");
             PhotonStandIn.Leave("teacher");
             Player.Frames(2);
-            Assert.True(WasSent("RPC_LeaveRoomAndLoadScene() to OthersBuffered"));
+            Assert.True(Player.WasSent("RPC_LeaveRoomAndLoadScene() to OthersBuffered"));
         }
 
         [Fact]
@@ -201,7 +180,7 @@ namespace Program.Tests
             Assert.True(Player.Until(() => Anatomy.users.SequenceEqual(new[] { "teacher", "ada" })));
 
             Anatomy.users.Clear();
-            PhotonStandIn.Rpc("ada", View("UsersInRoomServerSync"), "RPC_SendUserListToServer");
+            PhotonStandIn.Rpc("ada", Player.View("UsersInRoomServerSync"), "RPC_SendUserListToServer");
             Assert.True(Player.Until(() => Anatomy.users.Count == 2));
         }
 
@@ -251,14 +230,14 @@ namespace Program.Tests
         [Fact]
         public void ALateJoinerAsksTheMasterForItsScene()
         {
-            StudentAtLessons();
+            Player.StudentAtLessons();
             Player.EnterRoom("Anatomy 101");
             UnityEngine.SceneManagement.SceneManager.LoadScene("Class 1");
             Assert.True(Player.InScene("Class 1"));
 
             Player.Press("SyncSceneButton");
-            Assert.True(WasSent("RPC_RequestSceneNameFromMaster(" + PhotonNetwork.LocalPlayer.ActorNumber + ") to MasterClient"));
-            PhotonStandIn.Rpc("teacher", View("SceneMenu"), "RPC_LoadLevel", "Quiz");
+            Assert.True(Player.WasSent("RPC_RequestSceneNameFromMaster(" + PhotonNetwork.LocalPlayer.ActorNumber + ") to MasterClient"));
+            PhotonStandIn.Rpc("teacher", Player.View("SceneMenu"), "RPC_LoadLevel", "Quiz");
             Assert.True(Player.InScene("Quiz"));
         }
     
@@ -274,7 +253,7 @@ namespace Program.Tests
             Player.Press("RejoinButton");
             Assert.True(Player.Until(() => PhotonNetwork.InRoom));
             Assert.Equal(room, PhotonNetwork.CurrentRoom.Name);
-            Assert.True(Player.Until(() => WasSent("RequestMasterAuthority(")));
+            Assert.True(Player.Until(() => Player.WasSent("RequestMasterAuthority(")));
         }
 
         [Fact]
@@ -290,14 +269,14 @@ namespace Program.Tests
         public void GrabbingTakesOwnershipAndLosingItRejoinsARoom()
         {
             Player.TeacherInClass();
-            PhotonView model = View("SharedModel");
+            PhotonView model = Player.View("SharedModel");
             Player.Press("SharedModel");
             Assert.True(Player.Until(() => model.OwnerActorNr == PhotonNetwork.LocalPlayer.ActorNumber));
             Assert.True(model.GetComponent<PhotonTransformViewClassic>().enabled);
             Assert.True(model.GetComponent<Microsoft.MixedReality.Toolkit.UI.ObjectManipulator>().enabled);
             Engine.PressKey(KeyCode.Space);
             Player.Frames(1);
-            Assert.True(WasSent("event 1() to Others") || WasSent("event 1"));
+            Assert.True(Player.WasSent("event 1() to Others") || Player.WasSent("event 1"));
 
             PhotonStandIn.TakeOwnership("ada", model);
             Assert.True(Player.Until(() => !PhotonNetwork.InRoom));

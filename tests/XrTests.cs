@@ -185,11 +185,7 @@ namespace Program.Tests
             Assert.Equal("ada", Find<TMP_InputField>("OldUsernameInput").text);
 
             Player.TeacherLogin();
-            Player.Press("SessionLoginButton");
-            Player.Press("Yes");
-            Assert.True(Player.InScene("MainPage"));
-            Player.Press("StartButton");
-            Assert.True(Player.InScene("HandMenuLayoutExamples"));
+            Player.ThroughMainPage("StartButton", "HandMenuLayoutExamples");
             Assert.True(Player.Until(() => Player.Active("Anatomy 101")));
             Player.Press("Anatomy 101");
             Player.Press("RoomPasswordInput");
@@ -219,9 +215,7 @@ namespace Program.Tests
             Player.Frames(30);
             Assert.Equal(0f, head.position.z);
 
-            Player.Press("MultiplayerModeButton");
-            Player.Press("AcceptButton");
-            Assert.True(Player.InScene("HandMenuLayoutExamples") && Player.Until(() => Player.Active("Anatomy 101")));
+            Player.OpenLessons();
             Player.Press("Anatomy 101");
             Player.Press("CreateButton");
             Assert.True(Player.InScene("Lobby"));
@@ -266,9 +260,7 @@ namespace Program.Tests
         public void OnAPhoneTheMenuSwipesBetweenPanelsAndResetsThePosition()
         {
             LoginOn("android");
-            Player.Press("MultiplayerModeButton");
-            Player.Press("AcceptButton");
-            Assert.True(Player.InScene("HandMenuLayoutExamples") && Player.Until(() => Player.Active("Anatomy 101")));
+            Player.OpenLessons();
             Player.Press("Anatomy 101");
             Player.Type("RoomPasswordInputAndroid", "secret");
             Player.Press("Create Room");
