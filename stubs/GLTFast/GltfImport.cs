@@ -17,7 +17,7 @@ namespace GLTFast
         {
             try
             {
-                var request = new HttpRequestMessage(HttpMethod.Get, StandInUrl(url, out string host));
+                var request = new HttpRequestMessage(HttpMethod.Get, UnityEngine.Networking.UnityWebRequest.StandInTarget(new Uri(url), out string host));
                 if (host != null)
                     request.Headers.TryAddWithoutValidation("X-Original-Host", host);
                 using (HttpResponseMessage response = await client.SendAsync(request))
@@ -47,17 +47,6 @@ namespace GLTFast
             scene.AddComponent<MeshFilter>();
             scene.AddComponent<MeshRenderer>();
             return Task.FromResult(true);
-        }
-
-        static string StandInUrl(string url, out string host)
-        {
-            host = null;
-            string server = Environment.GetEnvironmentVariable("STANDIN_SERVER");
-            var target = new Uri(url);
-            if (string.IsNullOrEmpty(server))
-                return url;
-            host = target.Authority;
-            return new Uri(new Uri(server.TrimEnd('/') + "/"), target.PathAndQuery.TrimStart('/')).ToString();
         }
     }
 }

@@ -13,12 +13,10 @@ namespace UnityEngine.InputSystem
 
         public InputAction(string name = null, string binding = null)
         {
-            this.name = name;
             this.binding = binding;
             actions.Add(this);
         }
 
-        public string name { get; private set; }
         public string binding { get; private set; }
         public bool enabled { get; private set; }
 
@@ -51,18 +49,12 @@ namespace UnityEngine.InputSystem
                 bool pressed = value is float f && f > 0.5f && !(action.value is float old && old > 0.5f);
                 action.value = value;
                 if (pressed && action.enabled)
-                    action.performed?.Invoke(new CallbackContext(action));
+                    action.performed?.Invoke(default(CallbackContext));
             }
         }
 
         public struct CallbackContext
         {
-            public CallbackContext(InputAction action)
-            {
-                this.action = action;
-            }
-
-            public InputAction action { get; private set; }
         }
     }
 

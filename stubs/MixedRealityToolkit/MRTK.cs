@@ -229,7 +229,7 @@ namespace Microsoft.MixedReality.Toolkit.Utilities.Solvers
     }
 
     // Activates while a hand is tracked (the stand-in's hands count as palm up).
-    public class HandConstraint : Solver
+    public class HandConstraintPalmUp : Solver
     {
         bool active;
 
@@ -244,10 +244,6 @@ namespace Microsoft.MixedReality.Toolkit.Utilities.Solvers
             active = tracked;
             (active ? OnHandActivate : OnHandDeactivate).Invoke();
         }
-    }
-
-    public class HandConstraintPalmUp : HandConstraint
-    {
     }
 
     public class Orbital : Solver
@@ -305,7 +301,7 @@ namespace Microsoft.MixedReality.Toolkit.Input
         // The gaze, whose pointer is on what `look` looked at, and each tracked hand with its ray.
         public IEnumerable<IMixedRealityInputSource> DetectedInputSources
         {
-            get { return new IMixedRealityInputSource[] { new BaseGenericInputSource("Gaze", InputSourceType.Head, gaze) }.Concat(HandJointUtils.service.Sources()); }
+            get { return new IMixedRealityInputSource[] { new BaseGenericInputSource(InputSourceType.Head, gaze) }.Concat(HandJointUtils.service.Sources()); }
         }
 
         public IEnumerable<IMixedRealityController> DetectedControllers
@@ -432,21 +428,18 @@ namespace Microsoft.MixedReality.Toolkit.Input
 
     public interface IMixedRealityInputSource
     {
-        string SourceName { get; }
         InputSourceType SourceType { get; }
         IMixedRealityPointer[] Pointers { get; }
     }
 
     public class BaseGenericInputSource : IMixedRealityInputSource
     {
-        public BaseGenericInputSource(string name, InputSourceType sourceType, params IMixedRealityPointer[] pointers)
+        public BaseGenericInputSource(InputSourceType sourceType, params IMixedRealityPointer[] pointers)
         {
-            SourceName = name;
             SourceType = sourceType;
             Pointers = pointers;
         }
 
-        public string SourceName { get; private set; }
         public InputSourceType SourceType { get; private set; }
         public IMixedRealityPointer[] Pointers { get; private set; }
     }
@@ -697,7 +690,7 @@ namespace Microsoft.MixedReality.Toolkit.Input
                 }
                 Vector3 head = Camera.main != null ? Camera.main.transform.position : Vector3.zero;
                 ray.transform.SetPositionAndRotation(knuckle.Position, knuckle.Position == head ? Quaternion.identity : Quaternion.LookRotation(knuckle.Position - head));
-                yield return new BaseGenericInputSource(hand + " Hand", InputSourceType.Hand, ray);
+                yield return new BaseGenericInputSource(InputSourceType.Hand, ray);
             }
         }
 
@@ -1097,7 +1090,6 @@ namespace Microsoft.MixedReality.Toolkit.Dwell
         [SerializeField]
         protected UnityEngine.UI.Image dwellVisualImage = null;
         protected DwellHandler DwellHandler;
-        protected bool isDwelling;
 
         protected virtual void Awake()
         {
@@ -1106,17 +1098,14 @@ namespace Microsoft.MixedReality.Toolkit.Dwell
 
         public virtual void DwellStarted(IMixedRealityPointer pointer)
         {
-            isDwelling = true;
         }
 
         public virtual void DwellCanceled(IMixedRealityPointer pointer)
         {
-            isDwelling = false;
         }
 
         public virtual void DwellCompleted(IMixedRealityPointer pointer)
         {
-            isDwelling = false;
             ButtonExecute();
         }
 

@@ -615,12 +615,10 @@ namespace Photon.Pun
         {
             room.players.Remove(player.ActorNumber);
             Callback<IInRoomCallbacks>(c => c.OnPlayerLeftRoom(player));
-            foreach (GameObject go in instantiated.ToArray())
-                if (room.cleanupCacheOnLeave && go != null && go.GetComponent<PhotonView>()?.CreatorActorNr == player.ActorNumber)
-                {
-                    instantiated.Remove(go);
-                    Object.Destroy(go);
-                }
+            if (room.cleanupCacheOnLeave)
+                foreach (GameObject go in instantiated.ToArray())
+                    if (go != null && go.GetComponent<PhotonView>()?.CreatorActorNr == player.ActorNumber)
+                        Destroy(go);
             if (room.MasterClientId == player.ActorNumber && room.players.Count > 0)
             {
                 room.MasterClientId = room.players.Keys.Min();

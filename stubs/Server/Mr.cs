@@ -58,8 +58,9 @@ namespace StandIn.Server
                 i => Nifti((x, y, z) => x / 4 == i && y / 4 == 1 ? 1 : 0)));
             store.Imaging["uploads/dicom/head"] = Zip(Enumerable.Range(1, 3).ToDictionary(i => $"head/slice{i}.dcm",
                 i => new byte[128].Concat(Encoding.ASCII.GetBytes("DICM")).ToArray()));
+            byte[] patient = Nifti((x, y, z) => (x + y + z) * 5);
             foreach (Company company in store.Companies)
-                store.Imaging[$"unity-nifti-patients/p1/{company.name}"] = Nifti((x, y, z) => (x + y + z) * 5);
+                store.Imaging[$"unity-nifti-patients/p1/{company.name}"] = patient;
 
             app.UseWebSockets();
             app.Map("/socket.io/", async context =>

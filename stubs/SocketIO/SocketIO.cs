@@ -97,13 +97,7 @@ public class SocketIOUnity
         foreach (var pair in options.Query ?? new Dictionary<string, string>())
             query[pair.Key] = pair.Value;
         string path = "/socket.io/?" + string.Join("&", query.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
-        string server = Environment.GetEnvironmentVariable("STANDIN_SERVER");
-        Uri baseUri = uri;
-        if (!string.IsNullOrEmpty(server))
-        {
-            originalHost = uri.Authority;
-            baseUri = new Uri(server);
-        }
+        Uri baseUri = UnityEngine.Networking.UnityWebRequest.StandInTarget(uri, out originalHost);
         target = new Uri((baseUri.Scheme == "https" ? "wss://" : "ws://") + baseUri.Authority + path);
     }
 

@@ -268,16 +268,21 @@ namespace UnityEngine.Networking
             return operation;
         }
 
+        // With STANDIN_SERVER set, a web address the code names is pointed at it with the same path
+        // and query; its original host is given back for the X-Original-Host header.
+        internal static Uri StandInTarget(Uri target, out string originalHost)
+        {
+            string server = Environment.GetEnvironmentVariable("STANDIN_SERVER");
+            originalHost = null;
+            if (string.IsNullOrEmpty(server) || (target.Scheme != "http" && target.Scheme != "https"))
+                return target;
+            originalHost = target.Authority;
+            return new Uri(new Uri(server.TrimEnd('/') + "/"), target.PathAndQuery.TrimStart('/'));
+        }
+
         HttpRequestMessage BuildMessage()
         {
-            var target = new Uri(url);
-            string server = Environment.GetEnvironmentVariable("STANDIN_SERVER");
-            string originalHost = null;
-            if (!string.IsNullOrEmpty(server) && (target.Scheme == "http" || target.Scheme == "https"))
-            {
-                originalHost = target.Authority;
-                target = new Uri(new Uri(server.TrimEnd('/') + "/"), target.PathAndQuery.TrimStart('/'));
-            }
+            Uri target = StandInTarget(new Uri(url), out string originalHost);
             var message = new HttpRequestMessage(new HttpMethod(method), target);
             if (originalHost != null)
                 message.Headers.TryAddWithoutValidation("X-Original-Host", originalHost);

@@ -112,16 +112,12 @@ namespace UnityVolumeRendering
 
     public class SlicingPlane : MonoBehaviour
     {
-        public VolumeRenderedObject targetObject;
     }
 
     public class CrossSectionPlane : MonoBehaviour
     {
-        public VolumeRenderedObject targetObject;
-
         public void SetTargetObject(VolumeRenderedObject target)
         {
-            targetObject = target;
         }
     }
 
@@ -182,9 +178,7 @@ namespace UnityVolumeRendering
             var renderer = go.AddComponent<MeshRenderer>();
             renderer.sharedMaterial = new Material(Shader.Find("VolumeRendering/SliceRenderingShader"));
             renderer.sharedMaterial.SetTexture("_DataTex", dataset.GetDataTexture());
-            SlicingPlane plane = go.AddComponent<SlicingPlane>();
-            plane.targetObject = this;
-            return plane;
+            return go.AddComponent<SlicingPlane>();
         }
     }
 

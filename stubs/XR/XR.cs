@@ -30,8 +30,6 @@ namespace UnityEngine.XR.ARFoundation
     public struct ARPlanesChangedEventArgs
     {
         public List<ARPlane> added { get; set; }
-        public List<ARPlane> updated { get; set; }
-        public List<ARPlane> removed { get; set; }
     }
 
     // Makes a plane of planePrefab for each plane the device finds and tells of it.
@@ -50,7 +48,7 @@ namespace UnityEngine.XR.ARFoundation
                 GameObject go = manager.planePrefab != null ? Instantiate(manager.planePrefab) : new GameObject("ARPlane");
                 go.transform.position = new Vector3(0f, height, 0f);
                 ARPlane plane = go.GetComponent<ARPlane>() ?? go.AddComponent<ARPlane>();
-                manager.planesChanged?.Invoke(new ARPlanesChangedEventArgs { added = new List<ARPlane> { plane }, updated = new List<ARPlane>(), removed = new List<ARPlane>() });
+                manager.planesChanged?.Invoke(new ARPlanesChangedEventArgs { added = new List<ARPlane> { plane } });
             }
             return managers.Length;
         }
