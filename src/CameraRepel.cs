@@ -65,8 +65,8 @@ public class CameraRepel : MonoBehaviour
     /// </summary>
     void Update()
     {
-        // Also returns the offset to zero while no avatar is followed.
-        if (!isRepelling || PIPManager.instance.followAvatar == null)
+        // Also returns the offset to zero while an avatar is followed.
+        if (!isRepelling || PIPManager.instance.followAvatar != null)
         {
             PIPManager.instance.pipCameraRepel = Vector3.SmoothDamp(PIPManager.instance.pipCameraRepel, Vector3.zero,
                 ref velocity, smoothTime * 3);

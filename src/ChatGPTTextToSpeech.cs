@@ -8,7 +8,7 @@ public class ChatGPTTextToSpeech : MonoBehaviour
     
     // OpenAI API Endpoints and Keys
     private string apiUrl = "https://api.openai.com/v1/tts";
-    protected string apiKey = "YOUR_OPENAI_API_KEY";
+    private string apiKey;
 
     private string lastGPTResponse; // Store the last GPT response
     public AudioSource audioSource;
@@ -17,6 +17,7 @@ public class ChatGPTTextToSpeech : MonoBehaviour
     public string SpeakGPTResponse(string response)
     {
         lastGPTResponse = response;
+        apiKey = UsersInRoomServerSync.instance.gptKey;
         StartCoroutine(Speak(response));
         return response;
     }

@@ -95,9 +95,8 @@ public class FreezeCharacterControl : MonoBehaviourPun
     [PunRPC]
     public void SetFreezeState(bool state)
     {
-        // Overwrites the headset playspace with the camera transform, so later Update pinning
-        // moves the camera.
-        playerPlayspace = Camera.main.transform;
+        // The same transform Start picks: a buffered call may come before Start.
+        playerPlayspace = GlobalVariables.instance.isHololens || GlobalVariables.instance.isMetaQuest ? MixedRealityPlayspace.Transform : Camera.main.transform;
         // Determine the state of attendees sitting animation 
         gameObject.GetComponent<Animator>().SetBool("IsSitting", state);
         isFreezed = state;

@@ -5,10 +5,12 @@ using System.Collections;
 
 public class OpenAIExample : MonoBehaviour
 {
-    private string apiKey = "YOUR_OPENAI_API_KEY";
+    private string apiKey;
 
     IEnumerator Start()
     {
+        // The key is the lesson's, handed over by the server at login; none ships in the build.
+        apiKey = UsersInRoomServerSync.instance.gptKey;
         string url = "https://api.openai.com/v1/completions";
 
         string jsonPayload = "{\"model\":\"text-davinci-002\",\"prompt\":\"Once upon a time\",\"max_tokens\":50}";

@@ -974,15 +974,16 @@ private void LateUpdate()
     {
         if (followTarget != null)
         {
-            // Follow target is the collider
-            var lastObject = followTarget.parent.gameObject;
+            // The follow target is the collider's centre under the object, or the object itself
+            // when it has no collider.
+            var lastObject = followTarget.name == "NEW FOLLOW OBJECT" ? followTarget.parent.gameObject : followTarget.gameObject;
 
             Collider collider = lastObject.GetComponent<Collider>();
             if (collider != null)
             {
-                // A pivot is reused if it already sits under the same parent. A new one is placed
-                // at the bounds centre so the object turns around its visual middle.
-                var rotationParent = lastObject.transform.parent?.Find("ROTATE PARENT");
+                // A pivot is reused if the object already sits in one. A new one is placed at the
+                // bounds centre so the object turns around its visual middle.
+                var rotationParent = lastObject.transform.parent != null && lastObject.transform.parent.name == "ROTATE PARENT" ? lastObject.transform.parent : null;
 
                 if (rotationParent == null)
                 {

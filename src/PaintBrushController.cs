@@ -106,7 +106,7 @@ public class PaintBrushController : MonoBehaviourPun
 
         if (view != null) //online
         {
-            view.RPC("BroadcastBrush", RpcTarget.All, PhotonNetwork.LocalPlayer);
+            view.RPC("BroadcastBrush", RpcTarget.All, PhotonNetwork.LocalPlayer, selectedColor.r, selectedColor.g, selectedColor.b, selectedColor.a);
 
 
         }
@@ -119,7 +119,7 @@ public class PaintBrushController : MonoBehaviourPun
     }
 
     [PunRPC]
-    void BroadcastBrush(Player player)
+    void BroadcastBrush(Player player, float r, float g, float b, float a)
     {
         Debug.Log("Brush Broadcasted");
 
@@ -138,7 +138,8 @@ public class PaintBrushController : MonoBehaviourPun
         }
 
 
-        Color color = this.selectedColor;
+        // The drawer's colour, so every client shows the stroke alike.
+        Color color = new Color(r, g, b, a);
 
         brushTrailRenderer.startColor = color;
         brushTrailRenderer.endColor = color;

@@ -49,13 +49,14 @@ namespace Program.Tests
             Assert.Equal(new Vector3(0.3f, 0.1f, 1.99f).ToString(), trail.GetPosition(1).ToString());
             Assert.Equal(3, trail.positionCount);
             Assert.Equal(Device.Find("Chalkboard").transform, trail.transform.parent);
-            Assert.True(Player.WasSentExactly("BroadcastBrush(@teacher) to All"));
+            Assert.True(Player.WasSentExactly("BroadcastBrush(@teacher, 0.5, 0.5, 0.5, 1) to All"));
             Assert.True(Player.WasSentExactly("BrushDestroyerBroadcast(@teacher) to Others"));
 
-            // Ada's stroke follows the brush controller here until she lifts her marker.
-            PhotonStandIn.Rpc("ada", Player.View("BrushController"), "BroadcastBrush", PhotonStandIn.Find("ada"));
+            // Ada's stroke, in her red, follows the brush controller here until she lifts her marker.
+            PhotonStandIn.Rpc("ada", Player.View("BrushController"), "BroadcastBrush", PhotonStandIn.Find("ada"), 1f, 0f, 0f, 1f);
             Move("Marker", -0.5f, 0f, 1.5f);
             TrailRenderer hers = Trails.Single(t => t != trail);
+            Assert.Equal(Color.red, hers.startColor);
             Assert.Equal(new Vector3(-0.5f, 0f, 1.6f).ToString(), hers.transform.position.ToString());
             PhotonStandIn.Rpc("ada", Player.View("BrushController"), "BrushDestroyerBroadcast", PhotonStandIn.Find("ada"));
             Move("Marker", 0f, 0f, 1.5f);
@@ -131,7 +132,7 @@ namespace Program.Tests
             Player.Press("DeleteAllBrushesButton");
             Assert.Empty(Trails);
             Assert.True(Player.WasSentExactly("DeleteAllBrushesPhoton() to Others"));
-            PhotonStandIn.Rpc("ada", Player.View("BrushController"), "BroadcastBrush", PhotonStandIn.Find("ada"));
+            PhotonStandIn.Rpc("ada", Player.View("BrushController"), "BroadcastBrush", PhotonStandIn.Find("ada"), 1f, 1f, 1f, 1f);
             PhotonStandIn.Rpc("ada", Player.View("BrushController"), "DeleteAllBrushesPhoton");
             Player.Frames(1);
             Assert.Empty(Trails);

@@ -123,6 +123,11 @@ namespace Program.Tests
             {
                 Player.TeacherInClass();
                 Assert.True(Player.Until(() => logged.Any(l => l.StartsWith("Response: ") && l.Contains("\"text_completion\"") && l.Contains("Once"))));
+
+                // The key is the lesson's: without one the sample is refused.
+                logged.Clear();
+                ClassWithKey(null);
+                Assert.True(Player.Until(() => logged.Contains("Error: Error: HTTP/1.1 401 Unauthorized")));
             }
             finally
             {

@@ -126,6 +126,30 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void OnAHeadsetTheSeatHoldsThePlayspaceAndLeavesTheHeadToItsTracking()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_BUILD", "quest");
+            try
+            {
+                StudentInLansman();
+                PhotonView view = Player.Mine.GetComponent<PhotonView>();
+                PhotonStandIn.Rpc("teacher", view, "TeleportCamera", new Vector3(1f, 0f, -2f), 0f);
+                PhotonStandIn.Rpc("teacher", view, "SetFreezeState", true);
+                Engine.Run(2f);
+                MixedRealityPlayspace.Transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+                Device.Head("0 0 0.5");
+                Player.Frames(1);
+                Assert.Equal(45f, MixedRealityPlayspace.Transform.eulerAngles.y, 1);
+                Assert.Equal(new Vector2(1f, -2f), new Vector2(MixedRealityPlayspace.Transform.position.x, MixedRealityPlayspace.Transform.position.z));
+                Assert.Equal(0.5f, Vector3.Distance(MixedRealityPlayspace.Transform.position, Cam.position), 3);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_BUILD", null);
+            }
+        }
+
+        [Fact]
         public void TeleportPointsThePodiumPadWallsChairsAndTheStageMoveThePlayer()
         {
             StudentInLansman();

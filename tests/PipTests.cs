@@ -97,18 +97,32 @@ namespace Program.Tests
             Grab("SkullModel", "PIPpin:1");
             Player.Press("RotateLeftButton");
             Engine.Run(0.5f);
+            Player.Press("RotateLeftButton");
+            Engine.Run(0.5f);
             Transform skull = Device.Find("SkullModel").transform;
             Assert.Equal("ROTATE PARENT", skull.parent.name);
-            Assert.Equal(15f, skull.parent.eulerAngles.y, 1);
+            Assert.Null(skull.parent.parent);
+            Assert.Equal(30f, skull.parent.eulerAngles.y, 1);
             Assert.Contains("RPC_RotateVolumeContainer(15, Y) to All", PhotonStandIn.Sent);
 
             Vector3 framed = pip.pipCamera.transform.position;
             Device.Move("HeartModel", FormattableString.Invariant($"{framed.x + 0.1f} {framed.y} {framed.z}"));
             Engine.Run(1f);
-            Assert.True(pip.pipCameraRepel.x < -0.3f);
+            float pushed = pip.pipCameraRepel.x;
+            Assert.True(pushed < -0.3f);
+            // The push holds while the model stays close.
+            Player.Frames(10);
+            Assert.Equal(pushed, pip.pipCameraRepel.x, 3);
             Device.Move("HeartModel", "-3 1 3");
             Engine.Run(3f);
             Assert.True(pip.pipCameraRepel.magnitude < 0.01f);
+
+            // A framed object without a collider turns itself.
+            GameObject bust = new GameObject("Bust");
+            PhotonStandIn.Rpc("ada", pip.pw, "RPC_CreateFollowPoint", 0, "Bust", 0.75f);
+            Player.Press("RotateLeftButton");
+            Engine.Run(0.5f);
+            Assert.Equal(15f, bust.transform.eulerAngles.y, 1);
         }
 
         [Fact]
