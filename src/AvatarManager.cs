@@ -58,7 +58,7 @@ public class AvatarManager : MonoBehaviourPunCallbacks
         }
         Debug.Log("Player ID Assigned: " + PlayerPrefs.GetString("player_id"));
 
-        if (avatarQueueRoutine != null) return;
+        if (avatarQueueRoutine != null || !PhotonNetwork.InRoom) return;
         avatarQueueRoutine = StartCoroutine(QueueAvatarCreation());
     }
 
@@ -268,7 +268,7 @@ public class AvatarManager : MonoBehaviourPunCallbacks
             NetworkAvatar avatarScript = playerInstance.GetComponent<NetworkAvatar>();
             if (avatarScript != null)
             {
-                avatarScript.permanentId = playerID;
+                avatarScript.permanentId = PlayerPrefs.GetString("player_id");
                 photonView.RPC("DebugToMaster", RpcTarget.MasterClient, "player ID: " + player_id + ", client name: " + PhotonNetwork.NickName + " - player id bilgisi avatara atandı.");
                 avatarScript.LoadAvatar(avatarUrl);
 

@@ -65,9 +65,9 @@ public class AvatarName : MonoBehaviour
         if (nameText != null)
         {
             string formattedName;
-            // Splitting on single spaces means a double space yields an empty part, and indexing
-            // [0] on that part throws. An empty nickname gives one part and is shown unchanged.
-            string[] splitName = name.Split(' ');
+            // Empty parts from extra spaces are dropped, so a nickname with one word left, or none,
+            // is shown unchanged.
+            string[] splitName = name.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
 
             // Example: "Ada Lovelace" becomes "Ada L.", and "Mary Ann Smith" becomes "Mary Ann
             // S.". Every part but the last is kept, and the last is cut to its initial plus a
@@ -93,7 +93,7 @@ public class AvatarName : MonoBehaviour
         if (labelCardText != null)
         {
             string formattedName;
-            string[] splitName = name.Split(' ');
+            string[] splitName = name.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
 
             if (splitName.Length >= 2)
             {

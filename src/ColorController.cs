@@ -31,7 +31,7 @@ public class ColorController : MonoBehaviour
     // Store materials properly
     private List<MaterialInfo> availableMaterials = new List<MaterialInfo>();
     /// <summary>
-    /// Index into availableMaterials and the dropdown. It is not cleared when the list shrinks, so
+    /// Index into availableMaterials and the dropdown. It is not cleared when the list empties, so
     /// every reader checks it against the list count first.
     /// </summary>
     private int currentMaterialIndex = 0;
@@ -204,8 +204,10 @@ public class ColorController : MonoBehaviour
             else
             {
                 // If the list shrank below the old selection, the selection falls back to the
-                // first entry.
+                // first entry. ClearOptions has set the value to 0 without a callback, so the
+                // index is set here.
                 changeDropdown.value = 0;
+                currentMaterialIndex = 0;
             }
             
             UpdateSlidersFromCurrentMaterial();
@@ -329,7 +331,7 @@ public class ColorController : MonoBehaviour
     {
         foreach (var kvp in originalMaterialsCache)
         {
-            if (kvp.Key != null && kvp.Key.activeSelf)
+            if (kvp.Key != null)
             {
                 var renderer = kvp.Key.GetComponent<Renderer>();
                 if (renderer != null)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Saves which child is active under each parent, along with material colors and shader names, to a
-/// JSON file under Application.dataPath, and loads them back.
+/// JSON file under Application.persistentDataPath, and loads them back.
 /// </summary>
 public class CustomeSaver : MonoBehaviour
 {
@@ -89,10 +89,10 @@ public class CustomeSaver : MonoBehaviour
     }
 
     /// <summary>
-    /// Application.dataPath is inside the project folder in the editor and read-only on many player
+    /// Under Application.persistentDataPath, since Application.dataPath is read-only on many player
     /// platforms.
     /// </summary>
-    private string SaveFilePath => Path.Combine(Application.dataPath, folderPath, "saved_character.json");
+    private string SaveFilePath => Path.Combine(Application.persistentDataPath, folderPath, "saved_character.json");
 
     [ContextMenu("Save Character State")]
     public void SaveActiveChildrenByParentName()
@@ -103,7 +103,7 @@ public class CustomeSaver : MonoBehaviour
             return;
         }
 
-        string directoryPath = Path.Combine(Application.dataPath, folderPath);
+        string directoryPath = Path.Combine(Application.persistentDataPath, folderPath);
         if (!Directory.Exists(directoryPath))
         {
             Directory.CreateDirectory(directoryPath);

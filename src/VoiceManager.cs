@@ -208,10 +208,10 @@ public class VoiceManager : MonoBehaviour, IOnEventCallback
 
     private void UpdateMaterialColor(Renderer renderer, Color color)
     {
-        // Yeni bir Material oluþturuyoruz ve rengini ayarlýyoruz
-        Material newMaterial = new Material(shader);
+        // The renderer's own material copy, made on the first call, is recoloured on each call.
+        Material newMaterial = renderer.material;
+        newMaterial.shader = shader;
         newMaterial.color = color;
-        renderer.material = newMaterial;
     }
 
     private void UpdateErrorText(string text)

@@ -155,6 +155,9 @@ namespace Start
                 Set(costume, parts[p].ToLowerInvariant() + "Parent", parent);
                 Button(wardrobe.transform, "Next" + parts[p] + "Button", next[p]);
             }
+            // The first cloth has a lining, a second material.
+            Renderer shirt = costume.GetParentObjects()[1].transform.GetChild(0).GetComponent<Renderer>();
+            shirt.sharedMaterials = new[] { shirt.sharedMaterial, AvatarMaterial("Cloth1Lining") };
             Set(costume, "colorController", colors);
             Button(wardrobe.transform, "DefaultCostumeButton", costume.DefaultButton);
 

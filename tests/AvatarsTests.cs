@@ -20,8 +20,6 @@ namespace Program.Tests
         public void Dispose()
         {
             HandJointUtils.service.Track(Handedness.Left, null);
-            if (Directory.Exists(Path.Combine(Application.dataPath, "SavedStates")))
-                Directory.Delete(Path.Combine(Application.dataPath, "SavedStates"), true);
         }
 
         static IKTargetFollowVRRig Rig(GameObject avatar)
@@ -151,7 +149,8 @@ namespace Program.Tests
             Assert.Equal(new Color(0.2f, 1f, 0.9f), Device.Find("Cloth2").GetComponent<Renderer>().material.GetColor("_BaseColor"));
             Player.Press("SaveCostumeButton");
 
-            Player.Boot("AvatarCreatorWizard");
+            Host.Boot("AvatarCreatorWizard");
+            Player.Frames(2);
             Assert.True(Player.Active("Cloth1"));
             Player.Press("LoadCostumeButton");
             Player.Frames(20);
@@ -159,7 +158,7 @@ namespace Program.Tests
             Assert.Equal(new Color(0.2f, 1f, 0.9f), Device.Find("Cloth2").GetComponent<Renderer>().material.GetColor("_BaseColor"));
 
             Player.Press("SaveCostumeButton");
-            var saved = JsonUtility.FromJson<CustomeSaver.CharacterSaveData>(File.ReadAllText(Path.Combine(Application.dataPath, "SavedStates", "saved_character.json")));
+            var saved = JsonUtility.FromJson<CustomeSaver.CharacterSaveData>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "SavedStates", "saved_character.json")));
             saved.OnAfterDeserialize();
             Assert.Equal(new Color(0.2f, 1f, 0.9f), saved.materialData["Cloth2_0"].color);
         }
@@ -221,6 +220,61 @@ namespace Program.Tests
             Device.Head("0 1.6 0");
             Player.Frames(4);
             Assert.Equal(skin, Rig(Player.Mine).avatarSkinnedMesh.sharedMaterial);
+        }
+
+        [Fact]
+        public void AClassOpenedBeforeTheRoomSpawnsTheAvatarOnJoiningWithTheStoredPlayerId()
+        {
+            Player.Boot();
+            PlayerPrefs.SetString("player_id", "earlier-launch");
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Class 1");
+            Assert.True(Player.InScene("Class 1"));
+            Assert.True(Player.Until(() => PhotonNetwork.InLobby));
+            Engine.Run(2f);
+            PhotonNetwork.CreateRoom("room-1");
+            Assert.True(Player.Until(() => Player.Mine != null));
+            Assert.Equal("earlier-launch", Player.Mine.GetComponent<NetworkAvatar>().permanentId);
+        }
+
+        [Fact]
+        public void ANicknameEndingInASpaceGetsItsTagAndTheVoiceStatusKeepsItsMaterial()
+        {
+            GameObject theirs = ClassWith("Ada Lovelace ");
+            Assert.Equal("Ada L.", Part(theirs, "NameTag").GetComponent<TextMeshPro>().text);
+            Renderer status = Part(Player.Mine, "VoiceTarget").GetComponent<Renderer>();
+            Material shown = status.material;
+            Player.Frames(2);
+            Assert.Same(shown, status.material);
+        }
+
+        [Fact]
+        public void InTheConferenceAStudentsClientMutesOnlyItsOwnAvatar()
+        {
+            Player.StudentAccepted("course-2", "Conference", "Lansman");
+            Assert.True(Player.Until(() => Player.Mine != null));
+            GameObject teachers = PhotonStandIn.Instantiate("teacher", "LansmanPlayer", new Vector3(0f, 0f, 5f), Quaternion.identity);
+            Player.Frames(2);
+            Assert.True(Player.Mine.GetComponent<AudioSource>().mute);
+            Assert.False(teachers.GetComponent<AudioSource>().mute);
+        }
+
+        [Fact]
+        public void TheSlidersEditTheShownEntryAfterTheListShrinksAndTheResetAlsoClearsHiddenPieces()
+        {
+            Player.Boot("AvatarCreatorWizard");
+            Player.Frames(5);
+            Device.Set("MaterialDropdown", "1");
+            Device.Set("RedSlider", "0.2");
+            Device.Set("MaterialDropdown", "9");
+            Player.Press("NextClothButton");
+            Player.Frames(10);
+            Device.Set("RedSlider", "0.3");
+            Assert.Equal(new Color(0.3f, 1f, 1f), Device.Find("Body1").GetComponent<Renderer>().material.GetColor("_BaseColor"));
+
+            Player.Press("ResetColorsButton");
+            Player.Press("NextClothButton");
+            Player.Frames(10);
+            Assert.Equal(Color.white, Device.Find("Cloth1").GetComponent<Renderer>().material.GetColor("_BaseColor"));
         }
     }
 }
