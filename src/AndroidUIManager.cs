@@ -87,6 +87,7 @@ public class AndroidUIManager : MonoBehaviour
                 return;
         }
         bool isActivePanel = false;
+        bool wasPanelActive = menuPanels[panelIndex].activeSelf;
 
         // Deactivate any panel that is active
         foreach (GameObject panel in menuPanels)
@@ -108,7 +109,7 @@ public class AndroidUIManager : MonoBehaviour
         }
 
         //Deactive the active panel if Selected panel is same with SelecPanelIndex
-        else if (activePanelIndex == panelIndex && menuPanels[panelIndex].activeSelf && !isActive)
+        else if (activePanelIndex == panelIndex && wasPanelActive && !isActive)
         {
             menuPanels[panelIndex].SetActive(false);
             goBackButton.SetActive(false);

@@ -124,8 +124,8 @@ public class GestureTeleport : MonoBehaviour
             float ringFingerCurlDev = HandPoseUtils.RingFingerCurl(hand) - gesture.ringFingerCurl;
             float pinkyFingerCurlDev = HandPoseUtils.PinkyFingerCurl(hand) - gesture.pinkyFingerCurl;
 
-            if (indexPinchDev > threshold || thumbFingerCurlDev > threshold || indexFingerCurlDev > threshold
-            || middleFingerCurlDev > threshold || ringFingerCurlDev > threshold || pinkyFingerCurlDev > threshold)
+            if (Mathf.Abs(indexPinchDev) > threshold || Mathf.Abs(thumbFingerCurlDev) > threshold || Mathf.Abs(indexFingerCurlDev) > threshold
+            || Mathf.Abs(middleFingerCurlDev) > threshold || Mathf.Abs(ringFingerCurlDev) > threshold || Mathf.Abs(pinkyFingerCurlDev) > threshold)
             {
                 isViolation = true;
             }

@@ -31,6 +31,7 @@ public class HolographicRemoteManager : MonoBehaviour
     private const int pingTimeout = 1000;
     private bool isPortOpen;
     private bool canPingHost;
+    private bool isDiagnosing;
 
     // Add connection retry mechanism
     private int reconnectAttempts = 0;
@@ -106,11 +107,11 @@ public class HolographicRemoteManager : MonoBehaviour
                 }
 
                 // Check for connection timeout
-                if (currentConnectionState == ConnectionState.Connecting &&
+                if (currentConnectionState == ConnectionState.Connecting && !isDiagnosing &&
                     Time.time - connectionStartTime > connectionTimeout)
                 {
-                    // This runs every frame while the state stays Connecting past the timeout, so
-                    // the async diagnostics can start again before an earlier run finishes.
+                    // One diagnostic run at a time: a new one starts only after the earlier run
+                    // has finished.
                     HandleConnectionTimeout();
                 }
             }
@@ -135,6 +136,7 @@ public class HolographicRemoteManager : MonoBehaviour
     /// </summary>
     private async void HandleConnectionTimeout()
     {
+        isDiagnosing = true;
         connectionMessage.Clear();
         StringBuilder diagnostics = new StringBuilder();
         diagnostics.AppendLine("Connection Diagnostic Report:");
@@ -166,10 +168,10 @@ public class HolographicRemoteManager : MonoBehaviour
         {
             using (TcpClient client = new TcpClient())
             {
-                var connect = client.BeginConnect(IP, remotingConnectConfiguration.RemotePort, null, null);
-                // Blocks the calling thread for up to one second while waiting for the TCP
-                // connect.
-                isPortOpen = connect.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(1));
+                Task connect = client.ConnectAsync(IP, remotingConnectConfiguration.RemotePort);
+                // Awaited for up to one second, so the frames go on meanwhile; a refused connect
+                // completes too, but leaves the client unconnected.
+                isPortOpen = await Task.WhenAny(connect, Task.Delay(TimeSpan.FromSeconds(1))) == connect && client.Connected;
                 diagnostics.AppendLine($"Port {remotingConnectConfiguration.RemotePort} status: {(isPortOpen ? "Open" : "Closed/Blocked")}");
             }
         }
@@ -241,6 +243,7 @@ public class HolographicRemoteManager : MonoBehaviour
             // Disconnect resets the state to Disconnected, which ends the repeated timeout check.
             Disconnect();
         }
+        isDiagnosing = false;
     }
 
     /// <summary>

@@ -19,8 +19,13 @@ public class ProximityObjectActivator : MonoBehaviour
 
     void Update()
     {
-        // Shown only within the distance of the main camera. If objectToHide is this object, it
-        // stops updating once hidden.
-        objectToHide.SetActive(Vector3.Distance(objectToHide.transform.position, Camera.main.transform.position) < distance);
+        // Shown only within the distance of the main camera. This object must keep updating, so
+        // when it is its own target only its renderers are hidden.
+        bool isNear = Vector3.Distance(objectToHide.transform.position, Camera.main.transform.position) < distance;
+        if (objectToHide != gameObject)
+            objectToHide.SetActive(isNear);
+        else
+            foreach (Renderer part in GetComponentsInChildren<Renderer>())
+                part.enabled = isNear;
     }
 }

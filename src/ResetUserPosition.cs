@@ -20,6 +20,7 @@ public class ResetUserPosition : MonoBehaviour
     [SerializeField] private float maxVerticalDistance = 1f;
     public ARSession arSession;
     public XROrigin xrOrigin;
+    private bool isResetting;
 
     /// <summary>
     /// Waits half a second before and after resetting the AR session, then puts the camera back on
@@ -32,6 +33,7 @@ public class ResetUserPosition : MonoBehaviour
             yield break; // Skip on WebGL
         }
 
+        isResetting = true;
         yield return new WaitForSeconds(0.5f);
 
         arSession.Reset();
@@ -40,6 +42,7 @@ public class ResetUserPosition : MonoBehaviour
 
         // Restore position
         xrOrigin.MoveCameraToWorldLocation(initialPosition);
+        isResetting = false;
     }
 
     void Awake()
@@ -83,7 +86,7 @@ public class ResetUserPosition : MonoBehaviour
 
     /// <summary>
     /// Playspace and main camera are both set to the same start transform, then the session reset
-    /// follows.
+    /// follows unless one is already under way.
     /// </summary>
     public void ResetPosition()
     {
@@ -91,7 +94,8 @@ public class ResetUserPosition : MonoBehaviour
         Camera.main.transform.position = MixedRealityPlayspace.Transform.position = initialPosition;
         Camera.main.transform.rotation = MixedRealityPlayspace.Transform.rotation = initialRotation;
 
-        StartCoroutine(ResetSessionRoutine());
+        if (!isResetting)
+            StartCoroutine(ResetSessionRoutine());
     }
 
     /// <summary>

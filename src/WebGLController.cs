@@ -394,7 +394,7 @@ public class WebGLController : MonoBehaviour
                 {
                     Debug.Log("Manipulator found and tag is NOT valid. Starting manipulation.");
 
-                    objectToManipulate = hit.collider.gameObject;
+                    objectToManipulate = manipulator.gameObject;
                     isObjectBeingManipulated = true;
                     // The object is unparented so that world-space moves are not affected by a
                     // moving parent.
@@ -402,10 +402,10 @@ public class WebGLController : MonoBehaviour
 
                     Ray newRay = Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2, Screen.height / 2));
                     float distanceToObject = Vector3.Distance(Camera.main.transform.position, objectToManipulate.transform.position);
-                    // The follow point is placed at the object's current distance along the centre
-                    // ray. The first drag delta then starts near zero instead of jumping to
-                    // objectFollowDistance.
+                    // The follow point is kept at the object's current distance along the centre
+                    // ray, from here on each frame, so the first drag delta starts near zero.
                     objectFollowTransform.position = newRay.GetPoint(distanceToObject);
+                    objectFollowDistance = distanceToObject;
 
                     lastFollowPosition = objectFollowTransform.position;
                 }

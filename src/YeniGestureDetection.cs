@@ -120,7 +120,7 @@ public class YeniGestureDetection : MonoBehaviour
             float distancePinky = HandPoseUtils.PinkyFingerCurl(hand) - gesture.pinkyFingerCurl;
 
             // If any of the distances are higher than the threshold then those gesture can never be the one so we can safely discard it
-            if (distanceIndexPinch > threshold || distanceThumb > threshold || distanceIndex > threshold || distanceMiddle > threshold || distanceRing > threshold || distancePinky > threshold)
+            if (Mathf.Abs(distanceIndexPinch) > threshold || Mathf.Abs(distanceThumb) > threshold || Mathf.Abs(distanceIndex) > threshold || Mathf.Abs(distanceMiddle) > threshold || Mathf.Abs(distanceRing) > threshold || Mathf.Abs(distancePinky) > threshold)
             {
                 isDiscarded = true;
             }

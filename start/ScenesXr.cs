@@ -289,6 +289,10 @@ namespace Start
             ProximityObjectActivator near = Child<ProximityObjectActivator>(signs.transform, "ProximitySign");
             near.objectToHide = Child(near.transform, "ProximityHint");
             near.objectToHide.transform.position = new Vector3(-3f, 1f, 0f);
+            ProximityObjectActivator beacon = Child<ProximityObjectActivator>(signs.transform, "ProximityBeacon");
+            beacon.objectToHide = beacon.gameObject;
+            beacon.gameObject.AddComponent<MeshRenderer>();
+            beacon.transform.position = new Vector3(-3f, 1f, 0f);
             Child<ObjectRotator>(signs.transform, "SpinningLogo");
             Child<HeartbeatScaler>(signs.transform, "HeartbeatIcon");
             Child<GroundDistanceController>(signs.transform, "FloatingSign").transform.position = new Vector3(2f, 1f, 2f);

@@ -256,8 +256,8 @@ namespace Program.Tests
             Assert.True(Device.Find("Cube").transform.position.x > -1.3f);
         }
 
-        [Fact]
-        public void OnAPhoneTheMenuSwipesBetweenPanelsAndResetsThePosition()
+        // An Android build's teacher creates a lesson's room and goes into the class.
+        static void ClassOnPhone()
         {
             LoginOn("android");
             Player.OpenLessons();
@@ -268,6 +268,12 @@ namespace Program.Tests
             Player.Press("GoClassButton");
             Assert.True(Player.InScene("Class 1"));
             Engine.Run(0.2f);
+        }
+
+        [Fact]
+        public void OnAPhoneTheMenuSwipesBetweenPanelsAndResetsThePosition()
+        {
+            ClassOnPhone();
             Player.Press("AndroidMenuButton");
             Assert.True(Player.Active("AndroidPanel0"));
             Player.Press("AndroidPanel3Button");
@@ -377,6 +383,83 @@ namespace Program.Tests
             var output = new System.IO.StringWriter();
             new Device(output).Run(command);
             return output.ToString().Trim().Substring(2);
+        }
+
+        [Fact]
+        public void AHandFarFromEveryGestureIsNoneAndASignHidingItselfComesBack()
+        {
+            Player.TeacherInClass();
+            new GameObject("GestureDetector").AddComponent<yenigesture>().gestures = Find<GestureTeleport>("GestureTeleport").gestures;
+            Device.Hand("right", "curl 1 0 0 0 0 0");
+            Device.Hand("right", "0.2 1.2 0.5");
+            Player.Frames(6);
+            Assert.False(Player.Active("TeleportIndicator(Clone)"));
+            Assert.False(Player.WasSent("UpdateAnimations(Right Hand Value"));
+            Assert.DoesNotContain(logged, l => l.Contains("New Gesture Found Right"));
+
+            Transform beacon = Device.Find("ClassSigns").transform.Find("ProximityBeacon");
+            Device.Head("-3 1.4 0");
+            Player.Frames(1);
+            Assert.True(beacon.gameObject.activeSelf && beacon.GetComponent<MeshRenderer>().enabled);
+            Device.Head("3 1.6 0");
+            Player.Frames(1);
+            Assert.False(beacon.GetComponent<MeshRenderer>().enabled);
+        }
+
+        [Fact]
+        public void OnAPhoneTheMenuButtonClosesTheOpenPanelAndLeavingTheBoxResetsOnce()
+        {
+            ClassOnPhone();
+            Player.Press("AndroidMenuButton");
+            Player.Press("AndroidPanel3Button");
+            Player.Press("AndroidMenuButton");
+            Assert.False(Player.Active("AndroidPanel3") || Player.Active("AndroidBackButton"));
+
+            for (int i = 0; i < 5; i++)
+            {
+                Device.Head("3 1.6 0");
+                Player.Frames(1);
+            }
+            Engine.Run(1.1f);
+            Assert.Single(logged, l => l == "ARSession.Reset");
+        }
+
+        [Fact]
+        public void OnTheDesktopAModelGrabbedByAPartMovesWholeAtItsDistance()
+        {
+            LoginOn("webgl");
+            var model = new GameObject("Model");
+            model.AddComponent<ObjectManipulator>();
+            model.transform.position = new Vector3(10f, 1.6f, 1f);
+            var part = new GameObject("ModelPart");
+            part.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+            part.transform.SetParent(model.transform, false);
+            Device.Head("10 1.6 0");
+            Device.Mouse("960", "540");
+            Device.Mouse("down", "");
+            Player.Frames(1);
+            for (int x = 965; x <= 985; x += 5)
+            {
+                Device.Mouse(x.ToString(), "540");
+                Player.Frames(1);
+            }
+            Device.Mouse("up", "");
+            Player.Frames(1);
+            Assert.Same(model.transform, part.transform.parent);
+            Assert.Equal(1f, model.transform.position.z, 1);
+        }
+
+        [Fact]
+        public void TheRemotingPanelsTimeoutReportFindsTheClosedPort()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_BUILD", "hololens");
+            Player.Boot();
+            Player.Press("Listen Mode");
+            Player.Frames(1);
+            Player.Press("Listen");
+            Engine.Run(4.5f);
+            Assert.True(Engine.RunUntil(() => logged.Any(l => l.Contains("[Holographic Remoting] Disconnected."))));
+            Assert.Contains(logged, l => l.Contains("Port 8265 status: Closed/Blocked"));
         }
     }
 }
