@@ -6,6 +6,8 @@ using UnityEngine.SceneManagement;
 
 public class CompanyGet : MonoBehaviour
 {
+    Coroutine gptTokenRequest;
+
     public void GetCompanyInformations()
     {
         Debug.Log(PlayerPrefs.GetString("company"));
@@ -15,7 +17,7 @@ public class CompanyGet : MonoBehaviour
 
     void GetInformations()
     {
-        StartCoroutine(GetGptToken());
+        gptTokenRequest = StartCoroutine(GetGptToken());
         StartCoroutine(GetPhotonToken());
     }
 
@@ -102,6 +104,8 @@ public class CompanyGet : MonoBehaviour
             {
                 Debug.Log("Photon Token received");
                 PlayerPrefs.SetString("photonToken", www.downloadHandler.text);
+                // The scene load would destroy this object and stop the GPT token request.
+                yield return gptTokenRequest;
 
                 Debug.LogError("GameManager Loaded");
                 if (RoomSessionTracker.Instance != null && RoomSessionTracker.Instance != null)

@@ -138,10 +138,10 @@ public class InactivityTimeout : MonoBehaviour, IMixedRealityPointerHandler, IMi
         }
         else
         {
-            // Time spent paused is taken off the count, which can go negative. For example, a
-            // timer at 4 s paused for 30 s becomes -26.
+            // Time spent paused counts as inactive. For example, a timer at 4 s paused for 30 s
+            // becomes 34.
             float timeInBackground = Time.realtimeSinceStartup - lastPauseTime;
-            inactivityTimer -= timeInBackground;
+            inactivityTimer += timeInBackground;
         }
 
     }

@@ -53,6 +53,7 @@ public class MasterClientTransferManager : MonoBehaviourPunCallbacks
     [PunRPC]
     void TransferMasterClientRPC(int actorNumber, PhotonMessageInfo info)
     {
+        if (!info.Sender.IsMasterClient && !Equals(PhotonNetwork.CurrentRoom.CustomProperties[MasterPlayerPropertyKey], info.Sender.NickName)) return;
         if (PhotonNetwork.IsMasterClient)
         {
             var targetPlayer = GetPlayerByActorNumber(actorNumber);

@@ -48,6 +48,8 @@ public class RoomSessionTracker : MonoBehaviourPunCallbacks
     public override void OnDisconnected(DisconnectCause cause)
     {
         Debug.LogWarning("Bağlantı koptu. Sebep: " + cause);
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        SceneManager.sceneLoaded += OnSceneLoaded;
     }
 
     private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
@@ -112,9 +114,10 @@ public class RoomSessionTracker : MonoBehaviourPunCallbacks
 
 
     [PunRPC]
-    void RequestMasterAuthority(int requestingPlayerID)
+    void RequestMasterAuthority(int requestingPlayerID, PhotonMessageInfo info)
     {
         if (!PhotonNetwork.IsMasterClient) return;
+        if (info.Sender.ActorNumber != requestingPlayerID || !Equals(PhotonNetwork.CurrentRoom.CustomProperties["OriginalMasterNickname"], info.Sender.NickName)) return;
 
         Player requestingPlayer = GetPlayerByID(requestingPlayerID);
         if (requestingPlayer != null)

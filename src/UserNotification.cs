@@ -92,7 +92,7 @@ public class UserNotification : MonoBehaviour
 
         using (UnityWebRequest request = UnityWebRequest.Post(url, form))
         {
-            request.SendWebRequest();
+            yield return request.SendWebRequest();
             yield return new WaitForSeconds(1f);
             Debug.LogError("Retrying Login");
             LoginRegisterNormalManager.instance.isRetryLogin = true;

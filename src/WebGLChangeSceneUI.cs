@@ -64,12 +64,12 @@ public class WebGLChangeSceneUI : MonoBehaviour
                 // Toggling game buttons
                 if (SceneManager.GetActiveScene().name == "CustomSceneDesigner")
                 {
-                    minigameButton.SetActive(true);
+                    minigameButton.SetActive(ModuleManager.instance.isMinigameModuleActive);
                     patientRoomButton.SetActive(true);
                 }
                 else if (SceneManager.GetActiveScene().name == "PatientRoom")
                 {
-                    minigameButton.SetActive(true);
+                    minigameButton.SetActive(ModuleManager.instance.isMinigameModuleActive);
                 }
                 else if (SceneManager.GetActiveScene().name == "Minigame")
                 {

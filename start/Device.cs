@@ -100,6 +100,11 @@ namespace Start
                     waiting = seconds;
                     Say($"waiting {seconds} s");
                     break;
+                case "pause":
+                    float away = float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float p) ? p : 1f;
+                    Engine.Pause(away);
+                    Say($"in the background for {away} s");
+                    break;
                 case "move":
                     Say(Move(arg, rest));
                     break;
@@ -133,7 +138,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z [YAW] | drag NAME TARGET | look NAME | touch X Y | touch up | controller LEFT|RIGHT stick X Y|BUTTON [VALUE]|off | mouse X Y|down|up [right] | plane Y | wait SECONDS | ls | quit | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z [YAW] | drag NAME TARGET | look NAME | touch X Y | touch up | controller LEFT|RIGHT stick X Y|BUTTON [VALUE]|off | mouse X Y|down|up [right] | plane Y | wait SECONDS | pause SECONDS | ls | quit | remote ...");
                     break;
             }
         }

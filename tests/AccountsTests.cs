@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using StandIn.Server;
 using UnityEngine;
+using UnityStandIn;
 using Xunit;
 
 namespace Program.Tests
@@ -16,9 +18,11 @@ namespace Program.Tests
         public void LoginFillsTheSessionAndLoadsGameManager()
         {
             Player.Boot();
+            ServerStandIn.SlowPath = "/company/get-gpt-key";
             Player.Login("teacher@school.example", "teacher123");
 
             Assert.True(Player.InScene("GameManager"));
+            Assert.Equal("gpt-key-c1", PlayerPrefs.GetString("gptToken"));
             Assert.Equal("teacher", PlayerPrefs.GetString("name"));
             Assert.Equal("c1", PlayerPrefs.GetString("company"));
             Assert.Equal("Demo School", PlayerPrefs.GetString("companyName"));
@@ -47,14 +51,30 @@ namespace Program.Tests
         [Fact]
         public void AnAccountStillLoggedInIsLoggedOutFromTheNoticeAndTheLoginRetried()
         {
-            Player.Boot();
-            Teacher.isLogin = true;
-            Player.Login("teacher@school.example", "teacher123");
-            Assert.True(Player.Until(() => Player.Notice == "This account is already logged in"));
+            var logged = new List<string>();
+            Engine.Logged += logged.Add;
+            try
+            {
+                Player.Boot();
+                Teacher.isLogin = true;
+                Player.Login("teacher@school.example", "teacher123");
+                Assert.True(Player.Until(() => Player.Notice == "This account is already logged in"));
 
-            Player.Press("LogoutButton");
+                // The server answers the logout after more than a second.
+                ServerStandIn.Store.Locked(() =>
+                {
+                    Player.Press("LogoutButton");
+                    Engine.Run(1.5f);
+                    return 0;
+                });
 
-            Assert.True(Player.InScene("GameManager"));
+                Assert.True(Player.InScene("GameManager"));
+                Assert.Contains(logged, l => l.StartsWith("State change logged successfully for: teacher@school.example"));
+            }
+            finally
+            {
+                Engine.Logged -= logged.Add;
+            }
         }
 
         [Fact]
@@ -80,7 +100,11 @@ namespace Program.Tests
         public void SqliteRegisterThenLogin()
         {
             Player.Boot();
+            var logged = new List<string>();
+            Engine.Logged += logged.Add;
             Player.Press("DatabaseToggle");
+            Engine.Logged -= logged.Add;
+            Assert.Contains("Database connection closed.", logged);
             Player.Type("UsernameRegisterInputSQ", "sqlnewbie");
             Player.Type("PasswordRegisterInputSQ", "secret99");
             Player.Press("RegisterSQButton");
@@ -176,6 +200,15 @@ namespace Program.Tests
             Assert.True(Player.InScene("LoginScene"));
             Assert.Contains(Object.FindObjectsOfType<UserNotification>(), n => n.infoText.text == "Logged out because of inactivity");
             Assert.True(Player.Until(() => !Teacher.isLogin));
+        }
+
+        [Fact]
+        public void TimeInTheBackgroundCountsAsIdle()
+        {
+            Player.Boot();
+            Player.TeacherLogin();
+            Engine.Pause(InactivityTimeout.instance.timeoutDuration);
+            Assert.True(Player.InScene("LoginScene"));
         }
     }
 }

@@ -137,6 +137,10 @@ namespace Program.Tests
             Assert.False(quiz.GetComponent<Interactable>().IsEnabled);
             Assert.Equal("Quiz Erişim Yok.", quiz.GetComponent<ButtonConfigHelper>().MainLabelText);
 
+            UnityEngine.SceneManagement.SceneManager.LoadScene("PatientRoom");
+            Assert.True(Player.InScene("PatientRoom"));
+            Assert.False(Player.Active("BarMinigameButton"));
+
             UnityEngine.SceneManagement.SceneManager.LoadScene("Class 1");
             Assert.True(Player.InScene("Class 1"));
             Assert.False(Player.Active("HandMenuMrButton") || Player.Active("HandMenuQuizButton") || Player.Active("HandMenuMinigameButton"));

@@ -1,4 +1,6 @@
+using Photon.Pun;
 using UnityEngine.SceneManagement;
+using UnityStandIn;
 using Xunit;
 
 namespace Program.Tests
@@ -23,6 +25,30 @@ namespace Program.Tests
             Assert.True(LoginRegisterNormalManager.instance == null);
             Assert.Same(globals, GlobalVariables.instance);
             Assert.True(GlobalVariables.instance != null);
+        }
+
+        [Fact]
+        public void AnotherPlayerCannotTakeTheHost()
+        {
+            Player.TeacherInClass();
+            int ada = PhotonStandIn.Find("ada").ActorNumber;
+            PhotonStandIn.Rpc("ada", Player.View("RoomSessionTracker"), "RequestMasterAuthority", ada);
+            PhotonStandIn.Rpc("ada", Player.View("PlayerNames"), "TransferMasterClientRPC", ada);
+            Player.Frames(2);
+            Assert.True(PhotonNetwork.IsMasterClient);
+        }
+
+        [Fact]
+        public void AfterADropTheDisconnectedSceneTellsThePlayerAndRejoinsTheRoom()
+        {
+            Player.TeacherInClass();
+            string room = PhotonNetwork.CurrentRoom.Name;
+            RoomSessionTracker.Instance.tryReconnectOnSceneLoad = true;
+            PhotonStandIn.Drop();
+            SceneManager.LoadScene("DisconnectedScene");
+            Assert.True(Player.Until(() => Player.Notice == "Bağlantı koptu. Tekrar bağlanmaya çalışılıyor."));
+            Assert.True(Player.Until(() => Player.Notice == "Odaya tekrar bağlanıldı."));
+            Assert.Equal(room, PhotonNetwork.CurrentRoom.Name);
         }
     }
 }

@@ -19,6 +19,8 @@ namespace StandIn.Server
         public const string PortalHost = "www.portal.example";
 
         public static Store Store { get; private set; }
+        // A path whose answers come a second late, as from a slow server; a test sets it.
+        public static string SlowPath;
         static WebApplication app;
 
         // Starts on a free loopback port and returns its base URL, for example http://127.0.0.1:5123/.
@@ -26,15 +28,18 @@ namespace StandIn.Server
         {
             Stop();
             Store = new Store(dataFolder);
+            SlowPath = null;
             WebApplicationBuilder builder = WebApplication.CreateBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls("http://127.0.0.1:0");
             app = builder.Build();
-            app.Use((context, next) =>
+            app.Use(async (context, next) =>
             {
                 if (context.Request.Headers.TryGetValue("X-Original-Host", out var host))
                     context.Request.Host = new HostString(host.ToString());
-                return next(context);
+                if (SlowPath != null && context.Request.Path.StartsWithSegments(SlowPath))
+                    await Task.Delay(1000);
+                await next(context);
             });
             // Routes match on the original host: routing runs after the host is restored.
             app.UseRouting();

@@ -105,6 +105,17 @@ namespace UnityStandIn
             PlayerPrefs.Save();
         }
 
+        // The player goes to the background for some seconds: OnApplicationPause(true) on every live
+        // script, the clock runs on without frames, then OnApplicationPause(false).
+        public static void Pause(float seconds)
+        {
+            foreach (MonoBehaviour mb in Live())
+                Call(mb, "OnApplicationPause", true);
+            TimeNow += seconds;
+            foreach (MonoBehaviour mb in Live())
+                Call(mb, "OnApplicationPause", false);
+        }
+
         // Clears everything: objects, scenes' state, timers. Tests call it between runs.
         public static void Reset()
         {

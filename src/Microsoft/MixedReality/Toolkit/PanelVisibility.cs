@@ -100,7 +100,10 @@ namespace Microsoft.MixedReality.Toolkit
             {
                 routingTarget.HasPhysicalTouch = true;
                 routingTarget.HasPress = true;
-
+                if (InteractableOnClick == PhysicalPressEventBehavior.EventOnClickCompletion)
+                {
+                    routingTarget.TriggerOnClick();
+                }
                 routingTarget.HasPress = false;
                 routingTarget.HasPhysicalTouch = false;
             }
