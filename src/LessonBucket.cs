@@ -11,7 +11,12 @@ public class LessonBucket : MonoBehaviour
     void Start()
     {
         // Assigned in Start rather than Awake, so other Awake methods cannot rely on it. A later
-        // instance overwrites it.
+        // instance destroys itself.
+        if (instance != null && instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
         instance = this;
         DontDestroyOnLoad(gameObject);
     }

@@ -141,7 +141,7 @@ public class MasterClientTransferManager : MonoBehaviourPunCallbacks
         if (PhotonNetwork.IsMasterClient && otherPlayer.NickName == (string)PhotonNetwork.CurrentRoom.CustomProperties[MasterPlayerPropertyKey])
         {
             Debug.Log("MasterClient left, making all players leave...");
-            photonView.RPC(nameof(RPC_LeaveRoomAndLoadScene), RpcTarget.OthersBuffered);
+            photonView.RPC(nameof(RPC_LeaveRoomAndLoadScene), RpcTarget.Others);
         }
     }
 

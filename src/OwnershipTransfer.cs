@@ -13,6 +13,7 @@ public class OwnershipTransfer : MonoBehaviourPunCallbacks, IPunOwnershipCallbac
     private bool waitingToRejoin = false;
     private float rejoinTime;
     private float rejoinDelay = 5.0f; // 5 saniye bekleme süresi
+    private string rejoinRoomName;
 
     private void Awake()
     {
@@ -73,6 +74,7 @@ public class OwnershipTransfer : MonoBehaviourPunCallbacks, IPunOwnershipCallbac
     {
         waitingToRejoin = true;
         rejoinTime = Time.time + rejoinDelay;
+        rejoinRoomName = PhotonNetwork.CurrentRoom.Name;
 
         PhotonNetwork.LeaveRoom(true);
 
@@ -83,7 +85,7 @@ public class OwnershipTransfer : MonoBehaviourPunCallbacks, IPunOwnershipCallbac
         if (waitingToRejoin && Time.time >= rejoinTime)
         {
             waitingToRejoin = false;
-            PhotonNetwork.JoinRandomRoom();
+            PhotonNetwork.JoinRoom(rejoinRoomName);
         }
     }
 

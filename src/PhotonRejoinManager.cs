@@ -128,9 +128,13 @@ public class PhotonRejoinManager : MonoBehaviourPunCallbacks
         Debug.LogError("[Photon] connected to Photon");
 
         // JoinLobby is called on every frame the client is still on the Master Server, until the
-        // lobby is joined.
+        // lobby is joined or the client is disconnected.
         while (PhotonNetwork.NetworkClientState != ClientState.JoinedLobby)
         {
+            if (PhotonNetwork.NetworkClientState == ClientState.Disconnected)
+            {
+                break;
+            }
             // Only call JoinLobby once, optionally after waiting a brief delay
             if (PhotonNetwork.NetworkClientState == ClientState.ConnectedToMasterServer)
             {
@@ -157,7 +161,7 @@ public class PhotonRejoinManager : MonoBehaviourPunCallbacks
             {
                 Debug.Log("[Photon] Joined Last Room: " + lastRoomName);
                 yield return new WaitForSeconds(1.5f);
-                SetGUIState(false);
+                SetGUIState(!PhotonNetwork.InRoom);
             }
 
         }

@@ -7,6 +7,7 @@ public class PhotonView_TransferOwnership : MonoBehaviourPunCallbacks, IPunOwner
     private float rejoinDelay = 5.0f;
     private bool isWaitingToRejoin = false;
     private float rejoinTime;
+    private string rejoinRoomName;
 
     void Start()
     {
@@ -45,7 +46,7 @@ public class PhotonView_TransferOwnership : MonoBehaviourPunCallbacks, IPunOwner
         if (isWaitingToRejoin && Time.time >= rejoinTime)
         {
             isWaitingToRejoin = false;
-            PhotonNetwork.JoinRandomRoom();
+            PhotonNetwork.JoinRoom(rejoinRoomName);
         }
     }
 
@@ -61,6 +62,7 @@ public class PhotonView_TransferOwnership : MonoBehaviourPunCallbacks, IPunOwner
     {
         isWaitingToRejoin = true;
         rejoinTime = Time.time + rejoinDelay;
+        rejoinRoomName = PhotonNetwork.CurrentRoom.Name;
         PhotonNetwork.LeaveRoom(true);
     }
 }

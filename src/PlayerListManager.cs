@@ -53,7 +53,7 @@ public class PlayerListManager : MonoBehaviourPunCallbacks
         PhotonView[] playerViews = FindObjectsOfType<PhotonView>();
         foreach (var playerView in playerViews)
         {
-            if (playerView.Owner.ActorNumber == targetActorNumber)
+            if (playerView.OwnerActorNr == targetActorNumber)
             {
                 AudioSource recorderAudioSource = playerView.gameObject.GetComponent<AudioSource>();
                 if (playerView.gameObject.GetComponent<YeniGestureDetection>() != null && recorderAudioSource != null)
@@ -88,7 +88,7 @@ public class PlayerListManager : MonoBehaviourPunCallbacks
         PhotonView[] playerViews = FindObjectsOfType<PhotonView>();
         foreach (var playerView in playerViews)
         {
-            if (playerView.Owner.ActorNumber == targetActorNumber)
+            if (playerView.OwnerActorNr == targetActorNumber)
             {
                 AudioSource recorderAudioSource = playerView.gameObject.GetComponent<AudioSource>();
                 if (playerView.gameObject.GetComponent<YeniGestureDetection>() != null && recorderAudioSource != null)
@@ -106,6 +106,10 @@ public class PlayerListManager : MonoBehaviourPunCallbacks
 
     public void MuteAllPlayers(bool muteStatus)
     {
+        if (!PhotonNetwork.IsMasterClient)
+        {
+            return;
+        }
         Player[] players = PhotonNetwork.PlayerList;
         foreach (Player player in players)
         {
@@ -250,5 +254,6 @@ public class PlayerListManager : MonoBehaviourPunCallbacks
         IsPressed = !IsPressed;
 
         playerListContainer.SetActive(IsPressed);
+        UpdatePlayerList();
     }
 }

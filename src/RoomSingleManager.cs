@@ -72,6 +72,7 @@ public class RoomSingleManager : MonoBehaviourPunCallbacks
     {
         base.OnJoinedRoom();
         Debug.Log("✔ Joined Room");
+        SpawnPlayer();
     }
 
     // ----------

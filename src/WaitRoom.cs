@@ -136,7 +136,7 @@ public class WaitRoom : MonoBehaviourPunCallbacks
         userList.Remove(nick);
 
         // Reset rooms user list
-        gameObject.GetComponent<PhotonView>().RPC("ResetList", RpcTarget.OthersBuffered, PhotonNetwork.LocalPlayer, userList.ToArray());
+        gameObject.GetComponent<PhotonView>().RPC("ResetList", RpcTarget.AllBuffered, PhotonNetwork.LocalPlayer, userList.ToArray());
         StartCoroutine(InvokeUpdateCollection());
 
 
@@ -150,7 +150,7 @@ public class WaitRoom : MonoBehaviourPunCallbacks
 
     public void AdminGoClass(int adminLevel)
     {
-        if(container.transform.childCount > 0)
+        if(joinedUsers.Count > 0)
         {
             UserNotification.instance.ShowMessage("There are users waiting for approval or denial", false, false);
             return;
@@ -226,6 +226,7 @@ public class WaitRoom : MonoBehaviourPunCallbacks
         if (joinedUsers.Count == 0)
             return;
 
+        currentRequestPage = Mathf.Min(currentRequestPage, (joinedUsers.Count - 1) / requestItemPerPage);
         int start_index = currentRequestPage * requestItemPerPage;
         int end_index = Mathf.Min(start_index + requestItemPerPage, joinedUsers.Count);
 
@@ -332,11 +333,11 @@ public class WaitRoom : MonoBehaviourPunCallbacks
 
 
     [PunRPC]
-    void Reject(Player player, string nickname)
+    void Reject(Player player, string nickname, PhotonMessageInfo info)
     {
 
         Debug.Log("Accept Control");
-        if (PhotonNetwork.LocalPlayer.NickName == nickname)
+        if (info.Sender.IsMasterClient && PhotonNetwork.LocalPlayer.NickName == nickname)
         {
             LateJoiningManager.instance.isLateJoiner = false;
             Debug.Log("Rejected");
@@ -374,9 +375,9 @@ public class WaitRoom : MonoBehaviourPunCallbacks
 
 
     [PunRPC]
-    void Kick(Player player, string nick)
+    void Kick(Player player, string nick, PhotonMessageInfo info)
     {
-        if (PhotonNetwork.LocalPlayer.NickName == nick)
+        if (info.Sender.IsMasterClient && PhotonNetwork.LocalPlayer.NickName == nick)
         {
             PhotonNetwork.LeaveRoom(true);
             PhotonNetwork.IsMessageQueueRunning = false; // If we don't do this, the error comes.

@@ -443,7 +443,8 @@ namespace Start
             list.playerListContainer = Child<GridObjectCollection>(players.transform, "PlayerListContainer").gameObject;
             foreach (string all in new[] { "MuteAll", "UnmuteAll" })
                 Child<PressableButtonHoloLens2>(Child(list.playerListContainer.transform, all).transform, "MuteButton");
-            Child(list.playerListContainer.transform, "CloseButton");
+            Clickable(list.playerListContainer.transform, "CloseButton", () => list.IsToggled(true));
+            Clickable(players.transform, "PlayerListButton", () => list.IsToggled(false));
 
             GameObject names = Root("PlayerNames");
             PlayerNameDisplayManager display = names.AddComponent<PlayerNameDisplayManager>();
@@ -522,7 +523,7 @@ namespace Start
         {
             Camera();
             Root("SpawnPoint").tag = "SpawnPoint";
-            Root("RoomSingleManager").AddComponent<RoomSingleManager>();
+            Root("RoomSingleManager").AddComponent<RoomSingleManager>().playerPrefab = Resources.Load<GameObject>("LegacyPlayer");
             ActivateRoots();
         }
 
@@ -601,6 +602,14 @@ namespace Start
                 display.playerNameText = Child<TextMeshPro>(item.transform, "PlayerNameText");
                 item.AddComponent<Interactable>().OnClick.AddListener(display.TransferMasterClient);
                 return item;
+            };
+            // The older single-room flow's networked player.
+            Engine.Prefabs["LegacyPlayer"] = () =>
+            {
+                var player = new GameObject("LegacyPlayer");
+                player.AddComponent<PhotonView>();
+                player.AddComponent<NetworkAvatar>();
+                return player;
             };
             DesignerPrefabs();
         }

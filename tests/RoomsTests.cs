@@ -169,7 +169,7 @@ namespace Program.Tests
             PhotonStandIn.Join("bob");
             PhotonStandIn.Leave("teacher");
             Player.Frames(2);
-            Assert.True(Player.WasSent("RPC_LeaveRoomAndLoadScene() to OthersBuffered"));
+            Assert.True(Player.WasSentExactly("RPC_LeaveRoomAndLoadScene() to Others"));
         }
 
         [Fact]
@@ -266,9 +266,16 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void GrabbingTakesOwnershipAndLosingItRejoinsARoom()
+        public void GrabbingTakesOwnershipAndLosingItRejoinsTheRoomLeft()
         {
-            Player.TeacherInClass();
+            Player.Boot();
+            PhotonStandIn.CreateRemoteRoom("room-0", "carl", "Class 1");
+            Player.ToLessons("teacher@school.example", "teacher123");
+            Player.EnterRoom("Anatomy 101");
+            PhotonStandIn.Join("ada");
+            Player.Press("GoClassButton");
+            Assert.True(Player.InScene("Class 1"));
+            string room = PhotonNetwork.CurrentRoom.Name;
             PhotonView model = Player.View("SharedModel");
             Player.Press("SharedModel");
             Assert.True(Player.Until(() => model.OwnerActorNr == PhotonNetwork.LocalPlayer.ActorNumber));
@@ -282,6 +289,7 @@ namespace Program.Tests
             Assert.True(Player.Until(() => !PhotonNetwork.InRoom));
             Engine.Run(5.5f);
             Assert.True(Player.Until(() => PhotonNetwork.InRoom));
+            Assert.Equal(room, PhotonNetwork.CurrentRoom.Name);
         }
     
         static void LoggedInTo(string scene)
@@ -307,9 +315,95 @@ namespace Program.Tests
             LoggedInTo("LegacySingleRoom");
             Assert.True(Player.Until(() => PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.Name == "LobbyForTest"));
             Assert.Equal("YOUR_AVATAR_ID", PhotonNetwork.NickName);
+            Assert.Equal(PhotonNetwork.LocalPlayer.UserId, GameObject.Find("LegacyPlayer(Clone)").GetComponent<NetworkAvatar>().permanentId);
 
             LoggedInTo("LegacyCreateRoom");
             Assert.True(Player.Until(() => PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.Name == "BosOda"));
+        }
+
+        [Fact]
+        public void TheRequestPagesStayOnWaitingUsersAndTheKickedUserLeavesTheTeachersList()
+        {
+            Player.TeacherOpensRoom();
+            foreach (string nick in new[] { "ada", "bob", "carl", "dan", "eve" })
+            {
+                PhotonStandIn.Join(nick);
+                PhotonStandIn.Rpc(nick, Player.View("WaitRoom"), "RequestJoin", nick);
+            }
+            Player.Frames(2);
+            Player.Press("NextRequestsButton");
+            Player.Press("Accept");
+            Player.Frames(2);
+            Assert.Equal("ada", Player.Text("VisitorName"));
+            Player.Press("GoClassButton");
+            Assert.Equal("There are users waiting for approval or denial", Player.Notice);
+
+            PhotonStandIn.Rpc("eve", Player.View("WaitRoom"), "ResetList", PhotonStandIn.Find("eve"), new[] { "eve" });
+            Player.Frames(2);
+            Player.Press("Kick");
+            Player.Frames(2);
+            Assert.False(Player.Active("UserListItem(Clone)"));
+        }
+
+        [Fact]
+        public void OnlyTheMastersKickOrRejectSendsAStudentOut()
+        {
+            Player.StudentAtLessons();
+            Player.EnterRoom("Anatomy 101");
+            Photon.Realtime.Player bob = PhotonStandIn.Join("bob");
+            PhotonStandIn.Rpc("bob", Player.View("WaitRoom"), "Kick", bob, "student");
+            Assert.True(PhotonNetwork.InRoom);
+            PhotonStandIn.Rpc("bob", Player.View("WaitRoom"), "Reject", bob, "student");
+            Assert.True(PhotonNetwork.InRoom);
+
+            PhotonStandIn.Rpc("teacher", Player.View("WaitRoom"), "Kick", PhotonNetwork.MasterClient, "student");
+            Assert.True(Player.Until(() => !PhotonNetwork.InRoom));
+        }
+
+        [Fact]
+        public void AStudentCannotMuteAllAndTheShownListIsRebuilt()
+        {
+            Player.StudentInClass();
+            Assert.True(Player.Until(() => Player.Active("PlayerListItem(Clone)")));
+            Player.Press("MuteButton");
+            Assert.False(Player.WasSent("UpdateMuteStatus"));
+
+            Player.Press("CloseButton");
+            PhotonStandIn.Join("bob");
+            Player.Frames(2);
+            Player.Press("PlayerListButton");
+            Assert.Contains("bob", Device.Find("PlayerListContainer").GetComponentsInChildren<TextMeshPro>().Select(t => t.text));
+        }
+
+        [Fact]
+        public void AFailedRejoinEndsAndKeepsTheRejoinButtons()
+        {
+            Player.TeacherInClass();
+            PhotonStandIn.Leave("ada");
+            PhotonStandIn.Drop();
+            PhotonRejoinManager.instance.isJoinRoom = true;
+            Engine.Run(10f);
+
+            Device.Press("RejoinButton");
+            PhotonStandIn.Drop();
+            Assert.True(Player.Until(() => !PhotonRejoinManager.instance.isRejoining));
+
+            Player.Press("RejoinButton");
+            Engine.Run(3f);
+            Assert.False(PhotonNetwork.InRoom);
+            Assert.True(Player.Active("RejoinButton"));
+        }
+
+        [Fact]
+        public void TheLessonListOpenedAgainKeepsTheSessionsBucket()
+        {
+            Player.TeacherInClass();
+            Assert.True(Player.Until(() => LessonBucket.instance.currentLessonID == "course-1"));
+            Player.Press("CourseSelectionButton");
+            Assert.True(Player.InScene("GameManager"));
+            Player.OpenLessons();
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<LessonBucket>());
+            Assert.Equal("course-1", LessonBucket.instance.currentLessonID);
         }
     }
 }
