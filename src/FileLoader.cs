@@ -126,7 +126,8 @@ public class FileLoader : MonoBehaviour
     // Ensure localPath has .zip extension
     localPath = localPath + ".zip";
     // The archive is unpacked into the download folder, where MrManager looks volumes up by name.
-    // The folder is reused between calls, so files from earlier archives stay and get buttons too.
+    // The folder is reused between calls, so segment files from an earlier archive are deleted
+    // before this one is saved and unpacked.
     string extractPath = Path.Combine(Application.streamingAssetsPath, "NiftiFiles");
 
     Debug.LogError("Extract path: " + extractPath);
@@ -144,6 +145,14 @@ public class FileLoader : MonoBehaviour
         else
         {
             Debug.Log("Downloading ZIP to: " + localPath);
+
+            foreach (string oldFile in Directory.GetFiles(extractPath))
+            {
+                if (Path.GetFileName(oldFile).StartsWith("segment", System.StringComparison.OrdinalIgnoreCase))
+                {
+                    File.Delete(oldFile);
+                }
+            }
 
             // Get the downloaded asset
             var data = request.downloadHandler.data;
@@ -478,10 +487,11 @@ public class FileLoader : MonoBehaviour
         Debug.LogError("Getting path for file: " + filename);
         string fileNameWithExtension = $"{filename}{extension}";
         string combinedPath = Path.Combine(Application.streamingAssetsPath, folderName);
+        Directory.CreateDirectory(combinedPath);
         string fullPath = Path.Combine(combinedPath, fileNameWithExtension);
         
-        // Returns an absolute path under streamingAssetsPath/folderName with the extension
-        // appended.
+        // Returns an absolute path under streamingAssetsPath/folderName, which is created if
+        // missing, with the extension appended.
         return Path.GetFullPath(fullPath);
     }
 

@@ -720,7 +720,7 @@ public class MrManager : MonoBehaviourPunCallbacks
 
     public async void ToggleInterpolation()
     {
-        await currentLoadedMr.SetLightingEnabledAsync(!currentLoadedMr.GetLightingEnabled());
+        currentLoadedMr.SetCubicInterpolationEnabled(!currentLoadedMr.GetCubicInterpolationEnabled());
         try
         {
             photonView.RPC("ToggleInterpolationRPC", RpcTarget.OthersBuffered);
@@ -846,9 +846,6 @@ public class MrManager : MonoBehaviourPunCallbacks
         Debug.Log("LoadNifti " + filePath);
         StartLoadNifti(filePath, isSegmentation, false);
         leftCrossSectionPlane.gameObject.SetActive(true);
-        // Forwards the file name, not a folder, so receivers resolve it against StreamingAssets as
-        // a folder.
-        photonView.RPC("RPC_LoadNiftiSegmentAll", RpcTarget.Others, fileName);
     }
 
     public void LoadNiftiFromPersistenDataPath(string fileName)
@@ -1377,10 +1374,10 @@ public class MrManager : MonoBehaviourPunCallbacks
                         }
                     }
 
-                    // RHalf stores one 16-bit float channel per voxel, matching the single float
+                    // RFloat stores one 32-bit float channel per voxel, matching the single float
                     // written per voxel by SetPixelData. The array length must equal
                     // newX*newY*newZ or SetPixelData rejects it.
-                    Texture3D blurredTex = new Texture3D(newX, newY, newZ, TextureFormat.RHalf, false);
+                    Texture3D blurredTex = new Texture3D(newX, newY, newZ, TextureFormat.RFloat, false);
                     blurredTex.SetPixelData(downsampledData, 0);
                     blurredTex.Apply();
                     
@@ -1431,6 +1428,16 @@ public class MrManager : MonoBehaviourPunCallbacks
                 if (isSegmentation)
                 {
                     var newObjName = obj.name;
+                    // Segments destroyed with an earlier main volume are dropped from both lists
+                    // first.
+                    for (int s = loadedSegmentationsMR.Count - 1; s >= 0; s--)
+                    {
+                        if (loadedSegmentationsMR[s] == null)
+                        {
+                            loadedSegmentationsMR.RemoveAt(s);
+                            loadedSegmentationTexturesMR.RemoveAt(s);
+                        }
+                    }
                     // Segment identity is the object name, so loading the same file twice is
                     // rejected and the new copy destroyed. Name matching elsewhere (colouring,
                     // RemoveSegment) depends on these names.

@@ -12,7 +12,7 @@ public class NPYLoader : MonoBehaviour
 
     private void Start()
     {
-        string npyFilePath = Path.Combine(Application.dataPath, "Resources", imagesFolderName, npyFileName);
+        string npyFilePath = Path.Combine(Application.streamingAssetsPath, imagesFolderName, npyFileName);
 
         if (!File.Exists(npyFilePath))
         {
@@ -193,7 +193,7 @@ public class NPYLoader : MonoBehaviour
             return null;
         }
 
-        Texture3D texture = new Texture3D(shape[0], shape[1], shape[2], TextureFormat.Alpha8, false);
+        Texture3D texture = new Texture3D(shape[2], shape[1], shape[0], TextureFormat.Alpha8, false);
         Color[] colors = new Color[data.Length];
 
         for (int i = 0; i < data.Length; i++)

@@ -439,7 +439,7 @@ public class SocketController : MonoBehaviour
       TriggerMrObjectsDestroy();
       MrSceneContainer.instance.fileLoader.LoadSegmentation(id, true);
       MrSceneContainer.instance.socketController.gameObject.GetComponent<PhotonView>().RPC("TriggerMrObjectsDestroy", RpcTarget.Others);
-      MrSceneContainer.instance.socketController.gameObject.GetComponent<PhotonView>().RPC("TriggerNiftiLoadOnOtherClients", RpcTarget.Others, id, false);
+      MrSceneContainer.instance.socketController.gameObject.GetComponent<PhotonView>().RPC("TriggerNiftiLoadOnOtherClients", RpcTarget.Others, id, true);
       MrSceneContainer.instance.CrossSection.SetActive(true);
       MrSceneContainer.instance.deleteExistViewBtn.SetActive(true);
       MrSceneContainer.instance.mrAcceptDeleteBackground.SetActive(true);
@@ -453,7 +453,7 @@ public class SocketController : MonoBehaviour
       TriggerMrObjectsDestroy();
       MrSceneContainer.instance.fileLoader.LoadSegmentation(id, true);
       MrSceneContainer.instance.socketController.gameObject.GetComponent<PhotonView>().RPC("TriggerMrObjectsDestroy", RpcTarget.Others);
-      MrSceneContainer.instance.socketController.gameObject.GetComponent<PhotonView>().RPC("TriggerNiftiLoadOnOtherClients", RpcTarget.Others, id, false);
+      MrSceneContainer.instance.socketController.gameObject.GetComponent<PhotonView>().RPC("TriggerNiftiLoadOnOtherClients", RpcTarget.Others, id, true);
       MrSceneContainer.instance.CrossSection.SetActive(true);
       MrSceneContainer.instance.deleteExistViewBtn.SetActive(true);
       MrSceneContainer.instance.mrAcceptDeleteBackground.SetActive(true);

@@ -327,5 +327,76 @@ namespace Program.Tests
             Assert.True(Player.InScene("GameManager"));
             Assert.False(PhotonNetwork.InRoom);
         }
+
+        [Fact]
+        public void TheVolumesDataInterpolationAndARemoteLoadOfTheBundledVolume()
+        {
+            TeacherInMr();
+            LoadHead();
+            var data = (Texture3D)Volume.meshRenderer.material.GetTexture("_DataTex");
+            Assert.Equal(Volume.dataset.data[(8 * 16 + 8) * 16 + 8], data.GetPixels()[(2 * 4 + 2) * 4 + 2].r);
+
+            // The load turns cubic interpolation on; the button turns it off here as on the others.
+            Player.Press("InterpolationButton");
+            Assert.False(Volume.GetCubicInterpolationEnabled());
+            Assert.True(Player.WasSent("ToggleInterpolationRPC() to OthersBuffered"));
+
+            // Another client's load of the same file only loads the volume.
+            PhotonStandIn.Rpc("ada", MrManager.instance.GetComponent<PhotonView>(), "RPC_LoadNiftiFromStreamingAssets", "NiftiFiles/head.nii.gz");
+            Assert.False(Player.WasSent("RPC_LoadNiftiSegmentAll"));
+        }
+
+        [Fact]
+        public void SegmentsLoadAgainAfterANewVolumeAndALaterArchiveBringsOnlyItsOwn()
+        {
+            TeacherInMr();
+            LoadHead();
+            Push("segment", "[\"uploads/mr/brain-seg.zip\"]");
+            Accept();
+            Assert.True(Player.Until(() => SegmentButton("roi") != null));
+            SegmentButton("roi").GetComponent<Interactable>().TriggerOnClick();
+            Func<bool> segment1 = () => MrManager.instance.loadedSegmentationsMR.Any(s => s != null && s.name == "VolumeRenderedObject_segment1.nii");
+            Assert.True(Player.Until(segment1));
+
+            // A new volume takes the segment with it; another user's segment button loads it again.
+            LoadHead();
+            Player.Frames(1);
+            Assert.False(segment1());
+            PhotonStandIn.Rpc("ada", MrManager.instance.GetComponent<PhotonView>(), "RPC_SegmentButtonListener", "segment1.nii");
+            Assert.True(Player.Until(segment1));
+
+            Push("segment", "[\"uploads/mr/brain-seg2.zip\"]");
+            Accept();
+            Assert.True(Player.Until(() => SegmentButton("Ivent") != null));
+            Assert.NotNull(SegmentButton("tvent"));
+            Assert.Null(SegmentButton("roi"));
+
+            // A segmentation file from the portal is a segmentation on every client.
+            Device.Find("SocketController").GetComponent<SocketController>().DownloadRequestSegmentation("uploads/mr/brain.nii.gz");
+            Accept();
+            Assert.True(Player.WasSent("TriggerNiftiLoadOnOtherClients(uploads/mr/brain.nii.gz, True) to Others"));
+        }
+
+        [Fact]
+        public void ANonCubicNumPyVolumeHasItsLastAxisAlongTheTexturesWidth()
+        {
+            Player.Boot("SliderExample", server: false);
+            string folder = System.IO.Path.Combine(Application.streamingAssetsPath, "NpyTest");
+            System.IO.Directory.CreateDirectory(folder);
+            byte[] header = System.Text.Encoding.Latin1.GetBytes("\u0093NUMPY\u0001\0v\0{'descr': '|u1', 'fortran_order': False, 'shape': (2, 3, 4), }".PadRight(127) + "\n");
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "BraTS20_Training_001_flair.npy"), header.Concat(new byte[24]).ToArray());
+            try
+            {
+                GameObject copy = UnityEngine.Object.Instantiate(Device.Find("NPYVolume"));
+                copy.GetComponent<NPYLoader>().imagesFolderName = "NpyTest";
+                Player.Frames(1);
+                var volume = (Texture3D)copy.GetComponent<Renderer>().material.GetTexture("_MainTex");
+                Assert.Equal(new[] { 4, 3, 2 }, new[] { volume.width, volume.height, volume.depth });
+            }
+            finally
+            {
+                System.IO.Directory.Delete(folder, true);
+            }
+        }
     }
 }

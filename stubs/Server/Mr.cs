@@ -1,6 +1,6 @@
 // The MR viewer's server side: socket.io (Engine.IO 4 over WebSocket) with the joinRoom and
 // closeRoom events, the web portal's push of an event to a lesson's room, and the imaging files
-// the portal holds (NIfTI volumes, a segmentation zip, a DICOM series zip), made here by code.
+// the portal holds (NIfTI volumes, two segmentation zips, a DICOM series zip), made here by code.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,6 +56,8 @@ namespace StandIn.Server
             store.Imaging["deneme.nii.gz"] = store.Imaging["uploads/mr/brain.nii.gz"];
             store.Imaging["uploads/mr/brain-seg.zip"] = Zip(Enumerable.Range(1, 3).ToDictionary(i => $"segment{i}.nii",
                 i => Nifti((x, y, z) => x / 4 == i && y / 4 == 1 ? 1 : 0)));
+            store.Imaging["uploads/mr/brain-seg2.zip"] = Zip(Enumerable.Range(4, 2).ToDictionary(i => $"segment{i}.nii",
+                i => Nifti((x, y, z) => x / 4 == i - 3 && y / 4 == 2 ? 1 : 0)));
             store.Imaging["uploads/dicom/head"] = Zip(Enumerable.Range(1, 3).ToDictionary(i => $"head/slice{i}.dcm",
                 i => new byte[128].Concat(Encoding.ASCII.GetBytes("DICM")).ToArray()));
             byte[] patient = Nifti((x, y, z) => (x + y + z) * 5);

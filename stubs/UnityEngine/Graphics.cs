@@ -123,9 +123,11 @@ namespace UnityEngine
     public class Texture3D : Texture
     {
         readonly Color[] pixels;
+        readonly TextureFormat format;
 
         public Texture3D(int width, int height, int depth, TextureFormat format, bool mipChain)
         {
+            this.format = format;
             this.width = width;
             this.height = height;
             this.depth = depth;
@@ -138,11 +140,15 @@ namespace UnityEngine
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
         public void Apply() { }
 
-        // One channel a voxel, kept in red.
+        // One channel a voxel, kept in red. The array's bytes are copied as they are, as Unity does,
+        // so a half texture reads each float as two halves.
         public void SetPixelData(float[] data, int mipLevel)
         {
-            for (int i = 0; i < Math.Min(data.Length, pixels.Length); i++)
-                pixels[i] = new Color(data[i], 0f, 0f, 1f);
+            var bytes = new byte[data.Length * 4];
+            Buffer.BlockCopy(data, 0, bytes, 0, bytes.Length);
+            int size = format == TextureFormat.RHalf ? 2 : 4;
+            for (int i = 0; i < Math.Min(bytes.Length / size, pixels.Length); i++)
+                pixels[i] = new Color(size == 2 ? (float)BitConverter.ToHalf(bytes, i * 2) : data[i], 0f, 0f, 1f);
         }
     }
 

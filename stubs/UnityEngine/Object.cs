@@ -16,9 +16,15 @@ namespace UnityEngine
         string objectName = "";
         internal bool destroyed;
 
+        // A destroyed object's name throws, as in Unity.
         public virtual string name
         {
-            get { return objectName; }
+            get
+            {
+                if (destroyed)
+                    throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+                return objectName;
+            }
             set { objectName = value; }
         }
 
@@ -40,7 +46,7 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return name + " (" + GetType().Name + ")";
+            return (destroyed ? "null" : name) + " (" + GetType().Name + ")";
         }
 
         public static bool operator ==(Object a, Object b)
@@ -165,6 +171,13 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
         {
             return FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
+        }
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message)
+        {
         }
     }
 

@@ -71,7 +71,7 @@ namespace UnityVolumeRendering
             {
                 float min = data.Length > 0 ? data.Min() : 0f;
                 float range = data.Length > 0 ? Mathf.Max(data.Max() - min, 1e-6f) : 1f;
-                dataTexture = new Texture3D(dimX, dimY, dimZ, TextureFormat.RHalf, false);
+                dataTexture = new Texture3D(dimX, dimY, dimZ, TextureFormat.RFloat, false);
                 dataTexture.SetPixelData(data.Select(v => (v - min) / range).ToArray(), 0);
                 dataTexture.Apply();
             }
