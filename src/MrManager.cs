@@ -846,6 +846,8 @@ public class MrManager : MonoBehaviourPunCallbacks
         Debug.Log("LoadNifti " + filePath);
         StartLoadNifti(filePath, isSegmentation, false);
         leftCrossSectionPlane.gameObject.SetActive(true);
+        // Receivers load the segmentations in the file's folder.
+        photonView.RPC("RPC_LoadNiftiSegmentAll", RpcTarget.Others, Path.GetDirectoryName(fileName));
     }
 
     public void LoadNiftiFromPersistenDataPath(string fileName)

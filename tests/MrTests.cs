@@ -341,9 +341,9 @@ namespace Program.Tests
             Assert.False(Volume.GetCubicInterpolationEnabled());
             Assert.True(Player.WasSent("ToggleInterpolationRPC() to OthersBuffered"));
 
-            // Another client's load of the same file only loads the volume.
+            // Another client's load of the same file has the others load the segmentations of its folder.
             PhotonStandIn.Rpc("ada", MrManager.instance.GetComponent<PhotonView>(), "RPC_LoadNiftiFromStreamingAssets", "NiftiFiles/head.nii.gz");
-            Assert.False(Player.WasSent("RPC_LoadNiftiSegmentAll"));
+            Assert.True(Player.WasSentExactly("RPC_LoadNiftiSegmentAll(NiftiFiles) to Others"));
         }
 
         [Fact]
