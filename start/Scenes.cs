@@ -613,7 +613,6 @@ namespace Start
             GameObject accepted = Root("UserAcceptedStateManager");
             Set(accepted.AddComponent<UserAcceptedStateManager>(), "pw", accepted.AddComponent<PhotonView>());
             Root("LateJoiningManager").AddComponent<LateJoiningManager>().isLateJoiner = true;
-            Root("TaskMenu").tag = "TaskMenuTag";
 
             GameObject lessons = Root("LessonMenu");
             RoomManager rooms = lessons.AddComponent<RoomManager>();

@@ -23,6 +23,7 @@ namespace Program.Tests
             Player.ToLessons("teacher@school.example", "teacher123");
 
             Assert.True(Player.Active("Conference"));
+            Assert.True(Player.Active("TaskMenu"));
             Assert.Equal(2, LessonBucket.instance.lessons.Count);
             Assert.Equal("2", Device.Find("RoomCountText").GetComponent<TMP_Text>().text);
             Assert.Equal("photon-app-c1", UsersInRoomServerSync.instance.photonToken);
@@ -54,7 +55,8 @@ namespace Program.Tests
             Player.Press("CreateButton");
             Assert.True(Player.InScene("Lobby"));
             Assert.True(Player.Active("WaitingUI"));
-            Assert.True(Player.WasSent("RPC_RequestIsUserAccepted("));
+            Assert.True(Player.WasSent("RPC_RequestIsUserAccepted(" + PhotonNetwork.LocalPlayer.ActorNumber + ", student, "
+                + UnityEngine.SceneManagement.SceneUtility.GetBuildIndexByScenePath("Lobby") + ") to MasterClient"));
 
             PhotonStandIn.Rpc("teacher", Player.View("WaitRoom"), "Accept", PhotonNetwork.MasterClient, "student", new[] { "teacher" });
             Assert.True(Player.Active("AcceptedUI"));
@@ -310,6 +312,79 @@ namespace Program.Tests
 
             LoggedInTo("LegacyCreateRoom");
             Assert.True(Player.Until(() => PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.Name == "BosOda"));
+        }
+
+        // The older create/join screen, opened after the lesson list with Anatomy 101's button; when
+        // dropped, it connects again itself and waits in its default room.
+        static void OlderCreateRoomAs(string role, bool dropped = false)
+        {
+            Player.TeacherLogin();
+            Player.Press(role);
+            Player.Press("Yes");
+            Player.OpenLessons();
+            ReadyPlayerMe.RoomManager.Instance.buttonClickedName = "course-1";
+            if (dropped)
+                PhotonStandIn.Drop();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("LegacyCreateRoom");
+            Assert.True(Player.InScene("LegacyCreateRoom"));
+        }
+
+        static bool InRoom(string name)
+        {
+            return PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.Name == name;
+        }
+
+        static void OlderPress(string password)
+        {
+            Player.Type("LegacyPasswordInput", password);
+            Player.Press("LegacyPressButton");
+        }
+
+        [Fact]
+        public void TheOlderCreateRoomKeepsThePasswordOffTheLobbyAndActivatesTheRoom()
+        {
+            Player.Boot();
+            OlderCreateRoomAs("HostButton");
+            OlderPress("secret");
+            Assert.True(Player.Until(() => InRoom("course-1")));
+            Assert.False(PhotonStandIn.Listed("course-1").ContainsKey("Password"));
+            Assert.True(Player.Until(() => Anatomy.roomStatus == "active"));
+        }
+
+        [Fact]
+        public void TheOlderCreateRoomLeavesTheDefaultRoomFirst()
+        {
+            Player.Boot();
+            OlderCreateRoomAs("HostButton", dropped: true);
+            Assert.True(Player.Until(() => InRoom("BosOda")));
+            OlderPress("secret");
+            Assert.True(Player.Until(() => InRoom("course-1")));
+        }
+
+        [Fact]
+        public void TheOlderJoinEntersTheChosenRoomOnlyWithItsPassword()
+        {
+            Player.Boot();
+            PhotonStandIn.CreateRemoteRoom("course-1", "teacher", "LegacyCreateRoom").CustomProperties["Password"] = "secret";
+            OlderCreateRoomAs("ClientButton");
+            OlderPress("guess");
+            Assert.True(Player.Until(() => InRoom("BosOda")));
+
+            OlderPress("secret");
+            Assert.True(Player.Until(() => InRoom("course-1") && UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 8));
+        }
+
+        [Fact]
+        public void TheLessonListKeepsPollingAfterAFailedRequest()
+        {
+            Player.Boot();
+            Player.ToLessons("teacher@school.example", "teacher123");
+            string server = System.Environment.GetEnvironmentVariable("STANDIN_SERVER");
+            System.Environment.SetEnvironmentVariable("STANDIN_SERVER", "http://127.0.0.1:9/");
+            Player.Until(() => false, 1f);
+            System.Environment.SetEnvironmentVariable("STANDIN_SERVER", server);
+            Anatomy.roomStatus = "active";
+            Assert.True(Player.Until(() => LessonBucket.instance.lessons.Any(l => l.name == "Anatomy 101" && l.roomStatus == "active")));
         }
     }
 }

@@ -76,7 +76,7 @@ namespace ReadyPlayerMe
             Debug.LogError(gameObject.name + " objesi calisti. NickName: " + PhotonNetwork.NickName);
             PhotonNetwork.AuthValues = new AuthenticationValues(UsersInRoomServerSync.instance.photonToken);
             PhotonNetwork.ConnectUsingSettings(photonPunSettings.AppSettings, false);
-            GameObject.FindGameObjectWithTag("TaskMenuTag").SetActive(true);
+            FindObjectsOfType<GameObject>(true).First(obj => obj.CompareTag("TaskMenuTag")).SetActive(true);
             roomListPanelObjectParent.SetActive(true);
 
             if (GlobalVariables.instance != null && GlobalVariables.instance.isServerless)
@@ -714,9 +714,9 @@ namespace ReadyPlayerMe
                         Debug.LogError("Exception in GetRoomsSync: " + e);
                         // Hata yakalandıysa bir sonraki Coroutine ile deneyecek..
                     }
-
-                    StartCoroutine(GetRoomsSync());
                 }
+
+                StartCoroutine(GetRoomsSync());
             }
         }
 

@@ -427,7 +427,7 @@ namespace Photon.Pun
             Callback<ILobbyCallbacks>(c => c.OnRoomListUpdate(list));
         }
 
-        static Hashtable Lobbied(Room r)
+        internal static Hashtable Lobbied(Room r)
         {
             var h = new Hashtable();
             foreach (var p in r.CustomProperties)
@@ -886,6 +886,12 @@ namespace UnityStandIn
             PhotonNetwork.rooms[roomName] = room;
             PhotonNetwork.SendRoomList();
             return room;
+        }
+
+        // The properties of a room that the players in the lobby see.
+        public static Hashtable Listed(string roomName)
+        {
+            return PhotonNetwork.Lobbied(PhotonNetwork.rooms[roomName]);
         }
 
         public static Player Join(string nick)

@@ -61,7 +61,7 @@ namespace StandIn.Server
                 });
             });
 
-            app.MapGet("/activate-room/{id}", (string id) => Update(store, id, "Room active", l => l.roomStatus = "active"));
+            app.MapGet("/activate-room/{id}/{password?}", (string id) => Update(store, id, "Room active", l => l.roomStatus = "active"));
             app.MapGet("/deactivate-room/{id}", (string id) => Update(store, id, "Room false", l => l.roomStatus = "false"));
         }
 

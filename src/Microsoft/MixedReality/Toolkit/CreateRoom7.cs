@@ -152,10 +152,12 @@ namespace Microsoft.MixedReality.Toolkit
                         CustomRoomProperties = new ExitGames.Client.Photon.Hashtable()
                     {
                         { "Password", password }
-                    },
-                        CustomRoomPropertiesForLobby = new string[] { "Password" }
+                    }
                     };
-                    PhotonNetwork.CreateRoom(roomName, roomOptions, TypedLobby.Default);
+                    if (PhotonNetwork.InRoom)
+                        LeaveRoomAndCreateNew();
+                    else
+                        PhotonNetwork.CreateRoom(roomName, roomOptions, TypedLobby.Default);
 
                     StartCoroutine(ActivateRoomOnServer(roomName, password));
 
@@ -199,14 +201,15 @@ namespace Microsoft.MixedReality.Toolkit
                 if (PhotonNetwork.InRoom)
                 {
                     Debug.Log("Odadan çıkılıyor, Master Server'a dönülüyor...");
-                    TryJoinRoom();
+                    roomName = RoomManager.Instance.buttonClickedName;
+                    PhotonNetwork.LeaveRoom();
                 }
                 else
                 {
                     roomName = RoomManager.Instance.buttonClickedName;
                     Debug.Log("Yeni oda adı: " + roomName);
                     StartCoroutine(ActivateRoomOnServer(roomName, password));
-                    PhotonNetwork.JoinLobby();
+                    PhotonNetwork.JoinRoom(roomName);
                 }
 
             }
@@ -215,7 +218,7 @@ namespace Microsoft.MixedReality.Toolkit
         private IEnumerator ActivateRoomOnServer(string roomName, string password)
         {
             Debug.Log("Here");
-            string serverURL = GlobalVariables.serverURL + "activate-room";
+            string serverURL = GlobalVariables.serverURL + "activate-room/";
             
 
             using (UnityWebRequest www = UnityWebRequest.Get(serverURL + roomName + "/" + password))
@@ -244,6 +247,8 @@ namespace Microsoft.MixedReality.Toolkit
                     {
                         Debug.Log("Şifre yanlış. Odadan çıkılıyor...");
                         SceneLoader sceneLoader = FindObjectOfType<SceneLoader>();
+                        roomName = "BosOda";
+                        PhotonNetwork.LeaveRoom();
                     }
 
                     else
