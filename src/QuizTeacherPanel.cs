@@ -14,6 +14,8 @@ public class Student {
     public bool isFinished;
 	public bool isTeacher;
     public float finishedIn;
+    public float timeLeft, timeSetAt;
+    public bool timeFinished = true;
 
     public Student(string studentName, string points, string correctAnswers, string falseAnswers, string emptyAnswers, bool isFinished, bool isTeacher, float finishedIn = 0)
     {
@@ -102,10 +104,10 @@ public class QuizTeacherPanel : MonoBehaviourPunCallbacks
 		
 		if(isFinished)
 		{
-			bool isPointsSent = false;
+			bool isPointsSent = true;
             foreach (var item in students)
             {
-                isPointsSent = item.isFinished;
+                isPointsSent &= item.isFinished || item.isTeacher;
             }
             startButton.SetActive(isPointsSent);
             endButton.SetActive(!isPointsSent);
@@ -178,6 +180,7 @@ public class QuizTeacherPanel : MonoBehaviourPunCallbacks
     public void UpdateLeaderboard()
     {
         int maxIndex = Mathf.Min(quizLeaderboardItems.Count, students.Count, PhotonNetwork.PlayerListOthers.Length + 1);
+        var ranked = students.OrderByDescending(s => s.isTeacher).ThenByDescending(s => int.TryParse(s.points, out int p) ? p : 0).ToList();
 
         for (int i = 1; i < quizLeaderboardItems.Count; i++)
         {
@@ -185,10 +188,11 @@ public class QuizTeacherPanel : MonoBehaviourPunCallbacks
 
             if (i < maxIndex)
             {
-                var student = students[i];
+                var student = ranked[i];
                 if (student != null)
                 {
                     item.gameObject.SetActive(true);
+                    item.StartTimer(student.timeFinished ? student.timeLeft : student.timeLeft - (Time.time - student.timeSetAt), student.timeFinished);
                     item.UpdateText(i.ToString(),
                        student.studentName,
                        student.points,
@@ -210,6 +214,8 @@ public class QuizTeacherPanel : MonoBehaviourPunCallbacks
     public void StartStudentTimer(string studentName, float time, bool isFinished)
     {
         var studentResult = quizLeaderboardItems.Find(item => item.studentName.text == studentName);
+        var student = students.Find(item => item.studentName == studentName);
+        (student.timeLeft, student.timeSetAt, student.timeFinished) = (time, Time.time, isFinished);
 
         studentResult.StartTimer(time, isFinished);
     }
@@ -260,8 +266,8 @@ public class QuizTeacherPanel : MonoBehaviourPunCallbacks
                 break;
 
             case AverageMode.GeometricMean:
-                float product = studentScores.Aggregate(1f, (acc, score) => acc * score);
-                averageScore = product > 0 ? Mathf.Pow(product, 1f / scoreCount) : 0;
+                float product = studentScores.Aggregate(1f, (acc, score) => acc * Mathf.Pow(score, 1f / scoreCount));
+                averageScore = product > 0 ? product : 0;
                 break;
 
             case AverageMode.HarmonicMean:

@@ -165,8 +165,13 @@ public class QuizTracker : MonoBehaviourPunCallbacks
         }
 
         //fill item with
-        for (int i = 0; i < question.answers.Count; i++)
+        for (int i = 0; i < quizAnswerButtons.Count; i++)
         {
+            quizAnswerButtons[i].gameObject.SetActive(i < question.answers.Count);
+            quizAnswerButtonsAndroid[i].gameObject.SetActive(i < question.answers.Count);
+            if(i >= question.answers.Count) {
+                continue;
+            }
             quizAnswerButtons[i].answerTitle.text = question.answers[i].title;
             quizAnswerButtons[i].answer = question.answers[i];
 
@@ -373,6 +378,7 @@ public class QuizTracker : MonoBehaviourPunCallbacks
         
         CalculatePoints();
         isFinished = true;
+        isQuizStarted = false;
         resultsText.text = $"<color=yellow>Questions:</color> {currentQuiz.questions.Count}\n"
                          + $"<color=green>Corrent:</color> {trueAnwsers}\n" 
                          + $"<color=red>Wrong:</color> {falseAnwsers}\n" 

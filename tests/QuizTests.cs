@@ -111,8 +111,8 @@ namespace Program.Tests
             Report("bob", 50, 2, 1, 0);
             Engine.Run(5.5f);
             Assert.Equal(("bob", "50", "2", "1"), (Player.Text("StudentText2"), Player.Text("PointsText2"), Player.Text("CorrectText2"), Player.Text("WrongText2")));
-            Assert.Equal(("2", "bob", "50"), (Player.Text("Order2"), Player.Text("LeaderName2"), Player.Text("Score2")));
-            Assert.Equal("00:00:05", Player.Text("FinishedInText2"));
+            Assert.Equal(("1", "bob", "50"), (Player.Text("Order1"), Player.Text("LeaderName1"), Player.Text("Score1")));
+            Assert.Equal(("00:00:05", "ada", "00:01:00"), (Player.Text("FinishedInText1"), Player.Text("LeaderName2"), Player.Text("FinishedInText2")));
 
             Player.Press("AverageScoreButton");
             Assert.Equal("12.00", Player.Text("AverageScoreText"));
@@ -133,7 +133,9 @@ namespace Program.Tests
             Player.Press("EndQuizButton");
             Assert.True(Player.WasSentExactly("RPC_EndQuizTeacher() to Others"));
             Report("eve", 0, 0, 0, 3, true);
-            Assert.True(Player.Active("Finished4"));
+            Assert.True(Player.Active("Finished4") && !Player.Active("ActivateQuizButton"));
+            foreach (string nick in students.Skip(1).Take(3))
+                Report(nick, 0, 0, 0, 3, true);
             Assert.True(Player.Active("ActivateQuizButton"));
         }
 
@@ -149,6 +151,39 @@ namespace Program.Tests
             PhotonStandIn.Rpc("teacher", Player.View("QuizTeacherPanel"), "Reject", PhotonNetwork.LocalPlayer, "student");
             Assert.True(Player.InScene("GameManager"));
             Assert.False(PhotonNetwork.InRoom);
+        }
+
+        [Fact]
+        public void TheGeometricAverageOfTwentyFullScoresIsAHundred()
+        {
+            TeacherInQuiz();
+            for (int i = 0; i < 20; i++)
+            {
+                PhotonStandIn.Join("s" + i);
+                Report("s" + i, 100, 3, 0, 0);
+            }
+            Player.Press("Bones of the Arm");
+            Device.Set("AverageModeDropdown", "1");
+            Player.Press("AverageScoreButton");
+            Assert.Equal("100.00", Player.Text("AverageScoreText"));
+        }
+
+        [Fact]
+        public void AQuestionShowsOnlyItsOwnAnswersAndAnEarlyEndIsPostedOnce()
+        {
+            StudentInQuiz();
+            List<Question> questions = QuizTracker.instance.currentQuiz.questions;
+            questions[1].answers.RemoveAt(3);
+            questions[2].answers.Add(new Answer("20", false));
+            Player.Press("Humerus");
+            Player.Press("NextQuestionButton");
+            Assert.False(Player.Active("AnswerButton4"));
+            Player.Press("NextQuestionButton");
+            Assert.True(Player.Active("AnswerButton4") && Player.Text("AnswerTitle4") == "12");
+
+            PhotonStandIn.Rpc("teacher", Player.View("QuizTracker"), "RPC_EndQuizTeacher");
+            Engine.Run(61f);
+            Assert.Single(Results, r => r.final);
         }
     }
 }
