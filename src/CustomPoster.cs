@@ -171,6 +171,7 @@ public class CustomPoster : MonoBehaviourPunCallbacks
         // layout before new ones are added.
         foreach (Transform child in imageGridParent)
         {
+            Destroy(child.GetComponentInChildren<RawImage>().texture);
             Destroy(child.gameObject);
         }
         yield return new WaitForEndOfFrame();
@@ -335,8 +336,11 @@ public class CustomPoster : MonoBehaviourPunCallbacks
             }
 
             Texture2D correctedTexture = RotateTexture(selectedTexture, rotationAngle);
+            Destroy(selectedTexture);
 
             Sprite newSprite = Sprite.Create(correctedTexture, new Rect(0, 0, correctedTexture.width, correctedTexture.height), new Vector2(0.5f, 0.5f));
+            if (posterHolder.sprite != null) Destroy(posterHolder.sprite.texture);
+            Destroy(posterHolder.sprite);
             posterHolder.sprite = newSprite;
 
              // The rotation is applied to the pixels, so the holder's own rotation is reset to

@@ -21,8 +21,8 @@ public class PDFViewer : MonoBehaviourPun
     public RawImage pdfPage;
 
     // Default 
-    private static int count = 1;
-    private static int queue = 1;
+    private int count = 1;
+    private int queue = 1;
 
     private string serverURL;
 
@@ -95,7 +95,7 @@ public class PDFViewer : MonoBehaviourPun
         isLoadingImage = true;
 
         // The busy flag is already set during this delay, so calls that arrive in the meantime are
-        // dropped instead of queued.
+        // dropped instead of queued; the position they set is loaded when this load ends.
         yield return new WaitForSeconds(0.5f); // Wait for a short period to limit the frequency of requests
 
         Debug.Log($"imageUrl pdf count: {imageURLs.Count}");
@@ -127,16 +127,21 @@ public class PDFViewer : MonoBehaviourPun
             else
             {
                 Texture2D downloadedTexture = DownloadHandlerTexture.GetContent(uwr);
+                Destroy(pdfPage.texture);
                 pdfPage.texture = downloadedTexture;
             }
         }
 
         isLoadingImage = false;
+        if (queue != this.queue || count != this.count)
+        {
+            StartCoroutine(LoadImage(this.queue, this.count));
+        }
     }
 
     public void LoadPdf()
     {
-        if (GlobalVariables.instance.IsDemo)
+        if (GlobalVariables.instance.IsDemo || !PhotonNetwork.IsConnected)
         {
             if (isLoadingImage)
                 return;
@@ -147,8 +152,8 @@ public class PDFViewer : MonoBehaviourPun
             pdfpanel.SetActive(true);
         }
 
-        // In demo mode the image was already loaded above. From here, only a connected master
-        // client that passes the activity limit goes on.
+        // In demo mode or offline the image was already loaded above. From here, only a connected
+        // master client that passes the activity limit goes on.
         if (!PhotonNetwork.IsConnected ||
             !ActivityLimitManager.instance.CanPerformActivity(ActivityLimitManager.ActivityName.slidePlayer))
         {
@@ -244,7 +249,7 @@ public class PDFViewer : MonoBehaviourPun
 
             // The page count comes from the current deck. queue must be 1 or higher here, or the
             // index is out of range.
-            if (count < imageURLs[queue - 1].Count)
+            if (queue <= imageURLs.Count && count < imageURLs[queue - 1].Count)
             {
                 count++;
 

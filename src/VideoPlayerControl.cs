@@ -30,7 +30,7 @@ public class VideoPlayerControl : MonoBehaviourPun
 
     [SerializeField] private TextMeshPro videoCountText;
     [SerializeField] private TextMeshPro videoCountTextLansman;
-    private static int count = 0;
+    private int count = 0;
 
     [SerializeField] private List<string> videoURLs = new List<string>();
     private List<string> recordingURLs = new List<string>();
@@ -111,7 +111,7 @@ public class VideoPlayerControl : MonoBehaviourPun
 
     public void StartVideoLoad()
     {
-        if (isLoadingVideo)
+        if (isLoadingVideo || !IsValidVideoIndex(count))
         {
             return;
         }

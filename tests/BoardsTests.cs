@@ -4,6 +4,7 @@ using System.Reflection;
 using Microsoft.MixedReality.Toolkit;
 using Microsoft.MixedReality.Toolkit.UI;
 using Photon.Pun;
+using StandIn.Server;
 using Start;
 using TMPro;
 using UnityEngine;
@@ -16,14 +17,6 @@ namespace Program.Tests
 {
     public class BoardsTests
     {
-        // The boards keep their page and video index in statics, which a new process starts afresh.
-        public BoardsTests()
-        {
-            typeof(PDFViewer).GetField("queue", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 1);
-            typeof(PDFViewer).GetField("count", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 1);
-            typeof(VideoPlayerControl).GetField("count", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
-        }
-
         static string Text(string name)
         {
             return Engine.SceneObjects().First(g => g.name == name).GetComponent<TMP_Text>().text;
@@ -257,11 +250,88 @@ namespace Program.Tests
 
             Player.Press("NextPageButton");
             Assert.Equal("2/3", Text("SlideCountText"));
+            Assert.True(Player.Until(() => Find<PDFViewer>().pdfPage.texture != null) && Player.Active("PdfPage"));
             Player.Press("OpenVideosButton");
             Player.Press("PlayVideoButton");
             VideoPlayer video = Find<VideoPlayerControl>().videoPlayer;
             Assert.True(Player.Until(() => video.isPlaying && video.url.EndsWith("heart.mp4")));
             Assert.DoesNotContain(PhotonStandIn.Sent, s => s.StartsWith("RPC_StartVideoLoad("));
+        }
+
+        [Fact]
+        public void WithoutTheCoursesSlidesAndVideosTheBoardsButtonsDoNothing()
+        {
+            Player.TeacherOpensRoom();
+            CourseBoards course = ServerStandIn.Store.Locked(() => ServerStandIn.Store.Boards.First(b => b.course == "course-1"));
+            course.slides.Clear();
+            course.videos.Clear();
+            PhotonStandIn.Join("ada");
+            Player.Press("GoClassButton");
+            Assert.True(Player.InScene("Class 1"));
+            Assert.True(Player.Until(() => Text("VideoCountText") == "1/0"));
+
+            Player.Press("NextPageButton");
+            Player.Press("OpenVideosButton");
+            Player.Press("PlayVideoButton");
+            Player.Frames(5);
+            Assert.False(Player.Active("LoadingPanel"));
+            Assert.False(Player.WasSent("RPC_NextPageToPdf") || Player.WasSent("RPC_StartVideoLoad"));
+        }
+
+        [Fact]
+        public void ALateJoinersReplayShowsTheLastPageAndDestroysTheOnesBefore()
+        {
+            Player.StudentInClass();
+            BoardsLoaded();
+            ServerStandIn.Store.Locked(() => ServerStandIn.Store.Files.First(f => f.url.EndsWith("anatomy.pdf/page.3.png"))).height = 24;
+            PhotonView board = Player.View("Board");
+            RawImage page = Find<PDFViewer>().pdfPage;
+            PhotonStandIn.Rpc("teacher", board, "LoadPdfRPC");
+            for (int i = 2; i <= 3; i++)
+            {
+                PhotonStandIn.Rpc("teacher", board, "RPC_NextPageToPdf", 1, i);
+                PhotonStandIn.Rpc("teacher", board, "LoadPdfRPC");
+            }
+            Assert.True(Player.Until(() => page.texture != null));
+            Texture first = page.texture;
+            Assert.True(Player.Until(() => page.texture.height == 24) && first == null);
+            Assert.Equal("3/3", Text("SlideCountText"));
+        }
+
+        [Fact]
+        public void AStudentBackInTheClassStartsAtTheFirstVideoAndPage()
+        {
+            Player.StudentInClass();
+            BoardsLoaded();
+            PhotonView board = Player.View("Board");
+            PhotonStandIn.Rpc("teacher", board, "RPC_NextVideo", 1);
+            PhotonStandIn.Rpc("teacher", board, "RPC_NextPageToPdf", 1, 3);
+            PhotonStandIn.Rpc("teacher", Player.View("SceneMenu"), "RPC_LoadLevel", "Meeting");
+            Assert.True(Player.InScene("Meeting"));
+            PhotonStandIn.Rpc("teacher", Player.View("SceneMenu"), "RPC_LoadLevel", "Class 1");
+            Assert.True(Player.InScene("Class 1"));
+            BoardsLoaded();
+            PhotonStandIn.Rpc("teacher", Player.View("Board"), "LoadPdfRPC");
+            Assert.Equal("1/3", Text("SlideCountText"));
+        }
+
+        [Fact]
+        public void PagingAndChoosingPostersDestroysTheTexturesTheyReplace()
+        {
+            Player.TeacherInClass();
+            Transform grid = Device.Find("PosterGrid").transform;
+            Assert.True(Player.Until(() => grid.childCount == 6));
+            Texture button = grid.GetChild(0).GetComponentInChildren<RawImage>().texture;
+            Player.Press("NextPosterPageButton");
+            Assert.True(Player.Until(() => grid.childCount == 1) && button == null);
+
+            Image frame = Device.Find("PosterFrame").GetComponent<Image>();
+            PhotonStandIn.Rpc("ada", Player.View("PosterPicker"), "ImageSelectedByIndexClient", 6);
+            Assert.True(Player.Until(() => frame.sprite != null));
+            Sprite chosen = frame.sprite;
+            Texture2D shown = chosen.texture;
+            PhotonStandIn.Rpc("ada", Player.View("PosterPicker"), "ImageSelectedByIndexClient", 0);
+            Assert.True(Player.Until(() => frame.sprite != chosen) && chosen == null && shown == null);
         }
     }
 }
