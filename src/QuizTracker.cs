@@ -169,7 +169,8 @@ public class QuizTracker : MonoBehaviourPunCallbacks
         {
             quizAnswerButtons[i].gameObject.SetActive(i < question.answers.Count);
             quizAnswerButtonsAndroid[i].gameObject.SetActive(i < question.answers.Count);
-            if(i >= question.answers.Count) {
+            if (i >= question.answers.Count)
+            {
                 continue;
             }
             quizAnswerButtons[i].answerTitle.text = question.answers[i].title;
