@@ -34,7 +34,7 @@ public class CustomSceneClassroomModuleManager : MonoBehaviour
             var data = modules[i];
             if (!_moduleDict.ContainsKey(data.module))
             {
-                GameObject go = modules.Find(obj => obj.gameObject.name == data.module.ToString()).gameObject;
+                GameObject go = data.gameObject;
                 _moduleDict.Add(data.module, go);
             }
         }

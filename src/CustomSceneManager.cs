@@ -121,7 +121,7 @@ public class CustomSceneManager : MonoBehaviour
     public IEnumerator SaveSceneConfig(string teacherId, string configName)
     {
         string url = serverURL + "scene/save-scene";
-        List<CustomSceneObject.ObjectData> datas = spawner.spawnedObjects.Select(obj => obj.GetData()).ToList();
+        List<CustomSceneObject.ObjectData> datas = spawner.spawnedObjects.Where(obj => obj.hasSnapped).Select(obj => obj.GetData()).ToList();
 
 
         string jsonData = JsonUtility.ToJson(new SaveConfig { teacherId = teacherId, configName = configName, configData = datas }, true);
@@ -208,10 +208,9 @@ public class CustomSceneManager : MonoBehaviour
         _isUpdating = true;
 
         string url = serverURL+"scene/update-scene";
-        List<CustomSceneObject.ObjectData> datalist = spawner.spawnedObjects.Select(obj => obj.GetData()).ToList();
 
 
-        string jsonData = JsonUtility.ToJson(new UpdateConfig() { sceneId = sceneId, configName = configName, configData = datalist });
+        string jsonData = JsonUtility.ToJson(new UpdateConfig() { sceneId = sceneId, configName = configName, configData = datas });
 
         byte[] bodyRaw = new System.Text.UTF8Encoding().GetBytes(jsonData);
 

@@ -107,9 +107,9 @@ public class CustomSceneObjectSpawner : MonoBehaviour
             distance = Vector3.Distance(spawnedObjectsControl[0].transform.position, spawnedObjectsControl[1].transform.position);
             if (distance >= -0.1 && distance < 0.1f)
             {
-                // This destroys only the child that holds CustomSceneObject; the base parent from
-                // SpawnWithBase stays in the scene.
-                Destroy(spawnedObjectsControl[0].gameObject);
+                // The base parent from SpawnWithBase goes with the child that holds
+                // CustomSceneObject.
+                Destroy(spawnedObjectsControl[0].transform.parent.gameObject);
             }
         }
     }

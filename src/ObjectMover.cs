@@ -30,7 +30,7 @@ public class ObjectMover : MonoBehaviour
     {
         // Moves by the change since the last value; for example 0.2 to 0.5 with mult 0.1 raises it
         // by 0.03.
-        float delta = data.NewValue - lastSliderValue;
+        float delta = data.NewValue - data.OldValue;
         Vector3 pos = targetTransform.position;
         pos.y += delta * positionMult;
         targetTransform.position = pos;

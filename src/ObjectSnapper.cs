@@ -181,16 +181,12 @@ public class ObjectSnapper : MonoBehaviour
     }
 
     /// <summary>
-    /// Applies the snap: ends any hand grab, filters kits by small or large, places the object with
+    /// Applies the snap: filters kits by small or large, ends any hand grab, places the object with
     /// its lowest renderer bound on the point, then sets the rotation.
     /// </summary>
     private void SnapObject()
     {
         SnapableObject snapableObject = null;
-
-        // Ending the grab first stops the hand from pulling the object back off the point in the
-        // same frame.
-        ForceReleaseObject(snapObj);
 
         if (isEnvironmentKit)
         {
@@ -199,21 +195,23 @@ public class ObjectSnapper : MonoBehaviour
                 snapableObject = _snapableObject;
             }
 
-            if (snapableObject != null)
-                SnappedObjectPositionProtection(snapableObject);
-
             // A kit takes only SnapableObjects whose size class matches this snapper; anything
-            // else is dropped and snapObj is cleared.
+            // else stays in the hand and snapObj is cleared.
             if (snapableObject == null || snapableObject.isSmallObject != isSmallObjectSnapper)
             {
                 snapObj = null;
                 return;
             }
+
+            SnappedObjectPositionProtection(snapableObject);
         }
 
         if (snapObj == null)
             return;
 
+        // Ending the grab before the object is placed stops the hand from pulling it back off the
+        // point in the same frame.
+        ForceReleaseObject(snapObj);
 
         if (!isSnapToTransform)
         {

@@ -343,8 +343,8 @@ public class PagingSystem : MonoBehaviour
 
     void ShowPage()
     {
-        // Eğer arama kutusu doluysa, ShowPageFiltered() fonksiyonuna yönlendir
-        if (searchInput != null && !string.IsNullOrWhiteSpace(searchInput.text))
+        // Once a search, filter or sort has built the filtered list, ShowPageFiltered() pages it
+        if (filteredButtons.Count > 0 || (searchInput != null && !string.IsNullOrWhiteSpace(searchInput.text)))
         {
             ShowPageFiltered();
             return;

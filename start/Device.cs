@@ -317,7 +317,7 @@ namespace Start
             return $"typed into {name}";
         }
 
-        // Moves a slider (UI or pinch) or picks a dropdown's option.
+        // Moves a slider (UI, or pinch, which is let go after) or picks a dropdown's option.
         public static string Set(string name, string value)
         {
             GameObject go = name == null ? null : Find(name);
@@ -329,9 +329,14 @@ namespace Start
             if (go.GetComponent<Slider>() is Slider slider)
                 slider.value = v;
             else if (go.GetComponent<PinchSlider>() is PinchSlider pinch)
+            {
                 pinch.SliderValue = v;
+                pinch.OnInteractionEnded.Invoke(new SliderEventData(v, v));
+            }
             else if (go.GetComponent<Dropdown>() is Dropdown dropdown)
                 dropdown.value = (int)v;
+            else if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown tmpDropdown)
+                tmpDropdown.value = (int)v;
             else
                 return name + " takes no value";
             return $"{name} set to {v.ToString(System.Globalization.CultureInfo.InvariantCulture)}";

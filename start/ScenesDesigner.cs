@@ -48,6 +48,8 @@ namespace Start
             palette.nextButton = Clickable(paletteRoot.transform, "NextPaletteButton", palette.NextPage).gameObject;
             palette.pageText = Child<TextMeshPro>(paletteRoot.transform, "PalettePageText");
             palette.searchInput = Field(paletteRoot.transform, "PaletteSearchInput");
+            palette.filterDropdown = Child<TMP_Dropdown>(paletteRoot.transform, "PaletteFilterDropdown");
+            palette.sortDropdown = Child<TMP_Dropdown>(paletteRoot.transform, "PaletteSortDropdown");
             ProductAPIManager products = ProductManager("EnvironmentKit");
             products.isEnvironmentKit = true;
             GameObject kit = products.gameObject;
@@ -195,6 +197,7 @@ namespace Start
             mover.targetTransform = go.transform;
             mover.objectScaler = scaler;
             height.OnValueUpdated.AddListener(mover.OnSliderMove);
+            height.OnInteractionEnded.AddPersistentListener(mover.OnManipulationDone);
             Set(height.gameObject.AddComponent<VerticalPosShowUI>(), "snapableObject", snap);
 
             SnapPointsGenerator points = go.AddComponent<SnapPointsGenerator>();

@@ -180,6 +180,7 @@ namespace Program.Tests
             Player.Press("SaveSceneButton");
             Assert.Equal("Lütfen geçerli bir sahne adı girin.", Player.Notice);
             SpawnStand();
+            Player.Press("SnapPointsToggle");
             Move("Stand", -1, 0.4f, 2);
 
             Player.Type("SceneNameInput", "ScienceCorner");
@@ -279,6 +280,94 @@ namespace Program.Tests
             Near(new Vector3(0, 1.5f, 3), Device.Find("VideosAndSlides").transform.position);
             Assert.False(Player.Active("Stand"));
             Assert.False(Player.Active("VideoPlayer"));
+        }
+
+        [Fact]
+        public void AModuleObjectNamedOtherwiseIsPlacedByTheLayout()
+        {
+            Player.Boot();
+            ToDesigner();
+            var boards = new GameObject("Boards");
+            var modules = new GameObject("Modules");
+            modules.SetActive(false);
+            modules.AddComponent<CustomSceneClassroomModuleManager>().modules.Add(new CustomSceneClassroomModuleManager.ModuleData { module = ClassroomModule.VideosAndSlides, gameObject = boards });
+            modules.SetActive(true);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, "Cinema.json"), "{\"objects\":[" + Obj("VideoPlayer", 0, 1.5f, 3) + "]}");
+            Player.Type("SceneNameInput", "Cinema");
+            Engine.PressKey(KeyCode.F9);
+            Player.Frames(2);
+            Near(new Vector3(0, 1.5f, 3), boards.transform.position);
+        }
+
+        [Fact]
+        public void EachHeightSlideMovesTheObjectByItsOwnChange()
+        {
+            Player.Boot();
+            Seed("Desks", Obj("Desk", 0, 0.4f, -1));
+            ToDesigner();
+            Player.Press("LoadSceneButton0");
+            Slide("HeightSlider", 0.5f);
+            Slide("HeightSlider", 0.6f);
+            Assert.Equal(0.46f, Device.Find("Desk").transform.position.y, 3);
+        }
+
+        [Fact]
+        public void TheSortedPaletteKeepsItsOrderOnTheNextPage()
+        {
+            Player.Boot();
+            ToDesigner();
+            Assert.EndsWith("set to 1", Device.Set("PaletteSortDropdown", "1"));
+            Assert.True(Player.Active("SpawnBtn_VideoPlayer") && Player.Active("SpawnBtn_Microscope") && !Player.Active("SpawnBtn_Desk"));
+            Player.Press("NextPaletteButton");
+            Assert.Equal("2/2", Player.Text("PalettePageText"));
+            Assert.True(Player.Active("SpawnBtn_Desk"));
+            Assert.False(Player.Active("SpawnBtn_Microscope"));
+        }
+
+        [Fact]
+        public void ASpawnLeftOnTheSpawnPointIsReplacedWithItsBase()
+        {
+            Player.Boot();
+            ToDesigner();
+            Player.Press("SpawnBtn_Desk");
+            Player.Press("SpawnBtn_Desk");
+            Player.Frames(2);
+            Assert.Single(Engine.SceneObjects(), g => g.name == "SceneObjectBase" && g.activeInHierarchy);
+            Assert.Single(CustomSceneObjectSpawner.instance.spawnedObjects);
+        }
+
+        [Fact]
+        public void TheServerGetsOnlyTheSnappedObjects()
+        {
+            Player.Boot();
+            ToDesigner();
+            SpawnStand();
+            Player.Press("SnapPointsToggle");
+            Move("Stand", -1, 0.4f, 2);
+            Player.Press("SpawnBtn_Desk");
+            Player.Type("SceneNameInput", "Corner");
+            Player.Press("SaveSceneButton");
+            Assert.True(Player.Until(() => Store.Layouts.Count == 1 && Store.Layouts[0].newPics.Count == 2));
+            Assert.Equal(1, Store.Layouts[0].data.GetArrayLength());
+
+            Settle();
+            Player.Press("SaveSceneButton");
+            Player.Press("OverrideSceneButton");
+            Assert.True(Player.Until(() => Player.Notice == "Scene Corner updated successfully."));
+            Assert.Equal(1, Store.Layouts[0].data.GetArrayLength());
+        }
+
+        [Fact]
+        public void ASmallObjectOverAFloorPointStaysInTheHand()
+        {
+            Player.Boot();
+            Seed("Kit", Obj("Microscope", 1, 0.1f, 0));
+            ToDesigner();
+            Player.Press("LoadSceneButton0");
+            Player.Press("SnapPointsToggle");
+            Device.Move("Microscope", "1 0.12 2");
+            Player.Frames(1);
+            Assert.True(Device.Find("Microscope").GetComponent<Microsoft.MixedReality.Toolkit.UI.ObjectManipulator>().enabled);
         }
     }
 }

@@ -815,12 +815,13 @@ namespace Microsoft.MixedReality.Toolkit.UI
     }
 
     // Raises OnValueUpdated whenever its value is set, and at Start with its first value; the
-    // device stand-in slides it. Its track runs along its x axis.
+    // device stand-in slides it and then raises OnInteractionEnded. Its track runs along its x axis.
     public class PinchSlider : MonoBehaviour
     {
         float sliderValue = 0.5f;
 
         public SliderEvent OnValueUpdated { get; set; } = new SliderEvent();
+        public SliderEvent OnInteractionEnded { get; set; } = new SliderEvent();
         public GameObject ThumbRoot { get; set; }
         public Vector3 SliderStartPosition { get { return transform.TransformPoint(new Vector3(-0.5f, 0f, 0f)); } }
         public Vector3 SliderTrackDirection { get { return transform.TransformDirection(Vector3.right); } }

@@ -1,7 +1,10 @@
 // Stand-in for UnityEngine.Events: UnityEvent with runtime listeners (the host adds the
-// listeners that a scene's inspector would hold).
+// listeners that a scene's inspector would hold; where the code clears an event's listeners, or
+// the inspector's call takes no argument, the host adds persistent ones, which RemoveAllListeners
+// keeps and Invoke calls first).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -18,14 +21,18 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
+        readonly List<UnityAction> persistent = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
 
+        // Stand-in only: a call the scene's inspector holds.
+        public void AddPersistentListener(UnityAction call) { persistent.Add(call); }
+
         public void Invoke()
         {
-            foreach (UnityAction a in listeners.ToArray())
+            foreach (UnityAction a in persistent.Concat(listeners).ToArray())
                 a();
         }
     }
@@ -34,13 +41,19 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+        readonly List<UnityAction> persistent = new List<UnityAction>();
 
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
 
+        // Stand-in only: a call without the argument that the scene's inspector holds.
+        public void AddPersistentListener(UnityAction call) { persistent.Add(call); }
+
         public void Invoke(T0 arg0)
         {
+            foreach (UnityAction a in persistent.ToArray())
+                a();
             foreach (UnityAction<T0> a in listeners.ToArray())
                 a(arg0);
         }
