@@ -8,9 +8,9 @@ public class DestroyIslemi : MonoBehaviour
     // Start is called before the first frame update
     private void Start()
     {
-        // Runs at Start, so networked destruction applies whatever value isPhoton had in the
-        // inspector.
-        isPhoton = true;
+        // Runs at Start, so an object with a PhotonView is destroyed over the network whatever
+        // value isPhoton had in the inspector, and one without is destroyed locally.
+        isPhoton = GetComponent<PhotonView>() != null;
     }
 
     /// <summary>

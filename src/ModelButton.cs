@@ -23,9 +23,8 @@ public class ModelButton : MonoBehaviour
         if (ProductAPIManager.instance.isLoadingModel)
         {
             Debug.Log("Already Loading GLTF Model");
-            // This only waits one frame and then still places the model, even when a load is
-            // already running.
-            yield return null;
+            // Places the model once the running load has finished.
+            yield return new WaitWhile(() => ProductAPIManager.instance.isLoadingModel);
         }
 
         //Instantiate prefab

@@ -190,9 +190,8 @@ public class ObjectFormRestarter : MonoBehaviour
             brainCollider.enabled = false;
         }
 
-        // Starting at 1 with a "< Length" check means only the first Length - 1 parts move. The
-        // last part stays where it is.
-        int offsetIndex = 1;
+        // Every scatter part moves.
+        int offsetIndex = 0;
 
         foreach (Transform child in scatterParts)
         {

@@ -91,6 +91,7 @@ public class ProductAPIManager : MonoBehaviour
         GameObject model = GameObject.Find($"{spawnedModelNameServerless}(Clone)");
         if (model != null)
         {
+            spawnedProduct = model;
             model.transform.SetParent(InstanceContainer.transform, false);
             model.transform.localPosition = Vector3.zero;
             model.transform.localRotation = Quaternion.identity;
@@ -296,7 +297,7 @@ public class ProductAPIManager : MonoBehaviour
 
                             productButtons[i].gameObject.SetActive(true);
 
-                            productButtons[i].GetComponent<PressableButton>().ButtonPressed.RemoveAllListeners();
+                            productButtons[i].GetComponent<Interactable>().OnClick.RemoveAllListeners();
                             productButtons[i].GetComponent<Interactable>()
                                 .OnClick.AddListener(() =>
                                 {
@@ -402,6 +403,11 @@ public class ProductAPIManager : MonoBehaviour
     {
         if (GlobalVariables.instance.IsDemo)
         {
+            if (isLoadingModel)
+            {
+                return;
+            }
+
             InitalizeBase(InstanceContainer.transform.position);
 
             InstantiateProductModel(product.webUrl,product.texture, product.name);
@@ -848,7 +854,10 @@ public class ProductAPIManager : MonoBehaviour
     {
         if (spawnedProduct != null)
         {
-            Destroy(spawnedProduct);
+            if (!PhotonNetwork.IsConnected || !PhotonNetwork.InRoom)
+                Destroy(spawnedProduct);
+            else
+                PhotonNetwork.Destroy(spawnedProduct);
         }
         string serverlessObjectResourcePath = $"Serverless/Organs/{serverlessModels[index].name}";
 

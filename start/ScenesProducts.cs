@@ -49,13 +49,22 @@ namespace Start
 
                 GameObject product = CatalogueButton(panel, "ProductButton" + i, false);
                 Child<TextMeshPro>(Child(product.transform, "Quad").transform, "ProductName");
-                product.GetComponent<Interactable>().OnClick.AddListener(product.AddComponent<ProductCategoryButton>().OnProductPressed);
+                product.GetComponent<Interactable>().OnClick.AddPersistentListener(product.AddComponent<ProductCategoryButton>().OnProductPressed);
                 ActivityPerformer limit = product.AddComponent<ActivityPerformer>();
                 limit.activityName = ActivityLimitManager.ActivityName.productManager;
-                product.GetComponent<Interactable>().OnClick.AddListener(limit.PerformActivity);
+                product.GetComponent<Interactable>().OnClick.AddPersistentListener(limit.PerformActivity);
                 products.productButtons.Add(product);
             }
             products.destroyButton = Clickable(panel, "DestroyButton", catalogue.AddComponent<DestroyIslemi>().OnDestroyProduct).gameObject;
+            // A serverless build's catalogue: the organs, each networked in a room.
+            Clickable(catalogue.transform, "CatalogueButton", products.OnOpenCategoryPanel);
+            products.serverlessModels = new List<GameObject>();
+            for (int i = 0; i < organs.Length; i++)
+            {
+                int index = i;
+                products.serverlessModels.Add(Resources.Load<GameObject>("Serverless/Organs/" + organs[i][0]));
+                Clickable(products.categoryPanelServerless.transform, organs[i][0] + "ModelButton", () => products.ServerlessLoadModel(index));
+            }
         }
 
         static GameObject CatalogueButton(Transform parent, string name, bool active)
@@ -85,6 +94,13 @@ namespace Start
             foreach (string[] organ in organs)
             {
                 string[] o = organ;
+                Engine.Prefabs["Serverless/Organs/" + o[0]] = () =>
+                {
+                    GameObject item = Part(null, o[0], Vector3.zero);
+                    item.AddComponent<PhotonView>();
+                    item.AddComponent<ObjectManipulator>();
+                    return item;
+                };
                 Engine.Prefabs["Organ" + o[0]] = () =>
                 {
                     GameObject item = Part(null, "Organ" + o[0], Vector3.zero);

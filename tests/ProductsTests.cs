@@ -161,7 +161,7 @@ namespace Program.Tests
                 Player.Press("ScatterButton");
                 Engine.Run(2f);
                 Assert.Equal(0.5f, Vector3.Distance(lobe, Position("FrontalLobe")), 3);
-                Assert.Equal(cerebellum, Position("Cerebellum"));
+                Assert.Equal(0.5f, Vector3.Distance(cerebellum, Position("Cerebellum")), 3);
                 Player.Press("ResetButton");
                 Engine.Run(2.5f);
                 Assert.Equal(lobe, Position("FrontalLobe"));
@@ -186,6 +186,61 @@ namespace Program.Tests
             Transform content = Device.Find("SceneContent").transform;
             Assert.Equal(1, content.childCount);
             Assert.Equal("Brain", content.GetChild(0).GetComponent<OrganObject>().OrganName);
+        }
+
+        [Fact]
+        public void TheEnvironmentKitPlacesItsModelOnceTheRunningLoadIsDone()
+        {
+            Player.Boot();
+            Player.TeacherLogin();
+            Player.Press("SceneDesignerModeButton");
+            Player.Press("AcceptButton");
+            Assert.True(Player.InScene("CustomSceneDesigner"));
+            Assert.True(Player.Until(() => Player.Active("MarketBtn_Desk")));
+            // Another model's load runs past the kit's placement.
+            ProductAPIManager.instance.isLoadingModel = true;
+            Engine.Run(2.5f);
+            ProductAPIManager.instance.isLoadingModel = false;
+            Assert.True(Player.Until(() => Player.Active("desk") && !ProductAPIManager.instance.isLoadingModel));
+            Assert.False(Player.Active("ProductBase(Clone)"));
+        }
+
+        [Fact]
+        public void AnObjectWithoutAPhotonViewIsDestroyedHere()
+        {
+            Player.ServerlessLogin();
+            GameObject note = new GameObject("Note");
+            DestroyIslemi destroyer = note.AddComponent<DestroyIslemi>();
+            Player.Frames(1);
+            destroyer.OnDestroyObject();
+            Player.Frames(1);
+            Assert.True(note == null);
+        }
+
+        [Fact]
+        public void AServerlessModelReplacedInARoomIsRemovedForEveryone()
+        {
+            Player.TeacherInClass();
+            // A serverless build's teacher in a room.
+            GlobalVariables.instance.isServerless = true;
+            Player.Press("CatalogueButton");
+            Player.Press("HeartModelButton");
+            int heart = Player.View("Heart(Clone)").ViewID;
+            Player.Press("LungsModelButton");
+            Assert.True(Player.Active("Lungs(Clone)") && !Player.Active("Heart(Clone)"));
+            Assert.True(Player.WasSentExactly($"Destroy({heart}) to Others"));
+        }
+
+        [Fact]
+        public void AServerlessModelFollowsTheMastersMoves()
+        {
+            Player.StudentInClass();
+            PhotonStandIn.Instantiate("teacher", "Serverless/Organs/Heart", Vector3.zero, Quaternion.identity);
+            PhotonStandIn.Rpc("teacher", Player.View("ProductCatalogue"), "RPC_SearchModel", 0);
+            Player.Frames(2);
+            Assert.Same(Device.Find("ProductSpawner").transform, Device.Find("Heart(Clone)").transform.parent);
+            PhotonStandIn.Rpc("teacher", Player.View("ProductCatalogue"), "RPC_SyncTransform", new Vector3(1, 2, 3), Quaternion.identity);
+            Assert.Equal(new Vector3(1, 2, 3), Position("Heart(Clone)"));
         }
     }
 }

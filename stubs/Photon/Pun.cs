@@ -692,6 +692,8 @@ namespace Photon.Pun
         {
             if (targetGo == null)
                 return;
+            if (InRoom && CurrentRoom.players.Values.Any(p => !p.IsLocal) && targetGo.GetComponent<PhotonView>() is PhotonView view)
+                UnityStandIn.PhotonStandIn.Record(view, "Destroy", "Others", new object[] { view.ViewID });
             instantiated.Remove(targetGo);
             Object.Destroy(targetGo);
         }
