@@ -10,8 +10,6 @@ public class ObjectMover : MonoBehaviour
     public ObjectScaler objectScaler;
     public float positionMult = .1f;
 
-    private float lastSliderValue;
-
     void Start()
     {
         if (targetTransform == null && transform.parent != null && transform.parent.parent != null)
@@ -34,7 +32,6 @@ public class ObjectMover : MonoBehaviour
         Vector3 pos = targetTransform.position;
         pos.y += delta * positionMult;
         targetTransform.position = pos;
-        lastSliderValue = data.NewValue;
     }
 
     public void OnManipulationDone()
@@ -43,8 +40,5 @@ public class ObjectMover : MonoBehaviour
         {
             objectScaler.FitCollider();
         }
-
-        // Reset after each drag.
-        lastSliderValue = 0f;
     }
 }
