@@ -35,6 +35,7 @@ public class RoomSessionTracker : MonoBehaviourPunCallbacks
         {
             savedRoomName = PhotonNetwork.CurrentRoom.Name;
             wasMasterClient = PhotonNetwork.IsMasterClient;
+            preventLoad = false;
             Debug.Log("Oda ismi kaydedildi: " + savedRoomName + " - Master: " + wasMasterClient);
             isTracking = true;
         }
@@ -48,8 +49,12 @@ public class RoomSessionTracker : MonoBehaviourPunCallbacks
     public override void OnDisconnected(DisconnectCause cause)
     {
         Debug.LogWarning("Bağlantı koptu. Sebep: " + cause);
+        if (preventLoad || !isTracking || cause == DisconnectCause.DisconnectByClientLogic)
+            return;
         SceneManager.sceneLoaded -= OnSceneLoaded;
         SceneManager.sceneLoaded += OnSceneLoaded;
+        tryReconnectOnSceneLoad = true;
+        SceneManager.LoadScene("DisconnectedScene");
     }
 
     private void OnSceneLoaded(Scene scene, LoadSceneMode mode)

@@ -105,6 +105,10 @@ namespace Start
                     Engine.Pause(away);
                     Say($"in the background for {away} s");
                     break;
+                case "drop":
+                    PhotonStandIn.Drop();
+                    Say("the Photon connection drops");
+                    break;
                 case "move":
                     Say(Move(arg, rest));
                     break;
@@ -138,7 +142,7 @@ namespace Start
                     Say("quit");
                     break;
                 default:
-                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z [YAW] | drag NAME TARGET | look NAME | touch X Y | touch up | controller LEFT|RIGHT stick X Y|BUTTON [VALUE]|off | mouse X Y|down|up [right] | plane Y | wait SECONDS | pause SECONDS | ls | quit | remote ...");
+                    Say("commands: press NAME | type NAME TEXT | set NAME VALUE | key KEYCODE | say WORD | head X Y Z [YAW] | hand LEFT|RIGHT X Y Z|off | move NAME X Y Z [YAW] | drag NAME TARGET | look NAME | touch X Y | touch up | controller LEFT|RIGHT stick X Y|BUTTON [VALUE]|off | mouse X Y|down|up [right] | plane Y | wait SECONDS | pause SECONDS | drop | ls | quit | remote ...");
                     break;
             }
         }

@@ -43,12 +43,11 @@ namespace Program.Tests
         {
             Player.TeacherInClass();
             string room = PhotonNetwork.CurrentRoom.Name;
-            RoomSessionTracker.Instance.tryReconnectOnSceneLoad = true;
             PhotonStandIn.Drop();
-            SceneManager.LoadScene("DisconnectedScene");
-            Assert.True(Player.Until(() => Player.Notice == "Bağlantı koptu. Tekrar bağlanmaya çalışılıyor."));
+            Assert.True(Player.Until(() => Player.Scene == "DisconnectedScene" && Player.Notice == "Bağlantı koptu. Tekrar bağlanmaya çalışılıyor."));
             Assert.True(Player.Until(() => Player.Notice == "Odaya tekrar bağlanıldı."));
             Assert.Equal(room, PhotonNetwork.CurrentRoom.Name);
+            Assert.True(Player.InScene("Class 1"));
         }
     }
 }
