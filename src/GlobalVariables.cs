@@ -74,7 +74,7 @@ public class GlobalVariables : MonoBehaviourPunCallbacks
     {
         base.OnJoinedRoom();
 
-        // 1. Store the room name locally
+        // Store the room name locally
         PhotonRejoinManager.instance.lastRoomName = PhotonNetwork.CurrentRoom?.Name;
         // This is also saved to PlayerPrefs so the room name outlives an app restart.
         PlayerPrefs.SetString("LastRoomName", PhotonNetwork.CurrentRoom?.Name);

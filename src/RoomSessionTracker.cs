@@ -28,7 +28,7 @@ public class RoomSessionTracker : MonoBehaviourPunCallbacks
     }
 
 
-    // 1. Odaya katıldıktan sonra çağıracağın fonksiyon
+    // Odaya katıldıktan sonra çağıracağın fonksiyon
     public void TrackCurrentRoom()
     {
         if (PhotonNetwork.InRoom)
@@ -45,7 +45,7 @@ public class RoomSessionTracker : MonoBehaviourPunCallbacks
         }
     }
 
-    // 2. Bağlantı koptuğunda bu fonksiyon çalışıyor
+    // Bağlantı koptuğunda bu fonksiyon çalışıyor
     public override void OnDisconnected(DisconnectCause cause)
     {
         Debug.LogWarning("Bağlantı koptu. Sebep: " + cause);
@@ -73,14 +73,14 @@ public class RoomSessionTracker : MonoBehaviourPunCallbacks
         preventLoad = false;
     }
     
-    // 3. Tekrar bağlanmaya çalışan fonksiyon
+    // Tekrar bağlanmaya çalışan fonksiyon
     private void TryReconnect()
     {
         Debug.Log("Photon'a tekrar bağlanılıyor...");
         PhotonNetwork.ConnectUsingSettings();
     }
 
-    // 4. Master server'a bağlandıktan sonra eski odaya tekrar katıl
+    // Master server'a bağlandıktan sonra eski odaya tekrar katıl
     public override void OnConnectedToMaster()
     {
         if (!string.IsNullOrEmpty(savedRoomName) && reconnecting)
@@ -94,7 +94,7 @@ public class RoomSessionTracker : MonoBehaviourPunCallbacks
         }
     }
 
-    // 5. Odaya başarıyla tekrar katıldığında çalışan fonksiyon
+    // Odaya başarıyla tekrar katıldığında çalışan fonksiyon
     public override void OnJoinedRoom()
     {
         // Eğer bağlantı koptuysa özel bir olay
