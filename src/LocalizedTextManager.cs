@@ -144,9 +144,9 @@ public class LocalizedTextManager : MonoBehaviour
         if (tmp.text.Contains("@")) return true;
         if (Regex.IsMatch(tmp.text, @"^[\p{P}\p{S}]+$")) return true;
 
-        int symbolCount = tmp.text.Count(c => char.IsWhiteSpace(c));
+        int whitespaceCount = tmp.text.Count(c => char.IsWhiteSpace(c));
         // Skips text where over 70% of characters are whitespace, e.g. 8 of 10.
-        if (symbolCount > tmp.text.Length * 0.7f) return true;
+        if (whitespaceCount > tmp.text.Length * 0.7f) return true;
 
         if (!tmp.gameObject.activeInHierarchy) return true;
 

@@ -62,19 +62,19 @@ public class ObjectScaleToZeroSetter : MonoBehaviour
             t.gameObject.SetActive(GlobalVariables.instance.isWebGL);
 
 
-        foreach (var a in canvasUtilities)
+        foreach (var canvasUtility in canvasUtilities)
         {
             // These MRTK input helpers are turned off on WebGL and Android.
             if (GlobalVariables.instance.isWebGL || GlobalVariables.instance.isAndroid)
             {
-                a.enabled = false;
+                canvasUtility.enabled = false;
             }
         }
-        foreach (var a in nearInteractionTouchableUnityUIs)
+        foreach (var touchable in nearInteractionTouchableUnityUIs)
         {
             if (GlobalVariables.instance.isWebGL || GlobalVariables.instance.isAndroid)
             {
-                a.enabled = false;
+                touchable.enabled = false;
             }
         }
 

@@ -126,9 +126,9 @@ public class PlayerSetting : MonoBehaviour
 
         MultiPlayerChoice = true;
         Debug.Log("MultiPlayerChoice");
-        SceneLoader foundObject = FindObjectOfType<SceneLoader>();
+        SceneLoader sceneLoader = FindObjectOfType<SceneLoader>();
         Debug.LogError("Loading Hand Menu Layout Examples Scene");
-        foundObject.LoadScene("HandMenuLayoutExamples");
+        sceneLoader.LoadScene("HandMenuLayoutExamples");
     }
     public void SelectSinglePlayer()
     {
@@ -140,8 +140,8 @@ public class PlayerSetting : MonoBehaviour
 
         MultiPlayerChoice = false;
         Debug.Log("SinglePlayer");
-        SceneLoader foundObject = FindObjectOfType<SceneLoader>();
-        foundObject.LoadScene("Showroom");
+        SceneLoader sceneLoader = FindObjectOfType<SceneLoader>();
+        sceneLoader.LoadScene("Showroom");
     }
 
 }
