@@ -16,9 +16,9 @@ public class ChangeColor : MonoBehaviour
         // the same colour.
         if (photonView.IsMine)
         {
-            Color _c = UnityEngine.Random.ColorHSV();
+            Color color = UnityEngine.Random.ColorHSV();
             // Sent as a Vector3 holding only RGB, so alpha is always 1 on every client.
-            photonView.RPC("ChangeColour", RpcTarget.AllBuffered, new Vector3(_c.r, _c.g, _c.b));
+            photonView.RPC("ChangeColour", RpcTarget.AllBuffered, new Vector3(color.r, color.g, color.b));
         }
     }
 

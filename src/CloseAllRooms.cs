@@ -26,9 +26,9 @@ public class CloseAllRooms : MonoBehaviour
     {
         int maxPlayers = 10;
         List<string> users = new List<string>();
-        foreach(string string_ in courseIDList)
+        foreach(string courseID in courseIDList)
         {
-            StartCoroutine(CloseLessonsSendWebRequest(maxPlayers, users, string_));
+            StartCoroutine(CloseLessonsSendWebRequest(maxPlayers, users, courseID));
         }
 
     }

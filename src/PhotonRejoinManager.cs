@@ -102,9 +102,9 @@ public class PhotonRejoinManager : MonoBehaviourPunCallbacks
         waitRoutine = null;
     }
 
-    private void SetGUIState(bool v)
+    private void SetGUIState(bool active)
     {
-        rejoinGUIAndroid.SetActive(v);
+        rejoinGUIAndroid.SetActive(active);
     }
 
     public void OnRejoinButton()

@@ -45,7 +45,7 @@ public class UserAcceptedStateManager : MonoBehaviour
     public void RequestIsUserAccepted(string nickname, int levelIndex)
     {
         Debug.Log($"[UserAcceptedState] RequestIsUserAccepted called for '{nickname}' with levelIndex: {levelIndex}");
-        // 1) Master'a sor: RPC_RequestIsUserAccepted
+        // Master'a sor: RPC_RequestIsUserAccepted
         pw.RPC(
             "RPC_RequestIsUserAccepted",
             RpcTarget.MasterClient,

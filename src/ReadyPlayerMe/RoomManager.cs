@@ -9,7 +9,7 @@ namespace ReadyPlayerMe
     using UnityEngine;
     using Photon.Pun;
     using Photon.Realtime;
-    using Exit = ExitGames.Client.Photon.Hashtable;
+    using Hashtable = ExitGames.Client.Photon.Hashtable;
     using UnityEngine.Networking;
     using Newtonsoft.Json;
     using UnityEngine.SceneManagement;
@@ -171,8 +171,8 @@ namespace ReadyPlayerMe
 
             // Force role as is only for debug purposes
             if (currentRole == "Teacher")
-                for (int ffdd = 0; ffdd < _lessons.Count; ffdd++)
-                    _lessons[ffdd].role = "teacher";
+                for (int i = 0; i < _lessons.Count; i++)
+                    _lessons[i].role = "teacher";
 
             roomCountText.text = _lessons.Count.ToString();
 
@@ -258,13 +258,11 @@ namespace ReadyPlayerMe
 
                     if (_lessons[buttonNumarasi].roomStatus == "false" || _lessons[buttonNumarasi].roomStatus == "passive")
                     {
-                        Color color = new Color(0.16f, 0.2f, 0.26f);
-                        SetButtonColor(obj.GetComponent<Interactable>(), color); 
+                        SetButtonColor(obj.GetComponent<Interactable>(), new Color(0.16f, 0.2f, 0.26f)); 
                     } 
                     else 
                     {
-                        Color color = new Color(0f, 1f, 0f);
-                        SetButtonColor(obj.GetComponent<Interactable>(), color); 
+                        SetButtonColor(obj.GetComponent<Interactable>(), new Color(0f, 1f, 0f)); 
                     }
 
                     obj.transform.localRotation = Quaternion.identity;
@@ -494,28 +492,28 @@ namespace ReadyPlayerMe
             Debug.Log("1: " + roomName);
             if (!string.IsNullOrEmpty(roomName))
             {
-                var m_roomOptions = new RoomOptions
+                var roomOptions = new RoomOptions
                 {
                     IsVisible = true,
                     IsOpen = true,
                     CleanupCacheOnLeave = true
                 };
-                m_roomOptions.MaxPlayers = 20;
+                roomOptions.MaxPlayers = 20;
 
                 // Set N Custom Room Properties - For Lesson
-                var initialCustomRoomProperties = new Exit();
+                var initialCustomRoomProperties = new Hashtable();
                 initialCustomRoomProperties.Add("Password", "");
                 initialCustomRoomProperties.Add("JoinAllowed", false);
-                m_roomOptions.CustomRoomProperties = initialCustomRoomProperties;
+                roomOptions.CustomRoomProperties = initialCustomRoomProperties;
 
                 // Set Custom Lobby Properties - For Unity&Photon to use in Lobby Request
-                m_roomOptions.CustomRoomPropertiesForLobby = new string[] { "Password", "JoinAllowed" };
+                roomOptions.CustomRoomPropertiesForLobby = new string[] { "Password", "JoinAllowed" };
 
-                m_roomOptions.PlayerTtl = 50;
-                m_roomOptions.EmptyRoomTtl = 50;
+                roomOptions.PlayerTtl = 50;
+                roomOptions.EmptyRoomTtl = 50;
 
                 Debug.Log("2: " + roomName);
-                PhotonNetwork.CreateRoom(_roomName, m_roomOptions, TypedLobby.Default);
+                PhotonNetwork.CreateRoom(_roomName, roomOptions, TypedLobby.Default);
             }
         }
 
@@ -567,7 +565,7 @@ namespace ReadyPlayerMe
             base.OnCreatedRoom();
             Debug.Log("Oda oluşturuldu: " + PhotonNetwork.CurrentRoom.Name);
 
-            Exit hash = new Exit();
+            Hashtable hash = new Hashtable();
             hash["currentScene"] = SceneManager.GetActiveScene().name;
             PhotonNetwork.CurrentRoom.SetCustomProperties(hash);
         }
@@ -598,7 +596,7 @@ namespace ReadyPlayerMe
         public override void OnJoinedLobby()
         {
             Debug.Log("Lobbye Bağlandı");
-            int nextSceneIndex = SceneManager.GetActiveScene().buildIndex;
+            int activeSceneIndex = SceneManager.GetActiveScene().buildIndex;
         }
         #endregion
         private void UpdateMyCollection()
@@ -645,8 +643,7 @@ namespace ReadyPlayerMe
         {
             yield return new WaitForSeconds(1.5f);
 
-            string serverURLRaw = GlobalVariables.serverURL;
-            string serverURL1 = serverURLRaw ?? "";
+            string serverURL = GlobalVariables.serverURL ?? "";
             
             string eMail = PlayerPrefs.GetString("email");
             string role = UserRoleManager.instance.selectedRole;
@@ -655,7 +652,7 @@ namespace ReadyPlayerMe
             form.AddField("role", role);
             
             
-            using (UnityWebRequest www = UnityWebRequest.Post(serverURL1 + "get-active-rooms", form))
+            using (UnityWebRequest www = UnityWebRequest.Post(serverURL + "get-active-rooms", form))
             {   
                 yield return www.SendWebRequest();
                     
@@ -668,16 +665,16 @@ namespace ReadyPlayerMe
                     try
                     {
                         string rawJson = www.downloadHandler.text;
-                        Lessons Lessons = JsonUtility.FromJson<Lessons>(rawJson);
+                        Lessons lessons = JsonUtility.FromJson<Lessons>(rawJson);
                         rawJson ??= "";
                         
                         Debug.Log("Active rooms response length: " + rawJson.Length);
-                        Debug.Log($"{Lessons}");
-                        Debug.Log($"{Lessons.lessons}");
+                        Debug.Log($"{lessons}");
+                        Debug.Log($"{lessons.lessons}");
                         Debug.Log($"{UsersInRoomServerSync.instance}");
 
-                        UsersInRoomServerSync.instance.photonToken = Lessons.lessons[0].photonToken;
-                        UsersInRoomServerSync.instance.gptKey = Lessons.lessons[0].gptKey;
+                        UsersInRoomServerSync.instance.photonToken = lessons.lessons[0].photonToken;
+                        UsersInRoomServerSync.instance.gptKey = lessons.lessons[0].gptKey;
                         if (lessonBucket != null)
                         {
                             lessonBucket.DeleteLessons();
@@ -704,7 +701,7 @@ namespace ReadyPlayerMe
                         
                         if (lessonBucket != null)
                         {
-                            lessonBucket.SaveLessons(Lessons.lessons);
+                            lessonBucket.SaveLessons(lessons.lessons);
                         }
 
                         CreateRoomButtons();   

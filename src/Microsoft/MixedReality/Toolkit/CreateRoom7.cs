@@ -23,7 +23,7 @@ namespace Microsoft.MixedReality.Toolkit
 
         private string playerName;
 
-        private int k = 1;
+        private int createdRoomNumber = 1;
 
         public Interactable routingTarget;
         public enum PhysicalPressEventBehavior
@@ -382,12 +382,12 @@ namespace Microsoft.MixedReality.Toolkit
                 }
 
                 
-                if (k == 1) {
+                if (createdRoomNumber == 1) {
                     SceneLoader sceneLoader = FindObjectOfType<SceneLoader>();
                     PhotonNetwork.LoadLevel(8);
                 }
 
-                k = 2;
+                createdRoomNumber = 2;
 
 
             }
@@ -436,8 +436,7 @@ namespace Microsoft.MixedReality.Toolkit
                     routingTarget.TriggerOnClick();
 
                     textMeshProGUI = InputFieldGameObject.GetComponent<TextMeshProUGUI>();
-                    string text = textMeshProGUI.text;
-                    password = Regex.Replace(text, @"[^a-zA-Z0-9]+", "");
+                    password = Regex.Replace(textMeshProGUI.text, @"[^a-zA-Z0-9]+", "");
 
                     // Register room action
                     UpdatePasswordAndValidate();
