@@ -56,14 +56,14 @@ public class EraserController : MonoBehaviour, IMixedRealityPointerHandler
     /// Points within 0.1 units of the hit are moved to the world origin rather than removed, so the
     /// point count stays the same.
     /// </summary>
-    private void ErasePoints(TrailRenderer trailRenderer, Vector3 erasoPoint)
+    private void ErasePoints(TrailRenderer trailRenderer, Vector3 erasePoint)
     {
         Vector3[] positions = new Vector3[trailRenderer.positionCount];
         trailRenderer.GetPositions(positions);
 
         for (int i = 0; i < positions.Length; i++)
         {
-            if (Vector3.Distance(erasoPoint, positions[i]) <= 0.1f)
+            if (Vector3.Distance(erasePoint, positions[i]) <= 0.1f)
             {
                 positions[i] = Vector3.zero;
             }

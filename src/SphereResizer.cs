@@ -8,7 +8,6 @@ public class SphereResizer : MonoBehaviour
 
     public void ResizeSphere()
     {
-        float num = slider.SliderValue;
-        GameObject.FindGameObjectWithTag("BrushController").GetComponent<PaintBrushController>().ChangeSize(num * .1f);
+        GameObject.FindGameObjectWithTag("BrushController").GetComponent<PaintBrushController>().ChangeSize(slider.SliderValue * .1f);
     }
 }
