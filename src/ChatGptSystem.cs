@@ -26,7 +26,7 @@ public class ChatGptSystem : MonoBehaviour
 
     private string prompt = "You are an AI assistant in a college class. Answer the questions in the language they are asked.";
 
-    private string myText;
+    private string answerText;
 
     public AudioSource audioSource;
 
@@ -96,7 +96,7 @@ public class ChatGptSystem : MonoBehaviour
                     
                     titleObject.GetComponent<TextMeshPro>().SetText(inputText);
                     boardTextObject.text = jsonString;
-                    myText = jsonString;
+                    answerText = jsonString;
                     isShare = true;
                 }
                 else
@@ -139,7 +139,7 @@ public class ChatGptSystem : MonoBehaviour
     [PunRPC]
     public void RPC_PlayAudio()
     {
-        TTSManager.SynthesizeAndPlay(myText);
+        TTSManager.SynthesizeAndPlay(answerText);
         audioText.color = Color.green;
     }
 
@@ -166,7 +166,7 @@ public class ChatGptSystem : MonoBehaviour
         Debug.LogError("Sharon Answer");
         titleObject.GetComponent<TextMeshPro>().SetText(titleText);
         boardTextObject.text = boardText;
-        myText = boardText;
+        answerText = boardText;
         (GlobalVariables.instance != null && !GlobalVariables.instance.isAndroid ? inputObject : inputObjectAndroid).GetComponent<TMP_InputField>().text = inputText;
     }
 }

@@ -30,7 +30,7 @@ public class ToggleButton : MonoBehaviour
     public PhotonView pw;                                 // Photon view component
     private bool isScaledDown = false;                    // Tracks current scale state
 
-    // Add new dictionary to store original scales for deactivated objects
+    // Dictionary to store original scales for deactivated objects
     private Dictionary<GameObject, Vector3> originalDeactivateScales = new Dictionary<GameObject, Vector3>();
 
     private void Start()
