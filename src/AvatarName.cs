@@ -117,16 +117,16 @@ public class AvatarName : MonoBehaviour
         {
             Debug.LogError("Test Student Detected");
 
-            var sceneTest = SceneManager.GetActiveScene().name;
+            var sceneName = SceneManager.GetActiveScene().name;
             SolverHandler solver;
             
             // Both "Class 1" and any other scene use handMenuSolver. Only "MrTestScene" uses the
             // MR variant.
-            if (sceneTest == "MrTestScene")
+            if (sceneName == "MrTestScene")
             {
                 solver = handMenuSolverMR;
             }
-            else if (sceneTest == "Class 1")
+            else if (sceneName == "Class 1")
             {
                 solver = handMenuSolver;
             }

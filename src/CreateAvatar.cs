@@ -63,12 +63,12 @@ public class CreateAvatar : MonoBehaviour
     /// Posts the user id and avatar id as JSON. The save panel closes only on success, so a failed
     /// save leaves it open for another try.
     /// </summary>
-    public IEnumerator SaveAvatar(string avatarUrl)
+    public IEnumerator SaveAvatar(string avatarId)
     {
         AvatarData avatarData = new AvatarData
         {
             userId = UsersInRoomServerSync.instance.currentEmail,
-            avatarId = avatarUrl
+            avatarId = avatarId
         };
         string jsonData = JsonConvert.SerializeObject(avatarData);
         string serverUrl = GlobalVariables.serverURL + "user/save-avatar";
@@ -92,7 +92,7 @@ public class CreateAvatar : MonoBehaviour
             else
             {
                 UserNotification.instance.ShowMessage("Avatar Saved!");
-                PlayerPrefs.SetString("avatar", avatarUrl);
+                PlayerPrefs.SetString("avatar", avatarId);
                 savePanel.SetActive(false);
             }
         }

@@ -149,10 +149,10 @@ public class IKTargetFollowVRRig : MonoBehaviourPunCallbacks
         // scene. The handler is never removed.
         SceneManager.sceneLoaded += (scene, mode) =>
         {
-            var poPoint = GameObject.Find("OriginPoint");
-            if (poPoint != null)
+            var originPoint = GameObject.Find("OriginPoint");
+            if (originPoint != null)
             {
-                originTransform = poPoint.transform;
+                originTransform = originPoint.transform;
             }
             else
             {
@@ -380,10 +380,10 @@ public class IKTargetFollowVRRig : MonoBehaviourPunCallbacks
         // floor that the foot has sunk into. The hit point is then lifted by DistanceToGround
         // again.
         var adjustedOrigin = leftFootPos - new Vector3(0, DistanceToGround, 0);
-        var dirDown = Vector3.up;
+        var dirUp = Vector3.up;
         var dist = DistanceToGround + 1f;
 
-        var ray = new Ray(adjustedOrigin, dirDown);
+        var ray = new Ray(adjustedOrigin, dirUp);
         Debug.DrawRay(ray.origin, ray.direction * dist, Color.green);
 
         // The cast reaches DistanceToGround + 1 from that lowered origin, so it covers from
@@ -401,7 +401,7 @@ public class IKTargetFollowVRRig : MonoBehaviourPunCallbacks
         
         var rightFootPos = animator.GetIKPosition(AvatarIKGoal.RightFoot);
         var rightAdjustedOrigin = rightFootPos - new Vector3(0, DistanceToGround, 0);
-        ray = new Ray(rightAdjustedOrigin, dirDown);
+        ray = new Ray(rightAdjustedOrigin, dirUp);
 
         if (Physics.Raycast(ray, out hit, DistanceToGround + 1f, layerMask))
         {

@@ -32,7 +32,7 @@ public class LoadAvatar : MonoBehaviour
         }
     }
 
-    private bool animator()
+    private bool TryAddRigBuilder()
     {
         if (avatar != null)
         {

@@ -115,10 +115,10 @@ public class VoiceManager : MonoBehaviour, IOnEventCallback
         }
 
         var voiceInUse = photonVoiceView.RecorderInUse != null ? photonVoiceView.RecorderInUse.IsCurrentlyTransmitting : false;
-        var speaketInUst = photonVoiceView.SpeakerInUse != null;
+        var speakerInUse = photonVoiceView.SpeakerInUse != null;
 
         // Ses iletimi success and hedef success mor
-        if (voiceInUse && speaketInUst)
+        if (voiceInUse && speakerInUse)
         {
             UpdateMaterialColor(targetRenderer, purpleColor);
         }
