@@ -134,7 +134,7 @@ public class ClassRoomController : MonoBehaviourPunCallbacks
     }
 
 
-    string GetRandomString()
+    string GetAvatarId()
     {
         // Avatar ID'sini PlayerPrefs'ten al
         string avatarId = PlayerPrefs.GetString("avatar");
@@ -181,8 +181,8 @@ public class ClassRoomController : MonoBehaviourPunCallbacks
         if (PhotonNetwork.IsMasterClient)
         {
             Vector3 adminPosition = Vector3.zero;
-            GameObject[] arr = GameObject.FindGameObjectsWithTag("Player");
-            foreach(GameObject player in arr)
+            GameObject[] players = GameObject.FindGameObjectsWithTag("Player");
+            foreach(GameObject player in players)
             {
                 if(player.GetComponent<PhotonView>().IsMine)
                 {
@@ -195,8 +195,8 @@ public class ClassRoomController : MonoBehaviourPunCallbacks
     [PunRPC]
     void Teleport(Vector3 position)
     {
-        GameObject[] arr = GameObject.FindGameObjectsWithTag("Player");
-        foreach (GameObject player in arr)
+        GameObject[] players = GameObject.FindGameObjectsWithTag("Player");
+        foreach (GameObject player in players)
         {
             if (player.GetComponent<PhotonView>().IsMine)
             {

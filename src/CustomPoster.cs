@@ -404,8 +404,8 @@ public class CustomPoster : MonoBehaviourPunCallbacks
     {
         // This is the last page index, not a count: 14 posters at 6 per page give ceil(2.33)-1 =
         // 2; with no posters it is -1.
-        int totalPages = Mathf.CeilToInt((float)filteredImages.Count / imagesPerPage) - 1;
-        if (currentPage < totalPages)
+        int lastPageIndex = Mathf.CeilToInt((float)filteredImages.Count / imagesPerPage) - 1;
+        if (currentPage < lastPageIndex)
         {
             currentPage++;
             DisplayCurrentPage();
@@ -423,10 +423,10 @@ public class CustomPoster : MonoBehaviourPunCallbacks
 
     void UpdatePageButtons()
     {
-        int totalPages = Mathf.CeilToInt((float)filteredImages.Count / imagesPerPage) - 1;
+        int lastPageIndex = Mathf.CeilToInt((float)filteredImages.Count / imagesPerPage) - 1;
         if (nextPageButton != null)
         {
-            nextPageButton.IsEnabled = (currentPage < totalPages);
+            nextPageButton.IsEnabled = (currentPage < lastPageIndex);
         }
         if (previousPageButton != null)
         {

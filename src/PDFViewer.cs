@@ -13,16 +13,16 @@ using UnityEngine.UI;
 using Object = System.Object;
 
 /// <summary>
-/// Shows course slide images. imageURLs holds one list of page URLs per slide deck. queue is the
-/// 1-based deck index and count is the 1-based page index.
+/// Shows course slide images. imageURLs holds one list of page URLs per slide deck. deckNumber is
+/// the 1-based deck index and pageNumber is the 1-based page index.
 /// </summary>
 public class PDFViewer : MonoBehaviourPun
 {
     public RawImage pdfPage;
 
     // Default 
-    private int count = 1;
-    private int queue = 1;
+    private int pageNumber = 1;
+    private int deckNumber = 1;
 
     private string serverURL;
 
@@ -90,7 +90,7 @@ public class PDFViewer : MonoBehaviourPun
     /// Checks both 1-based indexes before the request. A bad index is logged and clears the busy
     /// flag. A failed download leaves the current texture unchanged.
     /// </summary>
-    IEnumerator LoadImage(int queue, int count)
+    IEnumerator LoadImage(int deckNumber, int pageNumber)
     {
         isLoadingImage = true;
 
@@ -100,22 +100,22 @@ public class PDFViewer : MonoBehaviourPun
 
         Debug.Log($"imageUrl pdf count: {imageURLs.Count}");
 
-        if (queue <= 0 || queue > imageURLs.Count)
+        if (deckNumber <= 0 || deckNumber > imageURLs.Count)
         {
-            Debug.LogError($"Invalid queue index: {queue} (imageURLs count: {imageURLs.Count})");
+            Debug.LogError($"Invalid queue index: {deckNumber} (imageURLs count: {imageURLs.Count})");
             isLoadingImage = false;
             yield break;
         }
 
-        if (count <= 0 || count > imageURLs[queue - 1].Count)
+        if (pageNumber <= 0 || pageNumber > imageURLs[deckNumber - 1].Count)
         {
             Debug.LogError(
-                $"Invalid count index: {count} (imageURLs[{queue - 1}] count: {imageURLs[queue - 1].Count})");
+                $"Invalid count index: {pageNumber} (imageURLs[{deckNumber - 1}] count: {imageURLs[deckNumber - 1].Count})");
             isLoadingImage = false;
             yield break;
         }
 
-        using (UnityWebRequest uwr = UnityWebRequestTexture.GetTexture(imageURLs[queue - 1][count - 1]))
+        using (UnityWebRequest uwr = UnityWebRequestTexture.GetTexture(imageURLs[deckNumber - 1][pageNumber - 1]))
         {
             yield return uwr.SendWebRequest();
 
@@ -133,9 +133,9 @@ public class PDFViewer : MonoBehaviourPun
         }
 
         isLoadingImage = false;
-        if (queue != this.queue || count != this.count)
+        if (deckNumber != this.deckNumber || pageNumber != this.pageNumber)
         {
-            StartCoroutine(LoadImage(this.queue, this.count));
+            StartCoroutine(LoadImage(this.deckNumber, this.pageNumber));
         }
     }
 
@@ -146,7 +146,7 @@ public class PDFViewer : MonoBehaviourPun
             if (isLoadingImage)
                 return;
 
-            StartCoroutine(LoadImage(queue, count));
+            StartCoroutine(LoadImage(deckNumber, pageNumber));
 
             videopanel.SetActive(false);
             pdfpanel.SetActive(true);
@@ -176,7 +176,7 @@ public class PDFViewer : MonoBehaviourPun
         if (isLoadingImage)
             return;
 
-        StartCoroutine(LoadImage(queue, count));
+        StartCoroutine(LoadImage(deckNumber, pageNumber));
 
         UpdatePdfInfo();
         videopanel.SetActive(false);
@@ -196,13 +196,13 @@ public class PDFViewer : MonoBehaviourPun
         // RPCs.
         if (PhotonNetwork.IsMasterClient)
         {
-            if (queue < imageURLs.Count)
+            if (deckNumber < imageURLs.Count)
             {
-                queue++;
+                deckNumber++;
                 // Moving to another deck always restarts at its first page.
-                count = 1;
+                pageNumber = 1;
 
-                view.RPC("RPC_NextPdf", RpcTarget.OthersBuffered, queue, count);
+                view.RPC("RPC_NextPdf", RpcTarget.OthersBuffered, deckNumber, pageNumber);
 
                 LoadPdf();
 
@@ -220,12 +220,12 @@ public class PDFViewer : MonoBehaviourPun
 
         if (PhotonNetwork.IsMasterClient)
         {
-            if (queue > 1)
+            if (deckNumber > 1)
             {
-                queue--;
-                count = 1;
+                deckNumber--;
+                pageNumber = 1;
 
-                view.RPC("RPC_PreviousPdf", RpcTarget.OthersBuffered, queue, count);
+                view.RPC("RPC_PreviousPdf", RpcTarget.OthersBuffered, deckNumber, pageNumber);
 
                 LoadPdf();
 
@@ -247,13 +247,13 @@ public class PDFViewer : MonoBehaviourPun
                 return;
             }
 
-            // The page count comes from the current deck. queue must be 1 or higher here, or the
-            // index is out of range.
-            if (queue <= imageURLs.Count && count < imageURLs[queue - 1].Count)
+            // The page count comes from the current deck. deckNumber must be 1 or higher here, or
+            // the index is out of range.
+            if (deckNumber <= imageURLs.Count && pageNumber < imageURLs[deckNumber - 1].Count)
             {
-                count++;
+                pageNumber++;
 
-                view.RPC("RPC_NextPageToPdf", RpcTarget.OthersBuffered, queue, count);
+                view.RPC("RPC_NextPageToPdf", RpcTarget.OthersBuffered, deckNumber, pageNumber);
 
                 LoadPdf();
 
@@ -270,12 +270,12 @@ public class PDFViewer : MonoBehaviourPun
     {
         // In serverless mode, pages are bounded by the local pdfImages list instead of the fetched
         // URLs.
-        if (count < pdfImages.Count)
+        if (pageNumber < pdfImages.Count)
         {
-            count++;
+            pageNumber++;
 
             // Called directly, so the position changes only on this client.
-            RPC_NextPageToPdf(queue, count);
+            RPC_NextPageToPdf(deckNumber, pageNumber);
 
             LoadPdf();
         }
@@ -285,11 +285,11 @@ public class PDFViewer : MonoBehaviourPun
     {
         if (PhotonNetwork.IsConnected && PhotonNetwork.IsMasterClient)
         {
-            if (count > 1)
+            if (pageNumber > 1)
             {
-                count--;
+                pageNumber--;
 
-                view.RPC("RPC_PreviousPageToPdf", RpcTarget.OthersBuffered, queue, count);
+                view.RPC("RPC_PreviousPageToPdf", RpcTarget.OthersBuffered, deckNumber, pageNumber);
 
                 LoadPdf();
 
@@ -304,11 +304,11 @@ public class PDFViewer : MonoBehaviourPun
 
     private void PreviousPageServerless()
     {
-        if (count > 1)
+        if (pageNumber > 1)
         {
-            count--;
+            pageNumber--;
 
-            RPC_PreviousPageToPdf(queue, count);
+            RPC_PreviousPageToPdf(deckNumber, pageNumber);
 
             LoadPdf();
 
@@ -322,38 +322,38 @@ public class PDFViewer : MonoBehaviourPun
     /// check these values.
     /// </summary>
     [PunRPC]
-    public void RPC_NextPdf(int newQueue, int newCount)
+    public void RPC_NextPdf(int newDeckNumber, int newPageNumber)
     {
-        queue = newQueue;
-        count = newCount;
+        deckNumber = newDeckNumber;
+        pageNumber = newPageNumber;
         LoadPdf();
         UpdatePdfInfo();
     }
 
     [PunRPC]
-    public void RPC_PreviousPdf(int newQueue, int newCount) //PUN RPC
+    public void RPC_PreviousPdf(int newDeckNumber, int newPageNumber) //PUN RPC
     {
-        queue = newQueue;
-        count = newCount;
+        deckNumber = newDeckNumber;
+        pageNumber = newPageNumber;
         LoadPdf();
         UpdatePdfInfo();
     }
 
 
     [PunRPC]
-    public void RPC_NextPageToPdf(int newQueue, int newCount) //PUN RPC
+    public void RPC_NextPageToPdf(int newDeckNumber, int newPageNumber) //PUN RPC
     {
-        queue = newQueue;
-        count = newCount;
+        deckNumber = newDeckNumber;
+        pageNumber = newPageNumber;
         LoadPdf();
         UpdatePdfInfo();
     }
 
     [PunRPC]
-    public void RPC_PreviousPageToPdf(int newQueue, int newCount) //PUN RPC
+    public void RPC_PreviousPageToPdf(int newDeckNumber, int newPageNumber) //PUN RPC
     {
-        queue = newQueue;
-        count = newCount;
+        deckNumber = newDeckNumber;
+        pageNumber = newPageNumber;
         LoadPdf();
         UpdatePdfInfo();
     }
@@ -361,28 +361,29 @@ public class PDFViewer : MonoBehaviourPun
 
     private void UpdatePdfInfo()
     {
-        // Serverless mode checks queue against pdfImages.Count and shows count/pdfImages.Count.
+        // Serverless mode checks deckNumber against pdfImages.Count and shows
+        // pageNumber/pdfImages.Count.
         if (GlobalVariables.instance.isServerless || SceneManager.GetActiveScene().name == "CustomSceneDesigner")
         {
-            if (queue <= 0 || queue > pdfImages.Count)
+            if (deckNumber <= 0 || deckNumber > pdfImages.Count)
             {
-                Debug.LogError($"Invalid queue index: {queue} (pdfImages count: {pdfImages.Count})");
+                Debug.LogError($"Invalid queue index: {deckNumber} (pdfImages count: {pdfImages.Count})");
                 return;
             }
 
             // Update UI elements once
-            imageCountTextLansman.text = imageCountText.text = $"{count}/{pdfImages.Count}";
+            imageCountTextLansman.text = imageCountText.text = $"{pageNumber}/{pdfImages.Count}";
         }
         else
         {
-            if (queue <= 0 || queue > imageURLs.Count)
+            if (deckNumber <= 0 || deckNumber > imageURLs.Count)
             {
-                Debug.LogError($"Invalid queue index: {queue} (imageURLs count: {imageURLs.Count})");
+                Debug.LogError($"Invalid queue index: {deckNumber} (imageURLs count: {imageURLs.Count})");
                 return;
             }
 
             // Update UI elements once
-            imageCountTextLansman.text = imageCountText.text = $"{count}/{imageURLs[queue - 1].Count}";
+            imageCountTextLansman.text = imageCountText.text = $"{pageNumber}/{imageURLs[deckNumber - 1].Count}";
         }
     }
 

@@ -30,7 +30,7 @@ public class VideoPlayerControl : MonoBehaviourPun
 
     [SerializeField] private TextMeshPro videoCountText;
     [SerializeField] private TextMeshPro videoCountTextLansman;
-    private int count = 0;
+    private int videoIndex = 0;
 
     [SerializeField] private List<string> videoURLs = new List<string>();
     private List<string> recordingURLs = new List<string>();
@@ -111,14 +111,14 @@ public class VideoPlayerControl : MonoBehaviourPun
 
     public void StartVideoLoad()
     {
-        if (isLoadingVideo || !IsValidVideoIndex(count))
+        if (isLoadingVideo || !IsValidVideoIndex(videoIndex))
         {
             return;
         }
 
         if (GlobalVariables.instance.IsDemo)
         {
-            StartCoroutine(LoadVideo(count));
+            StartCoroutine(LoadVideo(videoIndex));
 
             videopanel.SetActive(true);
             pdfpanel.SetActive(false);
@@ -136,7 +136,7 @@ public class VideoPlayerControl : MonoBehaviourPun
 
         if (!PhotonNetwork.IsConnected)
         {
-            StartCoroutine(LoadVideo(count));
+            StartCoroutine(LoadVideo(videoIndex));
 
             videopanel.SetActive(true);
             pdfpanel.SetActive(false);
@@ -146,9 +146,9 @@ public class VideoPlayerControl : MonoBehaviourPun
 
         if (PhotonNetwork.IsConnected && PhotonNetwork.IsMasterClient)
         {
-            photonView.RPC("RPC_StartVideoLoad", RpcTarget.OthersBuffered, count);
+            photonView.RPC("RPC_StartVideoLoad", RpcTarget.OthersBuffered, videoIndex);
 
-            StartCoroutine(LoadVideo(count));
+            StartCoroutine(LoadVideo(videoIndex));
 
             videopanel.SetActive(true);
             pdfpanel.SetActive(false);
@@ -217,14 +217,14 @@ public class VideoPlayerControl : MonoBehaviourPun
         }
         if (PhotonNetwork.IsMasterClient || GlobalVariables.instance.IsDemo)
         {
-            if (videoURLs.Count > count + 1)
+            if (videoURLs.Count > videoIndex + 1)
             {
-                count++;
+                videoIndex++;
 
-                photonView.RPC("RPC_NextVideo", RpcTarget.OthersBuffered, count);
+                photonView.RPC("RPC_NextVideo", RpcTarget.OthersBuffered, videoIndex);
                 PlayVideo();
 
-                string text = (count + 1).ToString() + "/" + videoURLs.Count.ToString();
+                string text = (videoIndex + 1).ToString() + "/" + videoURLs.Count.ToString();
 
                 videoCountText.text = videoCountTextLansman.text = text;
             }
@@ -239,10 +239,10 @@ public class VideoPlayerControl : MonoBehaviourPun
             return;
         }
 
-        count = index;
+        videoIndex = index;
         PlayVideo();
 
-        string text = (count + 1).ToString() + "/" + videoURLs.Count.ToString();
+        string text = (videoIndex + 1).ToString() + "/" + videoURLs.Count.ToString();
         videoCountText.text = videoCountTextLansman.text = text;
     }
 
@@ -255,14 +255,14 @@ public class VideoPlayerControl : MonoBehaviourPun
         }
         if (PhotonNetwork.IsMasterClient || GlobalVariables.instance.IsDemo)
         {
-            if (count > 0)
+            if (videoIndex > 0)
             {
-                count--;
+                videoIndex--;
 
-                photonView.RPC("RPC_PreviousVideo", RpcTarget.OthersBuffered, count);
+                photonView.RPC("RPC_PreviousVideo", RpcTarget.OthersBuffered, videoIndex);
                 PlayVideo();
 
-                string text = (count + 1).ToString() + "/" + videoURLs.Count.ToString();
+                string text = (videoIndex + 1).ToString() + "/" + videoURLs.Count.ToString();
 
                 videoCountText.text = videoCountTextLansman.text = text;
             }
@@ -277,10 +277,10 @@ public class VideoPlayerControl : MonoBehaviourPun
             return;
         }
 
-        count = index;
+        videoIndex = index;
         PlayVideo();
 
-        string text = (count + 1).ToString() + "/" + videoURLs.Count.ToString();
+        string text = (videoIndex + 1).ToString() + "/" + videoURLs.Count.ToString();
 
         videoCountText.text = videoCountTextLansman.text = text;
     }
@@ -377,7 +377,7 @@ public class VideoPlayerControl : MonoBehaviourPun
                     {
                         videoURLs.Add(videoData.Url);
                     }
-                    videoCountTextLansman.text = videoCountText.text = (count + 1).ToString() + "/" + videoURLs.Count.ToString();
+                    videoCountTextLansman.text = videoCountText.text = (videoIndex + 1).ToString() + "/" + videoURLs.Count.ToString();
                     Debug.Log("Video URLs loaded: " + videoURLs.Count);
                 }
                 else
@@ -402,11 +402,11 @@ public class VideoPlayerControl : MonoBehaviourPun
             }
             else
             {
-                string[] videoDataArray = JsonConvert.DeserializeObject<string[]>(www.downloadHandler.text);
+                string[] recordings = JsonConvert.DeserializeObject<string[]>(www.downloadHandler.text);
 
-                if (videoDataArray != null)
+                if (recordings != null)
                 {
-                    recordingURLs.AddRange(videoDataArray);
+                    recordingURLs.AddRange(recordings);
                     Debug.Log("recording URLs loaded: " + recordingURLs.Count);
                 }
                 else
@@ -419,7 +419,7 @@ public class VideoPlayerControl : MonoBehaviourPun
 
     public void PlayVideo()
     {
-        PlayVideo(count);
+        PlayVideo(videoIndex);
     }
     private void PlayVideo(int index)
     {
