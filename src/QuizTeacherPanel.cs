@@ -213,11 +213,11 @@ public class QuizTeacherPanel : MonoBehaviourPunCallbacks
 
     public void StartStudentTimer(string studentName, float time, bool isFinished)
     {
-        var studentResult = quizLeaderboardItems.Find(item => item.studentName.text == studentName);
+        var leaderboardItem = quizLeaderboardItems.Find(item => item.studentName.text == studentName);
         var student = students.Find(item => item.studentName == studentName);
         (student.timeLeft, student.timeSetAt, student.timeFinished) = (time, Time.time, isFinished);
 
-        studentResult.StartTimer(time, isFinished);
+        leaderboardItem.StartTimer(time, isFinished);
     }
 
     public void ChangeAverageScoreCalculationMode(int mode)
@@ -361,11 +361,11 @@ public class QuizTeacherPanel : MonoBehaviourPunCallbacks
     }
 
     [PunRPC]
-    private void Reject(Player player, string viewID)
+    private void Reject(Player player, string nickname)
     {
-        if (PhotonNetwork.LocalPlayer.NickName == viewID)
+        if (PhotonNetwork.LocalPlayer.NickName == nickname)
         {
-            Debug.LogError($"Player '{viewID}' has been kicked out of the room.");
+            Debug.LogError($"Player '{nickname}' has been kicked out of the room.");
             Debug.LogError("GameManager Loaded");
             PhotonNetwork.LeaveRoom(); // Leave the room as the kicked player
             PhotonNetwork.LoadLevel(1);

@@ -353,9 +353,9 @@ public class QuizTracker : MonoBehaviourPunCallbacks
         }
 
         for (int i = 0; i < quizQuestionStateItems.Count; i++) {
-            QuizQuestionStateItem quizButton = quizQuestionStateItems[i];
+            QuizQuestionStateItem stateItem = quizQuestionStateItems[i];
             if (i < answerStates.Length && answerStates[i]) {
-                quizButton.SwapMaterial(1);
+                stateItem.SwapMaterial(1);
             }
         }
         
