@@ -198,7 +198,7 @@ public class ProductAPIManager : MonoBehaviour
             else
             {
                 Debug.Log(webRequest.downloadHandler.text);
-                Product[] productArray = JsonConvert.DeserializeObject<Product[]>(webRequest.downloadHandler.text);
+                Product[] categories = JsonConvert.DeserializeObject<Product[]>(webRequest.downloadHandler.text);
 
                 categoryList.Clear();
 
@@ -209,12 +209,12 @@ public class ProductAPIManager : MonoBehaviour
                     t.GetComponent<PressableButton>().ButtonPressed.RemoveAllListeners();
                 }
 
-                for (int i = 0; i < productArray.Length; i++)
+                for (int i = 0; i < categories.Length; i++)
                 {
                     if (i >= categoryButtons.Count)
                         break;
                     categoryButtons[i].SetActive(true);
-                    string categoryName = productArray[i].name;
+                    string categoryName = categories[i].name;
                     categoryList.Add(categoryName);
                     
                     categoryButtons[i].transform.Find("IconAndText/TextMeshPro")
