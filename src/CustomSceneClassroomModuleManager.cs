@@ -34,8 +34,7 @@ public class CustomSceneClassroomModuleManager : MonoBehaviour
             var data = modules[i];
             if (!_moduleDict.ContainsKey(data.module))
             {
-                GameObject go = data.gameObject;
-                _moduleDict.Add(data.module, go);
+                _moduleDict.Add(data.module, data.gameObject);
             }
         }
         SceneManager.sceneLoaded += OnSceneLoaded;
@@ -68,13 +67,13 @@ public class CustomSceneClassroomModuleManager : MonoBehaviour
     /// <param name="rotationEuler">Euler angles for rotation.</param>
     public void SetModule(ClassroomModule module, bool active, Vector3 position, Vector3 rotationEuler)
     {
-        if (!_moduleDict.TryGetValue(module, out var moduleData) || moduleData == null)
+        if (!_moduleDict.TryGetValue(module, out var moduleObject) || moduleObject == null)
         {
             return;
         }
 
-        moduleData.SetActive(active);
-        moduleData.transform.position = position;
-        moduleData.transform.rotation = Quaternion.Euler(rotationEuler);
+        moduleObject.SetActive(active);
+        moduleObject.transform.position = position;
+        moduleObject.transform.rotation = Quaternion.Euler(rotationEuler);
     }
 }

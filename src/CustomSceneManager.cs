@@ -353,7 +353,7 @@ public class CustomSceneManager : MonoBehaviour
                 }
             }
 
-            this.scenesWrapper.scenes.Find(scenesWrapper => scenesWrapper.sceneId.name == saveNameText.text);
+            this.scenesWrapper.scenes.Find(sw => sw.sceneId.name == saveNameText.text);
 
             
             if (this.scenesWrapper == null)

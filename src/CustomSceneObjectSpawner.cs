@@ -74,8 +74,8 @@ public class CustomSceneObjectSpawner : MonoBehaviour
     {
         // Destroyed Unity objects compare equal to null, so this drops entries whose GameObject is
         // already gone.
-        spawnedObjects.RemoveAll(gameObject => gameObject == null);
-        spawnedObjectsControl.RemoveAll(gameObject => gameObject == null);
+        spawnedObjects.RemoveAll(obj => obj == null);
+        spawnedObjectsControl.RemoveAll(obj => obj == null);
 
         if (spawnedObjects.Count > 0)
         {

@@ -153,12 +153,12 @@ public class PagingSystem : MonoBehaviour
         }
 
         // 3) Ürün listesini al
-        List<Product> list = ProductAPIManager.instance.productList;
-        Debug.Log("Products çekildi ve butonlar üretiliyor." + list.Count);
+        List<Product> products = ProductAPIManager.instance.productList;
+        Debug.Log("Products çekildi ve butonlar üretiliyor." + products.Count);
 
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < products.Count; i++)
         {
-            var product = list[i];
+            var product = products[i];
             // Prefab’dan buton oluştur
             var go = Instantiate(marketplaceButtonPrefab, transform);
             go.name = "MarketBtn_" + product.name;

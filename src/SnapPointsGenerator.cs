@@ -69,8 +69,8 @@ public class SnapPointsGenerator : MonoBehaviour
 
         // Only stands get snap points, so on any other SnapableObject this component turns itself
         // off.
-        var customSceneObjectSpawner = GetComponent<SnapableObject>();
-        if (customSceneObjectSpawner != null && customSceneObjectSpawner.isStand == false)
+        var snapableObject = GetComponent<SnapableObject>();
+        if (snapableObject != null && snapableObject.isStand == false)
         {
             enabled = false;
             return;
