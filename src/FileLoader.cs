@@ -51,7 +51,7 @@ public class FileLoader : MonoBehaviour
             yield return request.SendWebRequest();
             if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError)
             {
-                Debug.LogError($"Result: {request.result} Error: {request.error} url: {url}"); // Add request.result to log result of the request. 
+                Debug.LogError($"Result: {request.result} Error: {request.error} url: {url}");
             }
             else
             {
@@ -62,9 +62,9 @@ public class FileLoader : MonoBehaviour
                 // s.
                 yield return WaitForFile(localPath);
                 // Get downloaded data
-                var data = request.downloadHandler.data; // Add request.downloadHandler.data.
+                var data = request.downloadHandler.data;
 
-                // Add this line to save request.downloadHandler.data to localPath.
+                // Save request.downloadHandler.data to localPath.
                 File.WriteAllBytes(localPath, data);
 
                 Debug.Log($"Dosya başarıyla indirildi ve kaydedildi: {localPath}");

@@ -213,8 +213,8 @@ public class MrManager : MonoBehaviourPunCallbacks
         {
             // Places the rotate buttons rotateButtonOffset.z along the direction toward the camera
             // and rotateButtonOffset.y above, then turns them to face the viewer.
-            var t = Camera.main.transform.position - currentLoadedMr.volumeContainerObject.transform.position;
-            volumeRotateButtonsInstance.transform.position = currentLoadedMr.volumeContainerObject.transform.position + (t.normalized * rotateButtonOffset.z) + Vector3.up * rotateButtonOffset.y;
+            var toCamera = Camera.main.transform.position - currentLoadedMr.volumeContainerObject.transform.position;
+            volumeRotateButtonsInstance.transform.position = currentLoadedMr.volumeContainerObject.transform.position + (toCamera.normalized * rotateButtonOffset.z) + Vector3.up * rotateButtonOffset.y;
             volumeRotateButtonsInstance.transform.LookAt(Camera.main.transform);
         }
 
@@ -223,33 +223,32 @@ public class MrManager : MonoBehaviourPunCallbacks
             {
                 // The cross-section plane follows the volume horizontally but keeps its own
                 // height.
-                Vector3 pos = currentLoadedMr.volumeContainerObject.transform.position;
-                Vector3 y = leftCrossSectionPlane.transform.position;
-                Vector3 p = new Vector3(pos.x, y.y, pos.z);
-                leftCrossSectionPlane.transform.position = p;
+                Vector3 volumePosition = currentLoadedMr.volumeContainerObject.transform.position;
+                Vector3 planePosition = leftCrossSectionPlane.transform.position;
+                leftCrossSectionPlane.transform.position = new Vector3(volumePosition.x, planePosition.y, volumePosition.z);
             }
 
             if (followLeftHand)
             {
-                MixedRealityPose l;
+                MixedRealityPose leftPose;
                 if (HandJointUtils.TryGetJointPose(TrackedHandJoint.IndexMiddleJoint, Handedness.Left,
-                        out l))
+                        out leftPose))
                 {
                     
-                    leftCrossSectionPlane.transform.position = l.Position;
+                    leftCrossSectionPlane.transform.position = leftPose.Position;
                     // The extra 180° about Y turns the plane to face away from the index joint's
                     // forward.
-                    leftCrossSectionPlane.transform.rotation = l.Rotation * Quaternion.Euler(0, 180, 0);
+                    leftCrossSectionPlane.transform.rotation = leftPose.Rotation * Quaternion.Euler(0, 180, 0);
                 }
             }
 
             if (followRightHand)
             {
-                MixedRealityPose r;
+                MixedRealityPose rightPose;
                 if (HandJointUtils.TryGetJointPose(TrackedHandJoint.IndexMiddleJoint, Handedness.Right,
-                        out r))
+                        out rightPose))
                 {
-                    rightCrossSectionPlane.transform.position = r.Position;
+                    rightCrossSectionPlane.transform.position = rightPose.Position;
                 }
             }
         }
@@ -1209,11 +1208,11 @@ public class MrManager : MonoBehaviourPunCallbacks
                 
                 Debug.Log("niftiPrefabsWebGL count : " + niftiPrefabsWebGL.Count);
                 
-                foreach (var obj2 in niftiPrefabsWebGL)
+                foreach (var prefab in niftiPrefabsWebGL)
                 {
-                    if (obj2.name.ToLower().Contains(targetName))
+                    if (prefab.name.ToLower().Contains(targetName))
                     {
-                        objWebGL = obj2.gameObject;
+                        objWebGL = prefab.gameObject;
                         break;
                     }
                 }
@@ -1249,9 +1248,9 @@ public class MrManager : MonoBehaviourPunCallbacks
                     {
                         renderer = go.GetComponentInChildren<Renderer>();
                     }
-                    if (obj.TryGetComponent(out NiftiTextureContainer tex))
+                    if (obj.TryGetComponent(out NiftiTextureContainer textureContainer))
                     {
-                        textureWebGL = tex.dataTexture;
+                        textureWebGL = textureContainer.dataTexture;
                     }
                     Debug.Log($"objWebGL rend: {renderer.gameObject} text{textureWebGL} / {renderer.sharedMaterial}");
 
@@ -1491,20 +1490,20 @@ public class MrManager : MonoBehaviourPunCallbacks
                     // texture go into the single _SegmentationColor/_SegmentationTex slot of the
                     // newest segment's material, so after the loop that material holds the values
                     // for the last matching entry.
-                    for (int i2 = 0; i2 < loadedSegmentationTexturesMR.Count; i2++)
+                    for (int segmentIndex = 0; segmentIndex < loadedSegmentationTexturesMR.Count; segmentIndex++)
                     {
-                        var tex = loadedSegmentationTexturesMR[i2];
+                        var tex = loadedSegmentationTexturesMR[segmentIndex];
                         currentSegRenderer.material.SetFloat("_IsSegmented", 1.0f);
                         
                         Debug.LogError(string.Format("setting texture for {0} texture: _SegmentationTex{1}",
-                            currentSegRenderer.name, i2));
+                            currentSegRenderer.name, segmentIndex));
 
 
                         // The segment number is taken from its name with Contains, and cases are
                         // tried top to bottom, so the first digit found in that order decides the
                         // colour. A name with no digit 1–9 falls to the default and is only
                         // logged.
-                        switch (loadedSegmentationsMR[i2].name)
+                        switch (loadedSegmentationsMR[segmentIndex].name)
                         {
                             case { } n when n.Contains("1"):
                                 currentSegRenderer.material.SetColor("_SegmentationColor",
@@ -1606,26 +1605,26 @@ public class MrManager : MonoBehaviourPunCallbacks
                         currentLoadedMr.SetSamplingRateMultiplier(0.9f);
                     }
 
-                    Texture3D tex32;
+                    Texture3D volumeTexture;
                     if (!(GlobalVariables.instance.isWebGL && !GlobalVariables.instance.isPcWebGL) &&
                         !((GlobalVariables.instance.isAndroid || GlobalVariables.instance.isMetaQuest) && isSegmentation))
                     {
-                        tex32 = dataset.GetDataTexture();
+                        volumeTexture = dataset.GetDataTexture();
                     }
                     else
                     {
-                        tex32 = textureWebGL;
+                        volumeTexture = textureWebGL;
                     }
 
                     // Slider tick counts follow the texture depth, i.e. the number of slices along
                     // Z, and are sent to the other clients.
-                    UpdateTickMarkCounts(tex32.depth);
+                    UpdateTickMarkCounts(volumeTexture.depth);
                     Debug.LogError(
-                        $"Nifti texture depth: {tex32.depth}");
+                        $"Nifti texture depth: {volumeTexture.depth}");
                     Debug.LogError(
-                        $"Nifti slice width: {tex32.width}");
+                        $"Nifti slice width: {volumeTexture.width}");
                     Debug.LogError(
-                        $"Nifti slice height: {tex32.height}");
+                        $"Nifti slice height: {volumeTexture.height}");
                     Debug.LogError($"currentLoadedMR: {currentLoadedMr}");
                     obj.transform.parent =
                         MrSceneContainer.instance.volumeParent;
@@ -1649,12 +1648,12 @@ public class MrManager : MonoBehaviourPunCallbacks
                         
                     };
                     objControl.HandleProximityEffectConfig = handleProximityConfig;
-                    var tryGetHandleMaterial = Resources.Load<Material>("BoundsControlMaterial");
+                    var handleMaterial = Resources.Load<Material>("BoundsControlMaterial");
                     
-                    objControl.ScaleHandlesConfig.HandleMaterial = tryGetHandleMaterial;
-                    objControl.ScaleHandlesConfig.HandleGrabbedMaterial = tryGetHandleMaterial;
-                    objControl.RotationHandlesConfig.HandleMaterial = tryGetHandleMaterial;
-                    objControl.RotationHandlesConfig.HandleGrabbedMaterial = tryGetHandleMaterial;
+                    objControl.ScaleHandlesConfig.HandleMaterial = handleMaterial;
+                    objControl.ScaleHandlesConfig.HandleGrabbedMaterial = handleMaterial;
+                    objControl.RotationHandlesConfig.HandleMaterial = handleMaterial;
+                    objControl.RotationHandlesConfig.HandleGrabbedMaterial = handleMaterial;
                     objControl.BoxDisplayConfig.BoxMaterial = Resources.Load<Material>("Bounds Volume");
                     obj.volumeContainerObject.AddComponent<CursorContextInfo>();
                     obj.volumeContainerObject.AddComponent<CursorContextObjectManipulator>();
@@ -1708,8 +1707,8 @@ public class MrManager : MonoBehaviourPunCallbacks
                 // Any previous rotate-button set is destroyed first, so at most one instance
                 // exists. Update() then keeps it facing the camera every frame.
                 volumeRotateButtonsInstance = Instantiate(volumeRotateButtonsParent);
-                var t = Camera.main.transform.position - currentLoadedMr.volumeContainerObject.transform.position;
-                volumeRotateButtonsInstance.transform.position = currentLoadedMr.volumeContainerObject.transform.position + (t.normalized * rotateButtonOffset.z) + Vector3.up * rotateButtonOffset.y;
+                var toCamera = Camera.main.transform.position - currentLoadedMr.volumeContainerObject.transform.position;
+                volumeRotateButtonsInstance.transform.position = currentLoadedMr.volumeContainerObject.transform.position + (toCamera.normalized * rotateButtonOffset.z) + Vector3.up * rotateButtonOffset.y;
 
                 volumeRotateButtonsInstance.transform.localRotation = Quaternion.identity;
             }
@@ -1815,7 +1814,6 @@ public class MrManager : MonoBehaviourPunCallbacks
         // the same position, keeping them aligned.
         for (int i = 0; i < loadedSegmentationTexturesMR.Count; i++)
         {
-            var tex = loadedSegmentationTexturesMR[i];
             if (loadedSegmentationsMR[i].name.Contains(segmentIdx.ToString()))
             {
                 Debug.LogError("Remove texture and object");
@@ -2254,18 +2252,18 @@ public class MrManager : MonoBehaviourPunCallbacks
             plane.gameObject.AddComponent<NearInteractionGrabbable>();
             plane.gameObject
                 .AddComponent<ObjectManipulator>();
-            MoveAxisConstraint xzMove = plane.gameObject.AddComponent<MoveAxisConstraint>();
-            xzMove.ConstraintOnMovement = axis1;
-            xzMove.UseLocalSpaceForConstraint = true;
-            MoveAxisConstraint y = plane.gameObject.AddComponent<MoveAxisConstraint>();
-            y.ConstraintOnMovement = axis2;
-            y.UseLocalSpaceForConstraint = true;
-            RotationAxisConstraint x = plane.gameObject.AddComponent<RotationAxisConstraint>();
-            x.ConstraintOnRotation = AxisFlags.XAxis;
-            RotationAxisConstraint yy = plane.gameObject.AddComponent<RotationAxisConstraint>();
-            yy.ConstraintOnRotation = AxisFlags.YAxis;
-            RotationAxisConstraint z = plane.gameObject.AddComponent<RotationAxisConstraint>();
-            z.ConstraintOnRotation = AxisFlags.ZAxis;
+            MoveAxisConstraint firstMoveConstraint = plane.gameObject.AddComponent<MoveAxisConstraint>();
+            firstMoveConstraint.ConstraintOnMovement = axis1;
+            firstMoveConstraint.UseLocalSpaceForConstraint = true;
+            MoveAxisConstraint secondMoveConstraint = plane.gameObject.AddComponent<MoveAxisConstraint>();
+            secondMoveConstraint.ConstraintOnMovement = axis2;
+            secondMoveConstraint.UseLocalSpaceForConstraint = true;
+            RotationAxisConstraint xRotationConstraint = plane.gameObject.AddComponent<RotationAxisConstraint>();
+            xRotationConstraint.ConstraintOnRotation = AxisFlags.XAxis;
+            RotationAxisConstraint yRotationConstraint = plane.gameObject.AddComponent<RotationAxisConstraint>();
+            yRotationConstraint.ConstraintOnRotation = AxisFlags.YAxis;
+            RotationAxisConstraint zRotationConstraint = plane.gameObject.AddComponent<RotationAxisConstraint>();
+            zRotationConstraint.ConstraintOnRotation = AxisFlags.ZAxis;
         }
         UpdateCurrentLoadedMrColliderState();
         plane.gameObject.SetActive(false);
@@ -2362,18 +2360,18 @@ public class MrManager : MonoBehaviourPunCallbacks
                 .AddComponent<ObjectManipulator>();
             // Two move constraints lock local X and Z, so the plane can only be dragged along its
             // local Y, its slice normal. All three rotation axes are also locked.
-            MoveAxisConstraint xzMove = plane.gameObject.AddComponent<MoveAxisConstraint>();
-            xzMove.ConstraintOnMovement = axis1;
-            xzMove.UseLocalSpaceForConstraint = true;
-            MoveAxisConstraint y = plane.gameObject.AddComponent<MoveAxisConstraint>();
-            y.ConstraintOnMovement = axis2;
-            y.UseLocalSpaceForConstraint = true;
-            RotationAxisConstraint x = plane.gameObject.AddComponent<RotationAxisConstraint>();
-            x.ConstraintOnRotation = AxisFlags.XAxis;
-            RotationAxisConstraint yy = plane.gameObject.AddComponent<RotationAxisConstraint>();
-            yy.ConstraintOnRotation = AxisFlags.YAxis;
-            RotationAxisConstraint z = plane.gameObject.AddComponent<RotationAxisConstraint>();
-            z.ConstraintOnRotation = AxisFlags.ZAxis;
+            MoveAxisConstraint firstMoveConstraint = plane.gameObject.AddComponent<MoveAxisConstraint>();
+            firstMoveConstraint.ConstraintOnMovement = axis1;
+            firstMoveConstraint.UseLocalSpaceForConstraint = true;
+            MoveAxisConstraint secondMoveConstraint = plane.gameObject.AddComponent<MoveAxisConstraint>();
+            secondMoveConstraint.ConstraintOnMovement = axis2;
+            secondMoveConstraint.UseLocalSpaceForConstraint = true;
+            RotationAxisConstraint xRotationConstraint = plane.gameObject.AddComponent<RotationAxisConstraint>();
+            xRotationConstraint.ConstraintOnRotation = AxisFlags.XAxis;
+            RotationAxisConstraint yRotationConstraint = plane.gameObject.AddComponent<RotationAxisConstraint>();
+            yRotationConstraint.ConstraintOnRotation = AxisFlags.YAxis;
+            RotationAxisConstraint zRotationConstraint = plane.gameObject.AddComponent<RotationAxisConstraint>();
+            zRotationConstraint.ConstraintOnRotation = AxisFlags.ZAxis;
             plane.gameObject.AddComponent<MrSlicerUpdateSlider>().slicerName = planeName;
             if (plane.gameObject.TryGetComponent(out MeshRenderer sliceRenderer))
             {
@@ -2406,13 +2404,13 @@ public class MrManager : MonoBehaviourPunCallbacks
         sliceMat.SetTexture("_SegmentationTex9", null);
         sliceMat.SetTexture("_SegmentationTex10", null);
         
-        for (int i2 = 0; i2 < instance.loadedSegmentationTexturesMR.Count; i2++)
+        for (int segmentIndex = 0; segmentIndex < instance.loadedSegmentationTexturesMR.Count; segmentIndex++)
         {
-            var tex = instance.loadedSegmentationTexturesMR[i2];
+            var tex = instance.loadedSegmentationTexturesMR[segmentIndex];
 
             // The slot is chosen by the first digit found in the name, checked in case order. A
             // segment whose name has no digit 1–9 leaves every slot empty and is only logged.
-            switch (instance.loadedSegmentationsMR[i2].name)
+            switch (instance.loadedSegmentationsMR[segmentIndex].name)
             {
                 case { } n when n.Contains("1"):
                     sliceMat.SetTexture("_SegmentationTex",tex);
@@ -2450,7 +2448,7 @@ public class MrManager : MonoBehaviourPunCallbacks
                     break;
             }
             Debug.LogError(string.Format("setting texture for {0} texture: _SegmentationTex{1}",
-                sliceMat.name, i2));
+                sliceMat.name, segmentIndex));
         }
     }
 
@@ -2685,7 +2683,7 @@ public class MrManager : MonoBehaviourPunCallbacks
             .Where(f => f.EndsWith(".dcm", StringComparison.OrdinalIgnoreCase));
         foreach (var file in files)
         {
-            Debug.LogError((file).ToString());
+            Debug.LogError(file);
         }
 
         var loadTask = DicomAsync(files, isSegmentation);

@@ -26,9 +26,7 @@ public class MrSlicerSlider : MonoBehaviour
     {
         if (MrManager.instance.IsMovingSlicerWithHand) return;
 
-        var converted = data.NewValue - 0.5f;
-
-        MrManager.instance.MoveSlicer(plane, converted);
+        MrManager.instance.MoveSlicer(plane, data.NewValue - 0.5f);
 
     }
 

@@ -10,11 +10,11 @@ public class MrSlicerUpdateSlider : MonoBehaviour
 
     private void Start()
     {
-        ObjectManipulator orbOfInterest = GetComponent<ObjectManipulator>();
-        if (orbOfInterest != null)
+        ObjectManipulator manipulator = GetComponent<ObjectManipulator>();
+        if (manipulator != null)
         {
-            orbOfInterest.OnManipulationStarted.AddListener(OnObjectHandled);
-            orbOfInterest.OnManipulationEnded.AddListener(OnObjectStoppedHandling);
+            manipulator.OnManipulationStarted.AddListener(OnObjectHandled);
+            manipulator.OnManipulationEnded.AddListener(OnObjectStoppedHandling);
         }
         else
         {
@@ -57,11 +57,11 @@ public class MrSlicerUpdateSlider : MonoBehaviour
 
     void OnDestroy()
     {
-        ObjectManipulator orbOfInterest = GetComponent<ObjectManipulator>();
-        if (orbOfInterest != null)
+        ObjectManipulator manipulator = GetComponent<ObjectManipulator>();
+        if (manipulator != null)
         {
-            orbOfInterest.OnManipulationStarted.RemoveListener(OnObjectHandled);
-            orbOfInterest.OnManipulationEnded.RemoveListener(OnObjectStoppedHandling);
+            manipulator.OnManipulationStarted.RemoveListener(OnObjectHandled);
+            manipulator.OnManipulationEnded.RemoveListener(OnObjectStoppedHandling);
         }
     }
 }

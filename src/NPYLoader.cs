@@ -162,10 +162,7 @@ public class NPYLoader : MonoBehaviour
                         data = new float[dataSize];
                         for (int i = 0; i < dataSize; i++)
                         {
-                            float voxelValue = reader.ReadSingle();
-
-
-                            data[i] = voxelValue;
+                            data[i] = reader.ReadSingle();
                         }
                     }
                     else
@@ -198,9 +195,8 @@ public class NPYLoader : MonoBehaviour
 
         for (int i = 0; i < data.Length; i++)
         {
-            float value = data[i];
             // Her bir float değerini Color türünde alfa kanalına (şeffaflık) atıyoruz
-            colors[i] = new Color(0, 0, 0, value);
+            colors[i] = new Color(0, 0, 0, data[i]);
         }
 
         texture.SetPixels(colors);

@@ -91,58 +91,58 @@ public class SocketController : MonoBehaviour
     socket.OnUnityThread("dicom", (data) =>
     {
       Debug.Log("Dicom dosyası Socketten tetiklendi");
-      string m = data.ToString();
-      Debug.Log(m);
+      string json = data.ToString();
+      Debug.Log(json);
       // The socket data is a JSON array of arguments, and only the first element is used. An empty
       // array throws here.
-      List<DicomResponse> t = JsonConvert.DeserializeObject<List<DicomResponse>>(m);
-      Debug.Log(t[0].data);
-      DownloadRequestPatients(t[0].data, t[0].type, "dicom");
+      List<DicomResponse> responses = JsonConvert.DeserializeObject<List<DicomResponse>>(json);
+      Debug.Log(responses[0].data);
+      DownloadRequestPatients(responses[0].data, responses[0].type, "dicom");
     });
     socket.OnUnityThread("nifti", (data) =>
     {
       Debug.Log("Nifti dosyası Socketten tetiklendi");
 
-      string t = data.ToString();
-      Debug.Log(t);
-      List<NiftiResponse> a = JsonConvert.DeserializeObject<List<NiftiResponse>>(t);
-      Debug.Log(a[0].data);
-      Debug.Log(a[0].type);
+      string json = data.ToString();
+      Debug.Log(json);
+      List<NiftiResponse> responses = JsonConvert.DeserializeObject<List<NiftiResponse>>(json);
+      Debug.Log(responses[0].data);
+      Debug.Log(responses[0].type);
 
-      DownloadRequestPatients(a[0].data, a[0].type, "nifti");
+      DownloadRequestPatients(responses[0].data, responses[0].type, "nifti");
     });
 
     socket.OnUnityThread("nifti-main", (data) =>
     {
       Debug.Log("nifti-main dosyası Socketten tetiklendi");
 
-      string t = data.ToString();
-      Debug.Log(t);
+      string json = data.ToString();
+      Debug.Log(json);
       // The payload is a list of string lists. Only the first inner list is used: one entry loads
       // a volume, two entries load a volume plus its segmentation. Any other count is ignored.
-      List<List<string>> a = JsonConvert.DeserializeObject<List<List<string>>>(t);
-      if (a[0].Count == 1)
+      List<List<string>> idLists = JsonConvert.DeserializeObject<List<List<string>>>(json);
+      if (idLists[0].Count == 1)
       {
-        Debug.Log(a[0][0]);
-        DownloadRequest(a[0][0]);
+        Debug.Log(idLists[0][0]);
+        DownloadRequest(idLists[0][0]);
       }
-      else if (a[0].Count == 2)
+      else if (idLists[0].Count == 2)
       {
-        Debug.Log(a[0][1]);
-        DownloadRequest(a[0][0], a[0][1]);
+        Debug.Log(idLists[0][1]);
+        DownloadRequest(idLists[0][0], idLists[0][1]);
       }
     });
 
     socket.OnUnityThread("segment", (data) =>
     {
       Debug.Log("segment dosyası Socketten tetiklendi");
-      string t = data.ToString();
-      Debug.Log(t);
-      List<string> a = JsonConvert.DeserializeObject<List<string>>(t);
+      string json = data.ToString();
+      Debug.Log(json);
+      List<string> fileNames = JsonConvert.DeserializeObject<List<string>>(json);
       // The file name is stored statically before the accept prompt, so other code can read it
       // even on non-master clients, where the prompt returns early.
-      currentSegmentationFileName = a[0];
-      DownloadRequestSegmentationZip(a[0]);
+      currentSegmentationFileName = fileNames[0];
+      DownloadRequestSegmentationZip(fileNames[0]);
     });
     socket.OnUnityThread("mute", (data) =>
     {
@@ -375,8 +375,8 @@ public class SocketController : MonoBehaviour
     // find deleteExistingView game objec 
     GameObject deleteExistView = GameObject.Find("DeleteExistingView");
     // find "MrManager.currentLoadedMr" game object
-    GameObject mrManager = MrManager.currentLoadedMr?.gameObject;
-    if (deleteExistView != null && mrManager == null)
+    GameObject loadedMr = MrManager.currentLoadedMr?.gameObject;
+    if (deleteExistView != null && loadedMr == null)
     {
       // deactivate deleteExistingView
       deleteExistView.SetActive(false);
