@@ -111,7 +111,7 @@ public class PIPManager : MonoBehaviour
         CachePIPHideObjectChildren();
     }
     
-private Transform previousFollowPoint;  // New member variable
+private Transform previousFollowPoint;
 private Coroutine followRoutine;
 private Vector3 followOffset;
 private Transform followTarget;
@@ -295,8 +295,7 @@ private void RPC_CreateFollowPointServerless(string followObjectName, float dist
     }
     
     pipCamera.cullingMask = noPlayerMask;
-    Transform followObject = foundObject.transform;
-    FollowPoint(followObject, distance);
+    FollowPoint(foundObject.transform, distance);
 }
 
 private void FollowPoint(Transform followObject, float distance = 0.75f)
