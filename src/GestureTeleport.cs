@@ -50,8 +50,8 @@ public class GestureTeleport : MonoBehaviour
     {
         if (!ClassRoomController.MovementAllowed)
             return;
-        var test = HandPoseUtils.CalculateIndexPinch(Handedness.Left);
-        var test2 = HandPoseUtils.ThumbFingerCurl(Handedness.Left);
+        var leftIndexPinch = HandPoseUtils.CalculateIndexPinch(Handedness.Left);
+        var leftThumbCurl = HandPoseUtils.ThumbFingerCurl(Handedness.Left);
         if (isTeleporting)
         {
             // If teleporting, lerp the playspace towards the target position in the XZ plane only

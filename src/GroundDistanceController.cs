@@ -136,13 +136,12 @@ public class GroundDistanceController : MonoBehaviour
         {
             // smoothingFactor is SmoothDamp's approximate time to reach the target, so 0.1 means
             // roughly 0.1 s.
-            float newY = Mathf.SmoothDamp(
+            currentPosition.y = Mathf.SmoothDamp(
                 currentPosition.y,
                 targetY,
                 ref currentYVelocity,
                 smoothingFactor
             );
-            currentPosition.y = newY;
         }
         else
         {

@@ -33,7 +33,7 @@ public class HolographicRemoteManager : MonoBehaviour
     private bool canPingHost;
     private bool isDiagnosing;
 
-    // Add connection retry mechanism
+    // Connection retry mechanism
     private int reconnectAttempts = 0;
     /// <summary>
     /// With the limit at zero, both reconnect paths always take the give-up branch, so no automatic
@@ -530,7 +530,7 @@ public class HolographicRemoteManager : MonoBehaviour
         UserNotification.instance.ShowMessage($"[Holographic Remoting] {diagnostics}", false, false);
         connectionMessage.Append(diagnostics);
 
-        // Optionally add automatic reconnection for certain disconnect reasons
+        // Automatic reconnection for certain disconnect reasons
         if (ShouldAttemptReconnect(reason))
         {
             AttemptReconnect();
@@ -557,7 +557,7 @@ public class HolographicRemoteManager : MonoBehaviour
         }
     }
 
-    // Optional: Implement automatic reconnection
+    // Automatic reconnection
     private async void AttemptReconnect()
     {
         if (reconnectAttempts < maxReconnectAttempts)

@@ -13,10 +13,10 @@ public class ObjectFollow : MonoBehaviour
     void Start()
     {
         view = GetComponent<PhotonView>();
-        var target = Camera.main;
+        var mainCamera = Camera.main;
         if (view.IsMine)
         { 
-            this.target = target.transform;
+            this.target = mainCamera.transform;
             this.offset = transform.position - this.target.position;
         }
     }

@@ -76,10 +76,8 @@ public class PointerDebugger : MonoBehaviour, IMixedRealityPointerHandler
                     if (hitObject.CompareTag(interactableTag))
                     {
                         // Try to get the hovered object's HideOnFocusExit.
-                        HideOnFocusExit newHide = null;
-                        if (focus.Object.TryGetComponent<HideOnFocusExit>(out var _newHide))
+                        if (focus.Object.TryGetComponent<HideOnFocusExit>(out var newHide))
                         {
-                            newHide = _newHide;
                             newHide.isRayOnTop = true;
                             newHide.OnFocusEnterWebGL();
                             // If previously exited focus on another object, remove its hold.

@@ -21,7 +21,7 @@ public class SetBoundsControlSettings : MonoBehaviour
         bounds.CalculationMethod = BoundsControlTypes.BoundsCalculationMethod.RendererOverCollider;
         // Handles scale 0.5 far off, 2 within 0.2 m and 4 within 0.03 m, each growing at the same
         // 0.04 rate.
-        var temp = new ProximityEffectConfiguration
+        bounds.HandleProximityEffectConfig = new ProximityEffectConfiguration
         {
             ProximityEffectActive = true,
             ObjectMediumProximity = 0.2f,
@@ -33,7 +33,6 @@ public class SetBoundsControlSettings : MonoBehaviour
             MediumGrowRate = 0.04f,
             CloseGrowRate = 0.04f
         };
-        bounds.HandleProximityEffectConfig = temp;
 
         // The same material serves both idle and grabbed handles, so grabbing shows no visual
         // change.
