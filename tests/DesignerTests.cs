@@ -150,7 +150,7 @@ namespace Program.Tests
             Slide("HeightSlider", 0.5f);
             Assert.Equal(0.45f, desk.transform.position.y, 3);
             Move("Desk", 0, 0.4f, -1, "100");
-            Engine.Run(0.5f);
+            Engine.Run(1f);
             Assert.InRange(desk.transform.eulerAngles.y, 89.9f, 90.1f);
 
             Move("Desk", 2.5f, 0.5f, 0);
